@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// 図鑑用データ
+/// </summary>
+public class DictionaryData
+{
+    public readonly short AllyId;
+    public Sprite Face;
+    public readonly string Name;
+    public readonly string Flaver;
+    public Sprite Stand;
+    /// <summary>
+    /// Face and Stand are not set here for discovered entries, so IsOpen stays false until Stand is
+    /// assigned.
+    /// </summary>
+    public bool IsOpen { get => Stand != null; }
+
+
+
+    public DictionaryData(List<string> data, Sprite noHave)
+    {
+        AllyId = short.Parse(data[1]);
+        if (SaveData.Instance.OpenDictionary.Contains(AllyId))
+        {
+            // 発見済み
+            Name = data[2];
+            // Fixed column indexes: 1 is the id, 2 the name, 39 the flavor text.
+            Flaver = data[39];
+        }
+        else
+        {
+            Face = noHave;
+            Name = "？？？？？？？？";
+            Flaver = "";
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// One threshold and probability pair; the same shape serves the growth, growth mastery and
+/// conceive tables.
+/// </summary>
+public struct ProbabilityData
+{
+    /// <summary>成長データのCSVパス</summary>
+    public const string GrowthDataPath = "CSV/GrowthData";
+
+    /// <summary>成長特性データのCSVパス</summary>
+    public const string GrowthMasteryDataPath = "CSV/GrowthMasteryData";
+
+    /// <summary>
+    /// ソウルコンシーブ発動確率データのCSVパス
+    /// </summary>
+    public const string ConceiveProbabilityPath = "CSV/ConceiveProbability";
+
+    public enum ProbabilityColumn
+    {
+        Threshold,
+        Probability,
+    }
+
+    /// <summary>
+    /// Both columns are parsed with float.Parse, which follows the current culture's decimal
+    /// separator.
+    /// </summary>
+    public ProbabilityData(List<string> row)
+    {
+        Threshold = float.Parse(row[(int)ProbabilityColumn.Threshold]);
+        Probability = float.Parse(row[(int)ProbabilityColumn.Probability]);
+    }
+
+    /// <summary>
+    /// 有効閾値
+    /// <para>0.0f～1.0f</para>
+    /// </summary>
+    public readonly float Threshold;
+
+    /// <summary>
+    /// 確率
+    /// </summary>
+    public readonly float Probability;
+}
