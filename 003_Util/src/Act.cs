@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Util.Status;
 using static ConstValue;
-using static Util.Extensions.MathEx;
-using static Util.NGUI.TweenController;
-using static Util.NGUI.TweenController.Info;
 
 /// <summary>アクション情報とその結果</summary>
 [Serializable]

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using static ActData;
 using static ConstValue;
-using static ConstValue.SEData;
-using static Util.Notice.DatabaseNotice;
 
 /// <summary>使用アクション自体に紐づくデータ</summary>
 [Serializable]

@@ -7,11 +7,8 @@ using UnityEngine.EventSystems;
 
 using Util.Singleton;
 using Util.Guage;
-using Util.Text;
-using Util.DebugExtention;
 using Util.Sounds;
 
-using static Util.Extenstion.Extenstion_Other;
 
 /// <summary>
 /// Party member on the battle screen: binds its data to the stand sprite, status panel, face
@@ -530,9 +527,9 @@ public class Ally : Unit
                 case ConstValue.MasteryType.MartialArts:
                     // Integer maths throughout; dividing by 10 then 100 truncates at each step.
                     return (nowData.STR * 120 + nowData.AGI * 20) * allyData.MasteryLv[(int)allyData.Weapon.WeaponType] / 10 / 100;
-                case ConstValue.MasteryType.GreatSword:
+                case ConstValue.MasteryType.Ax:
                 case ConstValue.MasteryType.Sword:
-                    // Two-handed and one-handed swords share this formula; weapon attack counts
+                    // Two-handed axes and one-handed swords share this formula; weapon attack counts
                     // double.
                     return (nowData.STR + nowData.DEX + allyData.Weapon.Attack * 2) * allyData.MasteryLv[(int)allyData.Weapon.WeaponType] / 10 / 2;
                 default:

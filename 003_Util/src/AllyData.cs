@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Util;
 using Util.Arrays;
-using Util.Async;
 using Util.Layout.Element;
 
 [System.Serializable]
@@ -265,7 +264,7 @@ public class AllyData : UnitData
 		{
 			if(_Weapon == null)
 			{
-				_Weapon = WeaponIndex < 0 ? WeaponData.BareHandsData : Singleton.SingletonMonoBehaviour<AppData>.Instance.WeaponDatas[SaveData.Instance.HaveWeapon[WeaponIndex].x];
+				_Weapon = WeaponIndex < 0 ? WeaponData.BareHandsData : Util.Singleton.SingletonMonoBehaviour<AppData>.Instance.WeaponDatas[SaveData.Instance.HaveWeapon[WeaponIndex].x];
 			}
 			return _Weapon;
 		}
@@ -277,7 +276,7 @@ public class AllyData : UnitData
 		{
 			if(_Armor == null)
 			{
-				_Armor = ArmorIndex < 0 ? ArmorData.NakedData : Singleton.SingletonMonoBehaviour<AppData>.Instance.ArmorDatas[SaveData.Instance.HaveArmor[ArmorIndex].x];
+				_Armor = ArmorIndex < 0 ? ArmorData.NakedData : Util.Singleton.SingletonMonoBehaviour<AppData>.Instance.ArmorDatas[SaveData.Instance.HaveArmor[ArmorIndex].x];
 			}
 			return _Armor;
 		}
@@ -292,7 +291,7 @@ public class AllyData : UnitData
 				_Accessorys = new ArmorData[AccessoryIndex.Length];
 				for(int i = 0; i < AccessoryIndex.Length; i++)
 				{
-					_Accessorys[i] = AccessoryIndex[i] < 0 ? ArmorData.NakedData : Singleton.SingletonMonoBehaviour<AppData>.Instance.AccessoryDatas[SaveData.Instance.HaveAccessory[AccessoryIndex[i]].x];
+					_Accessorys[i] = AccessoryIndex[i] < 0 ? ArmorData.NakedData : Util.Singleton.SingletonMonoBehaviour<AppData>.Instance.AccessoryDatas[SaveData.Instance.HaveAccessory[AccessoryIndex[i]].x];
 				}
 			}
 			return _Accessorys;

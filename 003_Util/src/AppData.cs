@@ -7,7 +7,6 @@ using Util;
 using Util.Scenes;
 using Util.Singleton;
 using Util.Tasks;
-using Util.UI.Toast;
 using static ConstValue;
 using static Util.UI.SelectableController;
 
@@ -225,7 +224,7 @@ public class AppData : SingletonMonoBehaviour<AppData>
 
         CancellationTokenSource cancel = new CancellationTokenSource();
         // ネットワーク上の時刻情報を取得して乖離を計算する
-        SingletonBase<TaskController>.Instance.TaskRun((int)TaskKind.NTP, cancel, async () =>
+        SingletonBase<TaskController>.Instance.TaskRun((int)ConstValue.TaskKey.GetNtp, cancel, async () =>
         {
             DateTime netTime = await NtpUtil.GetTimeAsync(cancel);
             // A result that is not later than MinValue counts as a failure; the offset is then

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Util.Extensions.UI;
 using Util.Layout.Element;
 using Util.Scenes;
 using Util.Singleton;

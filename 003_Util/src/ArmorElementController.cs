@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using DefaultNamespace;
 using UnityEngine;
 using UnityEngine.UI;
 using Util.UI.Texts;

@@ -133,23 +133,23 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
             // CSVロード
             var allActData = new Dictionary<int, ActData>();
             // Creates one sub-table per mastery before the CSV is read, so the
-            // ActDatas[tmp.Mastery] lookup below does not throw for any non-None mastery.
+            // ActDatas[tmp.Mastery] lookup below does not throw for any non-Enemy (0) mastery.
             foreach (ConstValue.MasteryType masteryType in System.Enum.GetValues(typeof(ConstValue.MasteryType)))
             {
-                if (masteryType != ConstValue.MasteryType.None)
+                if (masteryType != ConstValue.MasteryType.Enemy)
                 {
                     ActDatas.Add(masteryType, new Dictionary<int, ActData>());
                 }
             }
             string allActData_csv = await CSVUtil.LoadCSVAsync("CSV/ActData", cancel);
-            foreach (var line in allActData_csv.SplitRow(true))
+            foreach (var line in CSVUtil.SplitRow(allActData_csv, true))
             {
-                var tmp = new ActData(line.SplitColumn(true));
+                var tmp = new ActData(CSVUtil.SplitColumn(line, true));
                 // Dictionary.Add throws on a duplicate Id or SortNo, so the CSVs must keep these
                 // unique.
                 allActData.Add(tmp.Id, tmp);
                 // マスタリー別行動データ格納
-                if (tmp.Mastery != ConstValue.MasteryType.None && 0 < tmp.SortNo)
+                if (tmp.Mastery != ConstValue.MasteryType.Enemy && 0 < tmp.SortNo)
                 {
                     ActDatas[tmp.Mastery].Add(tmp.SortNo, tmp);
                 }
@@ -157,9 +157,9 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
             await AppData.Instance.LoadCombinationDatas(cancel);
             var allEnemyData = new Dictionary<int, EnemyData>();
             string allEnemyData_csv = await CSVUtil.LoadCSVAsync("CSV/EnemyData", cancel);
-            foreach (var line in allEnemyData_csv.SplitRow(true))
+            foreach (var line in CSVUtil.SplitRow(allEnemyData_csv, true))
             {
-                var tmp = new EnemyData(line.SplitColumn(true));
+                var tmp = new EnemyData(CSVUtil.SplitColumn(line, true));
                 allEnemyData.Add(tmp.Id, tmp);
             }
             // Must run after LoadFormationDatas; Params[i] below is read per party slot, so it
@@ -226,9 +226,9 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
             var isGetItem = new List<Vector2Int>();
             // ウェーブCSV読込
             string waveData_csv = await CSVUtil.LoadCSVAsync("CSV/WaveData", cancel);
-            foreach (var line in waveData_csv.SplitRow(true))
+            foreach (var line in CSVUtil.SplitRow(waveData_csv, true))
             {
-                var wave = new WaveData(line.SplitColumn(true));
+                var wave = new WaveData(CSVUtil.SplitColumn(line, true));
                 if (wave.StageId == SaveData.Instance.StageId)
                 {
                     // Boss waves are dropped entirely once the stage is cleared, so they count

@@ -125,7 +125,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 		SingletonMonoBehaviour<CombinationController>.Instance.StopCutIn();
 		Time.timeScale = BattleSpeed;
 		CancellationTokenSource cancel = new CancellationTokenSource();
-		SingletonBase<TaskController>.Instance.TaskRun((int)BattleTaskType.Battle, cancel, () => TurnProgress(cancel, delay));
+		SingletonBase<TaskController>.Instance.TaskRun((int)ConstValue.TaskKey.TurnProgress, cancel, () => TurnProgress(cancel, delay));
 	}
 
 	/// <summary>
@@ -208,12 +208,12 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 					// the cost is only simulated here and is really paid during playback.
 					if (isConceive || cmd.CharaData.Value.PaymentCostSimulate(cmd._ActData.Cost)) {
 						switch (cmd._ActData._SkillType) {
-							case ActData.SkillType.Active:
+							case ActData.SkillType.Attack:
 								break;
 
 							default:
 								Debug.LogError("未実装！");
-								goto case ActData.SkillType.Active;
+								goto case ActData.SkillType.Attack;
 						}
 
 						switch (cmd._ActData.Target) {
@@ -343,6 +343,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 				} else if (0 < cmd.ConceiveId || cmd.CharaData.Value.PaymentCost(cmd._ActData.Cost)) {
 					bool IsComplete = false;
 					Action onComplete = null;
+					Stand[] stands = null;
 
 					// 閃き
 					if (0 < cmd.ConceiveId) {
@@ -353,12 +354,12 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 					}
 
 					switch (cmd._ActData._SkillType) {
-						case ActData.SkillType.Active:
+						case ActData.SkillType.Attack:
 							break;
 
 						default:
 							Debug.LogError("未実装！");
-							goto case ActData.SkillType.Active;
+							goto case ActData.SkillType.Attack;
 					}
 
 					switch (cmd._ActData.Target) {
@@ -368,7 +369,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 							// advances it and chains the next hit's animation, until every target
 							// has been hit and IsComplete is set.
 							int i = 0;
-							Stand[] stands = new Stand[] { cmd.Targets[i].Value.StandAnime };
+							stands = new Stand[] { cmd.Targets[i].Value.StandAnime };
 							onComplete = () => {
 								cmd.Targets[i].Value.Damage(cmd.Results[i], () => {
 									++i;
@@ -848,8 +849,8 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 		// Both battle tasks are cancelled, including the turn task that may be running this
 		// method.
-		SingletonBase<TaskController>.Instance.CancelTask((int)BattleTaskType.Battle);
-		SingletonBase<TaskController>.Instance.CancelTask((int)BattleTaskType.Stand);
+		SingletonBase<TaskController>.Instance.CancelTask((int)ConstValue.TaskKey.TurnProgress);
+		SingletonBase<TaskController>.Instance.CancelTask((int)ConstValue.TaskKey.CombinationCutIn);
 		if (isLogClear) {
 			SingletonMonoBehaviour<LogController>.Instance.Dispose();
 		}
@@ -985,7 +986,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 				if (0 < item._NowAllyData.GrownWP) {
 					short before = item._AllyData.WP;
-					item._AllyData.WP = IntegerTypeUtil.AddSafety(item._AllyData.WP, (short)Mathf.Ceil(item._NowAllyData.GrownWP * 1.5f * item.Data.BaseWIL / 50f), 1, 250);
+					item._AllyData.WP = IntegerTypeUtil.AddSafety(item._AllyData.WP, (short)Mathf.Ceil(item._NowAllyData.GrownWP * 1.5f * item.Data.BaseWIL / 50f), (short)1, (short)250);
 					if (0 < item._AllyData.WP - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}のWPが{ConstValue.StatusUp($"{before}→{item._AllyData.WP}")}にアップ！");
 					}
@@ -993,7 +994,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 				if (0 < item._NowAllyData.GrownSTR) {
 					short before = item.Data.BaseSTR;
-					item.Data.BaseSTR = IntegerTypeUtil.AddSafety(item.Data.BaseSTR, (short)item._NowAllyData.GrownSTR, 1, (short)item._AllyData.MaxSTR);
+					item.Data.BaseSTR = IntegerTypeUtil.AddSafety(item.Data.BaseSTR, (short)item._NowAllyData.GrownSTR, (short)1, (short)item._AllyData.MaxSTR);
 					if (0 < item.Data.BaseSTR - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}のちからが{ConstValue.StatusUp($"{before}→{item.Data.BaseSTR}")}にアップ！");
 					}
@@ -1001,7 +1002,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 				if (0 < item._NowAllyData.GrownDEX) {
 					short before = item.Data.BaseDEX;
-					item.Data.BaseDEX = IntegerTypeUtil.AddSafety(item.Data.BaseDEX, (short)item._NowAllyData.GrownDEX, 1, (short)item._AllyData.MaxDEX);
+					item.Data.BaseDEX = IntegerTypeUtil.AddSafety(item.Data.BaseDEX, (short)item._NowAllyData.GrownDEX, (short)1, (short)item._AllyData.MaxDEX);
 					if (0 < item.Data.BaseDEX - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}の器用さが{ConstValue.StatusUp($"{before}→{item.Data.BaseDEX}")}にアップ！");
 					}
@@ -1009,7 +1010,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 				if (0 < item._NowAllyData.GrownAGI) {
 					short before = item.Data.BaseAGI;
-					item.Data.BaseAGI = IntegerTypeUtil.AddSafety(item.Data.BaseAGI, (short)item._NowAllyData.GrownAGI, 1, (short)item._AllyData.MaxAGI);
+					item.Data.BaseAGI = IntegerTypeUtil.AddSafety(item.Data.BaseAGI, (short)item._NowAllyData.GrownAGI, (short)1, (short)item._AllyData.MaxAGI);
 					if (0 < item.Data.BaseAGI - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}の素早さが{ConstValue.StatusUp($"{before}→{item.Data.BaseAGI}")}にアップ！");
 					}
@@ -1017,7 +1018,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 				if (0 < item._NowAllyData.GrownVIT) {
 					short before = item.Data.BaseVIT;
-					item.Data.BaseVIT = IntegerTypeUtil.AddSafety(item.Data.BaseVIT, (short)item._NowAllyData.GrownVIT, 1, (short)item._AllyData.MaxVIT);
+					item.Data.BaseVIT = IntegerTypeUtil.AddSafety(item.Data.BaseVIT, (short)item._NowAllyData.GrownVIT, (short)1, (short)item._AllyData.MaxVIT);
 					if (0 < item.Data.BaseVIT - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}の体力が{ConstValue.StatusUp($"{before}→{item.Data.BaseVIT}")}にアップ！");
 					}
@@ -1025,7 +1026,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 				if (0 < item._NowAllyData.GrownWIL) {
 					short before = item.Data.BaseWIL;
-					item.Data.BaseWIL = IntegerTypeUtil.AddSafety(item.Data.BaseWIL, (short)item._NowAllyData.GrownWIL, 1, (short)item._AllyData.MaxWIL);
+					item.Data.BaseWIL = IntegerTypeUtil.AddSafety(item.Data.BaseWIL, (short)item._NowAllyData.GrownWIL, (short)1, (short)item._AllyData.MaxWIL);
 					if (0 < item.Data.BaseWIL - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}の精神力が{ConstValue.StatusUp($"{before}→{item.Data.BaseWIL}")}にアップ！");
 					}
@@ -1033,7 +1034,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 				if (0 < item._NowAllyData.GrownLUC) {
 					short before = item.Data.BaseLUC;
-					item.Data.BaseLUC = IntegerTypeUtil.AddSafety(item.Data.BaseLUC, (short)item._NowAllyData.GrownLUC, 1, (short)item._AllyData.MaxLUC);
+					item.Data.BaseLUC = IntegerTypeUtil.AddSafety(item.Data.BaseLUC, (short)item._NowAllyData.GrownLUC, (short)1, (short)item._AllyData.MaxLUC);
 					if (0 < item.Data.BaseLUC - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}のうんが{ConstValue.StatusUp($"{before}→{item.Data.BaseLUC}")}にアップ！");
 					}
@@ -1043,7 +1044,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 					byte before = item._AllyData.WeaponMasteryLv;
 					// The weapon's mastery level is raised by GrownMastery, capped at 99. The
 					// before value is read from WeaponMasteryLv so the change can be logged.
-					item._AllyData.MasteryLv[(int)item._AllyData.Weapon.WeaponType] = IntegerTypeUtil.AddSafety(item._AllyData.WeaponMasteryLv, item._NowAllyData.GrownMastery, 1, 99);
+					item._AllyData.MasteryLv[(int)item._AllyData.Weapon.WeaponType] = IntegerTypeUtil.AddSafety(item._AllyData.WeaponMasteryLv, item._NowAllyData.GrownMastery, (byte)1, (byte)99);
 					if (0 < item._AllyData.WeaponMasteryLv - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}の{ConstValue.ToDisplayString(item._AllyData.Weapon.WeaponType)}Lvが{ConstValue.StatusUp($"{before}→{item._AllyData.WeaponMasteryLv}")}にアップ！");
 					}

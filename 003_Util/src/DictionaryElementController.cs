@@ -7,7 +7,6 @@ using Util.Coroutines;
 using Util.Layout.Element;
 using Util.Singleton;
 using Util.Tasks;
-using static SaveData.UserData.UserClassData;
 using static Util.CSVUtil;
 
 
@@ -39,7 +38,7 @@ public class DictionaryElementController : ScrollElementsControllerBase<Dictiona
 	protected override IEnumerator SetElementDatas()
 	{
 		var cancel = new System.Threading.CancellationTokenSource();
-		SingletonBase<TaskController>.Instance.TaskRun(Task.Thread, cancel, async () =>
+		SingletonBase<TaskController>.Instance.TaskRun((int)ConstValue.TaskKey.LoadDictionary, cancel, async () =>
 		{
 			var facePaths = new Dictionary<short, string>();
 			var standPaths = new Dictionary<short, string>();
@@ -77,8 +76,8 @@ public class DictionaryElementController : ScrollElementsControllerBase<Dictiona
 			}
 			SingletonMonoBehaviour<NowLoadingWindow>.Instance.FadeOut();
 		});
-		// The coroutine ends only when no task is registered under Task.Thread any more.
-		while (SingletonBase<TaskController>.Instance.TaskDict.ContainsKey(Task.Thread))
+		// The coroutine ends only when no task is registered under TaskKey.LoadDictionary any more.
+		while (SingletonBase<TaskController>.Instance.TaskDict.ContainsKey((int)ConstValue.TaskKey.LoadDictionary))
 		{
 			yield return null;
 		}

@@ -355,8 +355,8 @@ public class DisplayStatus : Util.Singleton.SingletonMonoBehaviour<DisplayStatus
     {
         ConstValue.MasteryType mastery = (ConstValue.MasteryType)type;
         var targetSkills = new System.Collections.Generic.List<ActData>();
-        // The None mastery opens no skill list.
-        if (mastery == ConstValue.MasteryType.None)
+        // The Enemy (0) mastery opens no skill list.
+        if (mastery == ConstValue.MasteryType.Enemy)
         {
             return;
         }

@@ -3,9 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Util.Coroutines;
 using Util.Singleton;
-using static SaveData.UserData.UserClassData;
-using static SaveData.MasterData.MasterClassData;
-using static SaveData.SaveDataUtil;
 using static ConstValue;
 
 /// <summary>敵を表示する処理</summary>

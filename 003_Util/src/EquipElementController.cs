@@ -8,7 +8,6 @@ using Util.Coroutines;
 using Util.Layout.Element;
 using Util.Singleton;
 using Util.UI.Buttons;
-using Util.UI.Window;
 
 /// <summary>所有エレメントのベースクラス</summary>
 public abstract class EquipElementController<Element, ElementData> : ScrollElementsControllerBase<Element, ElementData>

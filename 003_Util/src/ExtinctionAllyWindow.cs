@@ -7,7 +7,6 @@ using Util.Coroutines;
 using Util.Singleton;
 using Util.Tasks;
 using Util.UI.Buttons;
-using static SaveData.UserData.UserClassData;
 
 public class ExtinctionAllyWindow : ChoiceWindow
 {

@@ -30,7 +30,7 @@ public class FormationController : Elements.ScrollElementsControllerBase<Formati
 	public void ChangeFormation()
 	{
 		var cancel = new CancellationTokenSource();
-		TaskController.Instance.TaskRun(ETask.Chain, cancel, async() =>
+		TaskController.Instance.TaskRun((int)ConstValue.TaskKey.ChangeFormation, cancel, async() =>
 		{
 			SceneController.Instance.AddScene(Scene._NowLoading);
 			var start = DateTime.Now;
@@ -79,7 +79,7 @@ public class FormationController : Elements.ScrollElementsControllerBase<Formati
     public void FadeBack()
     {
 		var cancel = new CancellationTokenSource();
-		TaskController.Instance.TaskRun(ETask.Chain, cancel, async () =>
+		TaskController.Instance.TaskRun((int)ConstValue.TaskKey.ChangeFormation, cancel, async () =>
 		{
 			SceneController.Instance.AddScene(Scene._NowLoading);
 			await UniTaskUtil.Delay(cancel, 500);

@@ -1,5 +1,4 @@
 using System.Collections;
-using Util.Extensions.UI;
 using Util.Layout.Element;
 using static ConstValue;
 

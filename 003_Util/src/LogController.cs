@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Util.Battle.Log;
 using Util.Layout.Element;
-using Util.Notice;
 using Util.Singleton;
 using static ConstValue;
 

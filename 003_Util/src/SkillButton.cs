@@ -113,7 +113,7 @@ public class SkillButton : MonoBehaviour
 
     public void SubmitSkill()
     {
-        CommandController.Instance.SelectCommand(Data);
+        CommandController.Instance.SelectCommand(Data, true);
     }
 
     public void DisplayDescription(SkillDescription target)

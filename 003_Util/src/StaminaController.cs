@@ -90,7 +90,7 @@ public class StaminaController : SingletonMonoBehaviour<StaminaController>
         }
 
         //鮮度値の文章
-        StaminaText.text = $"{SaveData.Instance.Stamina.RichBlankFill(3)} / {MaxStamina}";
+        StaminaText.text = $"{CustomText.RichBlankFill(SaveData.Instance.Stamina, 3)} / {MaxStamina}";
     }
 
     /// <summary>体力回復</summary>
@@ -278,6 +278,6 @@ public class StaminaController : SingletonMonoBehaviour<StaminaController>
 
     private double TimerText
     {
-        set { Timer.text = $"あと {((int)value).RichBlankFill(3)}"; }
+        set { Timer.text = $"あと {CustomText.RichBlankFill((int)value, 3)}"; }
     }
 }

@@ -544,7 +544,7 @@ public class Stand : MonoBehaviour
         Weapon.enabled = true;
         switch (Act.ImageId)
         {
-            case ActData.ImageType.Effect:
+            case ActData.ImageType.Kick:
                 // EffectSprites is indexed by the ImageType value itself.
                 Weapon.sprite = SingletonMonoBehaviour<BattleController>.Instance.EffectSprites[(int)Act.ImageId];
                 break;

@@ -29,11 +29,11 @@ public class StandAllyStatus : MonoBehaviour
 
     public void SetHPText(int value)
     {
-        HPText.text = $"HP {value.RichBlankFill(3)}";
+        HPText.text = $"HP {CustomText.RichBlankFill(value, 3)}";
     }
     public void SetWPText(int value)
     {
-        WPText.text = $"WP {value.RichBlankFill(3)}";
+        WPText.text = $"WP {CustomText.RichBlankFill(value, 3)}";
     }
 
     /// <summary>

@@ -106,7 +106,7 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 		{
 				base.Initialize();
 				var cancel = new CancellationTokenSource();
-				TaskController.Instance.TaskRun(TaskController.TaskType.FadeInLoad, cancel, async () =>
+				TaskController.Instance.TaskRun((int)ConstValue.TaskKey.LoadStatus, cancel, async () =>
 				{
 						var sumBattlePower = 0;
 						var paths = new Dictionary<int, string>();
@@ -188,7 +188,7 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 								var skill = new ActData(CSVUtil.SplitColumn(rowData, true));
 								// Only acts with a mastery and a positive SortNo are kept; a
 								// duplicate Id would make Dictionary.Add throw.
-								if (skill.Mastery != ActData.Master.None && 0 < skill.SortNo)
+								if (skill.Mastery != ConstValue.MasteryType.Enemy && 0 < skill.SortNo)
 								{
 										SkillDatas.Add(skill.Id, skill);
 								}

@@ -42,18 +42,18 @@ public class StatusGuage : GrowthStatus
         if (param == beforeParam)
         {
             // Shows beforeParam; the amount of change goes in Difference.
-            Param.text = beforeParam.RichBlankFill(3);
+            Param.text = CustomText.RichBlankFill(beforeParam, 3);
             Difference.enabled = false;
         }
         else if (beforeParam < param)
         {
-            Param.text = StatusUp(string.Format("{0}", beforeParam.RichBlankFill(3)));
+            Param.text = StatusUp(string.Format("{0}", CustomText.RichBlankFill(beforeParam, 3)));
             Difference.enabled = true;
             Difference.text = StatusUp(string.Format("+ {0}", param - beforeParam));
         }
         else
         {
-            Param.text = StatusDown(string.Format("{0}", beforeParam.RichBlankFill(3)));
+            Param.text = StatusDown(string.Format("{0}", CustomText.RichBlankFill(beforeParam, 3)));
             Difference.enabled = true;
             Difference.text = StatusDown(string.Format("- {0}", beforeParam - param));
         }

@@ -45,7 +45,7 @@ public class StoryController : MonoBehaviour
         StageId = stageId;
         Type = type;
         GotoScene = gotoScene;
-        SceneController.Instance.FadeChangeScene(Scene._Story, se: SE._4_Win);
+        SceneController.Instance.FadeChangeScene(Scene._Story, stopSe: SE._4_Win);
     }
 
     private void Start()
@@ -130,7 +130,7 @@ public class StoryController : MonoBehaviour
             // 320 ms, it waits 180 ms more.
             await Util.Tasks.UniTaskUtil.Delay(cancel, 500 - (int)(DateTime.Now - start).TotalMilliseconds);
 
-            _TextController = new Util.UI.Texts.TextController.TextController(new Util.UI.Texts.TextController.TextSentencesData(
+            _TextController = new Util.UI.Texts.TextController.TextController(new List<Util.UI.Texts.TextController.TextSentencesData> { new Util.UI.Texts.TextController.TextSentencesData(
                 storyDatas.ConvertAll((data) => new Util.UI.Texts.TextController.TextRowData(
                     data.Text,
                     new Util.UI.Image.SpriteColor[]
@@ -145,8 +145,8 @@ public class StoryController : MonoBehaviour
                     // OpenStory.
                     SceneController.Instance.FadeChangeScene(GotoScene);
                 }
-            ),
-                buffCount: 30
+            ) },
+                textSpeed: 30
             );
             // This shows the first row's portraits, page number and frames.
             ChangeAther();

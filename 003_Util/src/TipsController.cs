@@ -2,7 +2,6 @@ using System.Collections;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
-using Util.Extensions.UI;
 using Util.Layout.Element;
 using Util.Singleton;
 using Util.Tasks;
@@ -18,7 +17,7 @@ public class TipsController : ScrollElementsControllerBase<TipsElement, TipsData
         // This source is never cancelled here; it is only handed to the task runner and the
         // loader.
         CancellationTokenSource cancel = new CancellationTokenSource();
-        SingletonBase<TaskController>.Instance.TaskRun((int)TaskKind.CommonData, cancel, async () =>
+        SingletonBase<TaskController>.Instance.TaskRun((int)ConstValue.TaskKey.Tips, cancel, async () =>
         {
             await SingletonMonoBehaviour<AppData>.Instance.LoadTipsDatas(cancel);
             InitSetDatas(SingletonMonoBehaviour<AppData>.Instance.TipsDatas.Values.ToList());

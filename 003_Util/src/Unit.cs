@@ -5,7 +5,6 @@ using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Util.Guage;
 using Util.Sounds;
-using Util.Datas;
 using Util.Singleton;
 
 /// <summary>

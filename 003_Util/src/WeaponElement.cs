@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Util.Singleton;
-using ConstValue;
+using static ConstValue;
 using Util.Layout.Element;
 
 public class WeaponElement : ElementBase<WeaponElementData>

@@ -2,11 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Project.Util.Layout.Element;
-using Project.Util;
+using Util.Layout.Element;
+using Util;
 using UnityEngine;
 using UnityEngine.Events;
-using Project.Util.Sounds;
+using Util.Sounds;
 
 namespace Project.Debugs.Sample
 {
@@ -40,7 +40,7 @@ namespace Project.Debugs.Sample
 		protected override IEnumerator SetElementDatas()
 		{
 			yield return null;
-			String[] rows = CSVUtil.SplitRow(CSVUtil.LoadCSV("CSV/ActData"));
+			List<string> rows = CSVUtil.SplitRow(CSVUtil.LoadCSV("CSV/ActData"));
 			foreach (var row in rows)
 			{
 				ActData data = new ActData(CSVUtil.SplitColumn(row));
@@ -100,9 +100,7 @@ namespace Project.Debugs.Sample
 			};
 			switch (command._ActData._SkillType)
 			{
-				case ActData.SkillType.Magic:
-				case ActData.SkillType.Weapon:
-				case ActData.SkillType.WeaponMagic:
+				case ActData.SkillType.Attack:
 				default:
 				{
 					switch (command._ActData.Target)
@@ -207,9 +205,7 @@ namespace Project.Debugs.Sample
 			Stand[] standAnimes = null;
 			switch (command._ActData._SkillType)
 			{
-				case ActData.SkillType.Weapon:
-				case ActData.SkillType.Magic:
-				case ActData.SkillType.WeaponMagic:
+				case ActData.SkillType.Attack:
 				default:
 				{
 					switch (command._ActData.Target)

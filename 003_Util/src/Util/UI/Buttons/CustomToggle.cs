@@ -22,7 +22,7 @@ namespace Util.UI.Buttons
         /// <summary>ボタンの状態変化と同期して色を変えたいパーツたち。</summary>
         public SubTargetGraphic[] SubTargetGraphics;
         /// <summary> ボタンが押された時に画像の切り替えをしたい場合の変化する画像。 </summary>
-        public Image ChangeImage;
+        public UnityEngine.UI.Image ChangeImage;
         /// <summary> ボタンが押されていた ⇔ ボタンが押されていなかった時に表示したいスプライト。</summary>
         [SerializeField] protected Sprite _OnSprite;
         /// <summary> ボタンが押されていた ⇔ ボタンが押されていなかった時に表示したいスプライト。</summary>
@@ -141,7 +141,7 @@ namespace Util.UI.Buttons
             //変化ボタンのパーツたちの色の変化を制御する。
             if (SubTargetGraphics != null && SubTargetGraphics.Length != 0)
                 foreach (var sub in SubTargetGraphics)
-                    sub.StartColorTween(state, true);
+                    sub.StartColorTween((SubTargetGraphic.SelectionState)state, true);
         }
 
         #endregion

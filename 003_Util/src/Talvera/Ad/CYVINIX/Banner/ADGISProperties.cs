@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Util.Json;
 
 namespace Talvera.Ad.CYVINIX.Banner
 {

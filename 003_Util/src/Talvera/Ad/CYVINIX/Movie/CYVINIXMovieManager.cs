@@ -37,10 +37,10 @@ namespace Talvera.Ad.CYVINIX.Movie
                 CallBack.Add(fin, default);
             }
             // 広告を閉じたときのコールバック
-            CallBack[MovieCallBack.OnAdClose] += () => SoundManager.Instance.ResumBGM();
-            CallBack[MovieCallBack.OnAdClose] += () => IsShowing = false;
-            CallBack[MovieCallBack.OnAdClose] += VAMPUnitySDK.load;
-            CallBack[MovieCallBack.OnFailToLoadAd] += () =>
+            CallBack[MovieCallBack.onClose] += () => SoundManager.Instance.ResumBGM();
+            CallBack[MovieCallBack.onClose] += () => IsShowing = false;
+            CallBack[MovieCallBack.onClose] += VAMPUnitySDK.load;
+            CallBack[MovieCallBack.onFailedToLoad] += () =>
             {
                 if (Application.internetReachability == NetworkReachability.NotReachable)
                 {
@@ -96,39 +96,39 @@ namespace Talvera.Ad.CYVINIX.Movie
         // ---- SDKとのやり取りで呼ばれるメソッド群 ----
         private void VAMPDidReceive(string placementId_adnwName)
         {
-            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.Receive); }
+            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.onReceive); }
         }
         private void VAMPDidFailToLoad(string error_placementId)
         {
-            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.OnFailToLoadAd); }
+            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.onFailedToLoad); }
         }
         private void VAMPDidFailToShow(string error_placementId)
         {
-            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.OnFailToShowAd); }
+            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.onFailedToShow); }
         }
         private void VAMPDidFail(string placementId_error)
         {
-            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.Fail); }
+            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.onFail); }
         }
         private void VAMPDidComplete(string placementId_adnwName)
         {
-            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.Complete); }
+            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.onComplete); }
         }
         private void VAMPDidClose(string placementId_adnwName)
         {
-            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.OnAdClose); }
+            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.onClose); }
         }
         private void VAMPDidExpired(string placementId)
         {
-            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.Expired); }
+            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.onExpired); }
         }
         private void VAMPLoadStart(string placementId_adnwName)
         {
-            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.StartLoad); }
+            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.onLoadStart); }
         }
         private void VAMPLoadResult(string placementId_success_adnwName_message)
         {
-            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.Loaded); }
+            lock (ReceiveMsg) { ReceiveMsg.Enqueue(MovieCallBack.onLoadResult); }
         }
         // ---- 更新処理 ----
         void Update()
@@ -159,10 +159,10 @@ namespace Talvera.Ad.CYVINIX.Movie
                     Action onCompleteWrapper = null;
                     onCompleteWrapper = () =>
                     {
-                        CallBack[MovieCallBack.OnAdClose] -= onCompleteWrapper;
+                        CallBack[MovieCallBack.onClose] -= onCompleteWrapper;
                         onComplete();
                     };
-                    CallBack[MovieCallBack.OnAdClose] += onCompleteWrapper;
+                    CallBack[MovieCallBack.onClose] += onCompleteWrapper;
                 }
                 IsShowing = true;
                 SoundManager.Instance.PauseBGM();
