@@ -279,7 +279,13 @@ namespace UnityEngine
         internal static void ActiveChanged(GameObject go, bool was)
         {
             if (was == go.activeInHierarchy) return;
-            if (!was) { Activate(new[] { go }); return; }
+            if (!was)
+            {
+                Activate(new[] { go });
+                // The screen: a panel with graphics that appears is shown (its texts print as they change).
+                if (go.GetComponentInChildren<UI.Graphic>() != null) Output("[" + PathOf(go.transform) + "] (shown)");
+                return;
+            }
             foreach (Behaviour b in Collect(go, new List<Behaviour>(), false))
             {
                 Sleep(b);

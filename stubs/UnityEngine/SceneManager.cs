@@ -88,7 +88,7 @@ namespace UnityEngine.SceneManagement
                 loaded.Remove(scene);
                 if (active == scene)
                 {
-                    active = loaded.FirstOrDefault();
+                    active = loaded.LastOrDefault();
                     activeSceneChanged?.Invoke(new Scene(scene, -1), new Scene(active, -1));
                 }
                 op.Done();
