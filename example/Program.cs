@@ -64,8 +64,9 @@ public static class Program
         return true;
     }
 
+    // A type of the game's, or of the engine's (e.g. InputField, to type into it).
     static Type GameType(string name) =>
-        typeof(AppData).Assembly.GetTypes().FirstOrDefault(t => t.Name == name || t.FullName == name)
+        typeof(AppData).Assembly.GetTypes().Concat(typeof(Component).Assembly.GetTypes()).FirstOrDefault(t => t.Name == name || t.FullName == name)
         ?? throw new ArgumentException("no type " + name);
 
     // Calls a member of the live component of that type, converting the typed words to its parameters.
@@ -89,6 +90,9 @@ public static class Program
         method.Invoke(component, values);
     }
 
-    static object Convert(string word, Type type) =>
-        type.IsEnum ? Enum.Parse(type, word) : System.Convert.ChangeType(word, type, System.Globalization.CultureInfo.InvariantCulture);
+    static object Convert(string word, Type type)
+    {
+        type = Nullable.GetUnderlyingType(type) ?? type;
+        return type.IsEnum ? Enum.Parse(type, word) : System.Convert.ChangeType(word, type, System.Globalization.CultureInfo.InvariantCulture);
+    }
 }

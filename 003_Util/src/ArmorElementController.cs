@@ -505,6 +505,11 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                                                 }
                                                 else
                                                 {
+                                                    // The new and seen markers shift with the armor, as in the accessory branch.
+                                                    for (int j = 0; j < SaveData.Instance.NewGetEquip.Count; j++)
+                                                        if (SaveData.Instance.NewGetEquip[j] == new Vector2Int((int)Type, ElementDatas[i].Index)) { SaveData.Instance.NewGetEquip[j] = new Vector2Int((int)Type, ElementDatas[i].Index - 1); break; }
+                                                    for (int j = 0; j < SaveData.Instance.ShowedNewEquip.Count; j++)
+                                                        if (SaveData.Instance.ShowedNewEquip[j] == new Vector2Int((int)Type, ElementDatas[i].Index)) { SaveData.Instance.ShowedNewEquip[j] = new Vector2Int((int)Type, ElementDatas[i].Index - 1); break; }
                                                     ElementDatas[i].Index--;
                                                 }
                                             }

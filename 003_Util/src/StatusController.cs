@@ -592,14 +592,14 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 																		// Party icons live in the fixed PartyIconParents and
 																		// are only reset; bench icons own their parent
 																		// object, so only those are destroyed and dropped
-																		// from BenchIconParent.
+																		// from BenchIconParent and StatusIcons.
 																		if (!party)
 																		{
 																				this.BenchIconParent.Remove(this.StatusIcons[i].transform.parent);
 																				var g = this.StatusIcons[i].transform.parent.gameObject;
 																				Destroy(g);
 																		}
-																		this.StatusIcons.RemoveAt(i);
+																		if (!party) this.StatusIcons.RemoveAt(i);
 																}
 																else
 																{

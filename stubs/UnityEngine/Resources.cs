@@ -126,10 +126,14 @@ namespace UnityEngine
             if (e != null) return Activator.CreateInstance(t);
             if (t.IsValueType) return Activator.CreateInstance(t);
             if (typeof(Object).IsAssignableFrom(t) || depth >= MaxDepth) return null;
-            object o = Activator.CreateInstance(t, true);
+            object o = New(t);
             Normalize(o, depth + 1);
             return o;
         }
+
+        // Unity's serializer makes the object without a constructor when it has no parameterless one.
+        internal static object New(Type t) => t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+            ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 
         internal static void Normalize(object o, int depth)
         {
@@ -166,7 +170,7 @@ namespace UnityEngine
                 return list;
             }
             if (depth >= MaxDepth) return null;
-            object n = Activator.CreateInstance(t, true);
+            object n = New(t);
             foreach (FieldInfo f in Fields(t)) f.SetValue(n, Copy(f.GetValue(v), f.FieldType, map, depth + 1));
             return n;
         }
@@ -264,7 +268,7 @@ namespace UnityEngine
                 return result;
             }
             if (depth >= 10) return null;
-            object o = Activator.CreateInstance(t, true);
+            object o = Serial.New(t);
             Read(v, o, t, depth + 1);
             return o;
         }

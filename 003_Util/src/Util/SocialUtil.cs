@@ -24,11 +24,8 @@ namespace Util {
             Social.ShowAchievementsUI();
         }
 
-        /// <summary>
-        /// The score argument is not passed on; progress is always reported as 0.
-        /// </summary>
         public static void SendAchievement(string achievementID, long score, Action<bool> onComplete = null) {
-            Social.ReportProgress(achievementID, 0, onComplete);
+            Social.ReportProgress(achievementID, score, onComplete);
         }
     }
 }

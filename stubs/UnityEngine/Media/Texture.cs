@@ -105,12 +105,13 @@ namespace UnityEngine
 
     public static class ScreenCapture
     {
-        // The screen shows nothing drawn: an opaque black PNG of the screen size, at the path given.
+        // The screen shows nothing drawn: an opaque black PNG of the screen size, at the path given; a relative path is
+        // placed under persistentDataPath, as on a phone.
         public static void CaptureScreenshot(string filename)
         {
             Color[] screen = new Color[Screen.width * Screen.height];
             Array.Fill(screen, Color.black);
-            File.WriteAllBytes(filename, Png.Encode(screen, Screen.width, Screen.height, false));
+            File.WriteAllBytes(Path.Combine(Application.persistentDataPath, filename), Png.Encode(screen, Screen.width, Screen.height, false));
         }
     }
 

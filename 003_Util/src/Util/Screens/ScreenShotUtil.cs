@@ -126,11 +126,11 @@ namespace Util.Screens {
             if (string.IsNullOrEmpty(fileName)) {
                 fileName = FileName;
             }
-            // A relative file name is placed by Unity according to the platform, and the wait
-            // polls that same relative path until the file appears.
+            // On the phone a relative file name is placed under persistentDataPath, so the wait
+            // polls that path until the file appears.
             ScreenCapture.CaptureScreenshot(fileName);
 
-            yield return new WaitUntil(() => { return File.Exists(fileName); });
+            yield return new WaitUntil(() => { return File.Exists(Path.Combine(Application.persistentDataPath, fileName)); });
         }
     }
 }

@@ -1,0 +1,524 @@
+// Jobs 46-58: options, difficulty, data delete and takeover, ads, purchases, sign-in, share, links, notifications, screenshots.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using GooglePlayGames;
+using Sanukin39;
+using Talvera.Ad.CYVINIX.Banner;
+using Talvera.Ad.CYVINIX.Movie;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Util;
+using Util.Coroutines;
+using Util.Purchasing;
+using Util.Scenes;
+using Util.Screens;
+using Util.Sounds;
+using Util.UI;
+using Xunit;
+
+public class OptionServiceTests : GameTest
+{
+    // ---- 46 options ----
+
+    [Fact]
+    public void OptionsShowTheSaveAndSaveChangesASecondLater()
+    {
+        BootToTitle();
+        SaveData.Instance.IsWaveWait = false;
+        SaveData.Instance.Difficulty = 1;
+        SaveData.Instance.StageClearMovieCount = 0;
+        SaveData.Instance.NewTips.Add(101);
+        var option = OpenOption();
+        Assert.Equal(new[] { true, false }, IsOn(option, "Notification"));
+        Assert.Equal(new[] { false, true }, IsOn(option, "WaveWait"));
+        Assert.Equal(new[] { false, true }, Icons(option));
+        Assert.Equal((false, true), (option.transform.Find("MovieOffWithPenalty").gameObject.activeSelf, option.transform.Find("NewTips").GetComponent<Image>().enabled));
+        option.BGMVolume = 0.25f;
+        option.SEVolume = 0.5f;
+        option.IsConfirmGathas(false);
+        Assert.Equal((0.25f, 0.5f), (SoundManager.Instance.GetComponent<AudioSource>().volume, SoundManager.Instance.SEVolume));
+        EngineHost.RunFrames(25);
+        Assert.Equal(1f, Saved().BGMVolue);
+        EngineHost.RunFrames(10);
+        SaveData saved = Saved();
+        Assert.Equal((0.25f, 0.5f, false), (saved.BGMVolue, saved.SEVolume, saved.IsConfirmGathas));
+        option.Stamina();
+        Assert.True(Printed("動画広告を視聴すると鮮度が100まで回復します"));
+    }
+
+    [Fact]
+    public void AChangeWithinTheSecondRestartsTheWaitAndLeavingSavesIt()
+    {
+        BootToTitle();
+        var option = OpenOption();
+        option.IsWaveWait(false);
+        EngineHost.RunFrames(20);
+        option.IsConfirmAllNormalAttack(false);
+        EngineHost.RunFrames(20);
+        Assert.True(Saved().IsWaveWait);
+        SceneController.Instance.CloseScene(Scene._Option);
+        RunUntil(() => !SceneLoaded(Scene._Option));
+        Assert.Equal((false, false), (Saved().IsWaveWait, Saved().IsConfirmAllNormalAttack));
+    }
+
+    // ---- 47 difficulty ----
+
+    [Fact]
+    public void DifficultyIsRefusedBeforeTheFirstEnding()
+    {
+        BootToTitle();
+        var option = OpenOption();
+        option.ChangeDifficulty(1);
+        Assert.True(Printed("モードをハードコアにすると\n敵のHPとドロップ率が2倍になります\nハードコアに変更するには\n1度ノーマルでクリアする必要があります"));
+        Assert.Equal(0, Saved().Difficulty);
+        Assert.Equal(new[] { true, false }, Icons(option));
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AfterTheEndingDifficultyChangesOnlyWhenConfirmed(bool yes)
+    {
+        BootToTitle();
+        SaveData.Instance.IsCanChangeDifficulty = true;
+        var option = OpenOption();
+        option.ChangeDifficulty(1);
+        Assert.True(Printed("モードをハードコアに変更します\nモードがハードコアの間\n敵のHPとドロップ率が2倍になります"));
+        Assert.Equal(new[] { false, true }, Icons(option));
+        Answer(yes);
+        Assert.Equal(yes ? 1 : 0, Saved().Difficulty);
+        Assert.Equal(new[] { !yes, yes }, Icons(option));
+        Assert.Equal(yes, Printed("モードをハードコアに変更しました"));
+    }
+
+    // ---- 48 data delete ----
+
+    [Fact]
+    public void DataDeleteAfterTwoConfirmationsStartsANewSaveAtTheTitle()
+    {
+        BootToTitle();
+        SaveData.Instance.Ticket = 7;
+        SaveData.Instance.Save();
+        var option = OpenOption();
+        option.IsWaveWait(false);
+        option.DataReset();
+        Assert.True(Printed("セーブデータは復元できません！\n本当によろしいですか？"));
+        Answer(true);
+        Assert.True(Printed("本当に本当によろしいですか？"));
+        Answer(true);
+        RunUntil(() => SceneLoaded(Scene._Title) && !SceneLoaded(Scene._Option));
+        PlayFadeOut();
+        SaveData saved = Saved();
+        Assert.Equal((100, true, 6), (saved.Ticket, saved.IsWaveWait, saved.HaveAllys.Count));
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ANoAtEitherQuestionKeepsTheSave(bool firstYes)
+    {
+        BootToTitle();
+        SaveData.Instance.Ticket = 7;
+        SaveData.Instance.Save();
+        var option = OpenOption();
+        option.DataReset();
+        Answer(firstYes);
+        if (firstYes) Answer(false);
+        EngineHost.RunFrames(30);
+        Assert.Equal(7, Saved().Ticket);
+        Assert.True(SceneLoaded(Scene._Option));
+    }
+
+    // ---- 49 takeover ----
+
+    [Fact]
+    public void TakeoverKeepsTheArchiveAndShowsTheOpeningOnceANetworkDay()
+    {
+        BootToTitle();
+        RunUntil(() => AppData.Instance.IsCompleteNtp);
+        SaveData data = SaveData.Instance;
+        (data.IsTermsOfService, data.IsOpeningEnd, data.Ticket, data.OpenStage[101], data.OpenStage[102]) = (true, true, 30, 2, 1);
+        data.ClearStage.Add(new ClearStageData(103, 1));
+        StaminaController.Instance.PaymentStamina(60);
+        var option = OpenOption();
+        option.DataTakeoverNewGame();
+        Answer(true);
+        Answer(true);
+        RunUntil(() => SceneLoaded(Scene._Title) && !SceneLoaded(Scene._Option));
+        PlayFadeOut();
+        SaveData saved = Saved();
+        Assert.Equal(new Dictionary<short, byte> { [101] = 2, [102] = 1, [103] = 0 }, saved.OldArchive);
+        Assert.Equal((false, 0, false), (saved.IsOpeningEnd, saved.OpenStage.Count, saved.ClearStage[0].IsClear));
+        Assert.Equal((100, 30, DateTime.Today), ((int)saved.Stamina, saved.Ticket, saved.TakeOverDate));
+        Find<TitleController>().TitleButton();
+        RunUntil(() => SceneLoaded(Scene._Opening));
+        PlayFadeOut();
+        OpenOption().DataTakeoverNewGame();
+        Assert.True(Printed("強くてニューゲームは\n1日1回しか行なえません"));
+    }
+
+    // ---- 50 ads on/off, ad removal; 55 purchases ----
+
+    [Fact]
+    public void AdRemovalAnswersUnpaidUntilATestPaysIt()
+    {
+        BootToTitle();
+        var option = OpenOption();
+        SelectableController.IsPress = true;
+        option.DontShowMovie();
+        EngineHost.RunFrames(2);
+        Assert.Equal((false, 255), (SelectableController.IsPress, (int)Saved().StageClearMovieCount));
+        StandInStore.SetPaid("noads");
+        option.DontShowMovie();
+        EngineHost.RunFrames(2);
+        Assert.Equal(0, Saved().StageClearMovieCount);
+        Assert.True(Printed("広告表示をOFFにしました"));
+        Assert.False(option.transform.Find("MovieOff").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AdsTurnOnAndBackOffWithTheSpeedCappedAtTwo()
+    {
+        BootToTitle();
+        var option = OpenOption();
+        option.DontShowMovieWithPenalty();
+        Assert.True(Printed("広告表示をONにしますか？"));
+        Answer(true);
+        Assert.InRange(Saved().StageClearMovieCount, 4, 6);
+        Assert.True(Printed("広告表示をONにしました"));
+        SaveData.Instance.BattleSpeed = 8;
+        option.DontShowMovieWithPenalty();
+        Assert.True(Printed("広告表示をOFFに戻しますか？"));
+        Answer(true);
+        Assert.Equal((255, 2), ((int)Saved().StageClearMovieCount, Saved().BattleSpeed));
+    }
+
+    [Fact]
+    public void PurchaseByIdReachesTheStaticHandlerTheProductNames()
+    {
+        BootToTitle();
+        Debug.unityLogger.logEnabled = true;
+        RunUntil(() => UnityIAPManager.Instance.IsInitialized);
+        int failed = 0;
+        UnityIAPManager.Instance._OnPurchaseFailed += () => failed++;
+        UnityIAPManager.Instance.Purchase("nope");
+        UnityIAPManager.Instance.Purchase("noads");
+        EngineHost.RunFrames(2);
+        Assert.True(Printed("該当なし : nope"));
+        Assert.Equal((1, 255), (failed, (int)Saved().StageClearMovieCount));
+        StandInStore.SetPaid("noads");
+        UnityIAPManager.Instance.Purchase("noads");
+        EngineHost.RunFrames(2);
+        Assert.Equal((1, 0), (failed, (int)Saved().StageClearMovieCount));
+    }
+
+    [Fact]
+    public void RestoreReappliesOwnedNonConsumablesOnly()
+    {
+        BootToTitle();
+        int stamina = 0;
+        UnityIAPManager.Instance.PurchaseProducts[1]._OnCompletePurchase += () => stamina++;
+        StandInStore.SetPaid("stamina");
+        StandInStore.SetPaid("noads");
+        UnityIAPManager.Instance.Purchase(1);
+        UnityIAPManager.Instance.Purchase(3);
+        EngineHost.RunFrames(2);
+        SaveData.Instance.Delete();
+        var option = OpenOption();
+        option.Restore();
+        EngineHost.RunFrames(2);
+        Assert.Equal((1, 0), (stamina, (int)Saved().StageClearMovieCount));
+        Assert.True(Printed("広告表示をOFFにしました"));
+    }
+
+    // ---- 51 sign-in and leaderboard ----
+
+    [Fact]
+    public void SignedInPlayerSendsThePartysBattlePowerThenSeesTheLeaderboard()
+    {
+        BootToTitle();
+        Assert.Equal(AppData.AuthenticationState.Success, AppData.Instance.Authentication);
+        Open(Scene._Map);
+        var option = OpenOption();
+        Debug.unityLogger.logEnabled = true;
+        option.SendScore();
+        Answer(true);
+        // Alan 113 + Bella 113 + Cody 120 + Dana 119 + Eric 121 + Fay 132, worked out from the ally, weapon and armor CSVs.
+        Assert.True(Printed("718で送信に成功しました"));
+        Assert.Equal(718, PlayGamesPlatform.Instance.Scores["LEADERBOARD_ID_PLACEHOLDER"]);
+        Assert.False(Printed("leaderboard"));
+        UnityEngine.Object.Destroy(Newest<MessageWindow>().gameObject);
+        EngineHost.RunFrame();
+        Assert.True(Printed("Social: no leaderboard UI on this device"));
+    }
+
+    [Fact]
+    public void AchievementProgressIsTheScoreSent()
+    {
+        BootToTitle();
+        bool? sent = null;
+        SocialUtil.SendAchievement("first_clear", 100, ok => sent = ok);
+        Assert.Equal((true, 100d), (sent.Value, PlayGamesPlatform.Instance.Progress["first_clear"]));
+    }
+
+    // ---- 52 share ----
+
+    [Fact]
+    public void ShareWritesTheScreenshotAndHealsFiveOnceADay()
+    {
+        BootToTitle();
+        RunUntil(() => AppData.Instance.IsCompleteNtp);
+        StaminaController.Instance.PaymentStamina(10);
+        var twitter = EngineHost.CreateSceneObject("ResultWindow", typeof(Project.TwitterController)).GetComponent<Project.TwitterController>();
+        GameScenes.Set(twitter, "ScreenShotOptions", new[] { new ScreenShotOption(NewCamera("Main Camera"), false) });
+        twitter.Twitter("草原をクリア！");
+        Assert.True(Printed("ツイートすると鮮度が5回復します\n※鮮度回復は1日1回までです"));
+        Answer(true);
+        RunUntil(() => Printed("鮮度が5回復しました"));
+        string png = $"{Application.persistentDataPath}/shere.png";
+        Assert.Contains($"[Share: Twitter] 草原をクリア！\nごはんのおかずで戦うRPG！おかずサーガ\nhttp://www.studio.example/products/games/ros/\n#おかずサーガ (image: {png})", Output);
+        Assert.Equal((1080, 1920, 2), Png("shere.png"));
+        Assert.Equal((95, DateTime.Today), ((int)Saved().Stamina, Saved().TweetDate));
+        twitter.Twitter();
+        Answer(true);
+        EngineHost.RunFrames(10);
+        Assert.Equal(95, SaveData.Instance.Stamina);
+        Assert.Single(Output, line => line.Contains("鮮度が5回復しました"));
+    }
+
+    // ---- 53 links and review ----
+
+    [Theory]
+    [InlineData(OpenURL.URL.PrivacyPolicy, "http://www.publisher.example/personal-information/")]
+    [InlineData(OpenURL.URL.Review, "market://details?id=com.DefaultCompany.App")]
+    [InlineData(OpenURL.URL.Zompara, "market://details?id=jp.co.talvera.games.zombies.paradise")]
+    public void LinkButtonOpensItsAddress(OpenURL.URL target, string url)
+    {
+        var link = EngineHost.CreateSceneObject("LinkButton", typeof(OpenURL));
+        GameScenes.Set(link.GetComponent<OpenURL>(), "Target", target);
+        EngineHost.RunFrame();
+        link.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(new[] { "OpenURL " + url }, Output.Where(line => line.StartsWith("OpenURL")));
+    }
+
+    // ---- 54 local notifications ----
+
+    [Fact]
+    public void NotificationWaitsForFullStaminaAndFollowsTheSwitch()
+    {
+        BootToTitle();
+        RunUntil(() => AppData.Instance.IsCompleteNtp);
+        AndroidLocalNotification.Scheduled.Clear();
+        StaminaController.Instance.PaymentStamina(10);
+        Assert.Contains("[Notification] in 1201s: 鮮度全快 / 鮮度が全回復しました", Output);
+        var option = OpenOption();
+        option.IsNotification(false);
+        Assert.Empty(AndroidLocalNotification.Scheduled);
+        StaminaController.Instance.PaymentStamina(5);
+        Assert.Empty(AndroidLocalNotification.Scheduled);
+        option.IsNotification(true);
+        Assert.Equal("鮮度全快", Assert.Single(AndroidLocalNotification.Scheduled).Title);
+        StaminaController.Instance.HealStamina(15);
+        Assert.Empty(AndroidLocalNotification.Scheduled);
+    }
+
+    // ---- 56 movie ads ----
+
+    [Fact]
+    public void MovieAdPausesTheBgmAndHandsOnItsCloseOnce()
+    {
+        BootToTitle();
+        SoundManager sound = SoundManager.Instance;
+        CYVINIXMovieManager movie = CYVINIXMovieManager.Instance;
+        RunUntil(() => sound.IsCompleteLoadStartBGM && movie.IsLoaded);
+        sound.PlayBGM(BGM.Map1);
+        int closed = 0;
+        movie.Show(() => closed++);
+        Assert.True(movie.IsShowing);
+        Assert.False(sound.IsPlayBgm);
+        RunUntil(() => !movie.IsShowing);
+        Assert.Equal(1, closed);
+        Assert.True(sound.IsPlayBGM(BGM.Map1));
+        RunUntil(() => movie.IsLoaded);
+        movie.Show(() => closed += 10);
+        RunUntil(() => !movie.IsShowing);
+        Assert.Equal(11, closed);
+    }
+
+    // ---- 57 banner and interstitial ads ----
+
+    [Fact]
+    public void BannerSettingsReachTheSdkAndTheInterstitialShowsAndCloses()
+    {
+        BootToTitle();
+        // dpi 480 / 160 = scale 3: 640 x 100 gives 213 x 33, 320 x 50 gives 106 x 16.
+        Assert.Equal(("FREE", 213, 33, "1001", "CENTER", "TOP"), (CYVINIXUnitySDK.AdType, CYVINIXUnitySDK.Width, CYVINIXUnitySDK.Height,
+            CYVINIXUnitySDK.AndroidLocationID, CYVINIXUnitySDK.Horizontal, CYVINIXUnitySDK.Vertical));
+        Assert.Equal((106, 16, "BOTTOM", "CYVINIXBannerManager"), (CYVINIXBottom.Width, CYVINIXBottom.Height, CYVINIXBottom.Vertical, CYVINIXBottom.MessageObjName));
+        Assert.Equal(1f / 3, CYVINIXUnitySDK.Scale, 5);
+        Assert.Equal("2002", CYVINIXInterstitial2.AndroidInterLocationID);
+        CYVINIXBannerManager ads = CYVINIXBannerManager.Instance;
+        ADGISProperties slot = ads.InterstitialBanner[1];
+        RunUntil(() => slot.IsLoaded);
+        int closed = 0;
+        slot.CallBack[BannerCallBack.OnInterstitialClose] += () => closed++;
+        ads.ShowInterstitial(1);
+        ads.ShowInterstitial(1);
+        Assert.False(slot.IsLoaded);
+        RunUntil(() => slot.IsLoaded);
+        Assert.Equal(1, closed);
+    }
+
+    // ---- 58 screenshots ----
+
+    [Fact]
+    public void ScreenshotsArePngFilesOfTheRequestedName()
+    {
+        var host = EngineHost.CreateSceneObject("Host", typeof(CYVINIXMonoBehaviour)).GetComponent<CYVINIXMonoBehaviour>();
+        Camera main = NewCamera("Main Camera"), ui = NewCamera("UI Camera");
+        bool done = false;
+        host.StartCoroutine(CoroutineUtil.WaitInOrder(() => done = true,
+            ScreenShotUtil.CaptchaScreen(main, true, new Rect(0, 0, 100, 50), "rect.png"),
+            ScreenShotUtil.CaptchaScreen(main, false),
+            ScreenShotUtil.CaptchaScreen("screen.png"),
+            ScreenShotUtil.SynthesisCaptchaScreen(new Rect(0, 0, 40, 30), "both.png", new ScreenShotOption(main, false), new ScreenShotOption(ui, true))));
+        RunUntil(() => done);
+        Assert.Equal((100, 50, 2), Png("rect.png"));
+        Assert.Equal((1080, 1920, 2), Png("screen.png"));
+        Assert.Equal((40, 30, 6), Png("both.png"));
+        Assert.Matches(@"^cap_\d{8}_\d{6}\.png$", Path.GetFileName(Assert.Single(Directory.GetFiles(Application.persistentDataPath, "cap_*"))));
+    }
+
+    // ---- helpers: the scene content the code doesn't hold, taps, and reading the save back ----
+
+    // Boots with the persistent managers' scene content (purchase products, ad slots), then taps the logo to the title.
+    void BootToTitle()
+    {
+        SaveInstance.SetValue(null, null);
+        EngineHost.AddFrameCallback(() =>
+        {
+            var init = Find<DelayInitController>();
+            if (init == null) return true;
+            foreach (GameObject target in (GameObject[])Field(init, "Targets"))
+            {
+                if (target.GetComponent<UnityIAPManager>() is UnityIAPManager iap)
+                    iap.PurchaseProducts = new[] { Product("gatha1", ProductType.Consumable, null), Product("stamina", ProductType.Consumable, null),
+                        Product("expansion", ProductType.NonConsumable, nameof(ExpansionAllysFrame)),
+                        Product("noads", ProductType.NonConsumable, nameof(OptionController)), Product("gatha2", ProductType.Consumable, null) };
+                if (target.GetComponent<WindowManager>() is WindowManager windows)
+                {
+                    var heal = ((GameObject[])Field(windows, "Prefabs"))[2].GetComponent<StaminaHealWindow>();
+                    heal.Texts = new[] { Child<Text>(heal, "MovieText"), Child<Text>(heal, "PurchaseText") };
+                }
+                if (target.GetComponent<CYVINIXBannerManager>() is CYVINIXBannerManager ads)
+                {
+                    ads.TopBanner = Slot(new CYVINIXBannerProperties(), "1001", 640, 100);
+                    ads.BottomBanner = Slot(new CYVINIXBannerProperties(), "1002", 320, 50);
+                    ads.RectangleBanner = new List<CYVINIXRectangleProperties>();
+                    ads.InterstitialBanner = new List<ADGISProperties> { Slot(new ADGISProperties(), "2001", 0, 0), Slot(new ADGISProperties(), "2002", 0, 0) };
+                }
+            }
+            return false;
+        });
+        Boot();
+        Find<LogoController>().ChangeScene();
+        RunUntil(() => SceneLoaded(Scene._Title) && !SceneLoaded(Scene._Logo));
+    }
+
+    static PurchaseProduct Product(string id, ProductType type, string target)
+    {
+        var product = new PurchaseProduct();
+        GameScenes.Set(product, "_PurchaseProductId", id);
+        GameScenes.Set(product, "_ProductType", type);
+        GameScenes.Set(product, "TargetFullName", target);
+        return product;
+    }
+
+    static T Slot<T>(T slot, string id, float width, float height) where T : CYVINIXBannerProperties
+    {
+        GameScenes.Set(slot, "AndroidLocationID", id);
+        slot.RealSize = new Vector2(width, height);
+        return slot;
+    }
+
+    // The option scene with its toggle pairs (Yes, No) and difficulty icons (Normal, Hard), opened from the current screen.
+    static OptionController OpenOption()
+    {
+        EngineHost.RegisterScene((int)Scene._Option, nameof(Scene._Option), () =>
+        {
+            var option = EngineHost.CreateSceneObject(nameof(OptionController), typeof(OptionController)).GetComponent<OptionController>();
+            foreach (string pair in new[] { "Notification", "WaveWait", "ConfirmAllNormalAttack", "ConfirmRepeatCommand", "ConfirmGathas" })
+                GameScenes.Set(option, pair, new[] { Child<Toggle>(option, pair + "Yes"), Child<Toggle>(option, pair + "No") });
+            GameScenes.Set(option, "Difficultys", new[] { Child<Image>(option, "Normal"), Child<Image>(option, "Hard") });
+        });
+        Open(Scene._Option);
+        return Find<OptionController>();
+    }
+
+    // Fades to the scene as a SceneBehaviour button does, then plays the overlay's FadeOut clip event.
+    static void Open(Scene scene)
+    {
+        SceneController.Instance.FadeChangeScene(scene);
+        RunUntil(() => SceneLoaded(scene));
+        EngineHost.RunFrames(30);
+        PlayFadeOut();
+    }
+
+    static void PlayFadeOut()
+    {
+        NowLoadingWindow.Instance.Destroy();
+        RunUntil(() => !SceneLoaded(Scene._NowLoading));
+    }
+
+    static T Child<T>(Component parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go.AddComponent<T>();
+    }
+
+    static Camera NewCamera(string name) => EngineHost.CreateSceneObject(name, typeof(Camera)).GetComponent<Camera>();
+
+    // A tap on the newest question window's button: the answer, then the window closes.
+    static void Answer(bool yes)
+    {
+        QuestionWindow window = Newest<QuestionWindow>();
+        window.Answer(yes);
+        UnityEngine.Object.Destroy(window.gameObject);
+        EngineHost.RunFrame();
+    }
+
+    static T Newest<T>() where T : Component =>
+        WindowManager.Instance.transform.Cast<Transform>().Select(t => t.GetComponent<T>()).Last(w => w != null);
+
+    static object Field(object target, string name) => target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+
+    static bool[] IsOn(OptionController option, string pair) => ((Toggle[])Field(option, pair)).Select(t => t.isOn).ToArray();
+
+    static bool[] Icons(OptionController option) => ((Image[])Field(option, "Difficultys")).Select(i => i.enabled).ToArray();
+
+    // SaveData's cached instance: dropped before each boot (a test without AppData leaves its data behind).
+    static readonly FieldInfo SaveInstance = typeof(SaveData).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
+
+    // What the save file holds, read by the game's loader; the live SaveData stays as it is.
+    static SaveData Saved()
+    {
+        object live = SaveInstance.GetValue(null);
+        SaveData.Load();
+        SaveData saved = SaveData.Instance;
+        SaveInstance.SetValue(null, live);
+        return saved;
+    }
+
+    // Width, height and colour type (2 RGB, 6 RGBA) of a PNG under persistentDataPath.
+    static (int, int, int) Png(string name)
+    {
+        byte[] png = File.ReadAllBytes(Path.Combine(Application.persistentDataPath, name));
+        Assert.Equal(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, png.Take(8));
+        return (png[16] << 24 | png[17] << 16 | png[18] << 8 | png[19], png[20] << 24 | png[21] << 16 | png[22] << 8 | png[23], png[25]);
+    }
+}

@@ -1,0 +1,550 @@
+// Jobs 33-39, the status screen (_Status): roster, detail, formation, equipment, discards, combinations. The test
+// builds the scene content the code doesn't hold: party slots, icons, prefabs, sprites, list settings, listeners.
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UniRx.Async;
+using UnityEngine;
+using UnityEngine.UI;
+using Util.Layout;
+using Util.Scenes;
+using Util.UI.Buttons;
+using Xunit;
+
+public class StatusTests : GameTest
+{
+    StatusController Status;
+    DisplayStatus Display;
+    FormationController Formation;
+    WeaponElementController Weapons;
+    ArmorElementController Armors, Accessories;
+    CombinationElementController Combos;
+
+    // Cody (2) and Bella (1) wait on the bench; Alan, Eric, Fay and Dana hold party slots 0-3.
+    static void Bench(SaveData s) => s.PartyIndex = new[] { 0, 4, 5, 3, -1, -1 };
+
+    // ---- 33 roster ----
+
+    [Fact]
+    public void RosterSwapsBenchAllyIntoPartyAndSaves()
+    {
+        OpenStatus(Bench);
+        Assert.Equal(("485", "6 / 100"), (Txt(Status, "SumBattlePower"), Txt(Status, "AllyCount"))); // 113+121+132+119
+        Status.SetNowState(1);
+        Icon("Cody").OnClick();
+        Slot(0).OnClick();
+        EngineHost.RunFrames(30);
+        Assert.Equal("492", Txt(Status, "SumBattlePower")); // Alan's 113 out, Cody's 120 in
+        Assert.Equal(("Cody", "Cody"), (Slot(0).Data.Name, Txt(Status.PartyIconParents[0], "BattlePowerAndName")));
+        Assert.Equal("Bella,Alan", BenchNames());
+        Assert.Equal(new[] { 2, 4, 5, 3, -1, -1 }, Saved().PartyIndex);
+    }
+
+    // Bench Bella..Fay. Sort toggles: isOn is the ascending flag; a new key sorts descending, a second tap flips it.
+    [Theory]
+    [InlineData(0, 0, "Fay,Eric,Dana,Cody,Bella")]
+    [InlineData(1, 1, "Fay,Eric,Cody,Dana,Bella")]
+    [InlineData(1, 2, "Bella,Dana,Cody,Eric,Fay")]
+    [InlineData(4, 1, "Fay,Bella,Cody,Eric,Dana")]
+    public void RosterSortsBenchByKey(int key, int taps, string order)
+    {
+        OpenStatus(s => s.PartyIndex = new[] { 0, -1, -1, -1, -1, -1 });
+        for (int i = 0; i < taps; i++) F<CustomToggle[]>(Status, "SortButtons")[key].Click();
+        EngineHost.RunFrames(30);
+        Assert.Equal(order, BenchNames());
+    }
+
+    [Fact]
+    public void EmptyPartyOpensInPartyModeAndFillsASlot()
+    {
+        OpenStatus(s => s.PartyIndex = new[] { -1, -1, -1, -1, -1, -1 });
+        Assert.Equal(StatusController.NowState.ChangeParty, Status._NowState);
+        Assert.False(F<Button>(Status, "GotoMap").interactable);
+        Icon("Bella").OnClick();
+        Icon("Cody").OnClick(); // bench with bench: nothing
+        Slot(2).OnClick();
+        EngineHost.RunFrames(30);
+        Assert.Equal(new[] { -1, -1, 1, -1, -1, -1 }, SaveData.Instance.PartyIndex);
+        Assert.Equal(("Bella", "113"), (Slot(2).Data.Name, Txt(Status, "SumBattlePower")));
+        Assert.True(F<Button>(Status, "GotoMap").interactable);
+    }
+
+    // ---- 34 character detail ----
+
+    [Fact]
+    public void DetailShowsAlansStatsRanksEquipmentAndSkills()
+    {
+        OpenStatus(s => { s.HaveAllys[0].SkillList.Add(21); s.HaveAllys[1].SkillList.Add(22); });
+        Detail(Slot(0));
+        Assert.Equal(new[] { "Alan", "Axeman", "男", "Type A", " 3/3" }, new[] { "Name", "Job", "Gender", "Type", "SP" }.Select(f => Txt(Display, f)));
+        Assert.Equal(new[] { "113", "110", "<color=#00000000>0</color>24" }, new[] { "BattlePower", "HP", "Attack" }.Select(f => Txt(F<ComparisonStatus>(Display, f), "Param")));
+        Assert.Equal(("Hand Axe ★1", "Cloth Robe ★1"), (Txt(F<WeaponElement>(Display, "Weapon"), "Name"), Txt(F<ArmorElement>(Display, "Armor"), "Name")));
+        // growth 70 50 40 80 30 40 → B D E A F E; Ax mastery level 10, growth 60 → C; the steps lie at 90 and 30
+        Assert.Equal("BDEAFE", string.Concat(new[] { "STR", "DEX", "AGI", "VIT", "WIL", "LUC" }.Select(f => Rank(F<StatusGuage>(Display, f)))));
+        MasteryStatus ax = F<MasteryStatus[]>(Display, "MateryLv")[2];
+        Assert.Equal(("10", "C"), (Txt(ax, "Param"), Rank(ax)));
+        Assert.Equal("SAFG", string.Concat(new[] { 90, 89, 30, 29 }.Select(g => Display.GetRankSprite(g).name)));
+        // Ax skills: Cleave is Alan's own, Axe Storm only Bella's (shown greyed); no one has a Bow skill
+        Display.ShowSkill((int)ConstValue.MasteryType.Ax);
+        SkillButton[] skills = F<SkillButton[]>(F<SkillController>(Display, "SkillWindow"), "SkillButtons");
+        Assert.Equal(("Cleave", "単 : 1", "6"), (Txt(skills[0], "WazaName"), Txt(skills[0], "Target"), Txt(skills[0], "Cost")));
+        Assert.Equal(("Axe Storm", "複 : 2 ～ 3"), (Txt(skills[1], "WazaName"), Txt(skills[1], "Target")));
+        CustomButton greyed = F<CustomButton>(skills[1], "_Button");
+        Assert.Equal(greyed.colors.disabledColor, greyed.targetGraphic.color);
+        Display.ShowSkill((int)ConstValue.MasteryType.Bow);
+        Assert.Equal("？？？？？", Txt(skills[0], "Target"));
+        Assert.False(F<CustomButton>(skills[0], "_Button").interactable);
+        Display.Help();
+        Assert.True(Printed("<color=#ff6300ff>戦　力</color>：ＨＰ、ＷＰ"));
+    }
+
+    // A long press shows the detail at once (no loading overlay), half see-through over the roster.
+    [Fact]
+    public void LongPressShowsSimpleDetail()
+    {
+        OpenStatus(Bench);
+        Icon("Cody").OnLongPress();
+        EngineHost.RunFrames(5);
+        Assert.Equal(("Cody", true, false), (Txt(Display, "Name"), Display.gameObject.activeSelf, SceneLoaded(Scene._NowLoading)));
+        Assert.Equal(0.5f, F<Image>(Display, "BG").color.a);
+    }
+
+    // ---- 35 formation ----
+
+    [Fact]
+    public void FormationListsOwnedAndSelectionPlacesPartyAndSaves()
+    {
+        OpenStatus(s => s.HaveFormation.Add(2));
+        Formation.ChangeFormation();
+        EndLoading();
+        Assert.Equal(StatusController.NowState.ChangeFormation, Status._NowState);
+        FormationElement[] elements = Formation.GetComponentsInChildren<FormationElement>();
+        Assert.Equal(new[] { "Line", "Shield Wall" }, elements.Select(e => Txt(e, "Name")));
+        Assert.Equal("Three in front and three behind.", Txt(Formation, "Description"));
+        elements[1].Select();
+        Assert.Equal((false, true), (F<Image>(elements[0], "IsEquip").enabled, F<Image>(elements[1], "IsEquip").enabled));
+        Assert.Equal("The front row draws attacks and the back row dodges.", Txt(Formation, "Description"));
+        // Shield Wall: slot 1 (Alan) stands at X2 Y1, slot 2 (Eric) at X1 Y1
+        DualStandArray stands = F<DualStandArray>(Formation, "Stands");
+        Assert.Equal(("stand_1", "stand_5"), (stands[1, 0]._Image.sprite.name, stands[0, 0]._Image.sprite.name));
+        Assert.Equal(2, Saved().SelectFormation);
+    }
+
+    [Fact]
+    public void FormationHidesUnownedAndMarksTheSelectedSlotsStand()
+    {
+        OpenStatus(Bench);
+        Formation.ChangeFormation();
+        EndLoading();
+        FormationElement unowned = Formation.GetComponentsInChildren<FormationElement>()[1];
+        Assert.Equal("？？？？？？？？", Txt(unowned, "Name"));
+        Assert.False(F<Button>(unowned, "_Button").interactable);
+        DualStandArray stands = F<DualStandArray>(Formation, "Stands");
+        Assert.False(stands[1, 1].gameObject.activeSelf); // slot 5 is empty
+        Slot(3).OnClick(); // Dana, slot 4 at X1 Y2
+        Assert.True(stands[0, 1].TargetCursol.enabled);
+        Formation.FadeBack();
+        EndLoading();
+        Assert.Equal(StatusController.NowState.ShowStatus, Status._NowState);
+        Assert.Equal((false, true), (Formation.gameObject.activeSelf, Status.AllyListParent.activeSelf));
+    }
+
+    // ---- 36 equipment ----
+
+    [Fact]
+    public void EquipmentTakesKnifeFromFayAndSaves()
+    {
+        OpenStatus();
+        Detail(Slot(0));
+        Open(Weapons);
+        Element<WeaponElement>(Weapons, "Knife ★1").Select();
+        Assert.Equal("<color=#0000ffff>121 ▲ 8</color>", Txt(F<ComparisonStatus>(Display, "BattlePower"), "Param"));
+        Weapons.Change();
+        Assert.True(Printed("Knifeは\nFay(132)が装備しています\nよろしいですか？"));
+        Answer(true);
+        Assert.False(Weapons.gameObject.activeSelf);
+        Assert.Equal(("Knife ★1", "121"), (Txt(F<WeaponElement>(Display, "Weapon"), "Name"), Txt(Slot(0), "BattlePower")));
+        SaveData save = Saved();
+        Assert.Equal((5, -1), (save.HaveAllys[0].WeaponIndex, save.HaveAllys[5].WeaponIndex));
+        Assert.Equal(new[] { -1, 1, 2, 3, 4, 0 }, save.HaveWeapon.Select(w => w.y));
+    }
+
+    // Owned besides the start: Long Sword, Battle Axe, Dragon Spear, unequipped. Sort toggle 1 is attack.
+    [Theory]
+    [InlineData(3, 0, 0, "Battle Axe,Hand Axe")]
+    [InlineData(0, 2, 0, "Dragon Spear,Battle Axe,Long Sword")]
+    [InlineData(2, 1, 0, "Short Sword")]
+    [InlineData(0, 0, 1, "Dragon Spear,Battle Axe,Long Sword,Hand Axe,Spear,Short Sword,Short Bow,Knife,Iron Knuckle")]
+    [InlineData(0, 1, 2, "Iron Knuckle,Knife,Short Bow,Short Sword,Spear,Hand Axe")]
+    public void WeaponListFiltersByKindAndStateAndSorts(int kind, int state, int attackTaps, string names)
+    {
+        OpenStatus(s => s.HaveWeapon.AddRange(new[] { V(3, -1), V(4, -1), V(6, -1) }));
+        Detail(Slot(0));
+        Open(Weapons);
+        Weapons.Refine(kind);
+        Weapons.RefineEquip(state);
+        for (int i = 0; i < attackTaps; i++) F<CustomToggle[]>(Weapons, "SortButtons")[1].Click();
+        Assert.Equal(names, string.Join(",", Weapons.GetComponentsInChildren<WeaponElement>().Select(e => Txt(e, "Name").Split(" ★")[0])));
+    }
+
+    // Alan wears a Bracelet (arm) in slot 0; a second arm accessory is refused for slot 1, a leg one is not.
+    [Fact]
+    public void SecondAccessoryOfOneTypeRefusedAndRemoveFreesIt()
+    {
+        OpenStatus(s =>
+        {
+            s.HaveAccessory.AddRange(new[] { V(1, 0), V(2, -1), V(1, -1) });
+            s.HaveAllys[0].AccessoryIndex[0] = 0;
+        });
+        Detail(Slot(0));
+        Accessories.SetAccessoryIndex(1);
+        Open(Accessories);
+        ArmorElement[] items = Accessories.GetComponentsInChildren<ArmorElement>();
+        Assert.Equal(new[] { "Bracelet ★1", "Anklet ★2", "Bracelet ★1" }, items.Select(e => Txt(e, "Name")));
+        Assert.Equal(new[] { false, true, false }, items.Select(e => e.GetComponent<Button>().interactable));
+        items[1].Select();
+        Accessories.Change();
+        Assert.Equal("Anklet ★2", Txt(F<ArmorElement[]>(Display, "Accessorys")[1], "Name"));
+        Accessories.SetAccessoryIndex(0);
+        Open(Accessories);
+        Accessories.Remove();
+        SaveData save = Saved();
+        Assert.Equal(new[] { -1, 1 }, save.HaveAllys[0].AccessoryIndex);
+        Assert.Equal(new[] { -1, 0, -1 }, save.HaveAccessory.Select(a => a.y));
+    }
+
+    // ---- 37 discarding characters ----
+
+    // Cody has grown to HP 600 (battle power 222, heals 2); Bella's 113 heals 1.
+    [Fact]
+    public void DiscardingBenchAlliesHealsStaminaAndShiftsIndices()
+    {
+        OpenStatus(s => { Bench(s); s.HaveAllys[2].HP = 600; });
+        Status.DustShootMode = false; // the discard toggle switched off
+        Assert.True(Printed("キャラを廃棄処分すると"));
+        Icon("Cody").OnClick();
+        Icon("Bella").OnClick();
+        Status.DustShoot();
+        Assert.True(Printed("2人のキャラを廃棄処分します\n(鮮度が100→103に回復します)\nよろしいですか？"));
+        Answer(true);
+        Assert.True(Printed("キャラを廃棄して鮮度が3回復しました"));
+        Assert.Equal(("4 / 100", ""), (Txt(Status, "AllyCount"), BenchNames()));
+        SaveData save = Saved();
+        Assert.Equal(103, save.Stamina);
+        Assert.Equal(new[] { "Alan", "Dana", "Eric", "Fay" }, save.HaveAllys.Select(a => a.Name));
+        Assert.Equal(new[] { 0, 2, 3, 1, -1, -1 }, save.PartyIndex);
+        Assert.Equal(new[] { 0, -1, -1, 1, 2, 3 }, save.HaveWeapon.Select(w => w.y));
+        Assert.Equal(new[] { 0, 3, 4, 5 }, save.HaveAllys.Select(a => a.WeaponIndex));
+    }
+
+    [Fact]
+    public void DiscardingEveryAllyIsRefusedAndNoPickCancels()
+    {
+        OpenStatus();
+        Status.DustShootMode = false;
+        Status.DustShoot();
+        Assert.Equal(StatusController.NowState.ShowStatus, Status._NowState);
+        Status.DustShootMode = false;
+        for (int i = 0; i < 6; i++) Slot(i).OnClick();
+        Status.DustShoot();
+        Assert.True(Printed("すべてのキャラを廃棄することはできません"));
+        Assert.Equal(6, SaveData.Instance.HaveAllys.Count);
+    }
+
+    // Fay (slot 2) discarded from her detail: the heal stops at 200 and her slot stays a usable empty slot.
+    [Fact]
+    public void DiscardingShownPartyMemberCapsHealAndLeavesEmptySlot()
+    {
+        OpenStatus(s => s.Stamina = 199);
+        Detail(Slot(2));
+        Status.SingleDustShoot();
+        Assert.True(Printed("(鮮度が199→200に回復します)"));
+        Answer(true);
+        Assert.True(Printed("キャラを廃棄して鮮度が1回復しました"));
+        CloseMessage();
+        EndLoading();
+        Assert.False(Display.gameObject.activeSelf);
+        Assert.Equal(-1, SaveData.Instance.PartyIndex[2]);
+        Status.SetNowState(1);
+        Slot(0).OnClick();
+        Slot(2).OnClick();
+        EngineHost.RunFrames(30);
+        Assert.Equal(new[] { -1, 4, 0, 3, 2, 1 }, SaveData.Instance.PartyIndex);
+        Assert.Equal((true, "Alan"), (Slot(0).Data == null, Slot(2).Data.Name));
+    }
+
+    // ---- 38 discarding equipment ----
+
+    [Fact]
+    public void DiscardingWeaponsHealsByRarityAndShiftsOwnersAndNewMarks()
+    {
+        OpenStatus(s =>
+        {
+            s.HaveWeapon.AddRange(new[] { V(6, -1), V(3, -1) });
+            s.NewGetEquip.Add(V(2, 7));
+        });
+        Detail(Slot(0));
+        Open(Weapons);
+        CustomToggle dust = F<CustomToggle>(Weapons, "DustTogge");
+        dust.isOn = true;
+        Assert.True(Printed("装備を廃棄すると"));
+        Element<WeaponElement>(Weapons, "Dragon Spear ★4").Select();
+        Element<WeaponElement>(Weapons, "Iron Knuckle ★1").Select();
+        dust.isOn = false;
+        Assert.True(Printed("2個の装備を廃棄します\n(鮮度が100→103に回復します)\nよろしいですか？")); // ceil(4/3) + ceil(1/3)
+        Answer(true);
+        Assert.True(Printed("装備を廃棄して鮮度が3回復しました"));
+        Assert.Equal("12 / 999", Txt(Weapons, "Count"));
+        SaveData save = Saved();
+        Assert.Equal(new[] { 16, 36, 26, 1, 2, 3 }, save.HaveWeapon.Select(w => w.x));
+        Assert.Equal(new[] { 0, -1, 1, 2, 3, 4 }, save.HaveAllys.Select(a => a.WeaponIndex));
+        Assert.Equal(new[] { V(2, 5) }, save.NewGetEquip); // the Long Sword moved from 7 to 5
+    }
+
+    [Fact]
+    public void DiscardingArmorShiftsOwnersAndNewMarks()
+    {
+        OpenStatus(s =>
+        {
+            s.HaveArmor.Add(V(28, -1));
+            s.NewGetEquip.Add(V(3, 6));
+        });
+        Detail(Slot(0));
+        Open(Armors);
+        F<CustomToggle>(Armors, "DustTogge").isOn = true;
+        Element<ArmorElement>(Armors, "Cloth Robe ★1").Select();
+        F<CustomToggle>(Armors, "DustTogge").isOn = false;
+        Answer(true);
+        Assert.Equal("－－－－－－－－－", Txt(F<ArmorElement>(Display, "Armor"), "Name"));
+        SaveData save = Saved();
+        Assert.Equal(new[] { -1, 0, 1, 2, 3, 4 }, save.HaveAllys.Select(a => a.ArmorIndex));
+        Assert.Equal(new[] { V(3, 5) }, save.NewGetEquip);
+    }
+
+    // ---- 39 combination list ----
+
+    [Fact]
+    public void CombinationListPagesAndDescribesWhatThePartyCanInvoke()
+    {
+        OpenStatus();
+        CombinationElement shown = F<CombinationElement[]>(Combos, "Elements")[0];
+        Assert.Equal(("1 / 2", "Twin Strike"), (Txt(Combos, "PageText"), Txt(shown, "Name")));
+        Combos.PageChange(1);
+        Combos.PageChange(1);
+        Assert.Equal(("2 / 2", "Last Stand"), (Txt(Combos, "PageText"), Txt(shown, "Name")));
+        Assert.Equal(new Color32(255, 255, 0, 255), (Color32)shown.GetComponent<Image>().color);
+        Text description = Add<Text>(Status.transform, "Description");
+        shown.DisplayDescription(description);
+        Assert.Equal("発動ターン:2～　発動率:50%\n効果:<color=#0000ffff>▲体力(10%)</color> <color=#0000ffff>▲精神力(10%)</color>\n発動キャラ:Eric,Dana,Cody", description.text);
+        Assert.Equal(new[] { false, true, false, true, true, false }, Enumerable.Range(0, 6).Select(i => Slot(i).SelectFrame.enabled));
+        shown.HideDescription();
+        Assert.DoesNotContain(Enumerable.Range(0, 6), i => Slot(i).SelectFrame.enabled);
+    }
+
+    // ---- the scene, its start and the taps ----
+
+    // From the map, which has loaded the master data, FadeChangeScene opens _Status.
+    void OpenStatus(Action<SaveData> save = null)
+    {
+        EngineHost.RegisterScene((int)Scene._Status, nameof(Scene._Status), BuildStatus);
+        Boot();
+        // The message window's text has a ContentSizeFitter, as in the window prefab.
+        F<GameObject[]>(WindowManager.Instance, "Prefabs")[0].GetComponentInChildren<Text>(true).gameObject.AddComponent<ContentSizeFitter>();
+        save?.Invoke(SaveData.Instance);
+        var cancel = new CancellationTokenSource();
+        AppData.Instance.LoadFormationDatas(cancel).Forget();
+        AppData.Instance.LoadEquipDatas(cancel).Forget();
+        RunUntil(() => AppData.Instance.AccessoryDatas.Count > 0 && AppData.Instance.FormationDatas.Count > 0);
+        SceneController.Instance.FadeChangeScene(Scene._Status);
+        RunUntil(() => Display != null && DisplayStatus.Instance == Display && FormationController.Instance == Formation);
+        Display.gameObject.SetActive(false); // the panels wake with the scene, then hide until opened
+        Formation.gameObject.SetActive(false);
+        EndLoading();
+    }
+
+    // The overlay's FadeOut clip ends in an event that calls NowLoadingWindow.Destroy.
+    void EndLoading()
+    {
+        RunUntil(() => NowLoadingWindow.Instance?.GetComponentInChildren<Animator>().GetBool("FadeOut") == true);
+        NowLoadingWindow.Instance.Destroy();
+        RunUntil(() => !SceneLoaded(Scene._NowLoading));
+        EngineHost.RunFrames(2);
+    }
+
+    void Detail(StatusIcon icon)
+    {
+        icon.OnClick();
+        EndLoading();
+    }
+
+    // The list's opening button shows it and sets it up.
+    static void Open(MonoBehaviour list)
+    {
+        list.gameObject.SetActive(true);
+        list.SendMessage("ChangeEquip");
+    }
+
+    // The question's Yes/No button answers and closes it; the message's button closes it.
+    static void Answer(bool yes)
+    {
+        var question = Find<QuestionWindow>();
+        question.Answer(yes);
+        UnityEngine.Object.Destroy(question.gameObject);
+        EngineHost.RunFrames(2);
+    }
+
+    static void CloseMessage()
+    {
+        UnityEngine.Object.Destroy(WindowManager.Instance.GetComponentsInChildren<MessageWindow>().Last(w => !(w is QuestionWindow)).gameObject);
+        EngineHost.RunFrames(2);
+    }
+
+    static SaveData Saved()
+    {
+        SaveData.Instance.Dispose();
+        return SaveData.Instance; // read back from the file
+    }
+
+    StatusIcon Slot(int i) => Status.PartyIconParents[i]._StatusIcon;
+
+    StatusIcon Icon(string name) => Status.GetComponentsInChildren<StatusIcon>().First(i => i.Data?.Name == name);
+
+    string BenchNames() => string.Join(",", F<Transform>(Status, "BenchParent").Cast<Transform>()
+        .Select(f => f.GetComponentInChildren<StatusIcon>()?.Data?.Name).Where(n => n != null));
+
+    static T Element<T>(Component list, string name) where T : Component => list.GetComponentsInChildren<T>().First(e => Txt(e, "Name") == name);
+
+    static string Txt(object owner, string field) => F<Text>(owner, field).text;
+
+    static string Rank(object owner) => F<Image>(owner, "Rank").sprite.name;
+
+    static Vector2Int V(int x, int y) => new Vector2Int(x, y);
+
+    void BuildStatus()
+    {
+        Transform root = EngineHost.CreateSceneObject(nameof(StatusController), typeof(StatusController)).transform;
+        Status = root.GetComponent<StatusController>();
+        F<Transform>(Status, "BenchParent").SetParent(Status.AllyListParent.transform, false);
+        F<Button>(Status, "GotoMap").interactable = false;
+        Status.PartyIconParents = Enumerable.Range(0, 6).Select(i => Icon(Add<PartyIconParent>(root, "Party" + i), i)).ToArray();
+        Set(Status, "FacePrefab", Icon(EngineHost.CreatePrefab("Face").transform, -1).gameObject);
+        Set(Status, "SortButtons", Sorts(root, 8, Status.Sort));
+        CustomToggle dust = F<CustomToggle>(Status, "DustTogge");
+        Toggle(dust, true, on => Status.DustShootMode = on);
+        F<CustomButton>(Status, "DustShootCancel").onClick.AddListener(() => { Status.DustCancel(); dust.isOn = true; });
+        Combos = F<CombinationElementController>(Status, "Combinations");
+        Set(Combos, "Elements", Many<CombinationElement>(Combos.transform, "Combination", 1, typeof(Image)));
+
+        Transform display = EngineHost.CreateSceneObject(nameof(DisplayStatus), typeof(DisplayStatus)).transform;
+        Display = display.GetComponent<DisplayStatus>();
+        Set(Display, "RankSprites", "SABCDEFG".Select(c => new Sprite { name = c.ToString() }).ToArray());
+        Set(F<WeaponElement>(Display, "Weapon"), "IconImages", Sprites(6));
+        F<ArmorElement>(Display, "Armor").gameObject.AddComponent<Button>();
+        ArmorElement[] accessories = Many<ArmorElement>(display, "Accessory", 2, typeof(Button));
+        foreach (ArmorElement a in accessories.Append(F<ArmorElement>(Display, "Armor"))) Set(a, "IconImages", Sprites(8));
+        Set(Display, "Accessorys", accessories);
+        Set(Display, "MateryLv", Many<MasteryStatus>(display, "Mastery", 6));
+        SkillController skills = F<SkillController>(Display, "SkillWindow");
+        SkillButton[] buttons = Many<SkillButton>(skills.transform, "Skill", 2);
+        foreach (SkillButton b in buttons) F<CustomButton>(b, "_Button").gameObject.AddComponent<Image>();
+        Set(skills, "SkillButtons", buttons);
+        F<UnityEngine.Events.UnityEvent>(Display, "OnFadeBack").AddListener(() =>
+        {
+            Display.gameObject.SetActive(false);
+            Display.ClearIcon();
+            Status.AllyListParent.SetActive(true);
+        });
+        (Weapons, Armors, Accessories) = (Display.SelectWeapon, Display.SelectArmor, Display.SelectAccessory);
+        List(Weapons, ConstValue.ItemType.Weapon, 6, typeof(WeaponElement));
+        List(Armors, ConstValue.ItemType.Armor, 5, typeof(Button), typeof(ArmorElement));
+        List(Accessories, ConstValue.ItemType.Accessory, 5, typeof(Button), typeof(ArmorElement));
+
+        Transform formation = EngineHost.CreateSceneObject(nameof(FormationController), typeof(FormationController)).transform;
+        Formation = formation.GetComponent<FormationController>();
+        Scroll(Formation, EngineHost.CreatePrefab("FormationElement", typeof(FormationElement)));
+        // The stand of row y, column x sits in a slot under its row (a Stand keeps its grandparent).
+        Set(Formation, "Stands", new DualStandArray
+        {
+            Rows = Enumerable.Range(0, 2).Select(y => Add<RectTransform>(formation, "Row" + y)).Select(row => new StandArray
+            { Values = Enumerable.Range(0, 3).Select(x => Add<Stand>(Add<RectTransform>(row, "Slot" + x), "Stand")).ToArray() }).ToArray()
+        });
+    }
+
+    // An equipment list: its kind, element prefab, sort and discard toggles, and the back and cancel buttons.
+    void List(MonoBehaviour list, ConstValue.ItemType type, int sorts, params Type[] element)
+    {
+        dynamic taps = list;
+        Set(list, "Type", type);
+        GameObject prefab = EngineHost.CreatePrefab(type + "Element", element);
+        Set(prefab.GetComponent(element.Last()), "IconImages", Sprites(type == ConstValue.ItemType.Weapon ? 6 : 8));
+        Scroll(list, prefab);
+        Set(list, "SortButtons", Sorts(list.transform, sorts, key => taps.Sort(key)));
+        F<CustomButton>(list, "BackButton").onClick.AddListener(() =>
+        {
+            list.gameObject.SetActive(false);
+            Display.SetData();
+        });
+        Toggle(F<CustomToggle>(list, "DustTogge"), false, on => taps.DustShoot = on);
+        F<CustomButton>(list, "DustShootCancel").onClick.AddListener(() => taps.DustCancel());
+        list.gameObject.SetActive(false);
+    }
+
+    // Each sort toggle calls Sort(its key) on change; all but the first start on.
+    static CustomToggle[] Sorts(Transform parent, int count, Action<int> sort)
+    {
+        CustomToggle[] toggles = Many<CustomToggle>(parent, "Sort", count);
+        for (int i = 0; i < count; i++)
+        {
+            int key = i;
+            Toggle(toggles[i], i > 0, _ => sort(key));
+        }
+        return toggles;
+    }
+
+    static void Toggle(CustomToggle toggle, bool on, Action<bool> changed)
+    {
+        Set(toggle, "m_IsOn", on);
+        toggle.onValueChanged.AddListener(v => changed(v));
+    }
+
+    static void Scroll(MonoBehaviour list, GameObject prefab)
+    {
+        Set(list, "ElementPrefab", prefab);
+        Set(list, "PageManager", Add<ScrollAutoPageVertical>(list.transform, "Page"));
+        Set(list, "DrawElements", 10);
+    }
+
+    // A roster icon (its frame off); its battle power and name sit on plates of their own (the name plate hides).
+    static T Icon<T>(T parent, int party) where T : Component
+    {
+        var icon = Add<StatusIcon>(parent.transform, "Icon");
+        icon.PartyIndex = party;
+        icon.SelectFrame.enabled = false;
+        foreach (string name in new[] { "BattlePower", "AllyName" })
+            F<Text>(icon, name).transform.SetParent(Add<RectTransform>(icon.transform, name + "Plate"), false);
+        return parent;
+    }
+
+    static T Add<T>(Transform parent, string name, params Type[] more) where T : Component
+    {
+        GameObject go = EngineHost.CreatePrefab(name, more.Append(typeof(T)).ToArray());
+        go.transform.SetParent(parent, false);
+        return go.GetComponent<T>();
+    }
+
+    static T[] Many<T>(Transform parent, string name, int count, params Type[] more) where T : Component =>
+        Enumerable.Range(0, count).Select(i => Add<T>(parent, name + i, more)).ToArray();
+
+    static Sprite[] Sprites(int count) => Enumerable.Range(1, count).Select(i => new Sprite { name = "icon" + i }).ToArray();
+
+    static void Set(object target, string field, object value) => GameScenes.Set(target, field, value);
+
+    static T F<T>(object target, string field)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+            if (t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f)
+                return (T)f.GetValue(target);
+        throw new MissingFieldException(field);
+    }
+}
