@@ -199,6 +199,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 			bool isConceive = false;
 			do {
 				Act cmd = commands[0];
+				if (cmd._ActData.Id == -2) cmd.CharaData.Value.IsDiffence = true;
 				if (cmd.CharaData.Value.IsActionable && cmd._ActData.Id != -2) {
 					if (!isConceive && IsConceive(cmd)) {
 						isConceive = true;

@@ -70,6 +70,7 @@ public class NowAllyData : NowUnitData
         GrownVIT = data.GrownVIT;
         GrownWIL = data.GrownWIL;
         GrownLUC = data.GrownLUC;
+        GrownMastery = data.GrownMastery;
         AttackCount = data.AttackCount;
     }
     
@@ -92,6 +93,7 @@ public class NowAllyData : NowUnitData
         GrownVIT = nowData.GrownVIT;
         GrownWIL = nowData.GrownWIL;
         GrownLUC = nowData.GrownLUC;
+        GrownMastery = nowData.GrownMastery;
         if(!isClearAttackCount)
         {
             AttackCount = nowData.AttackCount;
