@@ -50,7 +50,7 @@ namespace UnityEngine.UI
                 if (value == null) { value = ""; }
                 if (m_Text == value) { return; }
                 m_Text = value;
-                EngineHost.Output("[" + EngineHost.PathOf(transform) + "] " + value);
+                if (!transform.root.gameObject.suspended) EngineHost.Output("[" + EngineHost.PathOf(transform) + "] " + value); // a prefab is not on the screen
             }
         }
         public int fontSize { get => m_FontSize; set => m_FontSize = value; }
