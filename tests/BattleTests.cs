@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using UniRx.Async;
@@ -20,16 +19,10 @@ using Xunit;
 public class BattleTests : GameTest
 {
     static BattleController B => BattleController.Instance;
-    static string LogText => Get<Text>(LogController.Instance, "LogText").text;
+    static string LogText => Field<Text>(LogController.Instance, "LogText").text;
     bool playing;
 
     public BattleTests() => Fresh();
-
-    public override void Dispose()
-    {
-        base.Dispose();
-        Fresh();
-    }
 
     [Fact]
     public void StageFromMapOpensBattleAtItsFirstCommandTurn()
@@ -50,7 +43,7 @@ public class BattleTests : GameTest
         Assert.Equal((5, 13), (B.Allys[0].NowData.AGI, B.Allys[0].NowData.VIT)); // Alan: (AGI 10 - weight 4) x 0.9, VIT 12 x 1.1
         Assert.StartsWith("第1ウェーブ\n第1ターン\n", LogText);
         Assert.True(B.CommandParent[0].activeSelf);
-        Assert.True(Get<Animator>(B.Allys[0], "FaceAnime").GetBool("MyTurn"));
+        Assert.True(Field<Animator>(B.Allys[0], "FaceAnime").GetBool("MyTurn"));
         // The one drop slot is rolled for one of the five foes of the two waves: (wave, position, slot).
         var drops = SaveData.Instance.GetItem.GetNormal.Concat(SaveData.Instance.GetItem.GetRare);
         Assert.All(drops, d => Assert.True(d.z == 0 && (d.x == 1 && d.y < 2 || d.x == 2 && d.y < 3)));
@@ -84,11 +77,11 @@ public class BattleTests : GameTest
         Assert.Contains("[BattleController/SkillWindow/Skill0/WazaName] Power Slash", Output);
         Assert.Contains("[BattleController/SkillWindow/Skill1/Target] 全 : 1", Output);
         var description = EngineHost.CreateSceneObject("SkillDescription", typeof(SkillDescription)).GetComponent<SkillDescription>();
-        SkillButton[] buttons = Get<SkillButton[]>(B.SkillWindow, "SkillButtons");
+        SkillButton[] buttons = Field<SkillButton[]>(B.SkillWindow, "SkillButtons");
         buttons[0].DisplayDescription(description);
         Assert.Contains("[SkillDescription/Damage] ×1.50", Output);
         Assert.False(buttons[2].gameObject.activeSelf);
-        Assert.Equal(Get<CustomButton>(buttons[0], "_Button").colors.disabledColor, Get<CustomButton>(buttons[0], "_Button").targetGraphic.color);
+        Assert.Equal(Field<CustomButton>(buttons[0], "_Button").colors.disabledColor, Field<CustomButton>(buttons[0], "_Button").targetGraphic.color);
         buttons[0].SubmitSkill(); // costs 5 WP: refused
         Assert.Single(c.Commands);
         B.Diffence();
@@ -135,7 +128,7 @@ public class BattleTests : GameTest
         Answer("4倍速・8倍速とオートBは", accept);
         Assert.Equal(accept ? 8 : 2, SaveData.Instance.BattleSpeed);
         Assert.Equal(accept, SaveData.Instance.StageClearMovieCount != 255);
-        Assert.True(Get<Image[]>(B, "BattleSpeedFrames")[accept ? 3 : 1].enabled);
+        Assert.True(Field<Image[]>(B, "BattleSpeedFrames")[accept ? 3 : 1].enabled);
         Assert.Equal(1, Time.timeScale); // commands are entered at normal speed
         B.AllNormalAttack();
         Assert.Equal(accept ? 8 : 2, Time.timeScale);
@@ -213,7 +206,7 @@ public class BattleTests : GameTest
         // +10% of base STR, at least 1: Alan 14 -> 15, Bella 12 -> 13; inspiration x1.1
         Assert.Equal(withBella ? 15 : 14, B.Allys[0].NowData.STR);
         Assert.Equal(withBella ? 1.1f : 1f, B.Allys[0]._NowAllyData.ConceiveBonus, 3);
-        Assert.Equal(withBella, Get<Animator>(B.Allys[0], "FaceAnime").GetBool("StatusUpState"));
+        Assert.Equal(withBella, Field<Animator>(B.Allys[0], "FaceAnime").GetBool("StatusUpState"));
         Assert.Equal(withBella, Printed("[CombinationController/CutIns/CutIn1/Name] Bella"));
     }
 
@@ -336,7 +329,7 @@ public class BattleTests : GameTest
         B.Escape();
         Assert.Equal(stage == 150, Printed("[BattleController/_EscapeWindow/text] ボス戦では退却できませんが"));
         Assert.True(answer != 0 || CYVINIXMovieManager.Instance.IsLoaded);
-        Get<EscapeWindow>(B, "_EscapeWindow").Choise(answer);
+        Field<EscapeWindow>(B, "_EscapeWindow").Choise(answer);
         RunUntil(() => SceneLoaded(Scene._Map));
         SaveData s = SaveData.Instance;
         Assert.True(!s.IsBattling && s.StageId == -1 && s.AllysBattleData == null);
@@ -395,7 +388,7 @@ public class BattleTests : GameTest
         Assert.Equal(15004, LogText.Length);
         Assert.StartsWith("bbb", LogText);
         log.WaveEnd();
-        Text window = Get<Text>(log, "LogWindowText");
+        Text window = Field<Text>(log, "LogWindowText");
         log.ShowAllLog();
         Assert.Equal(head + "\nx\n\n" + LogText, window.text);
         log.ShowWaveLog();
@@ -447,9 +440,8 @@ public class BattleTests : GameTest
     {
         if (!playing) EngineHost.AddFrameCallback(PlayClips);
         playing = true;
-        RunUntil(() => Find<NowLoadingWindow>() is NowLoadingWindow w && Get<Animator>(w, "Anime").GetBool("FadeOut"));
-        Find<NowLoadingWindow>().Destroy();
-        RunUntil(() => !SceneLoaded(Scene._NowLoading));
+        RunUntil(FadingOut);
+        PlayFadeOut();
         EngineHost.RunFrames(60);
     }
 
@@ -483,7 +475,7 @@ public class BattleTests : GameTest
         var shown = new List<string>();
         for (int page = 0; page < 9 && ResultWindow.Instance != null; page++)
         {
-            shown.AddRange(Get<Text>(ResultWindow.Instance, "text").text.Split('\n'));
+            shown.AddRange(Field<Text>(ResultWindow.Instance, "text").text.Split('\n'));
             ResultWindow.Instance.Click();
             EngineHost.RunFrame();
         }
@@ -509,7 +501,7 @@ public class BattleTests : GameTest
         if (B == null) return true;
         foreach (Stand stand in B.AllyStand.Concat(B.EnemyStand.Select(e => e.StandAnime)))
         {
-            Animator anime = Get<Animator>(stand, "Anime");
+            Animator anime = Field<Animator>(stand, "Anime");
             if (Fired(anime, "Acting")) stand.ActAnime();
             if (Fired(anime, "SkillName")) { stand.ChangeActAnime(); anime.SetTrigger("Acting"); }
             if (Fired(anime, "Conceive")) stand.InvokeComplete();
@@ -552,11 +544,11 @@ public class BattleTests : GameTest
         GameScenes.Set(battle.SkillWindow, "SkillButtons", Enumerable.Range(0, 3).Select(i =>
         {
             var button = Add<SkillButton>(battle.SkillWindow.transform, "Skill" + i);
-            Get<CustomButton>(button, "_Button").targetGraphic = Add<Image>(button.transform, "Frame");
+            Field<CustomButton>(button, "_Button").targetGraphic = Add<Image>(button.transform, "Frame");
             return button;
         }).ToArray());
         Add<CustomButton>(battle.ClearWaveWindow.transform, "Close");
-        foreach (Component window in new Component[] { battle.SkillWindow, Get<EscapeWindow>(battle, "_EscapeWindow"), battle.ExtinctionWindow, battle.ClearWaveWindow })
+        foreach (Component window in new Component[] { battle.SkillWindow, Field<EscapeWindow>(battle, "_EscapeWindow"), battle.ExtinctionWindow, battle.ClearWaveWindow })
             window.gameObject.SetActive(false);
         Transform combination = EngineHost.CreateSceneObject(nameof(CombinationController), typeof(CombinationController)).transform;
         Transform cutIns = Box(combination, "CutIns");
@@ -589,15 +581,5 @@ public class BattleTests : GameTest
         GameObject go = EngineHost.CreateSceneObject(name, typeof(T));
         go.transform.SetParent(parent, false);
         return go.GetComponent<T>();
-    }
-
-    static T Get<T>(object target, string field)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(target);
-        }
-        throw new MissingFieldException(field);
     }
 }

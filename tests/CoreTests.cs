@@ -492,19 +492,7 @@ public class CoreTests : GameTest
 
     // ---- helpers ----
 
-    void OpenTitle()
-    {
-        Boot();
-        Find<LogoController>().ChangeScene();
-        RunUntil(() => SceneLoaded(Scene._Title) && !SceneLoaded(Scene._Logo));
-    }
-
     static PointerEventData Pointer => new PointerEventData(null);
-
-    static bool FadingOut() => NowLoadingWindow.Instance != null && Field<Animator>(NowLoadingWindow.Instance, "Anime").GetBool("FadeOut");
-
-    static T Field<T>(object target, string name) => (T)target.GetType()
-        .GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
     // A CustomButton as a scene holds it; escape buttons register with the back key when shown.
     static CustomButton Button(string name, bool escape = false)

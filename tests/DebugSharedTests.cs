@@ -2,7 +2,6 @@
 // list and gauge components (scroll and page lists, LineGuage, UnityEventBehaviour, layout helpers).
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Project.Debugs.Sample;
 using UnityEngine;
@@ -17,8 +16,6 @@ using Xunit;
 
 public class DebugSharedTests : GameTest
 {
-    public DebugSharedTests() => SaveData.Instance.Dispose();
-
     [Fact]
     public void DebugLogPanelRemovesItselfWhileAddLogCallersGoOn()
     {
@@ -92,8 +89,8 @@ public class DebugSharedTests : GameTest
     {
         SampleController sample = Sample(4);
         var done = 0;
-        Get<UnityEvent>(sample, "OnCompleteAnime").AddListener(() => done++);
-        Get<GameObject>(sample, "ActList").SetActive(true);
+        Field<UnityEvent>(sample, "OnCompleteAnime").AddListener(() => done++);
+        Field<GameObject>(sample, "ActList").SetActive(true);
         EngineHost.RunFrame();
         SampleActElement[] slots = sample.GetComponentsInChildren<SampleActElement>().Where(e => e != sample.SelectData).ToArray();
         Assert.Equal(new[] { "Shock Wave", "Quick Stab", "Aimed Shot", "Arrow Rain" }, slots.Select(NameOf));
@@ -101,7 +98,7 @@ public class DebugSharedTests : GameTest
         Assert.Equal("[SampleController/SelectData/Name] Quick Stab", Output.Last());
         sample.StartAnime();
         Stand stand = sample.Enemys[0].StandAnime;
-        Animator anime = Get<Animator>(stand, "Anime");
+        Animator anime = Field<Animator>(stand, "Anime");
         Assert.Contains("[Enemy/StandAnime/SkillName] Quick Stab", Output);
         Assert.True(anime.GetBool("SkillName"));
         stand.ChangeActAnime(); // the SkillName clip's event
@@ -124,13 +121,13 @@ public class DebugSharedTests : GameTest
     {
         SampleController sample = Sample(4);
         var done = false;
-        Get<UnityEvent>(sample, "OnCompleteAnime").AddListener(() => done = true);
+        Field<UnityEvent>(sample, "OnCompleteAnime").AddListener(() => done = true);
         sample.GetComponentsInChildren<SampleActElement>(true).Where(e => e != sample.SelectData).ElementAt(slot).Select();
         sample.ChangeSpeed = speed;
         sample.StartAnime();
         Stand stand = sample.Enemys[0].StandAnime;
         stand.ChangeActAnime();
-        Assert.True(Get<Animator>(stand, "Anime").GetBool(trigger));
+        Assert.True(Field<Animator>(stand, "Anime").GetBool(trigger));
         stand.ActAnime(); // the attack clip's event
         Transform shot = BattleController.Instance.EffectParent.Find(effect + "(Clone)");
         Assert.NotNull(shot);
@@ -150,8 +147,8 @@ public class DebugSharedTests : GameTest
     public void ScrollListRefillsItsSlotsAsTheContentScrolls(int placed)
     {
         SampleController sample = Sample(2, placed: placed);
-        Get<GameObject>(sample, "ActList").SetActive(true);
-        var content = (RectTransform)Get<ScrollAutoPageBase>(sample, "PageManager").transform;
+        Field<GameObject>(sample, "ActList").SetActive(true);
+        var content = (RectTransform)Field<ScrollAutoPageBase>(sample, "PageManager").transform;
         var layout = content.GetComponent<VerticalLayoutGroup>();
         SampleActElement[] slots = content.GetComponentsInChildren<SampleActElement>(true);
         Assert.Equal(placed == 2 ? "Placed" : "Act(Clone)", string.Join(",", slots.Select(s => s.name).Distinct()));
@@ -173,8 +170,8 @@ public class DebugSharedTests : GameTest
     public void HorizontalPageWidensTheContentToTheList()
     {
         SampleController sample = Sample(4, horizontal: true);
-        Get<GameObject>(sample, "ActList").SetActive(true);
-        var content = (RectTransform)Get<ScrollAutoPageBase>(sample, "PageManager").transform;
+        Field<GameObject>(sample, "ActList").SetActive(true);
+        var content = (RectTransform)Field<ScrollAutoPageBase>(sample, "PageManager").transform;
         content.anchoredPosition = new Vector2(-250, 0);
         EngineHost.RunFrames(2);
         Assert.Equal((490f, 5), (content.sizeDelta.x, content.GetComponent<HorizontalLayoutGroup>().padding.left));
@@ -191,8 +188,8 @@ public class DebugSharedTests : GameTest
         GameObject element = EngineHost.CreatePrefab("Combination", typeof(Image), typeof(CombinationElement));
         CombinationElement[] Slots(int count) => Enumerable.Range(0, count).Select(_ => Object.Instantiate(element, list.transform).GetComponent<CombinationElement>()).ToArray();
         GameScenes.Set(list, "Elements", Slots(1));
-        var back = Get<Button>(list, "Back");
-        var next = Get<Button>(list, "Next");
+        var back = Field<Button>(list, "Back");
+        var next = Field<Button>(list, "Next");
         list.Show(datas);
         Assert.Equal(new[] { "[Combinations/PageText] 1 / 2", "[Combinations/Combination(Clone)/Name] Twin Strike" }, Output.TakeLast(2));
         Assert.Equal((false, true), (back.interactable, next.interactable));
@@ -203,7 +200,7 @@ public class DebugSharedTests : GameTest
         CombinationElement[] three = Slots(3);
         GameScenes.Set(list, "Elements", three);
         list.Show(datas);
-        Assert.Equal((false, false, false), (Get<Text>(list, "PageText").gameObject.activeSelf, back.interactable, next.interactable));
+        Assert.Equal((false, false, false), (Field<Text>(list, "PageText").gameObject.activeSelf, back.interactable, next.interactable));
         Assert.Equal(new[] { true, true, false }, three.Select(e => e.gameObject.activeSelf));
     }
 
@@ -248,8 +245,8 @@ public class DebugSharedTests : GameTest
         go.SetActive(false);
         var events = go.AddComponent<UnityEventBehaviour>();
         UnityAction Note(string name) => () => calls.Add((name, frame));
-        Get<UnityEvent>(events, "AwakeEvent").AddListener(Note("awake"));
-        Get<UnityEvent>(events, "StartEvent").AddListener(Note("start"));
+        Field<UnityEvent>(events, "AwakeEvent").AddListener(Note("awake"));
+        Field<UnityEvent>(events, "StartEvent").AddListener(Note("start"));
         var frames = new[] { new FrameDelayUnityEvent { Delay = 3 }, new FrameDelayUnityEvent { Delay = 1 } };
         frames[0].DelayEvent.AddListener(Note("3 frames"));
         frames[1].DelayEvent.AddListener(Note("1 frame"));
@@ -312,7 +309,7 @@ public class DebugSharedTests : GameTest
         Assert.True(grid.transform.rotation == Quaternion.identity);
         var speed = EngineHost.CreateSceneObject("Unit", typeof(ChangeAnimationSpeed)).GetComponent<ChangeAnimationSpeed>();
         speed.Speed = 2;
-        Assert.Equal(2f, Get<Animator>(speed, "Anime").GetFloat("Speed"));
+        Assert.Equal(2f, Field<Animator>(speed, "Anime").GetFloat("Speed"));
     }
 
     // The act sample's scene: the battle stand-ins it borrows (effects, sprites), the log, one enemy facing the ally,
@@ -328,7 +325,7 @@ public class DebugSharedTests : GameTest
         var enemy = EngineHost.CreateSceneObject(nameof(Enemy), typeof(Enemy)).GetComponent<Enemy>();
         var sample = EngineHost.CreateSceneObject(nameof(SampleController), typeof(SampleController)).GetComponent<SampleController>();
         var content = new GameObject("Content");
-        content.transform.SetParent(Get<GameObject>(sample, "ActList").transform, false);
+        content.transform.SetParent(Field<GameObject>(sample, "ActList").transform, false);
         var layout = (HorizontalOrVerticalLayoutGroup)content.AddComponent(horizontal ? typeof(HorizontalLayoutGroup) : typeof(VerticalLayoutGroup));
         layout.spacing = 10;
         layout.padding = new RectOffset { left = 5, right = 5, top = 5, bottom = 5 };
@@ -343,15 +340,5 @@ public class DebugSharedTests : GameTest
         return sample;
     }
 
-    static string NameOf(SampleActElement e) => Get<Text>(e, "Name").text;
-
-    static T Get<T>(object target, string field)
-    {
-        for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(target);
-        }
-        return default;
-    }
+    static string NameOf(SampleActElement e) => Field<Text>(e, "Name").text;
 }

@@ -3,13 +3,11 @@
 // scene content the code doesn't hold (list prefabs, purchase products, the expansion frame) built here.
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Util.Layout;
-using Util.Purchasing;
 using Util.Scenes;
 using Util.UI;
 using Xunit;
@@ -241,7 +239,6 @@ public class GachaCollectionTests : GameTest
         RunUntil(() => SceneLoaded(Scene._Opening) && !SceneLoaded(Scene._Archive));
         FadeOutClip();
         RunUntil(() => SceneLoaded(Scene._Archive) && !SceneLoaded(Scene._Opening));
-        OpeningController.GotoScene = Scene._Map; // a static that outlives the test (the title sets it back for a new game)
     }
 
     // ---- 44 dictionary ----
@@ -305,7 +302,9 @@ public class GachaCollectionTests : GameTest
     // The gacha screen over the status panel, opened under the loading overlay as the status screen opens it.
     GathaController Gacha(Action<SaveData> save = null)
     {
-        ProductsBeforeBoot();
+        // UnityIAPManager's products, as the _DelayInit scene holds them.
+        ProductsBeforeBoot(Product("gatha1"), Product("stamina"), Product("slots", ProductType.NonConsumable, nameof(ExpansionAllysFrame)),
+            Product("movieoff", ProductType.NonConsumable, nameof(OptionController)), Product("gatha5"));
         Boot();
         save?.Invoke(SaveData.Instance);
         Loading();
@@ -349,29 +348,6 @@ public class GachaCollectionTests : GameTest
         gatha.NormalGatha(10);
         EngineHost.RunFrames(2);
         return gatha.GetComponentInChildren<ExpansionAllysFrame>();
-    }
-
-    // UnityIAPManager's products as the _DelayInit scene holds them, in place before DelayInitController wakes it.
-    static void ProductsBeforeBoot()
-    {
-        var products = new[] { ("gatha1", ProductType.Consumable, ""), ("stamina", ProductType.Consumable, ""),
-            ("slots", ProductType.NonConsumable, nameof(ExpansionAllysFrame)), ("movieoff", ProductType.NonConsumable, nameof(OptionController)),
-            ("gatha5", ProductType.Consumable, "") }.Select(p =>
-        {
-            var product = new PurchaseProduct();
-            GameScenes.Set(product, "_PurchaseProductId", p.Item1);
-            GameScenes.Set(product, "_ProductType", p.Item2);
-            GameScenes.Set(product, "TargetFullName", p.Item3);
-            return product;
-        }).ToArray();
-        EngineHost.AddFrameCallback(() =>
-        {
-            var init = Find<DelayInitController>();
-            if (init == null) return true;
-            var targets = (GameObject[])typeof(DelayInitController).GetField("Targets", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(init);
-            targets.Select(t => t.GetComponent<UnityIAPManager>()).First(m => m != null).PurchaseProducts = products;
-            return false;
-        });
     }
 
     // The map (its two areas name the archive's areas) and the archive with its stage window; the map is
@@ -440,21 +416,13 @@ public class GachaCollectionTests : GameTest
         EngineHost.RunFrames(2);
     }
 
-    // Plays the loading overlay's fade-out clip, whose event calls NowLoadingWindow.Destroy.
+    // Plays the loading overlay's fade-out clip once its FadeOut is set; five frames run from the clip's event (the
+    // overlay's scene closes in the first).
     static void FadeOutClip()
     {
-        RunUntil(() => Find<NowLoadingWindow>()?.GetComponentInChildren<Animator>().GetBool("FadeOut") == true);
-        Find<NowLoadingWindow>().Destroy();
-        EngineHost.RunFrames(5);
-    }
-
-    // The question window's button answers and closes it.
-    static void Answer(bool yes)
-    {
-        var window = Find<QuestionWindow>();
-        window.Answer(yes);
-        UnityEngine.Object.Destroy(window.gameObject);
-        EngineHost.RunFrames(2);
+        RunUntil(FadingOut);
+        PlayFadeOut();
+        EngineHost.RunFrames(4);
     }
 
     static MessageWindow Window() => WindowManager.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
@@ -465,11 +433,5 @@ public class GachaCollectionTests : GameTest
         RunUntil(() => WindowManager.Instance.GetComponentsInChildren<MessageWindow>().Any(w => w.GetType() == typeof(MessageWindow)));
         UnityEngine.Object.Destroy(WindowManager.Instance.GetComponentsInChildren<MessageWindow>().First(w => w.GetType() == typeof(MessageWindow)).gameObject);
         EngineHost.RunFrames(2);
-    }
-
-    static SaveData Reloaded()
-    {
-        SaveData.Instance.Dispose();
-        return SaveData.Instance;
     }
 }

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Sanukin39;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Util.Layout;
-using Util.Purchasing;
 using Util.Scenes;
 using Xunit;
 
@@ -335,35 +333,19 @@ public class MapTests : GameTest
     // closes it. `before` changes the save before the tap.
     void OpenMap(Action before = null)
     {
-        Save.Dispose(); // a save read while the last test's engine was torn down may still be cached
         EngineHost.RegisterScene((int)Scene._Map, nameof(Scene._Map), BuildMap);
-        EngineHost.AddFrameCallback(() =>
-        {
-            var delayInit = Find<DelayInitController>();
-            if (delayInit == null) return true;
-            GameScenes.Set(Field<GameObject[]>(delayInit, "Targets")[4].GetComponent<UnityIAPManager>(), "PurchaseProducts",
-                new[] { Product("premium_ticket"), Product("stamina_heal") });
-            return false;
-        });
+        ProductsBeforeBoot(Product("premium_ticket"), Product("stamina_heal"));
         Boot();
         var heal = Field<GameObject[]>(WindowManager.Instance, "Prefabs")[2].GetComponent<StaminaHealWindow>();
-        heal.Texts = new[] { Child(heal.transform, "MovieText").AddComponent<Text>(), Child(heal.transform, "PurchaseText").AddComponent<Text>() };
+        heal.Texts = new[] { Child<Text>(heal.transform, "MovieText"), Child<Text>(heal.transform, "PurchaseText") };
         Find<LogoController>().ChangeScene();
         RunUntil(() => SceneLoaded(Scene._Title) && !SceneLoaded(Scene._Logo) && AppData.Instance.IsCompleteNtp);
         Save.IsTermsOfService = Save.IsOpeningEnd = true;
         before?.Invoke();
         Save.Save();
         Find<TitleController>().TitleButton();
-        RunUntil(() => SceneLoaded(Scene._Map) && Field<Animator>(NowLoadingWindow.Instance, "Anime").GetBool("FadeOut"));
-        NowLoadingWindow.Instance.Destroy();
-        RunUntil(() => !SceneLoaded(Scene._NowLoading));
-    }
-
-    static PurchaseProduct Product(string id)
-    {
-        var product = new PurchaseProduct();
-        GameScenes.Set(product, "_PurchaseProductId", id);
-        return product;
+        RunUntil(() => SceneLoaded(Scene._Map) && FadingOut());
+        PlayFadeOut();
     }
 
     // The map: areas 1 and 2 (hidden until opened), three scale sprites, a canvas 2000 high, one random link, seven
@@ -377,19 +359,21 @@ public class MapTests : GameTest
         var content = Field<ScrollRect>(map, "Map").content;
         areas = new[] { NewArea(content, 1, "Plains"), NewArea(content, 2, "Castle") };
         map.Areas = areas.ToList();
-        Child(map.transform.Find("RandomLink"), "Link1").SetActive(false);
+        var link = new GameObject("Link1");
+        link.transform.SetParent(map.transform.Find("RandomLink"), false);
+        link.SetActive(false);
         bonus = map.transform.Find("_LoginBonusController").GetComponent<LoginBonusController>();
         bonus.gameObject.AddComponent<Animator>();
         bonus.Datas = Enumerable.Range(1, 7).Select(day =>
         {
-            var element = Child(bonus.transform, "Day").AddComponent<LoginBonusElement>();
-            Child(element.transform, "Icon").AddComponent<Image>();
+            var element = Child<LoginBonusElement>(bonus.transform, "Day");
+            Child<Image>(element.transform, "Icon");
             element.SetData(new LoginBonusData(new List<string> { day.ToString(), (2 - day % 2).ToString(), (day * 10).ToString() }));
             return element;
         }).ToArray();
         var areaWindow = map.transform.Find("_AreaSelectWindow").GetComponent<AreaSelectWindow>();
         ((RectTransform)Field<ScrollRect>(areaWindow, "ScrollRect").transform).sizeDelta = new Vector2(600, 1000);
-        var page = Child(areaWindow.transform, "Stages").AddComponent<ScrollAutoPageVertical>();
+        var page = Child<ScrollAutoPageVertical>(areaWindow.transform, "Stages");
         page.GetComponent<VerticalLayoutGroup>().spacing = 10;
         GameScenes.Set(areaWindow, "PageManager", page);
         GameScenes.Set(areaWindow, "ElementPrefab", EngineHost.CreatePrefab("StageIndex", typeof(StageIndex)));
@@ -397,7 +381,7 @@ public class MapTests : GameTest
         var stageWindow = map._StageSelectWindow;
         GameScenes.Set(stageWindow, "Difficulty", Enumerable.Range(0, 6).Select(i =>
         {
-            var star = Child(stageWindow.transform, "Star" + i).AddComponent<Image>();
+            var star = Child<Image>(stageWindow.transform, "Star" + i);
             star.sprite = Resources.Load<Sprite>(i < 5 ? "Map/star" : "Map/boss");
             return star;
         }).ToArray());
@@ -406,35 +390,11 @@ public class MapTests : GameTest
 
     static Area NewArea(Transform parent, short id, string name)
     {
-        var area = Child(parent, "Area" + id).AddComponent<Area>();
+        var area = Child<Area>(parent, "Area" + id);
         (area.AreaId, area.Name) = (id, name);
-        area.IsNew = Child(area.transform, "New").AddComponent<Image>();
+        area.IsNew = Child<Image>(area.transform, "New");
         area.gameObject.SetActive(false);
         return area;
-    }
-
-    static GameObject Child(Transform parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
-    static T Field<T>(object target, string name)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(target);
-        }
-        throw new MissingFieldException(name);
-    }
-
-    // The save as written to disk.
-    static SaveData Reloaded()
-    {
-        Save.Dispose();
-        return Save;
     }
 
     // Taps area 1 and waits for its stage list.

@@ -399,19 +399,17 @@ public class OptionServiceTests : GameTest
     void BootToTitle()
     {
         SaveInstance.SetValue(null, null);
+        ProductsBeforeBoot(Product("gatha1"), Product("stamina"), Product("expansion", ProductType.NonConsumable, nameof(ExpansionAllysFrame)),
+            Product("noads", ProductType.NonConsumable, nameof(OptionController)), Product("gatha2"));
         EngineHost.AddFrameCallback(() =>
         {
             var init = Find<DelayInitController>();
             if (init == null) return true;
-            foreach (GameObject target in (GameObject[])Field(init, "Targets"))
+            foreach (GameObject target in Field<GameObject[]>(init, "Targets"))
             {
-                if (target.GetComponent<UnityIAPManager>() is UnityIAPManager iap)
-                    iap.PurchaseProducts = new[] { Product("gatha1", ProductType.Consumable, null), Product("stamina", ProductType.Consumable, null),
-                        Product("expansion", ProductType.NonConsumable, nameof(ExpansionAllysFrame)),
-                        Product("noads", ProductType.NonConsumable, nameof(OptionController)), Product("gatha2", ProductType.Consumable, null) };
                 if (target.GetComponent<WindowManager>() is WindowManager windows)
                 {
-                    var heal = ((GameObject[])Field(windows, "Prefabs"))[2].GetComponent<StaminaHealWindow>();
+                    var heal = Field<GameObject[]>(windows, "Prefabs")[2].GetComponent<StaminaHealWindow>();
                     heal.Texts = new[] { Child<Text>(heal, "MovieText"), Child<Text>(heal, "PurchaseText") };
                 }
                 if (target.GetComponent<CYVINIXBannerManager>() is CYVINIXBannerManager ads)
@@ -424,18 +422,7 @@ public class OptionServiceTests : GameTest
             }
             return false;
         });
-        Boot();
-        Find<LogoController>().ChangeScene();
-        RunUntil(() => SceneLoaded(Scene._Title) && !SceneLoaded(Scene._Logo));
-    }
-
-    static PurchaseProduct Product(string id, ProductType type, string target)
-    {
-        var product = new PurchaseProduct();
-        GameScenes.Set(product, "_PurchaseProductId", id);
-        GameScenes.Set(product, "_ProductType", type);
-        GameScenes.Set(product, "TargetFullName", target);
-        return product;
+        OpenTitle();
     }
 
     static T Slot<T>(T slot, string id, float width, float height) where T : CYVINIXBannerProperties
@@ -468,23 +455,10 @@ public class OptionServiceTests : GameTest
         PlayFadeOut();
     }
 
-    static void PlayFadeOut()
-    {
-        NowLoadingWindow.Instance.Destroy();
-        RunUntil(() => !SceneLoaded(Scene._NowLoading));
-    }
-
-    static T Child<T>(Component parent, string name) where T : Component
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go.AddComponent<T>();
-    }
-
     static Camera NewCamera(string name) => EngineHost.CreateSceneObject(name, typeof(Camera)).GetComponent<Camera>();
 
-    // A tap on the newest question window's button: the answer, then the window closes.
-    static void Answer(bool yes)
+    // A tap on the newest question window's button: the answer, then the window closes; one frame runs.
+    new static void Answer(bool yes)
     {
         QuestionWindow window = Newest<QuestionWindow>();
         window.Answer(yes);
@@ -495,11 +469,9 @@ public class OptionServiceTests : GameTest
     static T Newest<T>() where T : Component =>
         WindowManager.Instance.transform.Cast<Transform>().Select(t => t.GetComponent<T>()).Last(w => w != null);
 
-    static object Field(object target, string name) => target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+    static bool[] IsOn(OptionController option, string pair) => Field<Toggle[]>(option, pair).Select(t => t.isOn).ToArray();
 
-    static bool[] IsOn(OptionController option, string pair) => ((Toggle[])Field(option, pair)).Select(t => t.isOn).ToArray();
-
-    static bool[] Icons(OptionController option) => ((Image[])Field(option, "Difficultys")).Select(i => i.enabled).ToArray();
+    static bool[] Icons(OptionController option) => Field<Image[]>(option, "Difficultys").Select(i => i.enabled).ToArray();
 
     // SaveData's cached instance: dropped before each boot (a test without AppData leaves its data behind).
     static readonly FieldInfo SaveInstance = typeof(SaveData).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);

@@ -2,7 +2,6 @@
 // builds the scene content the code doesn't hold: party slots, icons, prefabs, sprites, list settings, listeners.
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using UniRx.Async;
 using UnityEngine;
@@ -38,7 +37,7 @@ public class StatusTests : GameTest
         Assert.Equal("492", Txt(Status, "SumBattlePower")); // Alan's 113 out, Cody's 120 in
         Assert.Equal(("Cody", "Cody"), (Slot(0).Data.Name, Txt(Status.PartyIconParents[0], "BattlePowerAndName")));
         Assert.Equal("Bella,Alan", BenchNames());
-        Assert.Equal(new[] { 2, 4, 5, 3, -1, -1 }, Saved().PartyIndex);
+        Assert.Equal(new[] { 2, 4, 5, 3, -1, -1 }, Reloaded().PartyIndex);
     }
 
     // Bench Bella..Fay. Sort toggles: isOn is the ascending flag; a new key sorts descending, a second tap flips it.
@@ -50,7 +49,7 @@ public class StatusTests : GameTest
     public void RosterSortsBenchByKey(int key, int taps, string order)
     {
         OpenStatus(s => s.PartyIndex = new[] { 0, -1, -1, -1, -1, -1 });
-        for (int i = 0; i < taps; i++) F<CustomToggle[]>(Status, "SortButtons")[key].Click();
+        for (int i = 0; i < taps; i++) Field<CustomToggle[]>(Status, "SortButtons")[key].Click();
         EngineHost.RunFrames(30);
         Assert.Equal(order, BenchNames());
     }
@@ -60,14 +59,14 @@ public class StatusTests : GameTest
     {
         OpenStatus(s => s.PartyIndex = new[] { -1, -1, -1, -1, -1, -1 });
         Assert.Equal(StatusController.NowState.ChangeParty, Status._NowState);
-        Assert.False(F<Button>(Status, "GotoMap").interactable);
+        Assert.False(Field<Button>(Status, "GotoMap").interactable);
         Icon("Bella").OnClick();
         Icon("Cody").OnClick(); // bench with bench: nothing
         Slot(2).OnClick();
         EngineHost.RunFrames(30);
         Assert.Equal(new[] { -1, -1, 1, -1, -1, -1 }, SaveData.Instance.PartyIndex);
         Assert.Equal(("Bella", "113"), (Slot(2).Data.Name, Txt(Status, "SumBattlePower")));
-        Assert.True(F<Button>(Status, "GotoMap").interactable);
+        Assert.True(Field<Button>(Status, "GotoMap").interactable);
     }
 
     // ---- 34 character detail ----
@@ -78,23 +77,23 @@ public class StatusTests : GameTest
         OpenStatus(s => { s.HaveAllys[0].SkillList.Add(21); s.HaveAllys[1].SkillList.Add(22); });
         Detail(Slot(0));
         Assert.Equal(new[] { "Alan", "Axeman", "男", "Type A", " 3/3" }, new[] { "Name", "Job", "Gender", "Type", "SP" }.Select(f => Txt(Display, f)));
-        Assert.Equal(new[] { "113", "110", "<color=#00000000>0</color>24" }, new[] { "BattlePower", "HP", "Attack" }.Select(f => Txt(F<ComparisonStatus>(Display, f), "Param")));
-        Assert.Equal(("Hand Axe ★1", "Cloth Robe ★1"), (Txt(F<WeaponElement>(Display, "Weapon"), "Name"), Txt(F<ArmorElement>(Display, "Armor"), "Name")));
+        Assert.Equal(new[] { "113", "110", "<color=#00000000>0</color>24" }, new[] { "BattlePower", "HP", "Attack" }.Select(f => Txt(Field<ComparisonStatus>(Display, f), "Param")));
+        Assert.Equal(("Hand Axe ★1", "Cloth Robe ★1"), (Txt(Field<WeaponElement>(Display, "Weapon"), "Name"), Txt(Field<ArmorElement>(Display, "Armor"), "Name")));
         // growth 70 50 40 80 30 40 → B D E A F E; Ax mastery level 10, growth 60 → C; the steps lie at 90 and 30
-        Assert.Equal("BDEAFE", string.Concat(new[] { "STR", "DEX", "AGI", "VIT", "WIL", "LUC" }.Select(f => Rank(F<StatusGuage>(Display, f)))));
-        MasteryStatus ax = F<MasteryStatus[]>(Display, "MateryLv")[2];
+        Assert.Equal("BDEAFE", string.Concat(new[] { "STR", "DEX", "AGI", "VIT", "WIL", "LUC" }.Select(f => Rank(Field<StatusGuage>(Display, f)))));
+        MasteryStatus ax = Field<MasteryStatus[]>(Display, "MateryLv")[2];
         Assert.Equal(("10", "C"), (Txt(ax, "Param"), Rank(ax)));
         Assert.Equal("SAFG", string.Concat(new[] { 90, 89, 30, 29 }.Select(g => Display.GetRankSprite(g).name)));
         // Ax skills: Cleave is Alan's own, Axe Storm only Bella's (shown greyed); no one has a Bow skill
         Display.ShowSkill((int)ConstValue.MasteryType.Ax);
-        SkillButton[] skills = F<SkillButton[]>(F<SkillController>(Display, "SkillWindow"), "SkillButtons");
+        SkillButton[] skills = Field<SkillButton[]>(Field<SkillController>(Display, "SkillWindow"), "SkillButtons");
         Assert.Equal(("Cleave", "単 : 1", "6"), (Txt(skills[0], "WazaName"), Txt(skills[0], "Target"), Txt(skills[0], "Cost")));
         Assert.Equal(("Axe Storm", "複 : 2 ～ 3"), (Txt(skills[1], "WazaName"), Txt(skills[1], "Target")));
-        CustomButton greyed = F<CustomButton>(skills[1], "_Button");
+        CustomButton greyed = Field<CustomButton>(skills[1], "_Button");
         Assert.Equal(greyed.colors.disabledColor, greyed.targetGraphic.color);
         Display.ShowSkill((int)ConstValue.MasteryType.Bow);
         Assert.Equal("？？？？？", Txt(skills[0], "Target"));
-        Assert.False(F<CustomButton>(skills[0], "_Button").interactable);
+        Assert.False(Field<CustomButton>(skills[0], "_Button").interactable);
         Display.Help();
         Assert.True(Printed("<color=#ff6300ff>戦　力</color>：ＨＰ、ＷＰ"));
     }
@@ -107,7 +106,7 @@ public class StatusTests : GameTest
         Icon("Cody").OnLongPress();
         EngineHost.RunFrames(5);
         Assert.Equal(("Cody", true, false), (Txt(Display, "Name"), Display.gameObject.activeSelf, SceneLoaded(Scene._NowLoading)));
-        Assert.Equal(0.5f, F<Image>(Display, "BG").color.a);
+        Assert.Equal(0.5f, Field<Image>(Display, "BG").color.a);
     }
 
     // ---- 35 formation ----
@@ -123,12 +122,12 @@ public class StatusTests : GameTest
         Assert.Equal(new[] { "Line", "Shield Wall" }, elements.Select(e => Txt(e, "Name")));
         Assert.Equal("Three in front and three behind.", Txt(Formation, "Description"));
         elements[1].Select();
-        Assert.Equal((false, true), (F<Image>(elements[0], "IsEquip").enabled, F<Image>(elements[1], "IsEquip").enabled));
+        Assert.Equal((false, true), (Field<Image>(elements[0], "IsEquip").enabled, Field<Image>(elements[1], "IsEquip").enabled));
         Assert.Equal("The front row draws attacks and the back row dodges.", Txt(Formation, "Description"));
         // Shield Wall: slot 1 (Alan) stands at X2 Y1, slot 2 (Eric) at X1 Y1
-        DualStandArray stands = F<DualStandArray>(Formation, "Stands");
+        DualStandArray stands = Field<DualStandArray>(Formation, "Stands");
         Assert.Equal(("stand_1", "stand_5"), (stands[1, 0]._Image.sprite.name, stands[0, 0]._Image.sprite.name));
-        Assert.Equal(2, Saved().SelectFormation);
+        Assert.Equal(2, Reloaded().SelectFormation);
     }
 
     [Fact]
@@ -139,8 +138,8 @@ public class StatusTests : GameTest
         EndLoading();
         FormationElement unowned = Formation.GetComponentsInChildren<FormationElement>()[1];
         Assert.Equal("？？？？？？？？", Txt(unowned, "Name"));
-        Assert.False(F<Button>(unowned, "_Button").interactable);
-        DualStandArray stands = F<DualStandArray>(Formation, "Stands");
+        Assert.False(Field<Button>(unowned, "_Button").interactable);
+        DualStandArray stands = Field<DualStandArray>(Formation, "Stands");
         Assert.False(stands[1, 1].gameObject.activeSelf); // slot 5 is empty
         Slot(3).OnClick(); // Dana, slot 4 at X1 Y2
         Assert.True(stands[0, 1].TargetCursol.enabled);
@@ -159,13 +158,13 @@ public class StatusTests : GameTest
         Detail(Slot(0));
         Open(Weapons);
         Element<WeaponElement>(Weapons, "Knife ★1").Select();
-        Assert.Equal("<color=#0000ffff>121 ▲ 8</color>", Txt(F<ComparisonStatus>(Display, "BattlePower"), "Param"));
+        Assert.Equal("<color=#0000ffff>121 ▲ 8</color>", Txt(Field<ComparisonStatus>(Display, "BattlePower"), "Param"));
         Weapons.Change();
         Assert.True(Printed("Knifeは\nFay(132)が装備しています\nよろしいですか？"));
         Answer(true);
         Assert.False(Weapons.gameObject.activeSelf);
-        Assert.Equal(("Knife ★1", "121"), (Txt(F<WeaponElement>(Display, "Weapon"), "Name"), Txt(Slot(0), "BattlePower")));
-        SaveData save = Saved();
+        Assert.Equal(("Knife ★1", "121"), (Txt(Field<WeaponElement>(Display, "Weapon"), "Name"), Txt(Slot(0), "BattlePower")));
+        SaveData save = Reloaded();
         Assert.Equal((5, -1), (save.HaveAllys[0].WeaponIndex, save.HaveAllys[5].WeaponIndex));
         Assert.Equal(new[] { -1, 1, 2, 3, 4, 0 }, save.HaveWeapon.Select(w => w.y));
     }
@@ -184,7 +183,7 @@ public class StatusTests : GameTest
         Open(Weapons);
         Weapons.Refine(kind);
         Weapons.RefineEquip(state);
-        for (int i = 0; i < attackTaps; i++) F<CustomToggle[]>(Weapons, "SortButtons")[1].Click();
+        for (int i = 0; i < attackTaps; i++) Field<CustomToggle[]>(Weapons, "SortButtons")[1].Click();
         Assert.Equal(names, string.Join(",", Weapons.GetComponentsInChildren<WeaponElement>().Select(e => Txt(e, "Name").Split(" ★")[0])));
     }
 
@@ -205,11 +204,11 @@ public class StatusTests : GameTest
         Assert.Equal(new[] { false, true, false }, items.Select(e => e.GetComponent<Button>().interactable));
         items[1].Select();
         Accessories.Change();
-        Assert.Equal("Anklet ★2", Txt(F<ArmorElement[]>(Display, "Accessorys")[1], "Name"));
+        Assert.Equal("Anklet ★2", Txt(Field<ArmorElement[]>(Display, "Accessorys")[1], "Name"));
         Accessories.SetAccessoryIndex(0);
         Open(Accessories);
         Accessories.Remove();
-        SaveData save = Saved();
+        SaveData save = Reloaded();
         Assert.Equal(new[] { -1, 1 }, save.HaveAllys[0].AccessoryIndex);
         Assert.Equal(new[] { -1, 0, -1 }, save.HaveAccessory.Select(a => a.y));
     }
@@ -230,7 +229,7 @@ public class StatusTests : GameTest
         Answer(true);
         Assert.True(Printed("キャラを廃棄して鮮度が3回復しました"));
         Assert.Equal(("4 / 100", ""), (Txt(Status, "AllyCount"), BenchNames()));
-        SaveData save = Saved();
+        SaveData save = Reloaded();
         Assert.Equal(103, save.Stamina);
         Assert.Equal(new[] { "Alan", "Dana", "Eric", "Fay" }, save.HaveAllys.Select(a => a.Name));
         Assert.Equal(new[] { 0, 2, 3, 1, -1, -1 }, save.PartyIndex);
@@ -286,7 +285,7 @@ public class StatusTests : GameTest
         });
         Detail(Slot(0));
         Open(Weapons);
-        CustomToggle dust = F<CustomToggle>(Weapons, "DustTogge");
+        CustomToggle dust = Field<CustomToggle>(Weapons, "DustTogge");
         dust.isOn = true;
         Assert.True(Printed("装備を廃棄すると"));
         Element<WeaponElement>(Weapons, "Dragon Spear ★4").Select();
@@ -296,7 +295,7 @@ public class StatusTests : GameTest
         Answer(true);
         Assert.True(Printed("装備を廃棄して鮮度が3回復しました"));
         Assert.Equal("12 / 999", Txt(Weapons, "Count"));
-        SaveData save = Saved();
+        SaveData save = Reloaded();
         Assert.Equal(new[] { 16, 36, 26, 1, 2, 3 }, save.HaveWeapon.Select(w => w.x));
         Assert.Equal(new[] { 0, -1, 1, 2, 3, 4 }, save.HaveAllys.Select(a => a.WeaponIndex));
         Assert.Equal(new[] { V(2, 5) }, save.NewGetEquip); // the Long Sword moved from 7 to 5
@@ -312,12 +311,12 @@ public class StatusTests : GameTest
         });
         Detail(Slot(0));
         Open(Armors);
-        F<CustomToggle>(Armors, "DustTogge").isOn = true;
+        Field<CustomToggle>(Armors, "DustTogge").isOn = true;
         Element<ArmorElement>(Armors, "Cloth Robe ★1").Select();
-        F<CustomToggle>(Armors, "DustTogge").isOn = false;
+        Field<CustomToggle>(Armors, "DustTogge").isOn = false;
         Answer(true);
-        Assert.Equal("－－－－－－－－－", Txt(F<ArmorElement>(Display, "Armor"), "Name"));
-        SaveData save = Saved();
+        Assert.Equal("－－－－－－－－－", Txt(Field<ArmorElement>(Display, "Armor"), "Name"));
+        SaveData save = Reloaded();
         Assert.Equal(new[] { -1, 0, 1, 2, 3, 4 }, save.HaveAllys.Select(a => a.ArmorIndex));
         Assert.Equal(new[] { V(3, 5) }, save.NewGetEquip);
     }
@@ -328,7 +327,7 @@ public class StatusTests : GameTest
     public void CombinationListPagesAndDescribesWhatThePartyCanInvoke()
     {
         OpenStatus();
-        CombinationElement shown = F<CombinationElement[]>(Combos, "Elements")[0];
+        CombinationElement shown = Field<CombinationElement[]>(Combos, "Elements")[0];
         Assert.Equal(("1 / 2", "Twin Strike"), (Txt(Combos, "PageText"), Txt(shown, "Name")));
         Combos.PageChange(1);
         Combos.PageChange(1);
@@ -350,7 +349,7 @@ public class StatusTests : GameTest
         EngineHost.RegisterScene((int)Scene._Status, nameof(Scene._Status), BuildStatus);
         Boot();
         // The message window's text has a ContentSizeFitter, as in the window prefab.
-        F<GameObject[]>(WindowManager.Instance, "Prefabs")[0].GetComponentInChildren<Text>(true).gameObject.AddComponent<ContentSizeFitter>();
+        Field<GameObject[]>(WindowManager.Instance, "Prefabs")[0].GetComponentInChildren<Text>(true).gameObject.AddComponent<ContentSizeFitter>();
         save?.Invoke(SaveData.Instance);
         var cancel = new CancellationTokenSource();
         AppData.Instance.LoadFormationDatas(cancel).Forget();
@@ -366,9 +365,8 @@ public class StatusTests : GameTest
     // The overlay's FadeOut clip ends in an event that calls NowLoadingWindow.Destroy.
     void EndLoading()
     {
-        RunUntil(() => NowLoadingWindow.Instance?.GetComponentInChildren<Animator>().GetBool("FadeOut") == true);
-        NowLoadingWindow.Instance.Destroy();
-        RunUntil(() => !SceneLoaded(Scene._NowLoading));
+        RunUntil(FadingOut);
+        PlayFadeOut();
         EngineHost.RunFrames(2);
     }
 
@@ -385,39 +383,25 @@ public class StatusTests : GameTest
         list.SendMessage("ChangeEquip");
     }
 
-    // The question's Yes/No button answers and closes it; the message's button closes it.
-    static void Answer(bool yes)
-    {
-        var question = Find<QuestionWindow>();
-        question.Answer(yes);
-        UnityEngine.Object.Destroy(question.gameObject);
-        EngineHost.RunFrames(2);
-    }
-
+    // The message's button closes it.
     static void CloseMessage()
     {
         UnityEngine.Object.Destroy(WindowManager.Instance.GetComponentsInChildren<MessageWindow>().Last(w => !(w is QuestionWindow)).gameObject);
         EngineHost.RunFrames(2);
     }
 
-    static SaveData Saved()
-    {
-        SaveData.Instance.Dispose();
-        return SaveData.Instance; // read back from the file
-    }
-
     StatusIcon Slot(int i) => Status.PartyIconParents[i]._StatusIcon;
 
     StatusIcon Icon(string name) => Status.GetComponentsInChildren<StatusIcon>().First(i => i.Data?.Name == name);
 
-    string BenchNames() => string.Join(",", F<Transform>(Status, "BenchParent").Cast<Transform>()
+    string BenchNames() => string.Join(",", Field<Transform>(Status, "BenchParent").Cast<Transform>()
         .Select(f => f.GetComponentInChildren<StatusIcon>()?.Data?.Name).Where(n => n != null));
 
     static T Element<T>(Component list, string name) where T : Component => list.GetComponentsInChildren<T>().First(e => Txt(e, "Name") == name);
 
-    static string Txt(object owner, string field) => F<Text>(owner, field).text;
+    static string Txt(object owner, string field) => Field<Text>(owner, field).text;
 
-    static string Rank(object owner) => F<Image>(owner, "Rank").sprite.name;
+    static string Rank(object owner) => Field<Image>(owner, "Rank").sprite.name;
 
     static Vector2Int V(int x, int y) => new Vector2Int(x, y);
 
@@ -425,31 +409,31 @@ public class StatusTests : GameTest
     {
         Transform root = EngineHost.CreateSceneObject(nameof(StatusController), typeof(StatusController)).transform;
         Status = root.GetComponent<StatusController>();
-        F<Transform>(Status, "BenchParent").SetParent(Status.AllyListParent.transform, false);
-        F<Button>(Status, "GotoMap").interactable = false;
+        Field<Transform>(Status, "BenchParent").SetParent(Status.AllyListParent.transform, false);
+        Field<Button>(Status, "GotoMap").interactable = false;
         Status.PartyIconParents = Enumerable.Range(0, 6).Select(i => Icon(Add<PartyIconParent>(root, "Party" + i), i)).ToArray();
         Set(Status, "FacePrefab", Icon(EngineHost.CreatePrefab("Face").transform, -1).gameObject);
         Set(Status, "SortButtons", Sorts(root, 8, Status.Sort));
-        CustomToggle dust = F<CustomToggle>(Status, "DustTogge");
+        CustomToggle dust = Field<CustomToggle>(Status, "DustTogge");
         Toggle(dust, true, on => Status.DustShootMode = on);
-        F<CustomButton>(Status, "DustShootCancel").onClick.AddListener(() => { Status.DustCancel(); dust.isOn = true; });
-        Combos = F<CombinationElementController>(Status, "Combinations");
+        Field<CustomButton>(Status, "DustShootCancel").onClick.AddListener(() => { Status.DustCancel(); dust.isOn = true; });
+        Combos = Field<CombinationElementController>(Status, "Combinations");
         Set(Combos, "Elements", Many<CombinationElement>(Combos.transform, "Combination", 1, typeof(Image)));
 
         Transform display = EngineHost.CreateSceneObject(nameof(DisplayStatus), typeof(DisplayStatus)).transform;
         Display = display.GetComponent<DisplayStatus>();
         Set(Display, "RankSprites", "SABCDEFG".Select(c => new Sprite { name = c.ToString() }).ToArray());
-        Set(F<WeaponElement>(Display, "Weapon"), "IconImages", Sprites(6));
-        F<ArmorElement>(Display, "Armor").gameObject.AddComponent<Button>();
+        Set(Field<WeaponElement>(Display, "Weapon"), "IconImages", Sprites(6));
+        Field<ArmorElement>(Display, "Armor").gameObject.AddComponent<Button>();
         ArmorElement[] accessories = Many<ArmorElement>(display, "Accessory", 2, typeof(Button));
-        foreach (ArmorElement a in accessories.Append(F<ArmorElement>(Display, "Armor"))) Set(a, "IconImages", Sprites(8));
+        foreach (ArmorElement a in accessories.Append(Field<ArmorElement>(Display, "Armor"))) Set(a, "IconImages", Sprites(8));
         Set(Display, "Accessorys", accessories);
         Set(Display, "MateryLv", Many<MasteryStatus>(display, "Mastery", 6));
-        SkillController skills = F<SkillController>(Display, "SkillWindow");
+        SkillController skills = Field<SkillController>(Display, "SkillWindow");
         SkillButton[] buttons = Many<SkillButton>(skills.transform, "Skill", 2);
-        foreach (SkillButton b in buttons) F<CustomButton>(b, "_Button").gameObject.AddComponent<Image>();
+        foreach (SkillButton b in buttons) Field<CustomButton>(b, "_Button").gameObject.AddComponent<Image>();
         Set(skills, "SkillButtons", buttons);
-        F<UnityEngine.Events.UnityEvent>(Display, "OnFadeBack").AddListener(() =>
+        Field<UnityEngine.Events.UnityEvent>(Display, "OnFadeBack").AddListener(() =>
         {
             Display.gameObject.SetActive(false);
             Display.ClearIcon();
@@ -480,13 +464,13 @@ public class StatusTests : GameTest
         Set(prefab.GetComponent(element.Last()), "IconImages", Sprites(type == ConstValue.ItemType.Weapon ? 6 : 8));
         Scroll(list, prefab);
         Set(list, "SortButtons", Sorts(list.transform, sorts, key => taps.Sort(key)));
-        F<CustomButton>(list, "BackButton").onClick.AddListener(() =>
+        Field<CustomButton>(list, "BackButton").onClick.AddListener(() =>
         {
             list.gameObject.SetActive(false);
             Display.SetData();
         });
-        Toggle(F<CustomToggle>(list, "DustTogge"), false, on => taps.DustShoot = on);
-        F<CustomButton>(list, "DustShootCancel").onClick.AddListener(() => taps.DustCancel());
+        Toggle(Field<CustomToggle>(list, "DustTogge"), false, on => taps.DustShoot = on);
+        Field<CustomButton>(list, "DustShootCancel").onClick.AddListener(() => taps.DustCancel());
         list.gameObject.SetActive(false);
     }
 
@@ -522,7 +506,7 @@ public class StatusTests : GameTest
         icon.PartyIndex = party;
         icon.SelectFrame.enabled = false;
         foreach (string name in new[] { "BattlePower", "AllyName" })
-            F<Text>(icon, name).transform.SetParent(Add<RectTransform>(icon.transform, name + "Plate"), false);
+            Field<Text>(icon, name).transform.SetParent(Add<RectTransform>(icon.transform, name + "Plate"), false);
         return parent;
     }
 
@@ -539,12 +523,4 @@ public class StatusTests : GameTest
     static Sprite[] Sprites(int count) => Enumerable.Range(1, count).Select(i => new Sprite { name = "icon" + i }).ToArray();
 
     static void Set(object target, string field, object value) => GameScenes.Set(target, field, value);
-
-    static T F<T>(object target, string field)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-            if (t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f)
-                return (T)f.GetValue(target);
-        throw new MissingFieldException(field);
-    }
 }

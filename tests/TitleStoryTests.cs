@@ -20,11 +20,6 @@ public class TitleStoryTests : GameTest
 
     public TitleStoryTests()
     {
-        // Statics the game keeps between plays; a fresh process would start without them.
-        SaveData.Instance.Dispose();
-        Util.Tasks.TaskController.Instance.Dispose();
-        SceneController.Instance.Dispose();
-        SelectableController.IsPress = false;
         EngineHost.RegisterScene((int)Scene._Title, nameof(Scene._Title), BuildTitle);
         EngineHost.RegisterScene((int)Scene._Option, nameof(Scene._Option), () =>
             NameWindow(EngineHost.CreateSceneObject(nameof(OptionController), typeof(OptionController)).transform));
@@ -34,7 +29,7 @@ public class TitleStoryTests : GameTest
         EngineHost.RegisterScene((int)Scene._Story, nameof(Scene._Story), () =>
         {
             var story = EngineHost.CreateSceneObject(nameof(StoryController), typeof(StoryController)).GetComponent<StoryController>();
-            GameScenes.Set(story, "Frames", new[] { "Left", "Middle", "Right" }.Select(n => Part<Image>(story.transform, n + "Frame")).ToArray());
+            GameScenes.Set(story, "Frames", new[] { "Left", "Middle", "Right" }.Select(n => Child<Image>(story.transform, n + "Frame")).ToArray());
         });
     }
 
@@ -85,7 +80,7 @@ public class TitleStoryTests : GameTest
         Title();
         // The message prefab as the game has it: its OK button under the text.
         GameObject message = EngineHost.CreatePrefab("MessageWindow", typeof(MessageWindow));
-        Part<CustomButton>(message.transform, "OkButton");
+        Child<CustomButton>(message.transform, "OkButton");
         ((GameObject[])typeof(WindowManager).GetField("Prefabs", Flags).GetValue(WindowManager.Instance))[0] = message;
         Find<TitleController>().TitleButton();
         var window = WindowManager.Instance.GetComponentInChildren<MessageWindow>();
@@ -312,9 +307,8 @@ public class TitleStoryTests : GameTest
 
     void Title()
     {
-        Boot();
-        Find<LogoController>().ChangeScene();
-        RunUntil(() => SceneLoaded(Scene._Title) && !SceneLoaded(Scene._Logo) && InputUserNameWindow.Instance != null);
+        OpenTitle();
+        RunUntil(() => InputUserNameWindow.Instance != null);
         EngineHost.RunFrames(10);
     }
 
@@ -328,9 +322,8 @@ public class TitleStoryTests : GameTest
 
     static bool Faded()
     {
-        var overlay = Find<NowLoadingWindow>();
-        if (!overlay.GetComponentInChildren<Animator>(true).GetBool("FadeOut")) return false;
-        overlay.Destroy();
+        if (!FadingOut()) return false;
+        NowLoadingWindow.Instance.Destroy();
         return true;
     }
 
@@ -357,7 +350,7 @@ public class TitleStoryTests : GameTest
     string Shown(Component root, string text) => Output.Last(l => l.StartsWith("[" + EngineHost.PathOf(Field<Text>(root, text).transform) + "] "))
         .Substring(EngineHost.PathOf(Field<Text>(root, text).transform).Length + 3);
 
-    static bool[] Lit(StoryController story) => ((Image[])typeof(StoryController).GetField("Frames", Flags).GetValue(story)).Select(i => i.enabled).ToArray();
+    static bool[] Lit(StoryController story) => Field<Image[]>(story, "Frames").Select(i => i.enabled).ToArray();
 
     static void Consented(SaveData s) => s.IsTermsOfService = s.IsOpeningEnd = true;
 
@@ -369,23 +362,6 @@ public class TitleStoryTests : GameTest
         set(SaveData.Instance);
         SaveData.Instance.Save();
         SaveData.Instance.Dispose();
-    }
-
-    static SaveData Reloaded()
-    {
-        SaveData.Instance.Dispose();
-        return SaveData.Instance;
-    }
-
-    // A serialized field's object under a component (a part the scene holds).
-    static T Field<T>(Component owner, string field) where T : Component =>
-        (T)owner.GetType().GetField(field, Flags | System.Reflection.BindingFlags.Public).GetValue(owner);
-
-    static T Part<T>(Transform parent, string name) where T : Component
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go.AddComponent<T>();
     }
 
     // Opening/ending: the crawl text (300 high) inside its scroll rect.
@@ -401,8 +377,7 @@ public class TitleStoryTests : GameTest
     {
         Transform title = EngineHost.CreateSceneObject(nameof(TitleController), typeof(TitleController)).transform;
         title.Find("TermsOfServiceWindow").gameObject.SetActive(false);
-        ((UnityEvent)typeof(InputUserNameWindow).GetField("OnComplete", Flags).GetValue(NameWindow(title)))
-            .AddListener(title.GetComponent<TitleController>().TitleButton);
+        Field<UnityEvent>(NameWindow(title), "OnComplete").AddListener(title.GetComponent<TitleController>().TitleButton);
     }
 
     // The name window as the scene holds it: InputUserNameWindow on the name controller, its panel (child 0, with the
@@ -410,28 +385,28 @@ public class TitleStoryTests : GameTest
     static InputUserNameWindow NameWindow(Transform screen)
     {
         var names = screen.GetComponentInChildren<InputUserNameWindowController>(true);
-        Transform panel = Part<RectTransform>(names.transform, "Panel");
+        Transform panel = Child<RectTransform>(names.transform, "Panel");
         panel.SetSiblingIndex(0);
         panel.gameObject.SetActive(false);
         Transform box = names.transform.Find("Window");
         box.SetParent(panel, false);
         box.gameObject.SetActive(false);
         names.transform.Find("NowLoading").SetParent(panel, false);
-        GameScenes.Set(names, "PageManager", Part<ScrollAutoPageVertical>(names.transform, "Faces"));
+        GameScenes.Set(names, "PageManager", Child<ScrollAutoPageVertical>(names.transform, "Faces"));
         names.DrawElements = 2;
         GameObject row = EngineHost.CreatePrefab("FaceRow", typeof(SelectUserFaceElement));
         GameScenes.Set(row.GetComponent<SelectUserFaceElement>(), "Faces", Enumerable.Range(0, 4).Select(i =>
         {
-            var button = Part<Button>(row.transform, "Face" + i);
+            var button = Child<Button>(row.transform, "Face" + i);
             button.image = button.gameObject.AddComponent<Image>();
             return button;
         }).ToArray());
         GameScenes.Set(names, "ElementPrefab", row);
         var window = names.gameObject.AddComponent<InputUserNameWindow>();
-        GameScenes.Set(window, "text", Part<Text>(box, "Message"));
-        GameScenes.Set(window, "Face", Part<Image>(box, "Face"));
-        GameScenes.Set(window, "Input", Part<InputField>(box, "Input"));
-        GameScenes.Set(window, "SubmitButton", Part<Button>(box, "Submit"));
+        GameScenes.Set(window, "text", Child<Text>(box, "Message"));
+        GameScenes.Set(window, "Face", Child<Image>(box, "Face"));
+        GameScenes.Set(window, "Input", Child<InputField>(box, "Input"));
+        GameScenes.Set(window, "SubmitButton", Child<Button>(box, "Submit"));
         box.Find("Message").GetComponent<Text>().text = "Name and face";
         box.Find("Input").GetComponent<InputField>().characterLimit = 8;
         return window;
