@@ -1,8 +1,9 @@
 // The start: stands in for Unity's player. It registers the scenes, loads build index 0 (_Logo), runs the frames and
 // takes typed commands, one a line, from the arguments, a file (`-f <file>`) or standard input:
-//   scene <Scene name>              load that scene (SceneController.ChangeScene, as the game does)
-//   create <Type>                   a root object with that component, in the active scene
-//   call <Type>.<Member> [args...]  call a method (public or not) or set a property of the live component
+//   scene <Scene name>              fade to that scene (SceneController.FadeChangeScene, as the game's buttons do)
+//   create <Type>                   a screen whose scene the code never names, in the active scene
+//   press <object path>             tap the live button (or toggle) at that path, e.g. WindowManager/QuestionWindow(Clone)/YesButton
+//   call <Type>.<Member> [args...]  call a public method or set a public property of the live component
 //   key <KeyCode>                   press a key for a frame
 //   frames <N>                      run N frames
 //   quit
@@ -49,8 +50,9 @@ public static class Program
             {
                 case "quit": return false;
                 case "frames": EngineHost.RunFrames(int.Parse(words[1])); return true;
-                case "scene": SceneController.Instance.ChangeScene(Enum.Parse<Scene>(words[1])); break;
-                case "create": EngineHost.CreateSceneObject(words[1], GameType(words[1])); break;
+                case "scene": SceneController.Instance.FadeChangeScene(Enum.Parse<Scene>(words[1])); break;
+                case "create": GameScenes.Create(GameType(words[1])); break;
+                case "press": EngineHost.Tap(GameObject.Find(string.Join(' ', words.Skip(1))) ?? throw new ArgumentException("no live " + words[1])); break;
                 case "key": EngineHost.PressKey(Enum.Parse<KeyCode>(words[1])); break;
                 case "call": Call(words[1], words.Skip(2).ToArray()); break;
                 default: Console.WriteLine("unknown command: " + words[0]); return true;
@@ -77,9 +79,9 @@ public static class Program
         string member = target.Substring(dot + 1);
         object component = typeof(UnityEngine.Object).GetMethod(nameof(UnityEngine.Object.FindObjectOfType))
             .MakeGenericMethod(type).Invoke(null, null) ?? throw new ArgumentException("no live " + type.Name);
-        const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+        const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy;
         PropertyInfo property = type.GetProperty(member, all);
-        if (property != null && property.CanWrite && words.Length == 1)
+        if (property?.GetSetMethod() != null && words.Length == 1)
         {
             property.SetValue(component, Convert(words[0], property.PropertyType));
             return;

@@ -440,8 +440,7 @@ public class BattleTests : GameTest
     {
         if (!playing) EngineHost.AddFrameCallback(PlayClips);
         playing = true;
-        RunUntil(FadingOut);
-        PlayFadeOut();
+        Arrive(Scene._Battle);
         EngineHost.RunFrames(60);
     }
 

@@ -84,16 +84,13 @@ public class CoreTests : GameTest
         GameScenes.Set(button, "Targets", new[] { Scene._Opening });
         OpeningController.GotoScene = Scene._Map; // as the title button sets it
         button.FadeChange();
-        RunUntil(() => SceneLoaded(Scene._Opening) && !SceneLoaded(Scene._Title));
-        NowLoadingWindow overlay = NowLoadingWindow.Instance;
-        Assert.True(FadingOut());
+        RunUntil(() => NowLoadingWindow.Instance != null);
+        bool closed = false;
+        NowLoadingWindow.Instance.OnClose = () => closed = true;
+        Arrive(Scene._Opening); // the opening's start fades the overlay out; its clip's event closes it
+        Assert.True(closed && NowLoadingWindow.Instance == null && !SceneLoaded(Scene._Title));
         Assert.Equal(Vector3.zero, gauge.localScale);
         Assert.True(SoundManager.Instance.IsPlayBGM(BGM.op));
-        bool closed = false;
-        overlay.OnClose = () => closed = true;
-        overlay.Destroy(); // the FadeOut clip's event
-        RunUntil(() => !SceneLoaded(Scene._NowLoading));
-        Assert.True(closed && NowLoadingWindow.Instance == null);
         Assert.Equal((int)Scene._Opening, SceneManager.GetActiveScene().buildIndex);
         // The opening's scroll ends by itself and fades to the map, stopping its BGM.
         RunUntil(() => SceneLoaded(Scene._Map) && !SceneLoaded(Scene._Opening));
@@ -113,18 +110,19 @@ public class CoreTests : GameTest
         SoundManager.Instance.PlayBGM(BGM.Map1);
         SaveData save = SaveData.Instance;
         SceneController.Instance.GotoTitle();
-        RunUntil(() => SceneLoaded(Scene._Title) && !SceneLoaded(Scene._Option) && FadingOut());
+        RunUntil(() => SceneLoaded(Scene._NowLoading));
+        Arrive(Scene._Title);
+        Assert.False(SceneLoaded(Scene._Option));
         Assert.NotSame(save, SaveData.Instance);
         Assert.False(SoundManager.Instance.IsPlayBgm);
-        NowLoadingWindow.Instance.Destroy();
-        RunUntil(() => !SceneLoaded(Scene._NowLoading));
         Assert.Equal((int)Scene._Title, SceneManager.GetActiveScene().buildIndex);
 
         bool covered = false;
         SelectableController.IsPress = true;
         SceneController.Instance.FadeInOut(() => covered = SceneLoaded(Scene._NowLoading));
         RunUntil(() => covered);
-        Assert.True(FadingOut() && !SelectableController.IsPress);
+        Assert.False(SelectableController.IsPress);
+        RunUntil(() => !SceneLoaded(Scene._NowLoading));
     }
 
     [Fact]

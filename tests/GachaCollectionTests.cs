@@ -104,7 +104,7 @@ public class GachaCollectionTests : GameTest
     public void PremiumGachaPaidDrawsFiveFromThePremiumPool()
     {
         GathaController gatha = Gacha();
-        StandInStore.SetPaid("gatha5");
+        StandInStore.SetPaid("premium_ticket_10");
         gatha.PremiumGatha(5);
         Assert.True(Printed("600円の課金で\n5人のキャラを獲得します"));
         Answer(true);
@@ -157,7 +157,7 @@ public class GachaCollectionTests : GameTest
     {
         GathaController gatha = Gacha();
         ExpansionAllysFrame frame = OpenFrame(gatha, 100);
-        if (paid) StandInStore.SetPaid("slots");
+        if (paid) StandInStore.SetPaid("ally_slots");
         frame.Choise(1);
         EngineHost.RunFrames(5);
         Assert.Equal(maxAfter, Reloaded().HaveAllyMax);
@@ -172,7 +172,7 @@ public class GachaCollectionTests : GameTest
     {
         GathaController gatha = Gacha();
         ExpansionAllysFrame frame = OpenFrame(gatha, 100);
-        StandInStore.SetPaid("slots");
+        StandInStore.SetPaid("ally_slots");
         frame.Choise(1);
         EngineHost.RunFrames(5);
         SaveData.Instance.Delete();
@@ -303,8 +303,6 @@ public class GachaCollectionTests : GameTest
     GathaController Gacha(Action<SaveData> save = null)
     {
         // UnityIAPManager's products, as the _DelayInit scene holds them.
-        ProductsBeforeBoot(Product("gatha1"), Product("stamina"), Product("slots", ProductType.NonConsumable, nameof(ExpansionAllysFrame)),
-            Product("movieoff", ProductType.NonConsumable, nameof(OptionController)), Product("gatha5"));
         Boot();
         save?.Invoke(SaveData.Instance);
         Loading();
@@ -420,8 +418,7 @@ public class GachaCollectionTests : GameTest
     // overlay's scene closes in the first).
     static void FadeOutClip()
     {
-        RunUntil(FadingOut);
-        PlayFadeOut();
+        RunUntil(() => !SceneLoaded(Scene._NowLoading));
         EngineHost.RunFrames(4);
     }
 

@@ -334,7 +334,6 @@ public class MapTests : GameTest
     void OpenMap(Action before = null)
     {
         EngineHost.RegisterScene((int)Scene._Map, nameof(Scene._Map), BuildMap);
-        ProductsBeforeBoot(Product("premium_ticket"), Product("stamina_heal"));
         Boot();
         var heal = Field<GameObject[]>(WindowManager.Instance, "Prefabs")[2].GetComponent<StaminaHealWindow>();
         heal.Texts = new[] { Child<Text>(heal.transform, "MovieText"), Child<Text>(heal.transform, "PurchaseText") };
@@ -344,8 +343,7 @@ public class MapTests : GameTest
         before?.Invoke();
         Save.Save();
         Find<TitleController>().TitleButton();
-        RunUntil(() => SceneLoaded(Scene._Map) && FadingOut());
-        PlayFadeOut();
+        Arrive(Scene._Map);
     }
 
     // The map: areas 1 and 2 (hidden until opened), three scale sprites, a canvas 2000 high, one random link, seven

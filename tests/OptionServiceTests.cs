@@ -111,7 +111,7 @@ public class OptionServiceTests : GameTest
         Assert.True(Printed("本当に本当によろしいですか？"));
         Answer(true);
         RunUntil(() => SceneLoaded(Scene._Title) && !SceneLoaded(Scene._Option));
-        PlayFadeOut();
+        RunUntil(() => !SceneLoaded(Scene._NowLoading));
         SaveData saved = Saved();
         Assert.Equal((100, true, 6), (saved.Ticket, saved.IsWaveWait, saved.HaveAllys.Count));
     }
@@ -149,14 +149,14 @@ public class OptionServiceTests : GameTest
         Answer(true);
         Answer(true);
         RunUntil(() => SceneLoaded(Scene._Title) && !SceneLoaded(Scene._Option));
-        PlayFadeOut();
+        RunUntil(() => !SceneLoaded(Scene._NowLoading));
         SaveData saved = Saved();
         Assert.Equal(new Dictionary<short, byte> { [101] = 2, [102] = 1, [103] = 0 }, saved.OldArchive);
         Assert.Equal((false, 0, false), (saved.IsOpeningEnd, saved.OpenStage.Count, saved.ClearStage[0].IsClear));
         Assert.Equal((100, 30, DateTime.Today), ((int)saved.Stamina, saved.Ticket, saved.TakeOverDate));
         Find<TitleController>().TitleButton();
         RunUntil(() => SceneLoaded(Scene._Opening));
-        PlayFadeOut();
+        RunUntil(() => !SceneLoaded(Scene._NowLoading));
         OpenOption().DataTakeoverNewGame();
         Assert.True(Printed("強くてニューゲームは\n1日1回しか行なえません"));
     }
@@ -172,7 +172,7 @@ public class OptionServiceTests : GameTest
         option.DontShowMovie();
         EngineHost.RunFrames(2);
         Assert.Equal((false, 255), (SelectableController.IsPress, (int)Saved().StageClearMovieCount));
-        StandInStore.SetPaid("noads");
+        StandInStore.SetPaid("no_ads");
         option.DontShowMovie();
         EngineHost.RunFrames(2);
         Assert.Equal(0, Saved().StageClearMovieCount);
@@ -206,12 +206,12 @@ public class OptionServiceTests : GameTest
         int failed = 0;
         UnityIAPManager.Instance._OnPurchaseFailed += () => failed++;
         UnityIAPManager.Instance.Purchase("nope");
-        UnityIAPManager.Instance.Purchase("noads");
+        UnityIAPManager.Instance.Purchase("no_ads");
         EngineHost.RunFrames(2);
         Assert.True(Printed("該当なし : nope"));
         Assert.Equal((1, 255), (failed, (int)Saved().StageClearMovieCount));
-        StandInStore.SetPaid("noads");
-        UnityIAPManager.Instance.Purchase("noads");
+        StandInStore.SetPaid("no_ads");
+        UnityIAPManager.Instance.Purchase("no_ads");
         EngineHost.RunFrames(2);
         Assert.Equal((1, 0), (failed, (int)Saved().StageClearMovieCount));
     }
@@ -222,8 +222,8 @@ public class OptionServiceTests : GameTest
         BootToTitle();
         int stamina = 0;
         UnityIAPManager.Instance.PurchaseProducts[1]._OnCompletePurchase += () => stamina++;
-        StandInStore.SetPaid("stamina");
-        StandInStore.SetPaid("noads");
+        StandInStore.SetPaid("stamina_heal");
+        StandInStore.SetPaid("no_ads");
         UnityIAPManager.Instance.Purchase(1);
         UnityIAPManager.Instance.Purchase(3);
         EngineHost.RunFrames(2);
@@ -399,8 +399,6 @@ public class OptionServiceTests : GameTest
     void BootToTitle()
     {
         SaveInstance.SetValue(null, null);
-        ProductsBeforeBoot(Product("gatha1"), Product("stamina"), Product("expansion", ProductType.NonConsumable, nameof(ExpansionAllysFrame)),
-            Product("noads", ProductType.NonConsumable, nameof(OptionController)), Product("gatha2"));
         EngineHost.AddFrameCallback(() =>
         {
             var init = Find<DelayInitController>();
@@ -452,7 +450,7 @@ public class OptionServiceTests : GameTest
         SceneController.Instance.FadeChangeScene(scene);
         RunUntil(() => SceneLoaded(scene));
         EngineHost.RunFrames(30);
-        PlayFadeOut();
+        RunUntil(() => !SceneLoaded(Scene._NowLoading));
     }
 
     static Camera NewCamera(string name) => EngineHost.CreateSceneObject(name, typeof(Camera)).GetComponent<Camera>();

@@ -365,8 +365,7 @@ public class StatusTests : GameTest
     // The overlay's FadeOut clip ends in an event that calls NowLoadingWindow.Destroy.
     void EndLoading()
     {
-        RunUntil(FadingOut);
-        PlayFadeOut();
+        RunUntil(() => !SceneLoaded(Scene._NowLoading));
         EngineHost.RunFrames(2);
     }
 

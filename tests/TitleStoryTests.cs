@@ -312,21 +312,6 @@ public class TitleStoryTests : GameTest
         EngineHost.RunFrames(10);
     }
 
-    // Runs until the scene is up; plays the loading overlay's fade-out clip event when its FadeOut has been called.
-    static void Arrive(Scene scene)
-    {
-        RunUntil(() => SceneLoaded(scene));
-        EngineHost.RunUntil(() => Find<NowLoadingWindow>() == null || Faded(), 90);
-        EngineHost.RunFrames(2);
-    }
-
-    static bool Faded()
-    {
-        if (!FadingOut()) return false;
-        NowLoadingWindow.Instance.Destroy();
-        return true;
-    }
-
     QuestionWindow QuestionAfterEnding()
     {
         Title();

@@ -409,6 +409,14 @@ namespace UnityEngine
 
         public static void PressKey(KeyCode key) => Input.Press(key);
 
+        // A tap, as the input module sends it: pointer down, up and click to the object's components.
+        public static void Tap(GameObject target)
+        {
+            var data = new EventSystems.PointerEventData(EventSystems.EventSystem.current) { button = EventSystems.PointerEventData.InputButton.Left };
+            foreach (string message in new[] { "OnPointerDown", "OnPointerUp", "OnPointerClick" })
+                foreach (MonoBehaviour b in target.GetComponents<MonoBehaviour>()) Call(b, message, data);
+        }
+
         public static void Reset()
         {
             for (int pass = 0; pass < 5 && objects.Count > 0; pass++)
