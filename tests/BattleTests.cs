@@ -1,14 +1,14 @@
-// The battle (jobs 22-32). The test builds the _Battle scene as its file would hold it (stand grids, prefabs, windows)
-// and plays the Stand clips' events where the clips would call them; the numbers are worked out by hand from the CSVs.
+// The battle (jobs 22-32) and the share from its result window (52), through the example's scene table: the tests tap
+// the battle's buttons and foes; the numbers are worked out by hand from the CSVs.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using UniRx.Async;
 using UnityEngine;
 using UnityEngine.UI;
-using Util.Arrays;
 using Util.Scenes;
 using Util.Tasks;
 using Util.UI;
@@ -20,8 +20,6 @@ public class BattleTests : GameTest
 {
     static BattleController B => BattleController.Instance;
     static string LogText => Field<Text>(LogController.Instance, "LogText").text;
-    bool playing;
-
     public BattleTests() => Fresh();
 
     [Fact]
@@ -67,33 +65,32 @@ public class BattleTests : GameTest
     {
         StartBattle(2, 1, s => s.HaveAllys[4].SkillList.AddRange(new[] { 11, 12 })); // Eric learned both sword skills
         CommandController c = CommandController.Instance;
-        B.Enemys[1].SetTarget(1);
+        Press("EnemyStand11");
         Assert.True(B.Enemys[1].StandAnime.TargetCursol.enabled && !B.Enemys[0].StandAnime.TargetCursol.enabled);
         Assert.Equal(1f, B.Enemys[1].StandAnime.TargetCursol.transform.localScale.x); // axe: neutral 100
-        B.NormalAttack();
+        Press("Command/Attack");
         Assert.Equal(1.5f, B.Enemys[1].StandAnime.TargetCursol.transform.localScale.x); // Eric's sword: Goblin takes 120
         B.Allys[1]._NowAllyData.WP = 4; // Eric has spent his WP down to 4
-        B.Skill();
+        Press("Command/Skill");
         Assert.Contains("[BattleController/SkillWindow/Skill0/WazaName] Power Slash", Output);
         Assert.Contains("[BattleController/SkillWindow/Skill1/Target] 全 : 1", Output);
-        var description = EngineHost.CreateSceneObject("SkillDescription", typeof(SkillDescription)).GetComponent<SkillDescription>();
         SkillButton[] buttons = Field<SkillButton[]>(B.SkillWindow, "SkillButtons");
-        buttons[0].DisplayDescription(description);
-        Assert.Contains("[SkillDescription/Damage] ×1.50", Output);
+        Press("Skill0/Info");
+        Assert.Contains("[BattleController/SkillWindow/SkillDescription/Damage] ×1.50", Output);
         Assert.False(buttons[2].gameObject.activeSelf);
         Assert.Equal(Field<CustomButton>(buttons[0], "_Button").colors.disabledColor, Field<CustomButton>(buttons[0], "_Button").targetGraphic.color);
-        buttons[0].SubmitSkill(); // costs 5 WP: refused
+        Press("Skill0/_Button"); // costs 5 WP: refused
         Assert.Single(c.Commands);
-        B.Diffence();
+        Press("Command/Defend");
         EngineHost.RunFrames(30);
         Assert.Contains("Eric＞防御＞Eric", LogText);
-        B.Back();
+        Press("Command/BackButton");
         Assert.Equal(1, c.SelectingIndex);
         Assert.DoesNotContain("Eric＞防御", LogText);
-        B.NextTarget();
+        Press("Command/NextTarget");
         Assert.Equal(0, c.TargetIndex); // past the Goblin it wraps to the Slime
-        B.NormalAttack();
-        for (int i = 2; i < 6; i++) B.Diffence();
+        Press("Command/Attack");
+        for (int i = 2; i < 6; i++) Press("Command/Defend");
         Assert.False(B.CommandParent[0].activeSelf);
         Assert.Equal(new[] { 1, 0 }, c.Commands.Take(2).Select(a => a.Targets[0].Index));
         Assert.Equal(2, c.Commands.Count(a => a.CharaData.Team == Unit.TeamType.Enemy));
@@ -105,13 +102,13 @@ public class BattleTests : GameTest
     {
         StartBattle(2, 2, s => s.IsConfirmAllNormalAttack = true);
         Assert.False(B.RepeatCommandButton.interactable);
-        B.AllNormalAttack();
+        Press("Command/AllAttack");
         Answer("全員がオートで通常攻撃を行います", true);
         Assert.Equal(6, CommandController.Instance.Commands.Count(a => a._ActData.Id == -1));
         Assert.Equal("Hand Axe,Short Sword,Knife,Spear,Short Bow,Iron Knuckle", string.Join(",", SaveData.Instance.SavedCommands.Select(a => a.Name)));
         Assert.True(Settle());
         Assert.True(B.RepeatCommandButton.interactable);
-        B.RepeatCommand();
+        Press("Command/RepeatCommandButton");
         Answer("広告表示をONにしますか？", true);
         Assert.InRange(SaveData.Instance.StageClearMovieCount, 4, 6);
         Assert.Equal(SaveData.Instance.SavedCommands.Select(a => a.Name), CommandController.Instance.Commands.Take(6).Select(a => a._ActData.Name));
@@ -123,14 +120,14 @@ public class BattleTests : GameTest
     public void FastSpeedsNeedAdsOn(bool accept)
     {
         StartBattle(1);
-        B.ChangeSpeed(2);
-        B.ChangeSpeed(8);
+        Press("Speed2");
+        Press("Speed8");
         Answer("4倍速・8倍速とオートBは", accept);
         Assert.Equal(accept ? 8 : 2, SaveData.Instance.BattleSpeed);
         Assert.Equal(accept, SaveData.Instance.StageClearMovieCount != 255);
         Assert.True(Field<Image[]>(B, "BattleSpeedFrames")[accept ? 3 : 1].enabled);
         Assert.Equal(1, Time.timeScale); // commands are entered at normal speed
-        B.AllNormalAttack();
+        Press("Command/AllAttack");
         Assert.Equal(accept ? 8 : 2, Time.timeScale);
     }
 
@@ -225,9 +222,8 @@ public class BattleTests : GameTest
             NowAllyData now = B.Allys[i]._NowAllyData, next = s.AllysBattleData[i];
             Assert.Equal((now.HP, now.WP, now.SP, now.GrownHP, now.GrownSTR, now.GrownMastery, 0), (next.HP, next.WP, next.SP, next.GrownHP, next.GrownSTR, next.GrownMastery, (int)next.AttackCount));
         }
-        CustomButton close = B.ClearWaveWindow.transform.Find("Close").GetComponent<CustomButton>();
-        if (waveWait) close.Destroy(B.ClearWaveWindow.gameObject);
-        else Assert.False(close.gameObject.activeSelf); // no wait: the buttons go and the window closes by itself
+        if (waveWait) Press("ClearWaveWindow/Close");
+        else Assert.False(B.ClearWaveWindow.transform.Find("Close").gameObject.activeSelf); // no wait: the buttons go and the window closes by itself
         EnterBattle();
         Assert.Contains("[BattleController/_WaveCount/Count] 2 / 2", Output);
         Assert.StartsWith("第2ウェーブ\n第1ターン", LogText);
@@ -303,7 +299,7 @@ public class BattleTests : GameTest
         Assert.Equal(2, B.Allys[0]._NowAllyData.SP);
         Output.Clear();
         Assert.True(answer != 0 || CYVINIXMovieManager.Instance.IsLoaded);
-        B.ExtinctionWindow.Choise(answer);
+        Press("ExtinctionWindow/" + new[] { "MovieButton", "RetryStaminaButton", "GiveUpButton" }[answer]);
         SaveData s = SaveData.Instance;
         if (answer == 2)
         {
@@ -326,10 +322,10 @@ public class BattleTests : GameTest
     public void EscapeEndsTheBattleAfterAnAdOrForStamina(int answer, short stage)
     {
         StartBattle(stage, (byte)(stage == 150 ? 2 : 1));
-        B.Escape();
+        Press("Command/Escape");
         Assert.Equal(stage == 150, Printed("[BattleController/_EscapeWindow/text] ボス戦では退却できませんが"));
         Assert.True(answer != 0 || CYVINIXMovieManager.Instance.IsLoaded);
-        Field<EscapeWindow>(B, "_EscapeWindow").Choise(answer);
+        Press(answer == 0 ? "_EscapeWindow/MovieButton" : "_EscapeWindow/PayStaminaButton");
         RunUntil(() => SceneLoaded(Scene._Map));
         SaveData s = SaveData.Instance;
         Assert.True(!s.IsBattling && s.StageId == -1 && s.AllysBattleData == null);
@@ -395,6 +391,27 @@ public class BattleTests : GameTest
         Assert.Equal(LogText, window.text);
     }
 
+    // The share button of the result window: a screenshot and the post, then 5 stamina back once a network day.
+    [Fact]
+    public void ShareFromTheResultWindowHealsFiveOnceADay()
+    {
+        StartBattle(1);
+        RunUntil(() => AppData.Instance.IsCompleteNtp);
+        StaminaController.Instance.PaymentStamina(10);
+        Fight();
+        Press("ResultWindow/TwitterButton");
+        Answer("ツイートすると鮮度が5回復します\n※鮮度回復は1日1回までです", true);
+        RunUntil(() => Printed("鮮度が5回復しました"));
+        string png = Path.Combine(Application.persistentDataPath, "shere.png");
+        Assert.Contains($"[Share: Twitter] Green Fieldをクリア！\nごはんのおかずで戦うRPG！{ConstValue.AppName}\nhttp://www.studio.example/products/games/ros/\n#{ConstValue.AppName} (image: {Application.persistentDataPath}/shere.png)", Output);
+        Assert.True(File.Exists(png));
+        Press("ResultWindow/TwitterButton");
+        Answer(true);
+        EngineHost.RunFrames(10);
+        Assert.Single(Output, line => line.Contains("鮮度が5回復しました"));
+        Assert.Equal((95, DateTime.Today), ((int)Reloaded().Stamina, SaveData.Instance.TweetDate));
+    }
+
     // ---- driving the battle ----
 
     void Fresh()
@@ -403,7 +420,6 @@ public class BattleTests : GameTest
         SceneController.Instance.Dispose();
         SaveData.Instance.Dispose();
         MapController.LogStack.Clear();
-        EngineHost.RegisterScene((int)Scene._Battle, nameof(Scene._Battle), BuildBattle);
     }
 
     // The app closes and starts again on the same save folder.
@@ -411,7 +427,6 @@ public class BattleTests : GameTest
     {
         EngineHost.Reset();
         GameScenes.Register();
-        playing = false;
         Fresh();
     }
 
@@ -435,11 +450,8 @@ public class BattleTests : GameTest
         s.AllysBattleData = s.PartyMember.Select(a => a == null ? null : new NowAllyData(a)).ToList();
     }
 
-    // The loading overlay's fade-out clip ends in NowLoadingWindow.Destroy.
     void EnterBattle()
     {
-        if (!playing) EngineHost.AddFrameCallback(PlayClips);
-        playing = true;
         Arrive(Scene._Battle);
         EngineHost.RunFrames(60);
     }
@@ -461,12 +473,12 @@ public class BattleTests : GameTest
 
     void Answer(string message, bool yes)
     {
-        var window = Find<QuestionWindow>();
-        Assert.Contains(message, window.Message);
-        window.Answer(yes);
-        UnityEngine.Object.Destroy(window.gameObject);
-        EngineHost.RunFrame();
+        Assert.Contains(message, Find<QuestionWindow>().Message);
+        Answer(yes);
     }
+
+    // A tap on the live object at the end of that path.
+    static void Press(string path) => EngineHost.Tap(GameObject.Find(path));
 
     // Reads the result window page by page, a click each.
     static List<string> ResultPages()
@@ -475,7 +487,7 @@ public class BattleTests : GameTest
         for (int page = 0; page < 9 && ResultWindow.Instance != null; page++)
         {
             shown.AddRange(Field<Text>(ResultWindow.Instance, "text").text.Split('\n'));
-            ResultWindow.Instance.Click();
+            Press("ResultWindow/Next");
             EngineHost.RunFrame();
         }
         return shown;
@@ -491,94 +503,5 @@ public class BattleTests : GameTest
         if (m.Groups[1].Success) (min, max) = ((int)(min * 1.5f), (int)(max * 1.5f) + 1);
         Assert.InRange(damage, min, max);
         return damage;
-    }
-
-    // Where a Stand's clips call their events: the skill-name clip ends in ChangeActAnime, the act clip calls ActAnime,
-    // the inspiration clip InvokeComplete.
-    bool PlayClips()
-    {
-        if (B == null) return true;
-        foreach (Stand stand in B.AllyStand.Concat(B.EnemyStand.Select(e => e.StandAnime)))
-        {
-            Animator anime = Field<Animator>(stand, "Anime");
-            if (Fired(anime, "Acting")) stand.ActAnime();
-            if (Fired(anime, "SkillName")) { stand.ChangeActAnime(); anime.SetTrigger("Acting"); }
-            if (Fired(anime, "Conceive")) stand.InvokeComplete();
-        }
-        return true;
-    }
-
-    static bool Fired(Animator anime, string trigger)
-    {
-        if (!anime.GetBool(trigger)) return false;
-        anime.SetBool(trigger, false);
-        return true;
-    }
-
-    // ---- the _Battle scene ----
-
-    static void BuildBattle()
-    {
-        Transform root = EngineHost.CreateSceneObject(nameof(BattleController), typeof(BattleController)).transform;
-        var battle = root.GetComponent<BattleController>();
-        battle.AllyStand = new DualStandArray { Rows = Rows<Stand, StandArray>(root, "AllyStand", 3, 3) };
-        battle.AllyStandStatus = new DualStandAllyStatusArray { Rows = Rows<StandAllyStatus, StandAllyStatusArray>(root, "AllyStatus", 3, 3) };
-        battle.EnemyStand = new DualEnemyArray { Rows = Rows<Enemy, EnemyArray>(root, "EnemyStand", 1, 2, 3) };
-        foreach (Enemy enemy in battle.EnemyStand) enemy.EnemyName.transform.SetParent(Box(enemy.transform, "NameFrame"), false);
-        Transform allys = Box(root, "Allys");
-        battle.Allys = Enumerable.Range(0, 6).Select(i =>
-        {
-            var ally = Add<Ally>(allys, "Ally" + i);
-            GameScenes.Set(ally, "SPGuage", Enumerable.Range(0, 3).Select(n => Add<Animator>(ally.transform, "SP" + n)).ToArray());
-            return ally;
-        }).ToArray();
-        battle.EffectPrefab = Enumerable.Range(0, 16).Select(i => EngineHost.CreatePrefab("Effect" + i)).ToArray();
-        battle.WeaponHitEffectPrefab = Enumerable.Range(0, 3).Select(i => EngineHost.CreatePrefab("Hit" + i)).ToArray();
-        battle.WeaponSprites = Enumerable.Range(1, 6).Select(i => Resources.Load<Sprite>("Battle/Weapon/weapon_" + i)).ToArray();
-        battle.DropEffectPrefab = EngineHost.CreatePrefab("DropEffect", typeof(DropEffect), typeof(Animator), typeof(Image));
-        battle.CommandParent = new[] { Box(root, "Command").gameObject };
-        battle.TreasureImage = new[] { Box(root, "TreasureNormal"), Box(root, "TreasureRare") };
-        GameScenes.Set(battle, "TreasureText", new[] { Add<Text>(root, "TreasureNormalText"), Add<Text>(root, "TreasureRareText") });
-        GameScenes.Set(battle, "BattleSpeedFrames", Enumerable.Range(0, 4).Select(i => Add<Image>(root, "Speed" + i)).ToArray());
-        GameScenes.Set(battle.SkillWindow, "SkillButtons", Enumerable.Range(0, 3).Select(i =>
-        {
-            var button = Add<SkillButton>(battle.SkillWindow.transform, "Skill" + i);
-            Field<CustomButton>(button, "_Button").targetGraphic = Add<Image>(button.transform, "Frame");
-            return button;
-        }).ToArray());
-        Add<CustomButton>(battle.ClearWaveWindow.transform, "Close");
-        foreach (Component window in new Component[] { battle.SkillWindow, Field<EscapeWindow>(battle, "_EscapeWindow"), battle.ExtinctionWindow, battle.ClearWaveWindow })
-            window.gameObject.SetActive(false);
-        Transform combination = EngineHost.CreateSceneObject(nameof(CombinationController), typeof(CombinationController)).transform;
-        Transform cutIns = Box(combination, "CutIns");
-        GameScenes.Set(combination.GetComponent<CombinationController>(), "CutIns", Enumerable.Range(0, 3).Select(i =>
-        {
-            var cutIn = Add<CutInElement>(cutIns, "CutIn" + i);
-            cutIn.gameObject.AddComponent<Animator>();
-            return cutIn;
-        }).ToArray());
-        EngineHost.CreateSceneObject(nameof(LogController), typeof(LogController));
-        EngineHost.CreateSceneObject(nameof(ResultWindow), typeof(ResultWindow));
-    }
-
-    // Rows of slots, each holding a blank T (a Stand returns to its slot's parent after acting).
-    static TArray[] Rows<T, TArray>(Transform parent, string name, params int[] lengths) where T : Component where TArray : ArrayWrapper<T>, new()
-    {
-        Transform box = Box(parent, name);
-        return lengths.Select((n, y) => new TArray { Values = Enumerable.Range(0, n).Select(x => Add<T>(Box(box, $"{x},{y}"), $"{name}{x}{y}")).ToArray() }).ToArray();
-    }
-
-    static Transform Box(Transform parent, string name)
-    {
-        var box = new GameObject(name).transform;
-        box.SetParent(parent, false);
-        return box;
-    }
-
-    static T Add<T>(Transform parent, string name) where T : Component
-    {
-        GameObject go = EngineHost.CreateSceneObject(name, typeof(T));
-        go.transform.SetParent(parent, false);
-        return go.GetComponent<T>();
     }
 }

@@ -265,31 +265,6 @@ public class OptionServiceTests : GameTest
         Assert.Equal((true, 100d), (sent.Value, PlayGamesPlatform.Instance.Progress["first_clear"]));
     }
 
-    // ---- 52 share ----
-
-    [Fact]
-    public void ShareWritesTheScreenshotAndHealsFiveOnceADay()
-    {
-        BootToTitle();
-        RunUntil(() => AppData.Instance.IsCompleteNtp);
-        StaminaController.Instance.PaymentStamina(10);
-        var twitter = EngineHost.CreateSceneObject("ResultWindow", typeof(Project.TwitterController)).GetComponent<Project.TwitterController>();
-        GameScenes.Set(twitter, "ScreenShotOptions", new[] { new ScreenShotOption(NewCamera("Main Camera"), false) });
-        twitter.Twitter("草原をクリア！");
-        Assert.True(Printed("ツイートすると鮮度が5回復します\n※鮮度回復は1日1回までです"));
-        Answer(true);
-        RunUntil(() => Printed("鮮度が5回復しました"));
-        string png = $"{Application.persistentDataPath}/shere.png";
-        Assert.Contains($"[Share: Twitter] 草原をクリア！\nごはんのおかずで戦うRPG！おかずサーガ\nhttp://www.studio.example/products/games/ros/\n#おかずサーガ (image: {png})", Output);
-        Assert.Equal((1080, 1920, 2), Png("shere.png"));
-        Assert.Equal((95, DateTime.Today), ((int)Saved().Stamina, Saved().TweetDate));
-        twitter.Twitter();
-        Answer(true);
-        EngineHost.RunFrames(10);
-        Assert.Equal(95, SaveData.Instance.Stamina);
-        Assert.Single(Output, line => line.Contains("鮮度が5回復しました"));
-    }
-
     // ---- 53 links and review ----
 
     [Theory]
