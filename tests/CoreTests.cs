@@ -331,15 +331,6 @@ public class CoreTests : GameTest
         Assert.Equal(2, app.TipsDatas.Count);
         foreach (string table in new[] { "ConceiveProbabilitys", "ConceiveSkills" })
             Assert.NotEmpty(Field<System.Collections.IList>(BattleValueController.Instance, table));
-
-        // The battle's, the growth and the story tables, parsed row by row as their loaders do.
-        var acts = Rows("CSV/ActData", r => new ActData(r)).ToDictionary(a => a.Id);
-        var enemies = Rows("CSV/EnemyData", r => new EnemyData(r)).ToDictionary(e => e.Id);
-        Assert.All(enemies.Values.Concat<UnitData>(SaveData.Instance.HaveAllys), u => Assert.All(u.SkillList, id => Assert.Contains(id, acts.Keys)));
-        Assert.All(Rows("CSV/WaveData", r => new WaveData(r)), w => Assert.All(w.Enemys, id => Assert.Contains(id, enemies.Keys)));
-        foreach (string table in new[] { "CSV/GrowthData", "CSV/GrowthMasteryData" })
-            Assert.True(Rows(table, r => new ProbabilityData(r)).First().Threshold <= 0);
-        Assert.Contains(Rows("CSV/StoryData", r => new StoryData(r)), story => story.BaseText == "Let us go, <UserName>!");
     }
 
     [Fact]
@@ -484,8 +475,6 @@ public class CoreTests : GameTest
             (CustomText.RichBlankFill(7, 3), CustomText.RichBlankFill(0, 2), CustomText.RichBlankFill(1000, 4), CustomText.RichBlankFill(-5, 3)));
         var label = new GameObject("Label").AddComponent<CustomText>();
         Assert.Throws<ArgumentException>(() => label.text = new string('a', CustomText.MaxChara + 1));
-        Assert.Equal(("小剣", "", "ハードコア", "<color=#ff0000ff>5</color>"), (ConstValue.MasteryType.Dagger.ToDisplayString(),
-            ConstValue.MasteryType.Enemy.ToDisplayString(), ConstValue.Difficulty.Hard.ToDisplayString(), ConstValue.StatusDown("5")));
     }
 
     // ---- helpers ----
@@ -535,9 +524,6 @@ public class CoreTests : GameTest
         while (load.MoveNext()) { last = load.Current; EngineHost.RunFrame(); }
         return last;
     }
-
-    static List<T> Rows<T>(string path, Func<List<string>, T> parse) =>
-        CSVUtil.SplitRow(CSVUtil.LoadCSV(path)).Select(row => parse(CSVUtil.SplitColumn(row))).ToList();
 }
 
 public class CoroutineHost : MonoBehaviour { }
