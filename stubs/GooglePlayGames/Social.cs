@@ -10,8 +10,6 @@ namespace UnityEngine.SocialPlatforms
     {
         void Authenticate(Action<bool> callback);
         bool authenticated { get; }
-        string userName { get; }
-        string id { get; }
     }
 
     public interface ISocialPlatform
@@ -26,8 +24,6 @@ namespace UnityEngine.SocialPlatforms
     public class LocalUser : ILocalUser
     {
         public bool authenticated { get; private set; }
-        public string userName => authenticated ? "Player" : "";
-        public string id => authenticated ? "1" : "0";
         public void Authenticate(Action<bool> callback)
         {
             authenticated = true;

@@ -66,7 +66,7 @@ namespace UniRx.Async
         public static UniTask Delay(int millisecondsDelay, bool ignoreTimeScale = false, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
         {
             float left = millisecondsDelay / 1000f;
-            return EachFrame(cancellationToken, () => (left -= ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime) <= 0);
+            return EachFrame(cancellationToken, () => (left -= Time.deltaTime) <= 0);
         }
 
         public static UniTask DelayFrame(int delayFrameCount, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)

@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public enum LogType { Error, Assert, Warning, Log, Exception }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum RuntimePlatform { WindowsEditor = 7, Android = 11 }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32 }
 
@@ -32,7 +31,6 @@ namespace UnityEngine
         }
         public static string version => Env("UNITY_APP_VERSION", "1.0.0");
         public static string identifier => Env("UNITY_APP_IDENTIFIER", "com.DefaultCompany.App");
-        public static RuntimePlatform platform => RuntimePlatform.Android;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = -1;
         public static void OpenURL(string url) => EngineHost.Output("OpenURL " + url);
@@ -93,8 +91,6 @@ namespace UnityEngine
     {
         static HashSet<KeyCode> pressed = new HashSet<KeyCode>(), current = new HashSet<KeyCode>();
         public static bool multiTouchEnabled { get; set; } = true;
-        public static bool GetKey(KeyCode key) => current.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => current.Contains(key);
         public static bool GetKeyUp(KeyCode key) => current.Contains(key);
 
         internal static void Press(KeyCode key) => pressed.Add(key);

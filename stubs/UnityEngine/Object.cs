@@ -294,7 +294,6 @@ namespace UnityEngine
                 localPosition = new Vector3(Div(l.x, s.x), Div(l.y, s.y), Div(l.z, s.z));
             }
         }
-        public void Rotate(Vector3 eulers) => localRot = localRot * Quaternion.Euler(eulers);
 
         internal virtual void CopyFrom(Transform t)
         {

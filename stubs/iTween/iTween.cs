@@ -1,5 +1,5 @@
 // Stand-in for the iTween plug-in: a tween component that interpolates over virtual time (Time.deltaTime in Update) with
-// delay, ease and loop, and calls onstart/onupdate/oncomplete by method name through GameObject.SendMessage.
+// delay, ease and loop, and calls onupdate/oncomplete by method name through GameObject.SendMessage.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,14 +8,14 @@ using UnityEngine;
 public class iTween : MonoBehaviour
 {
     public enum EaseType { linear, easeInSine, easeInCubic, easeOutCubic, easeOutExpo }
-    public enum LoopType { none, loop, pingPong }
+    public enum LoopType { none, loop }
 
     string type;
     Dictionary<string, object> args;
     float time, delay, percent;
     EaseType ease;
     LoopType loop;
-    bool started, ended, reverse, paused;
+    bool started, ended, paused;
     Vector3 from, to;
 
     public static Hashtable Hash(params object[] args)
@@ -105,15 +105,13 @@ public class iTween : MonoBehaviour
         {
             started = true;
             Begin();
-            Send("onstart", Param("onstartparams"));
         }
         percent = 0 < time ? Math.Min(1f, percent + Time.deltaTime / time) : 1f;
-        Apply(Ease(reverse ? 1f - percent : percent));
+        Apply(Ease(percent));
         if (percent < 1f) return;
         switch (loop)
         {
             case LoopType.none: ended = true; Destroy(this); break;
-            case LoopType.pingPong: reverse = !reverse; percent = 0; break;
             default: percent = 0; break;
         }
         Send("oncomplete", Param("oncompleteparams"));

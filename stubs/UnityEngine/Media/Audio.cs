@@ -18,7 +18,7 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float time { get; set; }
+        public float time { get; private set; }
         public bool isPlaying => playing && !paused;
 
         public void Play() => PlayDelayed(0f);

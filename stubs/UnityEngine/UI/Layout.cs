@@ -11,7 +11,6 @@ namespace UnityEngine.UI
 
         public RectTransform content { get => m_Content; set => m_Content = value; }
         public Vector2 normalizedPosition { get => position; set => position = value; }
-        public float horizontalNormalizedPosition { get => position.x; set => position.x = value; }
         public float verticalNormalizedPosition { get => position.y; set => position.y = value; }
     }
 

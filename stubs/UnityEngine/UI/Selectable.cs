@@ -37,7 +37,7 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
-        protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
+        protected enum SelectionState { Normal, Highlighted, Pressed, Disabled }
 
         [SerializeField] private Transition m_Transition = Transition.ColorTint;
         [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
@@ -95,7 +95,6 @@ namespace UnityEngine.UI
             if (!gameObject.activeInHierarchy || m_Transition != Transition.ColorTint) { return; }
             Color color = state == SelectionState.Highlighted ? m_Colors.highlightedColor
                 : state == SelectionState.Pressed ? m_Colors.pressedColor
-                : state == SelectionState.Selected ? m_Colors.selectedColor
                 : state == SelectionState.Disabled ? m_Colors.disabledColor
                 : m_Colors.normalColor;
             StartColorTween(color * m_Colors.colorMultiplier, instant);
@@ -130,12 +129,6 @@ namespace UnityEngine.UI
         public virtual void OnPointerEnter(PointerEventData eventData)
         {
             isPointerInside = true;
-            EvaluateAndTransition();
-        }
-
-        public virtual void OnPointerExit(PointerEventData eventData)
-        {
-            isPointerInside = false;
             EvaluateAndTransition();
         }
     }
@@ -203,19 +196,17 @@ namespace UnityEngine.UI
     {
         public class SliderEvent : UnityEvent<float> { }
 
-        [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1f;
         [SerializeField] private float m_Value;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
-        public float minValue { get => m_MinValue; set { m_MinValue = value; this.value = m_Value; } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; this.value = m_Value; } }
         public virtual float value
         {
             get => m_Value;
             set
             {
-                float clamped = Mathf.Clamp(value, m_MinValue, m_MaxValue);
+                float clamped = Mathf.Clamp(value, 0f, m_MaxValue);
                 if (m_Value == clamped) { return; }
                 m_Value = clamped;
                 onValueChanged.Invoke(clamped);

@@ -1,5 +1,3 @@
-using Util.UI.Image;
-
 namespace Util.UI.Texts.TextController
 {
     /// <summary>
@@ -7,7 +5,5 @@ namespace Util.UI.Texts.TextController
     /// </summary>
     public interface ITextRowData
     {
-        string Text { get; }
-        SpriteColor[] SpriteColors { get; set; }
     }
 }
