@@ -1,11 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Sanukin39;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
-using Util.Layout;
 using Util.Scenes;
 using Xunit;
 
@@ -66,7 +64,7 @@ public class MapTests : GameTest
         Assert.Equal(new[] { true, false, false }, stages.Select(s => Field<Button>(s, "_Button").interactable));
         Assert.True(Field<Image>(stages[0], "IsNew").enabled);
         Assert.Equal(30 + 3 * 110 + 2 * 10, ((RectTransform)Field<ScrollRect>(Find<AreaSelectWindow>(), "ScrollRect").transform).sizeDelta.y);
-        stages[0].StageSelect();
+        EngineHost.Tap(Field<Button>(stages[0], "_Button").gameObject);
         Assert.Empty(Reloaded().NewStageInStage);
         Assert.Contains("[MapController/_StageSelectWindow/EpisodeName] Green Field", Output);
     }
@@ -99,7 +97,7 @@ public class MapTests : GameTest
         Assert.Contains(W + "StaminaCount] 5", Output);
         Assert.Contains(W + "WaveCount] 1", Output);
         Assert.Contains(W + "text] この場所に入りますか？", Output);
-        StageWindow.Answer(true);
+        EngineHost.Tap(StageWindow.YesButton.gameObject);
         SaveData saved = Reloaded();
         Assert.Equal((95, true, false), (saved.Stamina, saved.IsBattling, saved.IsNowBattleFeaver));
         Assert.Equal((1, 0, 1, 0), (saved.StageId, saved.StageIndex, saved.NowWaveCount, saved.Turn));
@@ -162,18 +160,16 @@ public class MapTests : GameTest
     }
 
     // Job 18: a new network day advances the bonus index, shows the panel with the days before it dimmed, and the
-    // clip's end event hands out the day's tickets.
+    // clip's end event hands out the day's tickets, kept in the save a restart reads.
     [Fact]
     public void LoginBonusOnNewDayGivesTheDaysTickets()
     {
         OpenMap(() => { Save.LastLoginDay = Now.Date.AddDays(-1); Save.LoginBonusIndex = 1; });
         Assert.True(bonus.gameObject.activeSelf);
-        SaveData saved = Reloaded();
-        Assert.Equal((2, Now.Date), (saved.LoginBonusIndex, saved.LastLoginDay));
         Assert.Equal(new[] { 0.5f, 0.5f, 1f, 1f }, bonus.Datas.Take(4).Select(d => d.GetComponentInChildren<Graphic>().color.a));
-        bonus.OnComplete();
+        SaveData saved = Reloaded();
+        Assert.Equal((2, Now.Date, 130), (saved.LoginBonusIndex, saved.LastLoginDay, saved.Ticket));
         Assert.Equal("ログインボーナス\n食券を30枚獲得しました", CloseMessage());
-        Assert.Equal(130, Save.Ticket);
     }
 
     // Job 18: the SP kind fills each party member's SP up to its maximum (3); the index wraps after the last day; the
@@ -194,7 +190,6 @@ public class MapTests : GameTest
         SaveData saved = Reloaded();
         Assert.Equal((expectedIndex, Now.Date, shown), (saved.LoginBonusIndex, saved.LastLoginDay, bonus.gameObject.activeSelf));
         if (expectedIndex != 1) return;
-        bonus.OnComplete();
         Assert.Equal("ログインボーナス\nパーティー全員のSPが20回復しました", CloseMessage());
         Assert.All(Save.PartyMember, ally => Assert.Equal(3, ally.SP));
     }
@@ -205,11 +200,11 @@ public class MapTests : GameTest
     public void FeverAfterMovieAdStartsTimerAndMarksTheBattle()
     {
         OpenMap();
-        var fever = Fever();
+        var fever = Find<FeaverController>();
         RunUntil(() => Field<Button>(fever, "_Button").interactable);
         fever.Fever();
         EngineHost.RunFrames(2);
-        WindowManager.Instance.GetComponentInChildren<QuestionWindow>().Answer(true);
+        Answer(true);
         RunUntil(() => WindowManager.Instance.GetComponentsInChildren<MessageWindow>().Any(m => m.Message == "フィーバーしました"));
         Assert.InRange((Now - Reloaded().StartFeaver).TotalSeconds, 0, 3);
         Assert.Equal("フィーバーしました", CloseMessage());
@@ -229,14 +224,14 @@ public class MapTests : GameTest
     public void FeverTimer(double secondsAgo, string timer, bool canStart)
     {
         OpenMap();
-        var fever = Fever();
+        var fever = Find<FeaverController>();
         EngineHost.RunFrames(5);
         Save.StartFeaver = Now.AddSeconds(-secondsAgo);
         EngineHost.RunFrame();
         Assert.Equal((timer, canStart), (Field<Text>(fever, "Timer").text, Field<Button>(fever, "_Button").interactable));
         fever.Fever();
         EngineHost.RunFrames(2);
-        WindowManager.Instance.GetComponentInChildren<QuestionWindow>().Answer(false);
+        Answer(false);
         EngineHost.RunFrames(10);
         Assert.False(Talvera.Ad.CYVINIX.Movie.CYVINIXMovieManager.Instance.IsShowing);
         Assert.DoesNotContain(WindowManager.Instance.GetComponentsInChildren<MessageWindow>(), m => m.Message == "フィーバーしました");
@@ -290,7 +285,7 @@ public class MapTests : GameTest
         OpenMap(() => (Save.Stamina, Save.LastStaminaHealTime) = (37, Now));
         StaminaController.Instance.FullHeal("");
         EngineHost.RunFrames(2);
-        Assert.Contains("[WindowManager/StaminaHealWindow(Clone)/MovieText] 動画広告を視聴すると鮮度が100まで回復します", Output);
+        Assert.Contains("[WindowManager/StaminaHealWindow(Clone)/MovieButton/Text] 動画広告を視聴すると鮮度が100まで回復します", Output);
         Debug.unityLogger.logEnabled = true;
         Util.UI.SelectableController.IsPress = true;
         HealWindow().Choise(1);
@@ -324,19 +319,15 @@ public class MapTests : GameTest
 
     // ---- helpers: the map scene's content, as the scene file would hold it ----
 
-    Area[] areas;
-    LoginBonusController bonus;
+    static Area[] areas => Find<MapController>().Areas.ToArray();
+    static LoginBonusController bonus => Field<LoginBonusController>(Find<MapController>(), "_LoginBonusController");
     StageSelectWindow StageWindow => Find<MapController>()._StageSelectWindow;
 
-    // Boots with products 0 and 1 on sale and the heal window's two texts, then taps the title (terms accepted,
-    // opening seen). Waits until the map's start has faded the loading overlay out and plays the clip's event that
-    // closes it. `before` changes the save before the tap.
+    // Boots and taps the title (terms accepted, opening seen), then waits until the map's start has faded the loading
+    // overlay out. `before` changes the save before the tap.
     void OpenMap(Action before = null)
     {
-        EngineHost.RegisterScene((int)Scene._Map, nameof(Scene._Map), BuildMap);
         Boot();
-        var heal = Field<GameObject[]>(WindowManager.Instance, "Prefabs")[2].GetComponent<StaminaHealWindow>();
-        heal.Texts = new[] { Child<Text>(heal.transform, "MovieText"), Child<Text>(heal.transform, "PurchaseText") };
         Find<LogoController>().ChangeScene();
         RunUntil(() => SceneLoaded(Scene._Title) && !SceneLoaded(Scene._Logo) && AppData.Instance.IsCompleteNtp);
         Save.IsTermsOfService = Save.IsOpeningEnd = true;
@@ -346,59 +337,10 @@ public class MapTests : GameTest
         Arrive(Scene._Map);
     }
 
-    // The map: areas 1 and 2 (hidden until opened), three scale sprites, a canvas 2000 high, one random link, seven
-    // login bonus days (odd days 10 x day tickets, even days 10 x day SP), the area window's stage list (4 slots,
-    // 10 apart) and the stage window's six stars, the last one the boss star; that window waits hidden.
-    void BuildMap()
-    {
-        var map = EngineHost.CreateSceneObject(nameof(MapController), typeof(MapController)).GetComponent<MapController>();
-        GameScenes.Set(map, "MapScaleSprite", Enumerable.Range(0, 3).Select(i => Resources.Load<Sprite>("Map/scale" + i)).ToArray());
-        Field<RectTransform>(map, "Canvas").sizeDelta = new Vector2(1000, 2000);
-        var content = Field<ScrollRect>(map, "Map").content;
-        areas = new[] { NewArea(content, 1, "Plains"), NewArea(content, 2, "Castle") };
-        map.Areas = areas.ToList();
-        var link = new GameObject("Link1");
-        link.transform.SetParent(map.transform.Find("RandomLink"), false);
-        link.SetActive(false);
-        bonus = map.transform.Find("_LoginBonusController").GetComponent<LoginBonusController>();
-        bonus.gameObject.AddComponent<Animator>();
-        bonus.Datas = Enumerable.Range(1, 7).Select(day =>
-        {
-            var element = Child<LoginBonusElement>(bonus.transform, "Day");
-            Child<Image>(element.transform, "Icon");
-            element.SetData(new LoginBonusData(new List<string> { day.ToString(), (2 - day % 2).ToString(), (day * 10).ToString() }));
-            return element;
-        }).ToArray();
-        var areaWindow = map.transform.Find("_AreaSelectWindow").GetComponent<AreaSelectWindow>();
-        ((RectTransform)Field<ScrollRect>(areaWindow, "ScrollRect").transform).sizeDelta = new Vector2(600, 1000);
-        var page = Child<ScrollAutoPageVertical>(areaWindow.transform, "Stages");
-        page.GetComponent<VerticalLayoutGroup>().spacing = 10;
-        GameScenes.Set(areaWindow, "PageManager", page);
-        GameScenes.Set(areaWindow, "ElementPrefab", EngineHost.CreatePrefab("StageIndex", typeof(StageIndex)));
-        areaWindow.DrawElements = 4;
-        var stageWindow = map._StageSelectWindow;
-        GameScenes.Set(stageWindow, "Difficulty", Enumerable.Range(0, 6).Select(i =>
-        {
-            var star = Child<Image>(stageWindow.transform, "Star" + i);
-            star.sprite = Resources.Load<Sprite>(i < 5 ? "Map/star" : "Map/boss");
-            return star;
-        }).ToArray());
-        stageWindow.gameObject.SetActive(false);
-    }
-
-    static Area NewArea(Transform parent, short id, string name)
-    {
-        var area = Child<Area>(parent, "Area" + id);
-        (area.AreaId, area.Name) = (id, name);
-        area.IsNew = Child<Image>(area.transform, "New");
-        area.gameObject.SetActive(false);
-        return area;
-    }
-
     // Taps area 1 and waits for its stage list.
     StageIndex[] SelectArea()
     {
-        areas[0].Select();
+        EngineHost.Tap(areas[0].gameObject);
         StageIndex[] List() => Find<AreaSelectWindow>().GetComponentsInChildren<StageIndex>();
         RunUntil(() => List().Length == 3 && List().All(s => Name(s) != "") && Find<AreaSelectWindow>().transform.localScale == Vector3.one);
         EngineHost.RunFrames(2);
@@ -408,7 +350,6 @@ public class MapTests : GameTest
     static string Name(StageIndex s) => Field<Text>(s, "StageName").text;
     string Text(string field) => Field<Text>(StageWindow, field).text;
     Image[] Stars() => Field<Image[]>(StageWindow, "Difficulty");
-    static FeaverController Fever() => EngineHost.CreateSceneObject(nameof(FeaverController), typeof(FeaverController)).GetComponent<FeaverController>();
 
     // Opens a stage's window as its list entry would.
     void OpenStage(short stage, int entry)

@@ -106,6 +106,7 @@ public class LoginBonusController : MonoBehaviour
                 }
                 break;
         }
+        SaveData.Instance.Save();
         SingletonMonoBehaviour<MapController>.Instance.DisplayMessage(s);
         _Button.interactable = true;
     }
