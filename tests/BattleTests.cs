@@ -29,9 +29,10 @@ public class BattleTests : GameTest
         SaveData.Instance.HaveFormation.Add(2);
         SaveData.Instance.SelectFormation = 2; // Shield Wall: slot 1 stands at (2,1) with AGI 90%, VIT 110%
         SceneController.Instance.ChangeScene(Scene._Map);
-        RunUntil(() => Find<StageSelectWindow>() != null && AppData.Instance.AccessoryDatas.Count > 0);
-        Find<StageSelectWindow>().Initialize(2, 0);
-        Find<StageSelectWindow>().Answer(true);
+        RunUntil(() => Find<MapController>() != null && AppData.Instance.AccessoryDatas.Count > 0);
+        StageSelectWindow stage = Find<MapController>()._StageSelectWindow;
+        stage.Initialize(2, 0);
+        EngineHost.Tap(stage.YesButton.gameObject);
         EnterBattle();
         Assert.Equal(92, SaveData.Instance.Stamina);
         Assert.Contains("[BattleController/_WaveCount/Count] 1 / 2", Output);
