@@ -2,7 +2,8 @@
 // takes typed commands, one a line, from the arguments, a file (`-f <file>`) or standard input:
 //   scene <Scene name>              fade to that scene (SceneController.FadeChangeScene, as the game's buttons do)
 //   create <Type>                   a screen whose scene the code never names, in the active scene
-//   press <object path>             tap the live button (or toggle) at that path, e.g. WindowManager/QuestionWindow(Clone)/YesButton
+//   press <object path> [n]         tap the live button (or toggle) at that path, e.g. WindowManager/QuestionWindow(Clone)/YesButton;
+//                                   n picks the n-th (0 first) of the objects at that path, e.g. a list's entries
 //   call <Type>.<Member> [args...]  call a public method or set a public property of the live component
 //   key <KeyCode>                   press a key for a frame
 //   frames <N>                      run N frames
@@ -52,7 +53,7 @@ public static class Program
                 case "frames": EngineHost.RunFrames(int.Parse(words[1])); return true;
                 case "scene": SceneController.Instance.FadeChangeScene(Enum.Parse<Scene>(words[1])); break;
                 case "create": GameScenes.Create(GameType(words[1])); break;
-                case "press": EngineHost.Tap(GameObject.Find(string.Join(' ', words.Skip(1))) ?? throw new ArgumentException("no live " + words[1])); break;
+                case "press": Press(words.Skip(1).ToArray()); break;
                 case "key": EngineHost.PressKey(Enum.Parse<KeyCode>(words[1])); break;
                 case "call": Call(words[1], words.Skip(2).ToArray()); break;
                 default: Console.WriteLine("unknown command: " + words[0]); return true;
@@ -64,6 +65,13 @@ public static class Program
         }
         EngineHost.RunFrames(FramesAfterCommand);
         return true;
+    }
+
+    static void Press(string[] words)
+    {
+        bool indexed = words.Length > 1 && int.TryParse(words[^1], out _);
+        string path = string.Join(' ', indexed ? words[..^1] : words);
+        EngineHost.Tap(EngineHost.Find(path, indexed ? int.Parse(words[^1]) : 0) ?? throw new ArgumentException("no live " + path));
     }
 
     // A type of the game's, or of the engine's (e.g. InputField, to type into it).

@@ -393,6 +393,10 @@ namespace UnityEngine
 
         public static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
+        // The live object that is the index-th (0 first) whose path ends with that path: list entries share one name.
+        public static GameObject Find(string path, int index) =>
+            objects.Where(o => o.activeInHierarchy && ("/" + PathOf(o.transform)).EndsWith("/" + path)).ElementAtOrDefault(index);
+
         // ---- host events ----
 
         public static void SendApplicationPause(bool paused)
