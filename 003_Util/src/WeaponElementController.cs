@@ -225,7 +225,7 @@ public class WeaponElementController : EquipElementController<WeaponElement, Wea
 
     protected override void Refine()
     {
-        // NowRefine is cast to a mastery type; any value other than the six weapon kinds below
+        // NowRefine is cast to a mastery type; any value other than the five weapon kinds below
         // keeps every type.
         var mastery = (ConstValue.MasteryType)NowRefine;
 
@@ -247,7 +247,6 @@ public class WeaponElementController : EquipElementController<WeaponElement, Wea
             //武器のタイプによる絞り込み
             switch (mastery)
             {
-                case ConstValue.MasteryType.MartialArts:
                 case ConstValue.MasteryType.Sword:
                 case ConstValue.MasteryType.Ax:
                 case ConstValue.MasteryType.Spear:
