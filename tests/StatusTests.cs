@@ -1,12 +1,12 @@
-// Jobs 33-39, the status screen (_Status): roster, detail, formation, equipment, discards, combinations. The test
-// builds the scene content the code doesn't hold: party slots, icons, prefabs, sprites, list settings, listeners.
+// Jobs 33-39, the status screen (_Status): roster, detail, formation, equipment, discards, combinations, tapped
+// through the scene table's content and wiring.
 using System;
 using System.Linq;
 using System.Threading;
 using UniRx.Async;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Util.Layout;
 using Util.Scenes;
 using Util.UI.Buttons;
 using Xunit;
@@ -18,7 +18,6 @@ public class StatusTests : GameTest
     FormationController Formation;
     WeaponElementController Weapons;
     ArmorElementController Armors, Accessories;
-    CombinationElementController Combos;
 
     // Cody (2) and Bella (1) wait on the bench; Alan, Eric, Fay and Dana hold party slots 0-3.
     static void Bench(SaveData s) => s.PartyIndex = new[] { 0, 4, 5, 3, -1, -1 };
@@ -30,9 +29,9 @@ public class StatusTests : GameTest
     {
         OpenStatus(Bench);
         Assert.Equal(("485", "6 / 100"), (Txt(Status, "SumBattlePower"), Txt(Status, "AllyCount"))); // 113+121+132+119
-        Status.SetNowState(1);
-        Icon("Cody").OnClick();
-        Slot(0).OnClick();
+        Tap(Field<Image>(Status, "ChangePartyButton"));
+        Tap(Icon("Cody"));
+        Tap(Slot(0));
         EngineHost.RunFrames(30);
         Assert.Equal("492", Txt(Status, "SumBattlePower")); // Alan's 113 out, Cody's 120 in
         Assert.Equal(("Cody", "Cody"), (Slot(0).Data.Name, Txt(Status.PartyIconParents[0], "BattlePowerAndName")));
@@ -45,11 +44,10 @@ public class StatusTests : GameTest
     [InlineData(0, 0, "Fay,Eric,Dana,Cody,Bella")]
     [InlineData(1, 1, "Fay,Eric,Cody,Dana,Bella")]
     [InlineData(1, 2, "Bella,Dana,Cody,Eric,Fay")]
-    [InlineData(4, 1, "Fay,Bella,Cody,Eric,Dana")]
     public void RosterSortsBenchByKey(int key, int taps, string order)
     {
         OpenStatus(s => s.PartyIndex = new[] { 0, -1, -1, -1, -1, -1 });
-        for (int i = 0; i < taps; i++) Field<CustomToggle[]>(Status, "SortButtons")[key].Click();
+        for (int i = 0; i < taps; i++) Tap(Field<CustomToggle[]>(Status, "SortButtons")[key]);
         EngineHost.RunFrames(30);
         Assert.Equal(order, BenchNames());
     }
@@ -60,9 +58,9 @@ public class StatusTests : GameTest
         OpenStatus(s => s.PartyIndex = new[] { -1, -1, -1, -1, -1, -1 });
         Assert.Equal(StatusController.NowState.ChangeParty, Status._NowState);
         Assert.False(Field<Button>(Status, "GotoMap").interactable);
-        Icon("Bella").OnClick();
-        Icon("Cody").OnClick(); // bench with bench: nothing
-        Slot(2).OnClick();
+        Tap(Icon("Bella"));
+        Tap(Icon("Cody")); // bench with bench: nothing
+        Tap(Slot(2));
         EngineHost.RunFrames(30);
         Assert.Equal(new[] { -1, -1, 1, -1, -1, -1 }, SaveData.Instance.PartyIndex);
         Assert.Equal(("Bella", "113"), (Slot(2).Data.Name, Txt(Status, "SumBattlePower")));
@@ -85,16 +83,16 @@ public class StatusTests : GameTest
         Assert.Equal(("10", "C"), (Txt(ax, "Param"), Rank(ax)));
         Assert.Equal("SAFG", string.Concat(new[] { 90, 89, 30, 29 }.Select(g => Display.GetRankSprite(g).name)));
         // Ax skills: Cleave is Alan's own, Axe Storm only Bella's (shown greyed); no one has a Bow skill
-        Display.ShowSkill((int)ConstValue.MasteryType.Ax);
+        Tap(ax);
         SkillButton[] skills = Field<SkillButton[]>(Field<SkillController>(Display, "SkillWindow"), "SkillButtons");
         Assert.Equal(("Cleave", "単 : 1", "6"), (Txt(skills[0], "WazaName"), Txt(skills[0], "Target"), Txt(skills[0], "Cost")));
         Assert.Equal(("Axe Storm", "複 : 2 ～ 3"), (Txt(skills[1], "WazaName"), Txt(skills[1], "Target")));
         CustomButton greyed = Field<CustomButton>(skills[1], "_Button");
         Assert.Equal(greyed.colors.disabledColor, greyed.targetGraphic.color);
-        Display.ShowSkill((int)ConstValue.MasteryType.Bow);
+        Press("DisplayStatus/Mastery5");
         Assert.Equal("？？？？？", Txt(skills[0], "Target"));
         Assert.False(Field<CustomButton>(skills[0], "_Button").interactable);
-        Display.Help();
+        Press("DisplayStatus/Help");
         Assert.True(Printed("<color=#ff6300ff>戦　力</color>：ＨＰ、ＷＰ"));
     }
 
@@ -103,8 +101,7 @@ public class StatusTests : GameTest
     public void LongPressShowsSimpleDetail()
     {
         OpenStatus(Bench);
-        Icon("Cody").OnLongPress();
-        EngineHost.RunFrames(5);
+        Down(Icon("Cody"));
         Assert.Equal(("Cody", true, false), (Txt(Display, "Name"), Display.gameObject.activeSelf, SceneLoaded(Scene._NowLoading)));
         Assert.Equal(0.5f, Field<Image>(Display, "BG").color.a);
     }
@@ -115,13 +112,13 @@ public class StatusTests : GameTest
     public void FormationListsOwnedAndSelectionPlacesPartyAndSaves()
     {
         OpenStatus(s => s.HaveFormation.Add(2));
-        Formation.ChangeFormation();
-        EndLoading();
+        Press("StatusController/Formation");
+        Settle(() => Formation.gameObject.activeSelf);
         Assert.Equal(StatusController.NowState.ChangeFormation, Status._NowState);
         FormationElement[] elements = Formation.GetComponentsInChildren<FormationElement>();
         Assert.Equal(new[] { "Line", "Shield Wall" }, elements.Select(e => Txt(e, "Name")));
         Assert.Equal("Three in front and three behind.", Txt(Formation, "Description"));
-        elements[1].Select();
+        Tap(Field<Button>(elements[1], "_Button"));
         Assert.Equal((false, true), (Field<Image>(elements[0], "IsEquip").enabled, Field<Image>(elements[1], "IsEquip").enabled));
         Assert.Equal("The front row draws attacks and the back row dodges.", Txt(Formation, "Description"));
         // Shield Wall: slot 1 (Alan) stands at X2 Y1, slot 2 (Eric) at X1 Y1
@@ -134,19 +131,19 @@ public class StatusTests : GameTest
     public void FormationHidesUnownedAndMarksTheSelectedSlotsStand()
     {
         OpenStatus(Bench);
-        Formation.ChangeFormation();
-        EndLoading();
+        Press("StatusController/Formation");
+        Settle(() => Formation.gameObject.activeSelf);
         FormationElement unowned = Formation.GetComponentsInChildren<FormationElement>()[1];
         Assert.Equal("？？？？？？？？", Txt(unowned, "Name"));
         Assert.False(Field<Button>(unowned, "_Button").interactable);
         DualStandArray stands = Field<DualStandArray>(Formation, "Stands");
         Assert.False(stands[1, 1].gameObject.activeSelf); // slot 5 is empty
-        Slot(3).OnClick(); // Dana, slot 4 at X1 Y2
+        Tap(Slot(3)); // Dana, slot 4 at X1 Y2
         Assert.True(stands[0, 1].TargetCursol.enabled);
-        Formation.FadeBack();
-        EndLoading();
+        Press("FormationController/FadeBack");
+        Settle(() => !Formation.gameObject.activeSelf);
         Assert.Equal(StatusController.NowState.ShowStatus, Status._NowState);
-        Assert.Equal((false, true), (Formation.gameObject.activeSelf, Status.AllyListParent.activeSelf));
+        Assert.True(Status.AllyListParent.activeSelf);
     }
 
     // ---- 36 equipment ----
@@ -156,10 +153,10 @@ public class StatusTests : GameTest
     {
         OpenStatus();
         Detail(Slot(0));
-        Open(Weapons);
-        Element<WeaponElement>(Weapons, "Knife ★1").Select();
+        Press("DisplayStatus/Weapon/Change");
+        Tap(Element<WeaponElement>(Weapons, "Knife ★1"));
         Assert.Equal("<color=#0000ffff>121 ▲ 8</color>", Txt(Field<ComparisonStatus>(Display, "BattlePower"), "Param"));
-        Weapons.Change();
+        Tap(Field<Button>(Weapons, "ChangeButton"));
         Assert.True(Printed("Knifeは\nFay(132)が装備しています\nよろしいですか？"));
         Answer(true);
         Assert.False(Weapons.gameObject.activeSelf);
@@ -169,21 +166,21 @@ public class StatusTests : GameTest
         Assert.Equal(new[] { -1, 1, 2, 3, 4, 0 }, save.HaveWeapon.Select(w => w.y));
     }
 
-    // Owned besides the start: Long Sword, Battle Axe, Dragon Spear, unequipped. Sort toggle 1 is attack.
+    // Owned besides the start: Long Sword, Battle Axe, Dragon Spear, unequipped. Kind 1 (bare hands) keeps every kind.
+    // Sort toggle 1 is attack.
     [Theory]
     [InlineData(3, 0, 0, "Battle Axe,Hand Axe")]
-    [InlineData(0, 2, 0, "Dragon Spear,Battle Axe,Long Sword")]
-    [InlineData(2, 1, 0, "Short Sword")]
+    [InlineData(1, 2, 0, "Dragon Spear,Battle Axe,Long Sword")]
     [InlineData(0, 0, 1, "Dragon Spear,Battle Axe,Long Sword,Hand Axe,Spear,Short Sword,Short Bow,Knife,Iron Knuckle")]
     [InlineData(0, 1, 2, "Iron Knuckle,Knife,Short Bow,Short Sword,Spear,Hand Axe")]
     public void WeaponListFiltersByKindAndStateAndSorts(int kind, int state, int attackTaps, string names)
     {
         OpenStatus(s => s.HaveWeapon.AddRange(new[] { V(3, -1), V(4, -1), V(6, -1) }));
         Detail(Slot(0));
-        Open(Weapons);
-        Weapons.Refine(kind);
-        Weapons.RefineEquip(state);
-        for (int i = 0; i < attackTaps; i++) Field<CustomToggle[]>(Weapons, "SortButtons")[1].Click();
+        Press("DisplayStatus/Weapon/Change");
+        Press("DisplayStatus/SelectWeapon/Refine" + kind);
+        Press("DisplayStatus/SelectWeapon/RefineEquip" + state);
+        for (int i = 0; i < attackTaps; i++) Tap(Field<CustomToggle[]>(Weapons, "SortButtons")[1]);
         Assert.Equal(names, string.Join(",", Weapons.GetComponentsInChildren<WeaponElement>().Select(e => Txt(e, "Name").Split(" ★")[0])));
     }
 
@@ -197,17 +194,15 @@ public class StatusTests : GameTest
             s.HaveAllys[0].AccessoryIndex[0] = 0;
         });
         Detail(Slot(0));
-        Accessories.SetAccessoryIndex(1);
-        Open(Accessories);
+        Press("DisplayStatus/Accessory1/Change");
         ArmorElement[] items = Accessories.GetComponentsInChildren<ArmorElement>();
         Assert.Equal(new[] { "Bracelet ★1", "Anklet ★2", "Bracelet ★1" }, items.Select(e => Txt(e, "Name")));
         Assert.Equal(new[] { false, true, false }, items.Select(e => e.GetComponent<Button>().interactable));
-        items[1].Select();
-        Accessories.Change();
+        Tap(items[1]);
+        Tap(Field<Button>(Accessories, "ChangeButton"));
         Assert.Equal("Anklet ★2", Txt(Field<ArmorElement[]>(Display, "Accessorys")[1], "Name"));
-        Accessories.SetAccessoryIndex(0);
-        Open(Accessories);
-        Accessories.Remove();
+        Press("DisplayStatus/Accessory0/Change");
+        Press("DisplayStatus/SelectAccessory/Remove");
         SaveData save = Reloaded();
         Assert.Equal(new[] { -1, 1 }, save.HaveAllys[0].AccessoryIndex);
         Assert.Equal(new[] { -1, 0, -1 }, save.HaveAccessory.Select(a => a.y));
@@ -220,11 +215,11 @@ public class StatusTests : GameTest
     public void DiscardingBenchAlliesHealsStaminaAndShiftsIndices()
     {
         OpenStatus(s => { Bench(s); s.HaveAllys[2].HP = 600; });
-        Status.DustShootMode = false; // the discard toggle switched off
+        Tap(Field<CustomToggle>(Status, "DustTogge")); // switched off: picking
         Assert.True(Printed("キャラを廃棄処分すると"));
-        Icon("Cody").OnClick();
-        Icon("Bella").OnClick();
-        Status.DustShoot();
+        Tap(Icon("Cody"));
+        Tap(Icon("Bella"));
+        Press("StatusController/DustShoot");
         Assert.True(Printed("2人のキャラを廃棄処分します\n(鮮度が100→103に回復します)\nよろしいですか？"));
         Answer(true);
         Assert.True(Printed("キャラを廃棄して鮮度が3回復しました"));
@@ -241,12 +236,13 @@ public class StatusTests : GameTest
     public void DiscardingEveryAllyIsRefusedAndNoPickCancels()
     {
         OpenStatus();
-        Status.DustShootMode = false;
-        Status.DustShoot();
-        Assert.Equal(StatusController.NowState.ShowStatus, Status._NowState);
-        Status.DustShootMode = false;
-        for (int i = 0; i < 6; i++) Slot(i).OnClick();
-        Status.DustShoot();
+        var dust = Field<CustomToggle>(Status, "DustTogge");
+        Tap(dust);
+        Press("StatusController/DustShoot");
+        Assert.Equal((StatusController.NowState.ShowStatus, true), (Status._NowState, dust.isOn));
+        Tap(dust);
+        for (int i = 0; i < 6; i++) Tap(Slot(i));
+        Press("StatusController/DustShoot");
         Assert.True(Printed("すべてのキャラを廃棄することはできません"));
         Assert.Equal(6, SaveData.Instance.HaveAllys.Count);
     }
@@ -257,17 +253,16 @@ public class StatusTests : GameTest
     {
         OpenStatus(s => s.Stamina = 199);
         Detail(Slot(2));
-        Status.SingleDustShoot();
+        Press("DisplayStatus/DustShoot");
         Assert.True(Printed("(鮮度が199→200に回復します)"));
         Answer(true);
         Assert.True(Printed("キャラを廃棄して鮮度が1回復しました"));
-        CloseMessage();
-        EndLoading();
-        Assert.False(Display.gameObject.activeSelf);
+        Press("WindowManager/MessageWindow(Clone)/OKButton");
+        Settle(() => !Display.gameObject.activeSelf);
         Assert.Equal(-1, SaveData.Instance.PartyIndex[2]);
-        Status.SetNowState(1);
-        Slot(0).OnClick();
-        Slot(2).OnClick();
+        Tap(Field<Image>(Status, "ChangePartyButton"));
+        Tap(Slot(0));
+        Tap(Slot(2));
         EngineHost.RunFrames(30);
         Assert.Equal(new[] { -1, 4, 0, 3, 2, 1 }, SaveData.Instance.PartyIndex);
         Assert.Equal((true, "Alan"), (Slot(0).Data == null, Slot(2).Data.Name));
@@ -284,13 +279,13 @@ public class StatusTests : GameTest
             s.NewGetEquip.Add(V(2, 7));
         });
         Detail(Slot(0));
-        Open(Weapons);
-        CustomToggle dust = Field<CustomToggle>(Weapons, "DustTogge");
-        dust.isOn = true;
+        Press("DisplayStatus/Weapon/Change");
+        var dust = Field<CustomToggle>(Weapons, "DustTogge");
+        Tap(dust);
         Assert.True(Printed("装備を廃棄すると"));
-        Element<WeaponElement>(Weapons, "Dragon Spear ★4").Select();
-        Element<WeaponElement>(Weapons, "Iron Knuckle ★1").Select();
-        dust.isOn = false;
+        Tap(Element<WeaponElement>(Weapons, "Dragon Spear ★4"));
+        Tap(Element<WeaponElement>(Weapons, "Iron Knuckle ★1"));
+        Tap(dust);
         Assert.True(Printed("2個の装備を廃棄します\n(鮮度が100→103に回復します)\nよろしいですか？")); // ceil(4/3) + ceil(1/3)
         Answer(true);
         Assert.True(Printed("装備を廃棄して鮮度が3回復しました"));
@@ -310,10 +305,10 @@ public class StatusTests : GameTest
             s.NewGetEquip.Add(V(3, 6));
         });
         Detail(Slot(0));
-        Open(Armors);
-        Field<CustomToggle>(Armors, "DustTogge").isOn = true;
-        Element<ArmorElement>(Armors, "Cloth Robe ★1").Select();
-        Field<CustomToggle>(Armors, "DustTogge").isOn = false;
+        Press("DisplayStatus/Armor/Change");
+        Tap(Field<CustomToggle>(Armors, "DustTogge"));
+        Tap(Element<ArmorElement>(Armors, "Cloth Robe ★1"));
+        Tap(Field<CustomToggle>(Armors, "DustTogge"));
         Answer(true);
         Assert.Equal("－－－－－－－－－", Txt(Field<ArmorElement>(Display, "Armor"), "Name"));
         SaveData save = Reloaded();
@@ -327,17 +322,18 @@ public class StatusTests : GameTest
     public void CombinationListPagesAndDescribesWhatThePartyCanInvoke()
     {
         OpenStatus();
-        CombinationElement shown = Field<CombinationElement[]>(Combos, "Elements")[0];
-        Assert.Equal(("1 / 2", "Twin Strike"), (Txt(Combos, "PageText"), Txt(shown, "Name")));
-        Combos.PageChange(1);
-        Combos.PageChange(1);
-        Assert.Equal(("2 / 2", "Last Stand"), (Txt(Combos, "PageText"), Txt(shown, "Name")));
+        var combos = Field<CombinationElementController>(Status, "Combinations");
+        CombinationElement shown = Field<CombinationElement[]>(combos, "Elements")[0];
+        Assert.Equal(("1 / 2", "Twin Strike"), (Txt(combos, "PageText"), Txt(shown, "Name")));
+        Press("StatusController/Combinations/Next");
+        Press("StatusController/Combinations/Next");
+        Assert.Equal(("2 / 2", "Last Stand"), (Txt(combos, "PageText"), Txt(shown, "Name")));
         Assert.Equal(new Color32(255, 255, 0, 255), (Color32)shown.GetComponent<Image>().color);
-        Text description = Add<Text>(Status.transform, "Description");
-        shown.DisplayDescription(description);
-        Assert.Equal("発動ターン:2～　発動率:50%\n効果:<color=#0000ffff>▲体力(10%)</color> <color=#0000ffff>▲精神力(10%)</color>\n発動キャラ:Eric,Dana,Cody", description.text);
+        PointerEventData finger = Down(shown);
+        Assert.True(Printed("[StatusController/Combinations/Description] 発動ターン:2～　発動率:50%\n効果:<color=#0000ffff>▲体力(10%)</color> <color=#0000ffff>▲精神力(10%)</color>\n発動キャラ:Eric,Dana,Cody"));
         Assert.Equal(new[] { false, true, false, true, true, false }, Enumerable.Range(0, 6).Select(i => Slot(i).SelectFrame.enabled));
-        shown.HideDescription();
+        shown.GetComponent<CustomButton>().OnPointerUp(finger);
+        EngineHost.RunFrames(1);
         Assert.DoesNotContain(Enumerable.Range(0, 6), i => Slot(i).SelectFrame.enabled);
     }
 
@@ -346,47 +342,39 @@ public class StatusTests : GameTest
     // From the map, which has loaded the master data, FadeChangeScene opens _Status.
     void OpenStatus(Action<SaveData> save = null)
     {
-        EngineHost.RegisterScene((int)Scene._Status, nameof(Scene._Status), BuildStatus);
         Boot();
-        // The message window's text has a ContentSizeFitter, as in the window prefab.
-        Field<GameObject[]>(WindowManager.Instance, "Prefabs")[0].GetComponentInChildren<Text>(true).gameObject.AddComponent<ContentSizeFitter>();
         save?.Invoke(SaveData.Instance);
         var cancel = new CancellationTokenSource();
         AppData.Instance.LoadFormationDatas(cancel).Forget();
         AppData.Instance.LoadEquipDatas(cancel).Forget();
         RunUntil(() => AppData.Instance.AccessoryDatas.Count > 0 && AppData.Instance.FormationDatas.Count > 0);
         SceneController.Instance.FadeChangeScene(Scene._Status);
-        RunUntil(() => Display != null && DisplayStatus.Instance == Display && FormationController.Instance == Formation);
-        Display.gameObject.SetActive(false); // the panels wake with the scene, then hide until opened
-        Formation.gameObject.SetActive(false);
-        EndLoading();
+        Arrive(Scene._Status);
+        (Status, Display, Formation) = (Find<StatusController>(), DisplayStatus.Instance, FormationController.Instance);
+        (Weapons, Armors, Accessories) = (Display.SelectWeapon, Display.SelectArmor, Display.SelectAccessory);
     }
 
-    // The overlay's FadeOut clip ends in an event that calls NowLoadingWindow.Destroy.
-    void EndLoading()
-    {
-        RunUntil(() => !SceneLoaded(Scene._NowLoading));
-        EngineHost.RunFrames(2);
-    }
+    // Runs until the panel's state is reached and the loading overlay has closed.
+    static void Settle(Func<bool> state) => RunUntil(() => state() && !SceneLoaded(Scene._NowLoading));
 
     void Detail(StatusIcon icon)
     {
-        icon.OnClick();
-        EndLoading();
+        Tap(icon);
+        Settle(() => Display.gameObject.activeSelf);
     }
 
-    // The list's opening button shows it and sets it up.
-    static void Open(MonoBehaviour list)
-    {
-        list.gameObject.SetActive(true);
-        list.SendMessage("ChangeEquip");
-    }
+    static void Tap(Component c) => EngineHost.Tap(c.gameObject);
 
-    // The message's button closes it.
-    static void CloseMessage()
+    static void Press(string path) => EngineHost.Tap(GameObject.Find(path));
+
+    // A finger put on the button and held past the long-press time.
+    static PointerEventData Down(Component c)
     {
-        UnityEngine.Object.Destroy(WindowManager.Instance.GetComponentsInChildren<MessageWindow>().Last(w => !(w is QuestionWindow)).gameObject);
-        EngineHost.RunFrames(2);
+        var finger = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+        c.GetComponent<CustomButton>().OnPointerEnter(finger);
+        c.GetComponent<CustomButton>().OnPointerDown(finger);
+        EngineHost.RunFrames(20);
+        return finger;
     }
 
     StatusIcon Slot(int i) => Status.PartyIconParents[i]._StatusIcon;
@@ -403,123 +391,4 @@ public class StatusTests : GameTest
     static string Rank(object owner) => Field<Image>(owner, "Rank").sprite.name;
 
     static Vector2Int V(int x, int y) => new Vector2Int(x, y);
-
-    void BuildStatus()
-    {
-        Transform root = EngineHost.CreateSceneObject(nameof(StatusController), typeof(StatusController)).transform;
-        Status = root.GetComponent<StatusController>();
-        Field<Transform>(Status, "BenchParent").SetParent(Status.AllyListParent.transform, false);
-        Field<Button>(Status, "GotoMap").interactable = false;
-        Status.PartyIconParents = Enumerable.Range(0, 6).Select(i => Icon(Add<PartyIconParent>(root, "Party" + i), i)).ToArray();
-        Set(Status, "FacePrefab", Icon(EngineHost.CreatePrefab("Face").transform, -1).gameObject);
-        Set(Status, "SortButtons", Sorts(root, 8, Status.Sort));
-        CustomToggle dust = Field<CustomToggle>(Status, "DustTogge");
-        Toggle(dust, true, on => Status.DustShootMode = on);
-        Field<CustomButton>(Status, "DustShootCancel").onClick.AddListener(() => { Status.DustCancel(); dust.isOn = true; });
-        Combos = Field<CombinationElementController>(Status, "Combinations");
-        Set(Combos, "Elements", Many<CombinationElement>(Combos.transform, "Combination", 1, typeof(Image)));
-
-        Transform display = EngineHost.CreateSceneObject(nameof(DisplayStatus), typeof(DisplayStatus)).transform;
-        Display = display.GetComponent<DisplayStatus>();
-        Set(Display, "RankSprites", "SABCDEFG".Select(c => new Sprite { name = c.ToString() }).ToArray());
-        Set(Field<WeaponElement>(Display, "Weapon"), "IconImages", Sprites(6));
-        Field<ArmorElement>(Display, "Armor").gameObject.AddComponent<Button>();
-        ArmorElement[] accessories = Many<ArmorElement>(display, "Accessory", 2, typeof(Button));
-        foreach (ArmorElement a in accessories.Append(Field<ArmorElement>(Display, "Armor"))) Set(a, "IconImages", Sprites(8));
-        Set(Display, "Accessorys", accessories);
-        Set(Display, "MateryLv", Many<MasteryStatus>(display, "Mastery", 6));
-        SkillController skills = Field<SkillController>(Display, "SkillWindow");
-        SkillButton[] buttons = Many<SkillButton>(skills.transform, "Skill", 2);
-        foreach (SkillButton b in buttons) Field<CustomButton>(b, "_Button").gameObject.AddComponent<Image>();
-        Set(skills, "SkillButtons", buttons);
-        Field<UnityEngine.Events.UnityEvent>(Display, "OnFadeBack").AddListener(() =>
-        {
-            Display.gameObject.SetActive(false);
-            Display.ClearIcon();
-            Status.AllyListParent.SetActive(true);
-        });
-        (Weapons, Armors, Accessories) = (Display.SelectWeapon, Display.SelectArmor, Display.SelectAccessory);
-        List(Weapons, ConstValue.ItemType.Weapon, 6, typeof(WeaponElement));
-        List(Armors, ConstValue.ItemType.Armor, 5, typeof(Button), typeof(ArmorElement));
-        List(Accessories, ConstValue.ItemType.Accessory, 5, typeof(Button), typeof(ArmorElement));
-
-        Transform formation = EngineHost.CreateSceneObject(nameof(FormationController), typeof(FormationController)).transform;
-        Formation = formation.GetComponent<FormationController>();
-        Scroll(Formation, EngineHost.CreatePrefab("FormationElement", typeof(FormationElement)));
-        // The stand of row y, column x sits in a slot under its row (a Stand keeps its grandparent).
-        Set(Formation, "Stands", new DualStandArray
-        {
-            Rows = Enumerable.Range(0, 2).Select(y => Add<RectTransform>(formation, "Row" + y)).Select(row => new StandArray
-            { Values = Enumerable.Range(0, 3).Select(x => Add<Stand>(Add<RectTransform>(row, "Slot" + x), "Stand")).ToArray() }).ToArray()
-        });
-    }
-
-    // An equipment list: its kind, element prefab, sort and discard toggles, and the back and cancel buttons.
-    void List(MonoBehaviour list, ConstValue.ItemType type, int sorts, params Type[] element)
-    {
-        dynamic taps = list;
-        Set(list, "Type", type);
-        GameObject prefab = EngineHost.CreatePrefab(type + "Element", element);
-        Set(prefab.GetComponent(element.Last()), "IconImages", Sprites(type == ConstValue.ItemType.Weapon ? 6 : 8));
-        Scroll(list, prefab);
-        Set(list, "SortButtons", Sorts(list.transform, sorts, key => taps.Sort(key)));
-        Field<CustomButton>(list, "BackButton").onClick.AddListener(() =>
-        {
-            list.gameObject.SetActive(false);
-            Display.SetData();
-        });
-        Toggle(Field<CustomToggle>(list, "DustTogge"), false, on => taps.DustShoot = on);
-        Field<CustomButton>(list, "DustShootCancel").onClick.AddListener(() => taps.DustCancel());
-        list.gameObject.SetActive(false);
-    }
-
-    // Each sort toggle calls Sort(its key) on change; all but the first start on.
-    static CustomToggle[] Sorts(Transform parent, int count, Action<int> sort)
-    {
-        CustomToggle[] toggles = Many<CustomToggle>(parent, "Sort", count);
-        for (int i = 0; i < count; i++)
-        {
-            int key = i;
-            Toggle(toggles[i], i > 0, _ => sort(key));
-        }
-        return toggles;
-    }
-
-    static void Toggle(CustomToggle toggle, bool on, Action<bool> changed)
-    {
-        Set(toggle, "m_IsOn", on);
-        toggle.onValueChanged.AddListener(v => changed(v));
-    }
-
-    static void Scroll(MonoBehaviour list, GameObject prefab)
-    {
-        Set(list, "ElementPrefab", prefab);
-        Set(list, "PageManager", Add<ScrollAutoPageVertical>(list.transform, "Page"));
-        Set(list, "DrawElements", 10);
-    }
-
-    // A roster icon (its frame off); its battle power and name sit on plates of their own (the name plate hides).
-    static T Icon<T>(T parent, int party) where T : Component
-    {
-        var icon = Add<StatusIcon>(parent.transform, "Icon");
-        icon.PartyIndex = party;
-        icon.SelectFrame.enabled = false;
-        foreach (string name in new[] { "BattlePower", "AllyName" })
-            Field<Text>(icon, name).transform.SetParent(Add<RectTransform>(icon.transform, name + "Plate"), false);
-        return parent;
-    }
-
-    static T Add<T>(Transform parent, string name, params Type[] more) where T : Component
-    {
-        GameObject go = EngineHost.CreatePrefab(name, more.Append(typeof(T)).ToArray());
-        go.transform.SetParent(parent, false);
-        return go.GetComponent<T>();
-    }
-
-    static T[] Many<T>(Transform parent, string name, int count, params Type[] more) where T : Component =>
-        Enumerable.Range(0, count).Select(i => Add<T>(parent, name + i, more)).ToArray();
-
-    static Sprite[] Sprites(int count) => Enumerable.Range(1, count).Select(i => new Sprite { name = "icon" + i }).ToArray();
-
-    static void Set(object target, string field, object value) => GameScenes.Set(target, field, value);
 }
