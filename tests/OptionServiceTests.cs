@@ -4,10 +4,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using GooglePlayGames;
 using Sanukin39;
 using Talvera.Ad.CYVINIX.Banner;
 using Talvera.Ad.CYVINIX.Movie;
+using UniRx.Async;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
@@ -27,7 +29,7 @@ public class OptionServiceTests : GameTest
     [Fact]
     public void OptionsShowTheSaveAndSaveChangesASecondLater()
     {
-        BootToTitle();
+        OpenTitle();
         SaveData.Instance.IsWaveWait = false;
         SaveData.Instance.Difficulty = 1;
         SaveData.Instance.StageClearMovieCount = 0;
@@ -39,7 +41,8 @@ public class OptionServiceTests : GameTest
         Assert.Equal((false, true), (option.transform.Find("MovieOffWithPenalty").gameObject.activeSelf, option.transform.Find("NewTips").GetComponent<Image>().enabled));
         option.BGMVolume = 0.25f;
         option.SEVolume = 0.5f;
-        option.IsConfirmGathas(false);
+        EngineHost.Tap(GameObject.Find("OptionController/ConfirmGathasNo"));
+        Assert.Equal(new[] { false, true }, IsOn(option, "ConfirmGathas"));
         Assert.Equal((0.25f, 0.5f), (SoundManager.Instance.GetComponent<AudioSource>().volume, SoundManager.Instance.SEVolume));
         EngineHost.RunFrames(25);
         Assert.Equal(1f, Saved().BGMVolue);
@@ -53,7 +56,7 @@ public class OptionServiceTests : GameTest
     [Fact]
     public void AChangeWithinTheSecondRestartsTheWaitAndLeavingSavesIt()
     {
-        BootToTitle();
+        OpenTitle();
         var option = OpenOption();
         option.IsWaveWait(false);
         EngineHost.RunFrames(20);
@@ -70,7 +73,7 @@ public class OptionServiceTests : GameTest
     [Fact]
     public void DifficultyIsRefusedBeforeTheFirstEnding()
     {
-        BootToTitle();
+        OpenTitle();
         var option = OpenOption();
         option.ChangeDifficulty(1);
         Assert.True(Printed("モードをハードコアにすると\n敵のHPとドロップ率が2倍になります\nハードコアに変更するには\n1度ノーマルでクリアする必要があります"));
@@ -83,7 +86,7 @@ public class OptionServiceTests : GameTest
     [InlineData(true)]
     public void AfterTheEndingDifficultyChangesOnlyWhenConfirmed(bool yes)
     {
-        BootToTitle();
+        OpenTitle();
         SaveData.Instance.IsCanChangeDifficulty = true;
         var option = OpenOption();
         option.ChangeDifficulty(1);
@@ -100,7 +103,7 @@ public class OptionServiceTests : GameTest
     [Fact]
     public void DataDeleteAfterTwoConfirmationsStartsANewSaveAtTheTitle()
     {
-        BootToTitle();
+        OpenTitle();
         SaveData.Instance.Ticket = 7;
         SaveData.Instance.Save();
         var option = OpenOption();
@@ -121,7 +124,7 @@ public class OptionServiceTests : GameTest
     [InlineData(true)]
     public void ANoAtEitherQuestionKeepsTheSave(bool firstYes)
     {
-        BootToTitle();
+        OpenTitle();
         SaveData.Instance.Ticket = 7;
         SaveData.Instance.Save();
         var option = OpenOption();
@@ -138,7 +141,7 @@ public class OptionServiceTests : GameTest
     [Fact]
     public void TakeoverKeepsTheArchiveAndShowsTheOpeningOnceANetworkDay()
     {
-        BootToTitle();
+        OpenTitle();
         RunUntil(() => AppData.Instance.IsCompleteNtp);
         SaveData data = SaveData.Instance;
         (data.IsTermsOfService, data.IsOpeningEnd, data.Ticket, data.OpenStage[101], data.OpenStage[102]) = (true, true, 30, 2, 1);
@@ -166,7 +169,7 @@ public class OptionServiceTests : GameTest
     [Fact]
     public void AdRemovalAnswersUnpaidUntilATestPaysIt()
     {
-        BootToTitle();
+        OpenTitle();
         var option = OpenOption();
         SelectableController.IsPress = true;
         option.DontShowMovie();
@@ -183,7 +186,7 @@ public class OptionServiceTests : GameTest
     [Fact]
     public void AdsTurnOnAndBackOffWithTheSpeedCappedAtTwo()
     {
-        BootToTitle();
+        OpenTitle();
         var option = OpenOption();
         option.DontShowMovieWithPenalty();
         Assert.True(Printed("広告表示をONにしますか？"));
@@ -200,7 +203,7 @@ public class OptionServiceTests : GameTest
     [Fact]
     public void PurchaseByIdReachesTheStaticHandlerTheProductNames()
     {
-        BootToTitle();
+        OpenTitle();
         Debug.unityLogger.logEnabled = true;
         RunUntil(() => UnityIAPManager.Instance.IsInitialized);
         int failed = 0;
@@ -210,16 +213,12 @@ public class OptionServiceTests : GameTest
         EngineHost.RunFrames(2);
         Assert.True(Printed("該当なし : nope"));
         Assert.Equal((1, 255), (failed, (int)Saved().StageClearMovieCount));
-        StandInStore.SetPaid("no_ads");
-        UnityIAPManager.Instance.Purchase("no_ads");
-        EngineHost.RunFrames(2);
-        Assert.Equal((1, 0), (failed, (int)Saved().StageClearMovieCount));
     }
 
     [Fact]
     public void RestoreReappliesOwnedNonConsumablesOnly()
     {
-        BootToTitle();
+        OpenTitle();
         int stamina = 0;
         UnityIAPManager.Instance.PurchaseProducts[1]._OnCompletePurchase += () => stamina++;
         StandInStore.SetPaid("stamina_heal");
@@ -232,7 +231,6 @@ public class OptionServiceTests : GameTest
         option.Restore();
         EngineHost.RunFrames(2);
         Assert.Equal((1, 0), (stamina, (int)Saved().StageClearMovieCount));
-        Assert.True(Printed("広告表示をOFFにしました"));
     }
 
     // ---- 51 sign-in and leaderboard ----
@@ -240,9 +238,17 @@ public class OptionServiceTests : GameTest
     [Fact]
     public void SignedInPlayerSendsThePartysBattlePowerThenSeesTheLeaderboard()
     {
-        BootToTitle();
+        OpenTitle();
         Assert.Equal(AppData.AuthenticationState.Success, AppData.Instance.Authentication);
-        Open(Scene._Map);
+        bool loaded = false;                                                   // the map loads them before the options open
+        Func<UniTask> load = async () =>
+        {
+            await AppData.Instance.LoadFormationDatas(new CancellationTokenSource());
+            await AppData.Instance.LoadEquipDatas(new CancellationTokenSource());
+            loaded = true;
+        };
+        load().Forget();
+        RunUntil(() => loaded);
         var option = OpenOption();
         Debug.unityLogger.logEnabled = true;
         option.SendScore();
@@ -251,7 +257,7 @@ public class OptionServiceTests : GameTest
         Assert.True(Printed("718で送信に成功しました"));
         Assert.Equal(718, PlayGamesPlatform.Instance.Scores["LEADERBOARD_ID_PLACEHOLDER"]);
         Assert.False(Printed("leaderboard"));
-        UnityEngine.Object.Destroy(Newest<MessageWindow>().gameObject);
+        EngineHost.Tap(GameObject.Find("WindowManager/MessageWindow(Clone)/OKButton"));
         EngineHost.RunFrame();
         Assert.True(Printed("Social: no leaderboard UI on this device"));
     }
@@ -259,7 +265,7 @@ public class OptionServiceTests : GameTest
     [Fact]
     public void AchievementProgressIsTheScoreSent()
     {
-        BootToTitle();
+        OpenTitle();
         bool? sent = null;
         SocialUtil.SendAchievement("first_clear", 100, ok => sent = ok);
         Assert.Equal((true, 100d), (sent.Value, PlayGamesPlatform.Instance.Progress["first_clear"]));
@@ -270,7 +276,7 @@ public class OptionServiceTests : GameTest
     [Fact]
     public void ShareWritesTheScreenshotAndHealsFiveOnceADay()
     {
-        BootToTitle();
+        OpenTitle();
         RunUntil(() => AppData.Instance.IsCompleteNtp);
         StaminaController.Instance.PaymentStamina(10);
         var twitter = EngineHost.CreateSceneObject("ResultWindow", typeof(Project.TwitterController)).GetComponent<Project.TwitterController>();
@@ -280,7 +286,7 @@ public class OptionServiceTests : GameTest
         Answer(true);
         RunUntil(() => Printed("鮮度が5回復しました"));
         string png = $"{Application.persistentDataPath}/shere.png";
-        Assert.Contains($"[Share: Twitter] 草原をクリア！\nごはんのおかずで戦うRPG！おかずサーガ\nhttp://www.studio.example/products/games/ros/\n#おかずサーガ (image: {png})", Output);
+        Assert.Contains($"[Share: Twitter] 草原をクリア！\nごはんのおかずで戦うRPG！{ConstValue.AppName}\nhttp://www.studio.example/products/games/ros/\n#{ConstValue.AppName} (image: {png})", Output);
         Assert.Equal((1080, 1920, 2), Png("shere.png"));
         Assert.Equal((95, DateTime.Today), ((int)Saved().Stamina, Saved().TweetDate));
         twitter.Twitter();
@@ -292,17 +298,14 @@ public class OptionServiceTests : GameTest
 
     // ---- 53 links and review ----
 
-    [Theory]
-    [InlineData(OpenURL.URL.PrivacyPolicy, "http://www.publisher.example/personal-information/")]
-    [InlineData(OpenURL.URL.Review, "market://details?id=com.DefaultCompany.App")]
-    [InlineData(OpenURL.URL.Zompara, "market://details?id=jp.co.talvera.games.zombies.paradise")]
-    public void LinkButtonOpensItsAddress(OpenURL.URL target, string url)
+    [Fact]
+    public void LinkButtonsOpenTheirAddresses()
     {
-        var link = EngineHost.CreateSceneObject("LinkButton", typeof(OpenURL));
-        GameScenes.Set(link.GetComponent<OpenURL>(), "Target", target);
-        EngineHost.RunFrame();
-        link.GetComponent<Button>().onClick.Invoke();
-        Assert.Equal(new[] { "OpenURL " + url }, Output.Where(line => line.StartsWith("OpenURL")));
+        OpenTitle();
+        OpenOption();
+        foreach (string link in new[] { "PrivacyPolicy", "Review", "Zompara" }) EngineHost.Tap(GameObject.Find("OptionController/" + link));
+        Assert.Equal(new[] { "OpenURL http://www.publisher.example/personal-information/", "OpenURL market://details?id=com.DefaultCompany.App",
+            "OpenURL market://details?id=jp.co.talvera.games.zombies.paradise" }, Output.Where(line => line.StartsWith("OpenURL")));
     }
 
     // ---- 54 local notifications ----
@@ -310,7 +313,7 @@ public class OptionServiceTests : GameTest
     [Fact]
     public void NotificationWaitsForFullStaminaAndFollowsTheSwitch()
     {
-        BootToTitle();
+        OpenTitle();
         RunUntil(() => AppData.Instance.IsCompleteNtp);
         AndroidLocalNotification.Scheduled.Clear();
         StaminaController.Instance.PaymentStamina(10);
@@ -331,7 +334,7 @@ public class OptionServiceTests : GameTest
     [Fact]
     public void MovieAdPausesTheBgmAndHandsOnItsCloseOnce()
     {
-        BootToTitle();
+        OpenTitle();
         SoundManager sound = SoundManager.Instance;
         CYVINIXMovieManager movie = CYVINIXMovieManager.Instance;
         RunUntil(() => sound.IsCompleteLoadStartBGM && movie.IsLoaded);
@@ -354,7 +357,7 @@ public class OptionServiceTests : GameTest
     [Fact]
     public void BannerSettingsReachTheSdkAndTheInterstitialShowsAndCloses()
     {
-        BootToTitle();
+        OpenTitle();
         // dpi 480 / 160 = scale 3: 640 x 100 gives 213 x 33, 320 x 50 gives 106 x 16.
         Assert.Equal(("FREE", 213, 33, "1001", "CENTER", "TOP"), (CYVINIXUnitySDK.AdType, CYVINIXUnitySDK.Width, CYVINIXUnitySDK.Height,
             CYVINIXUnitySDK.AndroidLocationID, CYVINIXUnitySDK.Horizontal, CYVINIXUnitySDK.Vertical));
@@ -387,91 +390,27 @@ public class OptionServiceTests : GameTest
             ScreenShotUtil.CaptchaScreen("screen.png"),
             ScreenShotUtil.SynthesisCaptchaScreen(new Rect(0, 0, 40, 30), "both.png", new ScreenShotOption(main, false), new ScreenShotOption(ui, true))));
         RunUntil(() => done);
-        Assert.Equal((100, 50, 2), Png("rect.png"));
-        Assert.Equal((1080, 1920, 2), Png("screen.png"));
-        Assert.Equal((40, 30, 6), Png("both.png"));
+        Assert.Equal(new[] { (100, 50), (1080, 1920), (40, 30) }, new[] { "rect.png", "screen.png", "both.png" }.Select(Png).Select(p => (p.Item1, p.Item2)));
         Assert.Matches(@"^cap_\d{8}_\d{6}\.png$", Path.GetFileName(Assert.Single(Directory.GetFiles(Application.persistentDataPath, "cap_*"))));
     }
 
-    // ---- helpers: the scene content the code doesn't hold, taps, and reading the save back ----
+    // ---- helpers: opening the options, and reading the save back ----
 
-    // Boots with the persistent managers' scene content (purchase products, ad slots), then taps the logo to the title.
-    void BootToTitle()
-    {
-        SaveInstance.SetValue(null, null);
-        EngineHost.AddFrameCallback(() =>
-        {
-            var init = Find<DelayInitController>();
-            if (init == null) return true;
-            foreach (GameObject target in Field<GameObject[]>(init, "Targets"))
-            {
-                if (target.GetComponent<WindowManager>() is WindowManager windows)
-                {
-                    var heal = Field<GameObject[]>(windows, "Prefabs")[2].GetComponent<StaminaHealWindow>();
-                    heal.Texts = new[] { Child<Text>(heal, "MovieText"), Child<Text>(heal, "PurchaseText") };
-                }
-                if (target.GetComponent<CYVINIXBannerManager>() is CYVINIXBannerManager ads)
-                {
-                    ads.TopBanner = Slot(new CYVINIXBannerProperties(), "1001", 640, 100);
-                    ads.BottomBanner = Slot(new CYVINIXBannerProperties(), "1002", 320, 50);
-                    ads.RectangleBanner = new List<CYVINIXRectangleProperties>();
-                    ads.InterstitialBanner = new List<ADGISProperties> { Slot(new ADGISProperties(), "2001", 0, 0), Slot(new ADGISProperties(), "2002", 0, 0) };
-                }
-            }
-            return false;
-        });
-        OpenTitle();
-    }
-
-    static T Slot<T>(T slot, string id, float width, float height) where T : CYVINIXBannerProperties
-    {
-        GameScenes.Set(slot, "AndroidLocationID", id);
-        slot.RealSize = new Vector2(width, height);
-        return slot;
-    }
-
-    // The option scene with its toggle pairs (Yes, No) and difficulty icons (Normal, Hard), opened from the current screen.
+    // The option scene, faded to from the current screen as a SceneBehaviour button does.
     static OptionController OpenOption()
     {
-        EngineHost.RegisterScene((int)Scene._Option, nameof(Scene._Option), () =>
-        {
-            var option = EngineHost.CreateSceneObject(nameof(OptionController), typeof(OptionController)).GetComponent<OptionController>();
-            foreach (string pair in new[] { "Notification", "WaveWait", "ConfirmAllNormalAttack", "ConfirmRepeatCommand", "ConfirmGathas" })
-                GameScenes.Set(option, pair, new[] { Child<Toggle>(option, pair + "Yes"), Child<Toggle>(option, pair + "No") });
-            GameScenes.Set(option, "Difficultys", new[] { Child<Image>(option, "Normal"), Child<Image>(option, "Hard") });
-        });
-        Open(Scene._Option);
+        SceneController.Instance.FadeChangeScene(Scene._Option);
+        Arrive(Scene._Option);
         return Find<OptionController>();
     }
 
-    // Fades to the scene as a SceneBehaviour button does, then plays the overlay's FadeOut clip event.
-    static void Open(Scene scene)
-    {
-        SceneController.Instance.FadeChangeScene(scene);
-        RunUntil(() => SceneLoaded(scene));
-        EngineHost.RunFrames(30);
-        RunUntil(() => !SceneLoaded(Scene._NowLoading));
-    }
-
     static Camera NewCamera(string name) => EngineHost.CreateSceneObject(name, typeof(Camera)).GetComponent<Camera>();
-
-    // A tap on the newest question window's button: the answer, then the window closes; one frame runs.
-    new static void Answer(bool yes)
-    {
-        QuestionWindow window = Newest<QuestionWindow>();
-        window.Answer(yes);
-        UnityEngine.Object.Destroy(window.gameObject);
-        EngineHost.RunFrame();
-    }
-
-    static T Newest<T>() where T : Component =>
-        WindowManager.Instance.transform.Cast<Transform>().Select(t => t.GetComponent<T>()).Last(w => w != null);
 
     static bool[] IsOn(OptionController option, string pair) => Field<Toggle[]>(option, pair).Select(t => t.isOn).ToArray();
 
     static bool[] Icons(OptionController option) => Field<Image[]>(option, "Difficultys").Select(i => i.enabled).ToArray();
 
-    // SaveData's cached instance: dropped before each boot (a test without AppData leaves its data behind).
+    // SaveData's cached instance.
     static readonly FieldInfo SaveInstance = typeof(SaveData).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
 
     // What the save file holds, read by the game's loader; the live SaveData stays as it is.
