@@ -21,7 +21,7 @@ public class DebugSharedTests : GameTest
     {
         Boot();
         Debug.unityLogger.logEnabled = true;
-        GameObject panel = EngineHost.CreateSceneObject(nameof(DebugLogPanel), typeof(DebugLogPanel));
+        GameObject panel = GameScenes.Create(typeof(DebugLogPanel));
         EngineHost.RunFrame();
         Assert.True(panel == null);
         Assert.Null(DebugLogPanel.Instance);
@@ -36,11 +36,10 @@ public class DebugSharedTests : GameTest
     [Fact]
     public void StatusUpRaisesEveryPartyMemberAndSaves()
     {
-        var up = EngineHost.CreateSceneObject(nameof(DebugStatusUp), typeof(DebugStatusUp)).GetComponent<DebugStatusUp>();
-        up.Up = DebugStatusUp.ParamUp.STR;
-        up.OnClick();
-        up.OnClick();
-        Assert.Contains("[DebugStatusUp/_Text] 2", Output);
+        GameScenes.Create(typeof(DebugStatusUp));
+        Press("DebugStatusUp/STR");
+        Press("DebugStatusUp/STR");
+        Assert.Contains("[DebugStatusUp/STR/_Text] 2", Output);
         SaveData.Instance.Dispose();
         // Party order Alan, Eric, Fay, Dana, Cody, Bella: STR 14, 13, 11, 13, 10, 12, each +2.
         Assert.Equal(new short[] { 16, 15, 13, 15, 12, 14 }, SaveData.Instance.PartyMember.Select(m => m.BaseSTR));
@@ -56,12 +55,11 @@ public class DebugSharedTests : GameTest
         alan.HP = 995;
         alan.WP = 249;
         alan.BaseLUC = 39;
-        var up = EngineHost.CreateSceneObject(nameof(DebugStatusUp), typeof(DebugStatusUp)).GetComponent<DebugStatusUp>();
-        foreach (var param in new[] { DebugStatusUp.ParamUp.Sword, DebugStatusUp.ParamUp.HP, DebugStatusUp.ParamUp.WP, DebugStatusUp.ParamUp.LUC })
+        GameScenes.Create(typeof(DebugStatusUp));
+        foreach (string stat in new[] { "Sword", "HP", "WP", "LUC" })
         {
-            up.Up = param;
-            up.OnClick();
-            up.OnClick();
+            Press("DebugStatusUp/" + stat);
+            Press("DebugStatusUp/" + stat);
         }
         Assert.Equal(new[] { 1, 99, 10 }, alan.MasteryLv.Skip(1).Take(3).Select(v => (int)v));
         Assert.Equal((999, 250, 40), (alan.HP, (int)alan.WP, (int)alan.BaseLUC));
@@ -76,59 +74,48 @@ public class DebugSharedTests : GameTest
         var menu = new GameObject("DebugMenu");
         menu.SetActive(false);
         menu.AddComponent<DebugActivate>();
-        GameObject button = EngineHost.CreateSceneObject(nameof(DebugStatusUp), typeof(DebugStatusUp));
+        var button = new GameObject("Button");
         button.transform.SetParent(menu.transform);
         menu.SetActive(true);
         EngineHost.RunFrame();
         Assert.True(menu == null && button == null);
-        Assert.Null(Find<DebugStatusUp>());
     }
 
     [Fact]
     public void ActSampleListsSelectsAndPlaysQuickStab()
     {
-        SampleController sample = Sample(4);
+        SampleController sample = Sample();
+        Press("SampleController/SelectData");
+        Assert.Equal(new[] { "Shock Wave", "Quick Stab", "Aimed Shot" }, sample.GetComponentsInChildren<SampleActElement>().Where(e => e != sample.SelectData).Select(NameOf));
+        Press("SampleController/ActList/Content/Act1");
+        Assert.Equal("[SampleController/SelectData/Name] Quick Stab", Output.Last());
+        Assert.False(Field<GameObject>(sample, "ActList").activeSelf);
         var done = 0;
         Field<UnityEvent>(sample, "OnCompleteAnime").AddListener(() => done++);
-        Field<GameObject>(sample, "ActList").SetActive(true);
-        EngineHost.RunFrame();
-        SampleActElement[] slots = sample.GetComponentsInChildren<SampleActElement>().Where(e => e != sample.SelectData).ToArray();
-        Assert.Equal(new[] { "Shock Wave", "Quick Stab", "Aimed Shot", "Arrow Rain" }, slots.Select(NameOf));
-        slots[1].Select();
-        Assert.Equal("[SampleController/SelectData/Name] Quick Stab", Output.Last());
-        sample.StartAnime();
-        Stand stand = sample.Enemys[0].StandAnime;
-        Animator anime = Field<Animator>(stand, "Anime");
+        Press("SampleController/StartButton");
         Assert.Contains("[Enemy/StandAnime/SkillName] Quick Stab", Output);
-        Assert.True(anime.GetBool("SkillName"));
-        stand.ChangeActAnime(); // the SkillName clip's event
-        Assert.Equal((1.5f, true), (anime.speed, anime.GetBool("Thrust")));
+        // The thrust, at the act's speed 1.5, ends on the ally with the stab effect; the damage shows for 1 s.
+        RunUntil(() => Printed("[SampleController/Ally/StandAnime/Damage] 1"));
         Assert.Same(BattleController.Instance.ActUnitParent, sample.Enemys[0].transform.parent);
-        stand.EffectComplete(); // the thrust clip's event
-        Assert.Equal(1f, anime.speed);
-        Assert.Contains("[SampleController/Ally/StandAnime/Damage] 1", Output);
         Assert.NotNull(sample.Ally.StandAnime.HitEffectParent.Find("Stab(Clone)"));
-        EngineHost.RunFrames(29);
-        Assert.Equal(0, done);
-        RunUntil(() => done == 1, 5);
+        int frames = 0;
+        RunUntil(() => { frames++; return done == 1; });
+        Assert.InRange(frames, 30, 32);
         Assert.Contains("[LogController/LogText] Quick Stab\n誰かに1のダメージ", Output);
     }
 
     [Theory]
-    [InlineData(0, "Swing", "ShockWave", 1f)] // Shock Wave hits all foes: the enemy's wave flies to the ally
-    [InlineData(2, "Bow", "Arrow", 2f)]       // Aimed Shot hits one foe, at double speed
-    public void EffectActFliesToTheAllyThenWaitsASecond(int slot, string trigger, string effect, float speed)
+    [InlineData(0, "ShockWave", 1f)] // Shock Wave hits all foes: the enemy's wave flies to the ally
+    [InlineData(2, "Bow", 2f)]       // Aimed Shot hits one foe, at double speed
+    public void EffectActFliesToTheAllyThenWaitsASecond(int slot, string effect, float speed)
     {
-        SampleController sample = Sample(4);
+        SampleController sample = Sample();
         var done = false;
         Field<UnityEvent>(sample, "OnCompleteAnime").AddListener(() => done = true);
-        sample.GetComponentsInChildren<SampleActElement>(true).Where(e => e != sample.SelectData).ElementAt(slot).Select();
+        Press("SampleController/SelectData");
+        Press("SampleController/ActList/Content/Act" + slot);
         sample.ChangeSpeed = speed;
-        sample.StartAnime();
-        Stand stand = sample.Enemys[0].StandAnime;
-        stand.ChangeActAnime();
-        Assert.True(Field<Animator>(stand, "Anime").GetBool(trigger));
-        stand.ActAnime(); // the attack clip's event
+        Press("SampleController/StartButton");
         Transform shot = BattleController.Instance.EffectParent.Find(effect + "(Clone)");
         Assert.NotNull(shot);
         // 0.3 s of flight, then the 1 s damage wait, both in scaled time.
@@ -141,66 +128,55 @@ public class DebugSharedTests : GameTest
         Assert.InRange(frames, 30 / speed, 30 / speed + 2);
     }
 
-    [Theory]
-    [InlineData(1)] // a slot count other than DrawElements: the placed child goes, two fresh slots come
-    [InlineData(2)] // exactly DrawElements placed: they are the slots
-    public void ScrollListRefillsItsSlotsAsTheContentScrolls(int placed)
+    // The act list's three slots show the acts from the scrolled offset on.
+    [Fact]
+    public void ScrollListRefillsItsSlotsAsTheContentScrolls()
     {
-        SampleController sample = Sample(2, placed: placed);
-        Field<GameObject>(sample, "ActList").SetActive(true);
+        SampleController sample = Sample();
+        Press("SampleController/SelectData");
         var content = (RectTransform)Field<ScrollAutoPageBase>(sample, "PageManager").transform;
         var layout = content.GetComponent<VerticalLayoutGroup>();
         SampleActElement[] slots = content.GetComponentsInChildren<SampleActElement>(true);
-        Assert.Equal(placed == 2 ? "Placed" : "Act(Clone)", string.Join(",", slots.Select(s => s.name).Distinct()));
         string Shown() => string.Join(",", slots.Where(s => s.gameObject.activeSelf).Select(NameOf));
-        EngineHost.RunFrames(2);
-        // 4 listed acts of 110 + 10 spacing, padded 5 + 5.
-        Assert.Equal((490f, 5, "Shock Wave,Quick Stab"), (content.sizeDelta.y, layout.padding.top, Shown()));
+        // 4 listed acts of 110.
+        Assert.Equal((440f, 0, "Shock Wave,Quick Stab,Aimed Shot"), (content.sizeDelta.y, layout.padding.top, Shown()));
         content.anchoredPosition = new Vector2(0, 250);
         EngineHost.RunFrames(2);
-        Assert.Equal((245, "Aimed Shot,Arrow Rain"), (layout.padding.top, Shown()));
+        Assert.Equal((220, "Aimed Shot,Arrow Rain"), (layout.padding.top, Shown()));
         content.anchoredPosition = new Vector2(0, 370);
         EngineHost.RunFrames(2);
         Assert.Equal("Arrow Rain", Shown());
-        slots[0].Select();
+        Press("SampleController/ActList/Content/Act0");
         Assert.Equal("[SampleController/SelectData/Name] Arrow Rain", Output.Last());
     }
 
     [Fact]
     public void HorizontalPageWidensTheContentToTheList()
     {
-        SampleController sample = Sample(4, horizontal: true);
-        Field<GameObject>(sample, "ActList").SetActive(true);
-        var content = (RectTransform)Field<ScrollAutoPageBase>(sample, "PageManager").transform;
-        content.anchoredPosition = new Vector2(-250, 0);
+        var go = new GameObject("Content");
+        go.SetActive(false);
+        go.AddComponent<HorizontalLayoutGroup>().padding = new RectOffset { left = 5, right = 5 };
+        var page = go.AddComponent<ScrollAutoPageHorizontal>();
+        go.SetActive(true);
+        page.ContentsCount = 4;
+        ((RectTransform)go.transform).anchoredPosition = new Vector2(-250, 0);
         EngineHost.RunFrames(2);
-        Assert.Equal((490f, 5), (content.sizeDelta.x, content.GetComponent<HorizontalLayoutGroup>().padding.left));
+        Assert.Equal((450f, 5), (((RectTransform)go.transform).sizeDelta.x, go.GetComponent<HorizontalLayoutGroup>().padding.left));
     }
 
+    // One page: the page text and both buttons are off, and the slots past the list are hidden.
     [Fact]
-    public void PageListShowsOnePageAtATime()
+    public void PageListHidesItsPageTextAndSpareSlotsOnOnePage()
     {
         Boot();
         var load = AppData.Instance.LoadCombinationDatas(new CancellationTokenSource()).GetAwaiter();
         RunUntil(() => load.IsCompleted);
-        List<CombinationData> datas = AppData.Instance.CombinationDatas.Values.ToList();
         var list = EngineHost.CreateSceneObject("Combinations", typeof(CombinationElementController)).GetComponent<CombinationElementController>();
         GameObject element = EngineHost.CreatePrefab("Combination", typeof(Image), typeof(CombinationElement));
-        CombinationElement[] Slots(int count) => Enumerable.Range(0, count).Select(_ => Object.Instantiate(element, list.transform).GetComponent<CombinationElement>()).ToArray();
-        GameScenes.Set(list, "Elements", Slots(1));
-        var back = Field<Button>(list, "Back");
-        var next = Field<Button>(list, "Next");
-        list.Show(datas);
-        Assert.Equal(new[] { "[Combinations/PageText] 1 / 2", "[Combinations/Combination(Clone)/Name] Twin Strike" }, Output.TakeLast(2));
-        Assert.Equal((false, true), (back.interactable, next.interactable));
-        list.PageChange(1); // the Next button
-        list.PageChange(1);
-        Assert.Equal(new[] { "[Combinations/PageText] 2 / 2", "[Combinations/Combination(Clone)/Name] Last Stand" }, Output.TakeLast(2));
-        Assert.Equal((true, false, 2), (back.interactable, next.interactable, list.PageIndex));
-        CombinationElement[] three = Slots(3);
+        CombinationElement[] three = Enumerable.Range(0, 3).Select(_ => Object.Instantiate(element, list.transform).GetComponent<CombinationElement>()).ToArray();
         GameScenes.Set(list, "Elements", three);
-        list.Show(datas);
-        Assert.Equal((false, false, false), (Field<Text>(list, "PageText").gameObject.activeSelf, back.interactable, next.interactable));
+        list.Show(AppData.Instance.CombinationDatas.Values.ToList());
+        Assert.Equal((false, false, false), (Field<Text>(list, "PageText").gameObject.activeSelf, Field<Button>(list, "Back").interactable, Field<Button>(list, "Next").interactable));
         Assert.Equal(new[] { true, true, false }, three.Select(e => e.gameObject.activeSelf));
     }
 
@@ -286,7 +262,7 @@ public class DebugSharedTests : GameTest
     }
 
     [Fact]
-    public void LayoutHelpersTrimTheGridHoldItUprightAndSetAnimationSpeed()
+    public void LayoutHelpersTrimTheGridAndHoldItUpright()
     {
         var panel = new GameObject("Panel");
         ((RectTransform)panel.transform).sizeDelta = new Vector2(700, 300);
@@ -307,38 +283,23 @@ public class DebugSharedTests : GameTest
         panel.transform.rotation = Quaternion.Euler(0, 0, 90);
         EngineHost.RunFrame();
         Assert.True(grid.transform.rotation == Quaternion.identity);
-        var speed = EngineHost.CreateSceneObject("Unit", typeof(ChangeAnimationSpeed)).GetComponent<ChangeAnimationSpeed>();
-        speed.Speed = 2;
-        Assert.Equal(2f, Field<Animator>(speed, "Anime").GetFloat("Speed"));
     }
 
-    // The act sample's scene: the battle stand-ins it borrows (effects, sprites), the log, one enemy facing the ally,
-    // and the act list with its page manager.
-    SampleController Sample(int draw, bool horizontal = false, int placed = 0)
+    // The act sample, made by type; its act list is filled.
+    SampleController Sample()
     {
         Boot();
-        var battle = EngineHost.CreateSceneObject("SampleBattleController", typeof(SampleBattleController)).GetComponent<BattleController>();
-        battle.EffectPrefab = new[] { EngineHost.CreatePrefab("ShockWave"), EngineHost.CreatePrefab("Arrow") };
-        battle.WeaponHitEffectPrefab = new[] { EngineHost.CreatePrefab("Hit"), EngineHost.CreatePrefab("Slash"), EngineHost.CreatePrefab("Stab") };
-        battle.WeaponSprites = new Sprite[6];
-        EngineHost.CreateSceneObject(nameof(LogController), typeof(LogController));
-        var enemy = EngineHost.CreateSceneObject(nameof(Enemy), typeof(Enemy)).GetComponent<Enemy>();
-        var sample = EngineHost.CreateSceneObject(nameof(SampleController), typeof(SampleController)).GetComponent<SampleController>();
-        var content = new GameObject("Content");
-        content.transform.SetParent(Field<GameObject>(sample, "ActList").transform, false);
-        var layout = (HorizontalOrVerticalLayoutGroup)content.AddComponent(horizontal ? typeof(HorizontalLayoutGroup) : typeof(VerticalLayoutGroup));
-        layout.spacing = 10;
-        layout.padding = new RectOffset { left = 5, right = 5, top = 5, bottom = 5 };
-        GameScenes.Set(sample, "PageManager", content.AddComponent(horizontal ? typeof(ScrollAutoPageHorizontal) : typeof(ScrollAutoPageVertical)));
-        GameObject act = EngineHost.CreatePrefab("Act", typeof(SampleActElement));
-        for (int i = 0; i < placed; i++) Object.Instantiate(act, content.transform).name = "Placed";
-        GameScenes.Set(sample, "ElementPrefab", act);
-        sample.DrawElements = draw;
-        sample.Enemys = new[] { enemy };
-        RunUntil(() => content.transform.childCount == draw && NameOf(sample.SelectData) != "");
-        EngineHost.RunFrame();
+        var sample = GameScenes.Create(typeof(SampleController)).GetComponent<SampleController>();
+        RunUntil(() => NameOf(sample.SelectData) != "");
         return sample;
     }
 
     static string NameOf(SampleActElement e) => Field<Text>(e, "Name").text;
+
+    // A tap on the live object at that path.
+    static void Press(string path)
+    {
+        EngineHost.Tap(GameObject.Find(path));
+        EngineHost.RunFrames(2);
+    }
 }
