@@ -1,4 +1,4 @@
-// Jobs 46-58: options, difficulty, data delete and takeover, ads, purchases, sign-in, share, links, notifications, screenshots.
+// Jobs 46-51 and 53-58: options, difficulty, data delete and takeover, ads, purchases, sign-in, links, notifications, screenshots.
 using System;
 using System.Collections.Generic;
 using System.IO;
