@@ -478,9 +478,6 @@ public class BattleTests : GameTest
         Answer(yes);
     }
 
-    // A tap on the live object at the end of that path.
-    static void Press(string path) => EngineHost.Tap(GameObject.Find(path));
-
     // Reads the result window page by page, a click each.
     static List<string> ResultPages()
     {

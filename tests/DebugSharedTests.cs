@@ -295,11 +295,4 @@ public class DebugSharedTests : GameTest
     }
 
     static string NameOf(SampleActElement e) => Field<Text>(e, "Name").text;
-
-    // A tap on the live object at that path.
-    static void Press(string path)
-    {
-        EngineHost.Tap(GameObject.Find(path));
-        EngineHost.RunFrames(2);
-    }
 }

@@ -302,11 +302,4 @@ public class GachaCollectionTests : GameTest
     }
 
     static string[] StageTitles() => Find<SelectArchiveWindow>().GetComponentsInChildren<ArchiveIndex>().Select(i => i.GetComponentInChildren<Text>().text).ToArray();
-
-    // A tap on the live object at that path.
-    static void Press(string path)
-    {
-        EngineHost.Tap(GameObject.Find(path));
-        EngineHost.RunFrames(5);
-    }
 }

@@ -41,7 +41,7 @@ public class OptionServiceTests : GameTest
         Assert.Equal((false, true), (option.transform.Find("MovieOffWithPenalty").gameObject.activeSelf, option.transform.Find("NewTips").GetComponent<Image>().enabled));
         option.BGMVolume = 0.25f;
         option.SEVolume = 0.5f;
-        EngineHost.Tap(GameObject.Find("OptionController/ConfirmGathasNo"));
+        Press("OptionController/ConfirmGathasNo");
         Assert.Equal(new[] { false, true }, IsOn(option, "ConfirmGathas"));
         Assert.Equal((0.25f, 0.5f), (SoundManager.Instance.GetComponent<AudioSource>().volume, SoundManager.Instance.SEVolume));
         EngineHost.RunFrames(25);
@@ -257,7 +257,7 @@ public class OptionServiceTests : GameTest
         Assert.True(Printed("718で送信に成功しました"));
         Assert.Equal(718, PlayGamesPlatform.Instance.Scores["LEADERBOARD_ID_PLACEHOLDER"]);
         Assert.False(Printed("leaderboard"));
-        EngineHost.Tap(GameObject.Find("WindowManager/MessageWindow(Clone)/OKButton"));
+        Press("WindowManager/MessageWindow(Clone)/OKButton");
         EngineHost.RunFrame();
         Assert.True(Printed("Social: no leaderboard UI on this device"));
     }
@@ -278,7 +278,7 @@ public class OptionServiceTests : GameTest
     {
         OpenTitle();
         OpenOption();
-        foreach (string link in new[] { "PrivacyPolicy", "Review", "Zompara" }) EngineHost.Tap(GameObject.Find("OptionController/" + link));
+        foreach (string link in new[] { "PrivacyPolicy", "Review", "Zompara" }) Press("OptionController/" + link);
         Assert.Equal(new[] { "OpenURL http://www.publisher.example/personal-information/", "OpenURL market://details?id=com.DefaultCompany.App",
             "OpenURL market://details?id=jp.co.talvera.games.zombies.paradise" }, Output.Where(line => line.StartsWith("OpenURL")));
     }

@@ -365,8 +365,6 @@ public class StatusTests : GameTest
 
     static void Tap(Component c) => EngineHost.Tap(c.gameObject);
 
-    static void Press(string path) => EngineHost.Tap(GameObject.Find(path));
-
     // A finger put on the button and held past the long-press time.
     static PointerEventData Down(Component c)
     {

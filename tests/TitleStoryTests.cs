@@ -274,13 +274,6 @@ public class TitleStoryTests : GameTest
         EngineHost.RunFrames(10);
     }
 
-    // A tap on the live object at that path, as the example's press command does.
-    static void Press(string path)
-    {
-        EngineHost.Tap(GameObject.Find(path));
-        EngineHost.RunFrames(2);
-    }
-
     void QuestionAfterEnding()
     {
         Title();
