@@ -133,8 +133,7 @@ namespace UnityEngine
         }
         public Scene scene => new Scene(transform.root.gameObject.sceneData, -1);
 
-        public static GameObject Find(string name) => EngineHost.objects.FirstOrDefault(o =>
-            o.activeInHierarchy && (name.Contains('/') ? EngineHost.PathOf(o.transform).EndsWith(name.TrimStart('/')) : o.name == name));
+        public static GameObject Find(string name) => EngineHost.Find(name.TrimStart('/'), 0);
 
         public void SetActive(bool value)
         {
