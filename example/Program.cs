@@ -69,9 +69,10 @@ public static class Program
 
     static void Press(string[] words)
     {
-        bool indexed = words.Length > 1 && int.TryParse(words[^1], out _);
+        int index = 0;
+        bool indexed = words.Length > 1 && int.TryParse(words[^1], out index);
         string path = string.Join(' ', indexed ? words[..^1] : words);
-        EngineHost.Tap(EngineHost.Find(path, indexed ? int.Parse(words[^1]) : 0) ?? throw new ArgumentException("no live " + path));
+        EngineHost.Tap(EngineHost.Find(path, index) ?? throw new ArgumentException("no live " + path));
     }
 
     // A type of the game's, or of the engine's (e.g. InputField, to type into it).
