@@ -316,6 +316,45 @@ public class StatusTests : GameTest
         Assert.Equal(new[] { V(3, 5) }, save.NewGetEquip);
     }
 
+    // A round answered No leaves no picks behind: the next round counts only its own.
+    [Fact]
+    public void RefusedDiscardLeavesNoPicksForTheNextRound()
+    {
+        OpenStatus(s => s.HaveWeapon.Add(V(6, -1)));
+        Detail(Slot(0));
+        Press("DisplayStatus/Weapon/Change");
+        var dust = Field<CustomToggle>(Weapons, "DustTogge");
+        Tap(dust);
+        Tap(Element<WeaponElement>(Weapons, "Dragon Spear ★4"));
+        Tap(dust);
+        Answer(false);
+        Tap(dust);
+        Tap(Element<WeaponElement>(Weapons, "Iron Knuckle ★1"));
+        Tap(dust);
+        Assert.True(Printed("1個の装備を廃棄します\n(鮮度が100→101に回復します)"));
+    }
+
+    // Alan wears the Bracelet at index 1; discarding the free Anklet before it leaves his stats as they were.
+    [Fact]
+    public void DiscardingAnAccessoryBeforeAWornOneKeepsItsWearersStats()
+    {
+        OpenStatus(s =>
+        {
+            s.HaveAccessory.AddRange(new[] { V(2, -1), V(1, 0) });
+            s.HaveAllys[0].AccessoryIndex[0] = 1;
+        });
+        AllyData alan = SaveData.Instance.HaveAllys[0];
+        var worn = (alan.Diffence, alan.EquipDodge, alan.BattlePower);
+        Detail(Slot(0));
+        Press("DisplayStatus/Accessory1/Change");
+        Tap(Field<CustomToggle>(Accessories, "DustTogge"));
+        Tap(Element<ArmorElement>(Accessories, "Anklet ★2"));
+        Tap(Field<CustomToggle>(Accessories, "DustTogge"));
+        Answer(true);
+        Assert.Equal(0, alan.AccessoryIndex[0]);
+        Assert.Equal(worn, (alan.Diffence, alan.EquipDodge, alan.BattlePower));
+    }
+
     // ---- 39 combination list ----
 
     [Fact]

@@ -429,6 +429,7 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                     data.Interactable = true;
                     data.IsSelect = false;
                 }
+                DustIndex.Clear();
                 // ステータスウィンドウ更新
                 Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.SetData();
 
@@ -542,9 +543,8 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                                                 if (ally.AccessoryIndex[i] > index)
                                                 {
                                                     ally.AccessoryIndex[i]--;
-                                                    // Slots whose index shifted are reset to the naked
-                                                    // placeholder rather than the shifted item's data.
-                                                    ally.Accessorys[i] = ArmorData.NakedData;
+                                                    // The cache reloads from the shifted index, as in the armor branch.
+                                                    ally._Accessorys = null;
                                                 }
                                             }
                                         }

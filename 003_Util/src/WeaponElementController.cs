@@ -345,13 +345,14 @@ public class WeaponElementController : EquipElementController<WeaponElement, Wea
     {
         set
         {
-            // Entering scrap mode clears selections so no weapon starts out marked for disposal.
+            // Entering scrap mode clears marks and picks so no weapon starts out marked for disposal.
             if (value)//opened DustMode
             {
                 foreach (var data in ElementDatas)
                 {
                     data.IsSelect = false;
                 }
+                DustIndex.Clear();
 
                 DisplayStatus.Instance.SetData();
 
