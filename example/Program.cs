@@ -4,6 +4,8 @@
 //   create <Type>                   a screen whose scene the code never names, in the active scene
 //   press <object path> [n]         tap the live button (or toggle) at that path, e.g. WindowManager/QuestionWindow(Clone)/YesButton;
 //                                   n picks the n-th (0 first) of the objects at that path, e.g. a list's entries
+//   hold <object path> <frames> [n] a long press on it: the finger put down, held for the frames, then lifted
+//   scroll <object path> <pixels> [n] move a list's page (its anchored position) as a drag does, e.g. 110 for one entry
 //   call <Type>.<Member> [args...]  call a public method or set a public property of the live component
 //   key <KeyCode>                   press a key for a frame
 //   frames <N>                      run N frames
@@ -53,7 +55,9 @@ public static class Program
                 case "frames": EngineHost.RunFrames(int.Parse(words[1])); return true;
                 case "scene": SceneController.Instance.FadeChangeScene(Enum.Parse<Scene>(words[1])); break;
                 case "create": GameScenes.Create(GameType(words[1])); break;
-                case "press": Press(words.Skip(1).ToArray()); break;
+                case "press": EngineHost.Tap(Target(words[1..], 0, out _)); break;
+                case "hold": EngineHost.Hold(Target(words[1..], 1, out int[] frames), frames[0]); break;
+                case "scroll": ((RectTransform)Target(words[1..], 1, out int[] pixels).transform).anchoredPosition += new Vector2(0, pixels[0]); break;
                 case "key": EngineHost.PressKey(Enum.Parse<KeyCode>(words[1])); break;
                 case "call": Call(words[1], words.Skip(2).ToArray()); break;
                 default: Console.WriteLine("unknown command: " + words[0]); return true;
@@ -67,12 +71,15 @@ public static class Program
         return true;
     }
 
-    static void Press(string[] words)
+    // The live object at the typed path, which the command's `count` numbers follow, then n, the n-th (0 first).
+    static GameObject Target(string[] words, int count, out int[] numbers)
     {
         int index = 0;
-        bool indexed = words.Length > 1 && int.TryParse(words[^1], out index);
-        string path = string.Join(' ', indexed ? words[..^1] : words);
-        EngineHost.Tap(EngineHost.Find(path, index) ?? throw new ArgumentException("no live " + path));
+        bool indexed = words.Length > count + 1 && words[^(count + 1)..].All(w => int.TryParse(w, out _)) && int.TryParse(words[^1], out index);
+        int end = words.Length - count - (indexed ? 1 : 0);
+        numbers = words[end..(end + count)].Select(int.Parse).ToArray();
+        string path = string.Join(' ', words[..end]);
+        return EngineHost.Find(path, index) ?? throw new ArgumentException("no live " + path);
     }
 
     // A type of the game's, or of the engine's (e.g. InputField, to type into it).

@@ -212,20 +212,21 @@ public class CoreTests : GameTest
         Assert.Equal("start end ", log);
     }
 
+    // Job 4: the back key presses the last shown window's escape button: the question's No, then the message's OK.
     [Fact]
-    public void BackKeyClicksTheLastShownEscapeButton()
+    public void BackKeyAnswersNoThenClosesTheWindowUnder()
     {
         Boot();
-        string log = "";
-        CustomButton under = Button("Under", true), over = Button("Over", true);
-        under.onClick.AddListener(() => log += "under ");
-        over.onClick.AddListener(() => log += "over ");
+        var message = WindowManager.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
+        var question = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
+        bool? answer = null;
+        question.OnPress = yes => answer = yes;
         EngineHost.PressKey(KeyCode.Escape);
-        EngineHost.RunFrame();
-        over.gameObject.SetActive(false);
+        EngineHost.RunFrames(2);
+        Assert.Equal((false, true, false), (answer, Find<QuestionWindow>() == null, Find<MessageWindow>() == null));
         EngineHost.PressKey(KeyCode.Escape);
-        EngineHost.RunFrame();
-        Assert.Equal("over under ", log);
+        EngineHost.RunFrames(2);
+        Assert.Null(Find<MessageWindow>());
     }
 
     [Fact]
@@ -481,13 +482,12 @@ public class CoreTests : GameTest
 
     static PointerEventData Pointer => new PointerEventData(null);
 
-    // A CustomButton as a scene holds it; escape buttons register with the back key when shown.
-    static CustomButton Button(string name, bool escape = false)
+    // A CustomButton as a scene holds it.
+    static CustomButton Button(string name)
     {
         var go = new GameObject(name);
         go.SetActive(false);
         var button = go.AddComponent<CustomButton>();
-        button.IsSetEscape = escape;
         go.SetActive(true);
         EngineHost.RunFrame();
         SelectableController.IsPress = false; // a static other tests may leave set

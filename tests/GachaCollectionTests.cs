@@ -223,6 +223,8 @@ public class GachaCollectionTests : GameTest
         Press("DictionaryElementController/Content/Ally4/_Button");
         Assert.Contains("[DictionaryElementController/BigStandParent] (shown)", Output);
         Assert.Equal("stand_5", GameObject.Find("DictionaryElementController/BigStandParent/BigStand").GetComponent<Image>().sprite.name);
+        Press("BigStandParent/CloseButton");
+        Assert.Null(GameObject.Find("DictionaryElementController/BigStandParent"));
     }
 
     // ---- 45 tips ----

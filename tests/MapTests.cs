@@ -42,7 +42,7 @@ public class MapTests : GameTest
         scroll.normalizedPosition = new Vector2(0.5f, 0.5f);
         foreach (var (scale, position) in new[] { (0.66f, 0.33f), (0.5f, 0.25f), (1f, 0.5f) })
         {
-            map.ChangeMapScale();
+            Press("MapController/MapScaleButton");
             Assert.Equal(scale, scroll.content.localScale.x, 4);
             Assert.Equal(position, scroll.normalizedPosition.y, 4);
         }
@@ -170,6 +170,8 @@ public class MapTests : GameTest
         SaveData saved = Reloaded();
         Assert.Equal((2, Now.Date, 130), (saved.LoginBonusIndex, saved.LastLoginDay, saved.Ticket));
         Assert.Equal("ログインボーナス\n食券を30枚獲得しました", CloseMessage());
+        Press("_LoginBonusController/_Button");
+        Assert.False(bonus.gameObject.activeSelf);
     }
 
     // Job 18: the SP kind fills each party member's SP up to its maximum (3); the index wraps after the last day; the
@@ -283,8 +285,7 @@ public class MapTests : GameTest
     public void HealWindowUnpaidPurchaseHealsNothingAndMovieHealsTo100()
     {
         OpenMap(() => (Save.Stamina, Save.LastStaminaHealTime) = (37, Now));
-        StaminaController.Instance.FullHeal("");
-        EngineHost.RunFrames(2);
+        Press("StaminaController/HealButton");
         Assert.Contains("[WindowManager/StaminaHealWindow(Clone)/MovieButton/Text] 動画広告を視聴すると鮮度が100まで回復します", Output);
         Debug.unityLogger.logEnabled = true;
         Util.UI.SelectableController.IsPress = true;
@@ -306,8 +307,7 @@ public class MapTests : GameTest
             (Save.Stamina, Save.LastStaminaHealTime) = (37, Now);
             Save.PartyMember[0].SP = 1;
         });
-        StaminaController.Instance.FullHeal("");
-        EngineHost.RunFrames(2);
+        Press("StaminaController/HealButton");
         StandInStore.SetPaid("stamina_heal");
         HealWindow().Choise(1);
         RunUntil(() => HealWindow() == null);

@@ -414,10 +414,23 @@ namespace UnityEngine
         public static void PressKey(KeyCode key) => Input.Press(key);
 
         // A tap, as the input module sends it: pointer down, up and click to the object's components.
-        public static void Tap(GameObject target)
+        public static void Tap(GameObject target) => Pointer(target, NewPointer(), "OnPointerDown", "OnPointerUp", "OnPointerClick");
+
+        // A long press, as the input module sends it: pointer enter and down, the frames held, then up, click and exit.
+        public static void Hold(GameObject target, int frames)
         {
-            var data = new EventSystems.PointerEventData(EventSystems.EventSystem.current) { button = EventSystems.PointerEventData.InputButton.Left };
-            foreach (string message in new[] { "OnPointerDown", "OnPointerUp", "OnPointerClick" })
+            var data = NewPointer();
+            Pointer(target, data, "OnPointerEnter", "OnPointerDown");
+            RunFrames(frames);
+            Pointer(target, data, "OnPointerUp", "OnPointerClick", "OnPointerExit");
+        }
+
+        static EventSystems.PointerEventData NewPointer() =>
+            new EventSystems.PointerEventData(EventSystems.EventSystem.current) { button = EventSystems.PointerEventData.InputButton.Left };
+
+        static void Pointer(GameObject target, EventSystems.PointerEventData data, params string[] messages)
+        {
+            foreach (string message in messages)
                 foreach (MonoBehaviour b in target.GetComponents<MonoBehaviour>()) Call(b, message, data);
         }
 

@@ -20,12 +20,13 @@ namespace UnityEngine.Events
         [SerializeField] internal string m_MethodName;
         [SerializeField] internal Object m_ObjectArgument;
         [SerializeField] internal string m_StringArgument;
+        [SerializeField] internal bool m_HasArgument;
 
         internal void Invoke()
         {
             if (m_Target == null) return;
             MethodInfo method = m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                .First(m => m.Name == m_MethodName && m.GetParameters().Length == (m_ObjectArgument == null && m_StringArgument == "" ? 0 : 1));
+                .First(m => m.Name == m_MethodName && m.GetParameters().Length == (m_HasArgument ? 1 : 0));
             Type type = method.GetParameters().FirstOrDefault()?.ParameterType;
             object argument = type == null ? null : typeof(Object).IsAssignableFrom(type) ? m_ObjectArgument
                 : type.IsEnum ? Enum.Parse(type, m_StringArgument) : Convert.ChangeType(m_StringArgument, type, CultureInfo.InvariantCulture);
@@ -43,6 +44,7 @@ namespace UnityEngine.Events
         public void AddPersistentListener(Object target, string methodName, object argument = null) => m_PersistentCalls.Add(new PersistentCall
         {
             m_Target = target, m_MethodName = methodName, m_ObjectArgument = argument as Object,
+            m_HasArgument = argument != null,
             m_StringArgument = argument is Object || argument == null ? "" : Convert.ToString(argument, CultureInfo.InvariantCulture),
         });
         protected void InvokePersistent()

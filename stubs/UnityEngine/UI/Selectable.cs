@@ -131,6 +131,12 @@ namespace UnityEngine.UI
             isPointerInside = true;
             EvaluateAndTransition();
         }
+
+        public virtual void OnPointerExit(PointerEventData eventData)
+        {
+            isPointerInside = false;
+            EvaluateAndTransition();
+        }
     }
 
     public class Button : Selectable
