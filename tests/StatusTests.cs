@@ -101,7 +101,7 @@ public class StatusTests : GameTest
     public void LongPressShowsSimpleDetail()
     {
         OpenStatus(Bench);
-        Down(Icon("Cody"));
+        Down(Icon("Cody"), 20); // held past the long-press time
         Assert.Equal(("Cody", true, false), (Txt(Display, "Name"), Display.gameObject.activeSelf, SceneLoaded(Scene._NowLoading)));
         Assert.Equal(0.5f, Field<Image>(Display, "BG").color.a);
     }
@@ -368,7 +368,7 @@ public class StatusTests : GameTest
         Press("StatusController/Combinations/Next");
         Assert.Equal(("2 / 2", "Last Stand"), (Txt(combos, "PageText"), Txt(shown, "Name")));
         Assert.Equal(new Color32(255, 255, 0, 255), (Color32)shown.GetComponent<Image>().color);
-        PointerEventData finger = Down(shown);
+        PointerEventData finger = Down(shown, 20);
         Assert.True(Printed("[StatusController/Combinations/Description] 発動ターン:2～　発動率:50%\n効果:<color=#0000ffff>▲体力(10%)</color> <color=#0000ffff>▲精神力(10%)</color>\n発動キャラ:Eric,Dana,Cody"));
         Assert.Equal(new[] { false, true, false, true, true, false }, Enumerable.Range(0, 6).Select(i => Slot(i).SelectFrame.enabled));
         shown.GetComponent<CustomButton>().OnPointerUp(finger);
@@ -403,16 +403,6 @@ public class StatusTests : GameTest
     }
 
     static void Tap(Component c) => EngineHost.Tap(c.gameObject);
-
-    // A finger put on the button and held past the long-press time.
-    static PointerEventData Down(Component c)
-    {
-        var finger = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-        c.GetComponent<CustomButton>().OnPointerEnter(finger);
-        c.GetComponent<CustomButton>().OnPointerDown(finger);
-        EngineHost.RunFrames(20);
-        return finger;
-    }
 
     StatusIcon Slot(int i) => Status.PartyIconParents[i]._StatusIcon;
 

@@ -163,11 +163,7 @@ public class TitleStoryTests : GameTest
         Arrive(Scene._Opening);
         var opening = Find<OpeningController>();
         var crawl = (RectTransform)opening.transform.Find("Rect");
-        var finger = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
-        var area = opening.transform.Find("LongPress").GetComponent<Util.UI.Buttons.CustomButton>();
-        area.OnPointerEnter(finger);
-        area.OnPointerDown(finger);                                           // held on the crawl
-        EngineHost.RunFrames(10);                                             // the 1 s delay passes in a quarter
+        Down(opening.transform.Find("LongPress"), 10);                        // held on the crawl: the 1 s delay passes in a quarter
         float start = crawl.anchorMin.y;
         EngineHost.RunFrames(7);
         Assert.Equal(7 * 4 / 90f, crawl.anchorMin.y - start, 2);
