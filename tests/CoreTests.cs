@@ -414,6 +414,24 @@ public class CoreTests : GameTest
     }
 
     [Fact]
+    public void TaskKeyFreesWhenItsJobThrowsAndStaysWithTheJobThatTookItOver()
+    {
+        TaskController tasks = TaskController.Instance;
+        var cancel = new CancellationTokenSource();
+        tasks.TaskRun(1, cancel, async () => { await UniTaskUtil.Delay(cancel, 100); throw new InvalidOperationException("load failed"); });
+        EngineHost.RunFrames(4);
+        Assert.Empty(tasks.TaskDict);
+
+        // A cancelled job that still runs on, then the key taken again: its end leaves the new job registered.
+        tasks.TaskRun(2, new CancellationTokenSource(), () => UniTaskUtil.Delay(cancel, 100));
+        tasks.CancelTask(2);
+        var next = new CancellationTokenSource();
+        tasks.TaskRun(2, next, () => UniTaskUtil.Delay(next, 1000));
+        EngineHost.RunFrames(4);
+        Assert.Same(next, tasks.TaskDict[2]);
+    }
+
+    [Fact]
     public void CoroutineWaitsRunInOrderOnTheFrameLoop()
     {
         var host = new GameObject("Host").AddComponent<CoroutineHost>();

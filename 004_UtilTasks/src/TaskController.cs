@@ -41,10 +41,15 @@ namespace Util.Tasks
             // 実行と破棄
             Func<UniTask> awaitDeleteTask = async () =>
             {
-                await actionValue();
-                // Runs only if the job completes without throwing; a faulted or cancelled job
-                // leaves its key in the dictionary.
-                CompleteTask(key);
+                try
+                {
+                    await actionValue();
+                }
+                finally
+                {
+                    // Runs also when the job throws or is cancelled, so its key frees up.
+                    CompleteTask(key, cancelTokenSource);
+                }
             };
             awaitDeleteTask().Forget();
         }
@@ -56,13 +61,13 @@ namespace Util.Tasks
         }
 
         // タスク完了時の削除
-        private void CompleteTask(int key)
+        private void CompleteTask(int key, CancellationTokenSource cancelTokenSource)
         {
             // 辞書にあったらキーを削除
-            if (TaskDict.ContainsKey(key))
+            if (TaskDict.ContainsKey(key) && TaskDict[key] == cancelTokenSource)
             {
-                // The key may already be gone if the job was cancelled before it finished, hence
-                // the check.
+                // The key may already be gone, or taken by a later job, if this job was cancelled
+                // before it finished, hence the check.
                 TaskDict.Remove(key);
             }
         }
