@@ -170,6 +170,8 @@ namespace Util.Debugs
                 // removed when one was added.
                 SceneManager.activeSceneChanged -= SceneChangedAction;
             }
+            // ログコールバック解除
+            Application.logMessageReceived -= LogCallback;
 
             base.DestroyEvent();
         }
