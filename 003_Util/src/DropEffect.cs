@@ -9,6 +9,7 @@ public class DropEffect : MonoBehaviour {
 		Rare = 1,
 	}
 	private Pattern _Type;
+	private int _Count;
 	private BattleController _BattleController;
 	private Stopwatch Timer;
 	private Vector3 StartPosition;
@@ -17,6 +18,7 @@ public class DropEffect : MonoBehaviour {
 
 	public void Initialize(Pattern type, int count, Vector3 position) {
 		_Type = type;
+		_Count = count;
 		_BattleController = SingletonMonoBehaviour<BattleController>.Instance;
 		Timer = Stopwatch.StartNew();
 		StartPosition = position;
@@ -93,9 +95,9 @@ public class DropEffect : MonoBehaviour {
 			GameObject _GameObject = Instantiate(SingletonMonoBehaviour<BattleController>.Instance.DropEffectPrefab, SingletonMonoBehaviour<BattleController>.Instance.TreasureImage[(int)_Type]) as GameObject;
 			_GameObject.transform.position = SingletonMonoBehaviour<BattleController>.Instance.TreasureImage[(int)_Type].position;
 			if (_Type == Pattern.Normal) {
-				_BattleController.TreasureNormalCount++;
+				_BattleController.TreasureNormalCount += _Count;
 			} else {
-				_BattleController.TreasureRareCount++;
+				_BattleController.TreasureRareCount += _Count;
 				_GameObject.GetComponent<Image>().color = Color.yellow;
 			}
 			// The spawned copy is passed to BattleController.DestroySend once the pop-in finishes.
