@@ -128,6 +128,18 @@ public class DebugSharedTests : GameTest
         Assert.InRange(frames, 30 / speed, 30 / speed + 2);
     }
 
+    // An act that targets its user is played as a single-target act: Quick Stab made so still stabs the ally.
+    [Fact]
+    public void SelfTargetActPlaysAsASingleTargetAct()
+    {
+        SampleController sample = Sample();
+        Press("SampleController/SelectData");
+        Press("SampleController/ActList/Content/Act1");
+        sample.SelectData.Data.Target = ActData.TargetType.Self;
+        Press("SampleController/StartButton");
+        RunUntil(() => Printed("[SampleController/Ally/StandAnime/Damage] 1"));
+    }
+
     // The act list's three slots show the acts from the scrolled offset on.
     [Fact]
     public void ScrollListRefillsItsSlotsAsTheContentScrolls()

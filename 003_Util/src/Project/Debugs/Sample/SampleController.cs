@@ -82,6 +82,7 @@ namespace Project.Debugs.Sample
 			switch (ActDatas[actId].Target)
 			{
 				case ActData.TargetType.EnemySingle:
+				case ActData.TargetType.Self:
 					// SortNo 0 means the ally acts on enemy 0; any other value reverses the sides.
 					targets.Add(new SampleSerializeUnit(ActDatas[actId].SortNo == 0
 						? Unit.TeamType.Enemy
