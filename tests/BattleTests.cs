@@ -176,6 +176,17 @@ public class BattleTests : GameTest
         Assert.Equal(30, B.Allys[0]._NowAllyData.WP);
     }
 
+    // The same, with the axe skills made to target their user: the one learned is used on Alan himself.
+    [Fact]
+    public void InspiredSelfTargetSkillIsUsedOnItsUser()
+    {
+        StartBattle(150, 2, s => s.PartyIndex = new[] { 0, -1, -1, -1, -1, -1 });
+        foreach (ActData act in B.ActDatas[ConstValue.MasteryType.Ax].Values) act.Target = ActData.TargetType.Self;
+        B.NormalAttack();
+        RunUntil(() => LogText.Contains("を閃いた！"));
+        RunUntil(() => Regex.IsMatch(LogText, "Alanの(Cleave|Axe Storm)! 対象 : Alan"));
+    }
+
     [Fact]
     public void SavedTurnIsReplayedTheSameAfterARestart()
     {
@@ -351,6 +362,22 @@ public class BattleTests : GameTest
         Assert.Equal(new Vector2Int(3, -1), s.HaveWeapon.Last());
         Assert.Contains(new Vector2Int(2, 6), s.NewGetEquip);
         Assert.True(Printed("食券×3枚を入手しました") && Printed("Long Sword ★2を入手しました"));
+    }
+
+    // Both drop slots of stage 150 (the Dragon Spear, rarity 4, and tickets) fell to the Goblin, the one foe left.
+    [Fact]
+    public void TwoDropsOfOneFoeCountTwo()
+    {
+        StartBattle(150, 1, s =>
+        {
+            Resumed(s);
+            s.GetItem.GetRare.AddRange(new[] { new Vector3Int(1, 0, 0), new Vector3Int(1, 0, 1) });
+            s.EnemysBattleData = new List<NowUnitData> { null, new NowUnitData(), new NowUnitData() };
+        });
+        Assert.Equal(2, B.Enemys[0].DropRare);
+        Fight();
+        EngineHost.RunFrames(60);
+        Assert.Contains("[BattleController/TreasureRareText] × 2", Output);
     }
 
     [Fact]

@@ -1250,8 +1250,8 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 							data._ActData = add;
 
 							// Targets are reshaped for the new skill. A single-target skill takes
-							// the first living enemy, and other kinds start empty, so simulation
-							// fills them in again.
+							// the first living enemy, a self-target skill its user, and other kinds
+							// start empty, so simulation fills them in again.
 							if (add.Target== ActData.TargetType.EnemySingle && 1 != data.Targets.Count) {
 								data.Targets.Clear();
 
@@ -1263,6 +1263,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 								}
 							} else if(add.Target != ActData.TargetType.EnemySingle || 1 != data.Targets.Count) {
 								data.Targets.Clear();
+								if (add.Target == ActData.TargetType.Self) data.Targets.Add(new SerializeUnit(Unit.TeamType.Ally, data.CharaData.Index));
 							}
 
 							return true;
