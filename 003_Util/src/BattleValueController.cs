@@ -388,10 +388,11 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 							stands = cmd.Targets.Select(e => e.Value.StandAnime).ToArray();
 							onComplete = () => {
+								int done = 0;
 								for (int k = 0; k < cmd.Targets.Count; k++) {
-									// Every target sets IsComplete in its callback, so the wait
-									// ends when the first hit finishes, not the last.
-									cmd.Targets[k].Value.Damage(cmd.Results[k], () => IsComplete = true);
+									// Each target counts its finished hit, so the wait ends when
+									// the last hit finishes.
+									cmd.Targets[k].Value.Damage(cmd.Results[k], () => IsComplete = ++done == cmd.Targets.Count);
 								}
 							};
 							SingletonMonoBehaviour<LogController>.Instance.Add($"{cmd.CharaData.Value.Data.Name}の{cmd._ActData.Name}!");
