@@ -351,6 +351,18 @@ public class OptionServiceTests : GameTest
         Assert.Equal(1, closed);
     }
 
+    [Fact]
+    public void BannerSetToShowOnLoadShowsOnceSetUp()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene((int)Scene._DelayInit);
+        EngineHost.RunFrame();
+        CYVINIXBannerManager ads = Field<GameObject[]>(Find<DelayInitController>(), "Targets")
+            .Select(t => t.GetComponent<CYVINIXBannerManager>()).First(m => m != null);
+        ads.TopBanner.IsShow = true;
+        RunUntil(() => CYVINIXBannerManager.Instance != null);
+        Assert.True(ads.TopBanner.IsVisible && CYVINIXUnitySDK.canCallCYVINIX());
+    }
+
     // ---- 58 screenshots ----
 
     [Fact]

@@ -64,9 +64,8 @@ namespace Talvera.Ad.CYVINIX.Banner
         private float CanvasScale = 1;
 
         /// <summary>
-        /// Runs Screen.dpi / 160 and the canvas scale into every ad's size, so this must finish
-        /// before any Show call; Disable stays true until the end, so early Show calls return
-        /// without effect.
+        /// Runs Screen.dpi / 160 and the canvas scale into every ad's size; Show calls made before
+        /// it runs return without effect, and each slot set to show is shown once it is set up.
         /// </summary>
         protected override void Initialize()
         {
@@ -81,6 +80,9 @@ namespace Talvera.Ad.CYVINIX.Banner
             // Only the x scale is read, once; the reference is cleared afterwards, so later
             // changes to the canvas scale do not resize ads.
             Canvas = null;
+
+            // 準備完了
+            Disable = false;
 
             #region SDKの基本情報
             CYVINIXUnitySDK.AdType = CYVINIXBannerManager.AdSizeType.FREE.ToString();
@@ -100,8 +102,6 @@ namespace Talvera.Ad.CYVINIX.Banner
             // SetSpan runs before the first ShowCYVINIX, and ShowCYVINIX checks CheckShow.
             TopBanner.SetSpan();
 
-            // Disable is still true at this point, so ShowCYVINIX returns early; the visible state is
-            // set by the IsShow path in later calls.
             if (TopBanner.IsShow)
             {
                 this.ShowCYVINIX(CYVINIXBannerManager.CYVINIXType.Top);
@@ -258,9 +258,6 @@ namespace Talvera.Ad.CYVINIX.Banner
                 StartCoroutine(InitializeAsync());
             }
             #endregion
-
-            // 準備完了
-            Disable = false;
         }
 
         /// <summary>
@@ -360,7 +357,7 @@ namespace Talvera.Ad.CYVINIX.Banner
 
         #region Banner
         /// <summary>
-        /// Stays true until Initialize finishes, which blocks every Show call before setup.
+        /// Stays true until Initialize runs, which blocks every Show call before setup.
         /// </summary>
         public bool Disable { get; set; } = true;
 
