@@ -335,6 +335,14 @@ public class CoreTests : GameTest
     }
 
     [Fact]
+    public void DropRatesReadTheSameOnACommaDecimalDevice()
+    {
+        Boot();
+        InCulture("de-DE", () => Await(() => AppData.Instance.LoadStageDatas(new CancellationTokenSource())));
+        Assert.Equal(new[] { 0.5f, 0.3f }, AppData.Instance.StageDatas[1][0].ItemDrop);
+    }
+
+    [Fact]
     public void CsvRowsKeepQuotedCommasQuotesAndLineBreaks()
     {
         List<string> rows = CSVUtil.SplitRow("1,\"a,b\",\"say \"\"hi\"\"\"\r\n2,\"two\nlines\",x\n");
@@ -526,6 +534,15 @@ public class CoreTests : GameTest
         _ = Run(async () => { try { await work(); } catch (Exception e) { error = e; } }, () => done = true);
         RunUntil(() => done);
         if (error != null) throw error;
+    }
+
+    // Runs the work with the device set to that locale, then sets the test's own back.
+    static void InCulture(string name, Action work)
+    {
+        var own = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(name);
+        try { work(); }
+        finally { System.Globalization.CultureInfo.CurrentCulture = own; }
     }
 
     static int FramesUntil(Func<bool> condition)

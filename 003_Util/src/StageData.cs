@@ -71,7 +71,7 @@ public class StageData
                 // always refers to one drop across all three lists.
                 ItemType.Add((ConstValue.ItemType)int.Parse(row[i]));
                 ItemId.Add(short.Parse(row[i + 1]));
-                ItemDrop.Add(float.Parse(row[i + 2]));
+                ItemDrop.Add(float.Parse(row[i + 2], System.Globalization.CultureInfo.InvariantCulture));
             }
         }
     }
