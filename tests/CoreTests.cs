@@ -308,6 +308,15 @@ public class CoreTests : GameTest
     }
 
     [Fact]
+    public void StaminaTimeSavedUnderOneLocaleLoadsUnderAnother()
+    {
+        var healed = new DateTime(2024, 1, 20, 10, 30, 0);
+        InCulture("de-DE", () => { SaveData.Instance.LastStaminaHealTime = healed; SaveData.Instance.Save(); });
+        InCulture("en-US", () => Assert.Equal(healed, Reloaded().LastStaminaHealTime));
+        SaveData.Instance.Dispose();
+    }
+
+    [Fact]
     public void EveryDataFileLoadsThroughTheGameLoaders()
     {
         Boot();

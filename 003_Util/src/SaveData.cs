@@ -605,8 +605,8 @@ public class SaveData : IDisposable, ISerializationCallbackReceiver
             if (_LastStaminaHealTime == DateTime.MinValue
                 && !string.IsNullOrEmpty(LastStaminaHealTimeStr))
             {
-                // The string is written with the culture's default format and parsed the same way,
-                // so a culture change between runs can make the parse fail.
+                // Written in the sortable form, which every culture parses alike; a string saved
+                // in a culture's default format still parses as before.
                 _LastStaminaHealTime = DateTime.Parse(LastStaminaHealTimeStr);
             }
 
@@ -615,7 +615,7 @@ public class SaveData : IDisposable, ISerializationCallbackReceiver
         set
         {
             _LastStaminaHealTime = value;
-            LastStaminaHealTimeStr = value.ToString();
+            LastStaminaHealTimeStr = value.ToString("s");
         }
     }
 
@@ -635,7 +635,7 @@ public class SaveData : IDisposable, ISerializationCallbackReceiver
         set
         {
             _LastLoginDay = value;
-            LastLoginDayStr = value.ToString();
+            LastLoginDayStr = value.ToString("s");
         }
     }
 
@@ -668,7 +668,7 @@ public class SaveData : IDisposable, ISerializationCallbackReceiver
         set
         {
             _StartFeaver = value;
-            StartFeaverStr = value.ToString();
+            StartFeaverStr = value.ToString("s");
         }
     }
 
@@ -713,7 +713,7 @@ public class SaveData : IDisposable, ISerializationCallbackReceiver
         {
             // Keeps only the date part, so comparisons are by day.
             _TakeOverDate = value.Date;
-            TakeOverDateStr = _TakeOverDate.ToString();
+            TakeOverDateStr = _TakeOverDate.ToString("s");
         }
     }
 
@@ -733,7 +733,7 @@ public class SaveData : IDisposable, ISerializationCallbackReceiver
         set
         {
             _TweetDate = value.Date;
-            TweetDateStr = _TweetDate.ToString();
+            TweetDateStr = _TweetDate.ToString("s");
         }
     }
 
