@@ -317,6 +317,16 @@ public class CoreTests : GameTest
     }
 
     [Fact]
+    public void TimeKeyedSaveLoadsWhereFileTimesKeepWholeSeconds()
+    {
+        string path = Path.Combine(SaveFolder, "timed");
+        Util.Save.SaveDataUtil.Save("data", "password", true, path);
+        DateTime written = File.GetLastWriteTime(path);
+        File.SetLastWriteTime(path, written.AddTicks(-(written.Ticks % TimeSpan.TicksPerSecond)));
+        Assert.Equal("data", Util.Save.SaveDataUtil.Load("password", true, path));
+    }
+
+    [Fact]
     public void EveryDataFileLoadsThroughTheGameLoaders()
     {
         Boot();

@@ -32,7 +32,8 @@ namespace Util.Save
             }
             if ( timeCrypt )
             {
-                var time = DateTime.Now;
+                // 秒未満を落とす: 更新日時を秒単位でしか持たないファイルシステムでも同じ鍵に戻せるように
+                var time = new DateTime( DateTime.Now.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, DateTimeKind.Local );
                 File.WriteAllText( path, CryptUtil.EncryptString( CryptUtil.EncryptString( data, time.ToString( "yyyyMMddmmssfff" ) ), password ), System.Text.Encoding.UTF8 );
                 File.SetLastWriteTime( path, time );
                 File.SetLastAccessTime( path, time );
