@@ -72,6 +72,7 @@ public class AppData : SingletonMonoBehaviour<AppData>
         if (FormationDatas.Count == 0)
         {
             string archiveCsv = await CSVUtil.LoadCSVAsync("CSV/FormationIndexData", cancel);
+            string archiveIndexCsv = await CSVUtil.LoadCSVAsync("CSV/FormationParameterData", cancel);
             var archiveList = CSVUtil.SplitRow(archiveCsv, true);
             foreach (string row in archiveList)
             {
@@ -82,7 +83,6 @@ public class AppData : SingletonMonoBehaviour<AppData>
 
             // Parameter rows need the index rows loaded first; an unknown Id throws
             // KeyNotFoundException.
-            string archiveIndexCsv = await CSVUtil.LoadCSVAsync("CSV/FormationParameterData", cancel);
             var archiveIndexList = CSVUtil.SplitRow(archiveIndexCsv, true);
             foreach (string row in archiveIndexList)
             {
@@ -167,6 +167,7 @@ public class AppData : SingletonMonoBehaviour<AppData>
         if(CombinationDatas.Count == 0)
         {
             string csv = await CSVUtil.LoadCSVAsync(CombinationData.CombinationPath, cancel);
+            string memberCsv = await CSVUtil.LoadCSVAsync("CSV/CombinationMemberData", cancel);
             var list = CSVUtil.SplitRow(csv, true);
             foreach(string row in list)
             {
@@ -176,8 +177,7 @@ public class AppData : SingletonMonoBehaviour<AppData>
 
             // Member rows need the combination table loaded first: column 0 is a combination id
             // and column 1 a member id.
-            csv = await CSVUtil.LoadCSVAsync("CSV/CombinationMemberData", cancel);
-            list = CSVUtil.SplitRow(csv, true);
+            list = CSVUtil.SplitRow(memberCsv, true);
             foreach(string row in list)
             {
                 var columns = CSVUtil.SplitColumn(row, true);
