@@ -120,6 +120,7 @@ namespace Util.Sounds
                 bgmSource.clip = bgmDict[bgm];
                 bgmSource.volume = BGMVolume;
                 bgmSource.Play();
+                isPause = false;
             }
         }
 
