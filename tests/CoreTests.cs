@@ -354,11 +354,13 @@ public class CoreTests : GameTest
     }
 
     [Fact]
-    public void DropRatesReadTheSameOnACommaDecimalDevice()
+    public void DecimalsInDataReadTheSameOnACommaDecimalDevice()
     {
         Boot();
         InCulture("de-DE", () => Await(() => AppData.Instance.LoadStageDatas(new CancellationTokenSource())));
         Assert.Equal(new[] { 0.5f, 0.3f }, AppData.Instance.StageDatas[1][0].ItemDrop);
+        InCulture("de-DE", () => Await(() => AppData.Instance.LoadCombinationDatas(new CancellationTokenSource())));
+        Assert.Equal(0.5f, AppData.Instance.CombinationDatas[2].Probability);
     }
 
     [Fact]

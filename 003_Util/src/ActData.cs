@@ -191,7 +191,7 @@ public class ActData
         EffectId = (EffectType)(string.IsNullOrEmpty(data[(int)ActDataColumn.EffectId]) ? -1 : int.Parse(data[(int)ActDataColumn.EffectId]));
         ImageId = (ImageType)(string.IsNullOrEmpty(data[(int)ActDataColumn.ImageId]) ? -1 : int.Parse(data[(int)ActDataColumn.ImageId]));
         // An empty speed cell means normal speed, 1.0.
-        AnimeSpeed = string.IsNullOrEmpty(data[(int)ActDataColumn.AnimeSpeed]) ? 1.0f : float.Parse(data[(int)ActDataColumn.AnimeSpeed]);
+        AnimeSpeed = string.IsNullOrEmpty(data[(int)ActDataColumn.AnimeSpeed]) ? 1.0f : float.Parse(data[(int)ActDataColumn.AnimeSpeed], System.Globalization.CultureInfo.InvariantCulture);
         Comment = data[(int)ActDataColumn.Comment];
     }
     /// <summary>

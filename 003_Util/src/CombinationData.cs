@@ -177,7 +177,7 @@ public class CombinationData
         StartTurn = string.IsNullOrEmpty(row[(int)CombinationColumn.StartTurn]) ? (short)1 : short.Parse(row[(int)CombinationColumn.StartTurn]);
         EndTurn = string.IsNullOrEmpty(row[(int)CombinationColumn.EndTurn]) ? short.MaxValue : short.Parse(row[(int)CombinationColumn.EndTurn]);
         // This is compared with Random.Range(0, 1f), so 1 or more always fires.
-        Probability = float.Parse(row[(int)CombinationColumn.Probability]);
+        Probability = float.Parse(row[(int)CombinationColumn.Probability], System.Globalization.CultureInfo.InvariantCulture);
         Conceive = short.Parse(row[(int)CombinationColumn.Conceive]);
         STR = short.Parse(row[(int)CombinationColumn.STR]);
         DEX = short.Parse(row[(int)CombinationColumn.DEX]);

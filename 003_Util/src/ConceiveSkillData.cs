@@ -113,7 +113,7 @@ public struct ConceiveSkillData
 		// is key 17. The row needs 19 columns or indexing throws.
 		for(int i = (int)ConceiveSkillColumn.Skill_1; i <= (int)ConceiveSkillColumn.Skill_18; i++)
 		{	if(!string.IsNullOrEmpty(row[i]))
-				this.Probability.Add(i - (int)ConceiveSkillColumn.Skill_1, float.Parse(row[i]));
+				this.Probability.Add(i - (int)ConceiveSkillColumn.Skill_1, float.Parse(row[i], System.Globalization.CultureInfo.InvariantCulture));
 		}
 	}
 }

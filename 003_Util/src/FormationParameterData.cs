@@ -44,7 +44,7 @@ public class FormationParameterData
         Id = byte.Parse(row[(int)FormationParameterColumn.Id]);
         // The CSV is 1-based; this converts to a 0-based party index. A value of 0 wraps to 255.
         PartyIndex = (byte)(byte.Parse(row[(int)FormationParameterColumn.PartyIndex]) - 1);
-        TargetProbability = float.Parse(row[(int)FormationParameterColumn.TargetProbability]);
+        TargetProbability = float.Parse(row[(int)FormationParameterColumn.TargetProbability], System.Globalization.CultureInfo.InvariantCulture);
         Dodge = short.Parse(row[(int)FormationParameterColumn.Dodge]);
         STR = short.Parse(row[(int)FormationParameterColumn.STR]);
         DEX = short.Parse(row[(int)FormationParameterColumn.DEX]);

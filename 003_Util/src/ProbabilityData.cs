@@ -24,13 +24,13 @@ public struct ProbabilityData
     }
 
     /// <summary>
-    /// Both columns are parsed with float.Parse, which follows the current culture's decimal
-    /// separator.
+    /// Both columns are parsed with float.Parse in the invariant culture, so the decimal
+    /// separator is a period whatever the device's culture.
     /// </summary>
     public ProbabilityData(List<string> row)
     {
-        Threshold = float.Parse(row[(int)ProbabilityColumn.Threshold]);
-        Probability = float.Parse(row[(int)ProbabilityColumn.Probability]);
+        Threshold = float.Parse(row[(int)ProbabilityColumn.Threshold], System.Globalization.CultureInfo.InvariantCulture);
+        Probability = float.Parse(row[(int)ProbabilityColumn.Probability], System.Globalization.CultureInfo.InvariantCulture);
     }
 
     /// <summary>
