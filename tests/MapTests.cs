@@ -159,6 +159,16 @@ public class MapTests : GameTest
         Assert.Equal("この場所に入りますか？", StageWindow.Message);
     }
 
+    // Job 17: a stage with no first-clear reward and no drop opens with an empty reward list.
+    [Fact]
+    public void StageWithNothingToGetOpensWithAnEmptyList()
+    {
+        OpenMap();
+        AppData.Instance.StageDatas[4] = new() { new StageData("1,4,,,,,Quiet Field,,,5,1,1,,,0,0".Split(',').ToList()) };
+        OpenStage(4, 0);
+        Assert.Equal(("", "この場所に入りますか？"), (Text("CanGetItem"), StageWindow.Message));
+    }
+
     // Job 18: a new network day advances the bonus index, shows the panel with the days before it dimmed, and the
     // clip's end event hands out the day's tickets, kept in the save a restart reads.
     [Fact]

@@ -106,9 +106,8 @@ public class StageSelectWindow : QuestionWindow
                 stringBuild.AppendLine(equip.RarityAndName);
             }
         }
-        // Removes the trailing newline character. An empty builder gives length -1, and Substring
-        // throws.
-        CanGetItem.text = stringBuild.ToString().Substring(0, stringBuild.ToString().Length - 1);
+        // Removes the trailing newline character; a stage with nothing to get shows an empty text.
+        CanGetItem.text = stringBuild.ToString().Substring(0, Mathf.Max(0, stringBuild.ToString().Length - 1));
         var size = SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].BattleCount;
         // The wave CSV is read and parsed again on every call. Each boss wave for this stage
         // lowers the count of waves still to fight.
