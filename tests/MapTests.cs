@@ -159,6 +159,23 @@ public class MapTests : GameTest
         Assert.Equal("この場所に入りますか？", StageWindow.Message);
     }
 
+    // Job 17: a window once hidden by zero scale follows the stamina again when a stage opens it: a heal offers entry.
+    [Fact]
+    public void StageWindowHiddenByZeroScaleFollowsStaminaWhenOpenedAgain()
+    {
+        OpenMap();
+        OpenStage(1, 0);
+        StageWindow.transform.localScale = Vector3.zero;
+        EngineHost.RunFrames(2);
+        StageWindow.transform.localScale = Vector3.one;
+        (Save.Stamina, Save.LastStaminaHealTime) = (3, Now);
+        OpenStage(1, 0);
+        HealWindow().Choise(0);
+        RunUntil(() => Save.Stamina == 100);
+        EngineHost.RunFrames(2);
+        Assert.Equal(("この場所に入りますか？", true), (StageWindow.Message, Field<Button>(StageWindow, "Submit").interactable));
+    }
+
     // Job 17: a stage with no first-clear reward and no drop opens with an empty reward list.
     [Fact]
     public void StageWithNothingToGetOpensWithAnEmptyList()

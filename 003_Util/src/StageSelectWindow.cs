@@ -27,6 +27,7 @@ public class StageSelectWindow : QuestionWindow
     public void Initialize(short stageId, int index)
     {
         gameObject.SetActive(true);
+        enabled = true;
         StageId = stageId;
         Index = index;
         EpisodeName.text = SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].Name;
@@ -213,7 +214,7 @@ public class StageSelectWindow : QuestionWindow
     private void Update()
     {
         // Stops updating once the window is hidden through zero scale, or before any stage is set;
-        // Initialize calls Update directly.
+        // Initialize switches it back on and calls Update directly.
         if (StageId == 0 || transform.localScale == Vector3.zero)
         {
             enabled = false;
