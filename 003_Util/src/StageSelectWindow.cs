@@ -176,13 +176,12 @@ public class StageSelectWindow : QuestionWindow
                         (SingletonMonoBehaviour<AppData>.Instance.NetworkTime - SaveData.Instance.StartFeaver).TotalSeconds < 180d;
                     foreach (var newEquip in SaveData.Instance.ShowedNewEquip)
                     {
-                        // RemoveAt without stepping back skips the element right after each
-                        // removal, so back-to-back duplicates may stay.
+                        // Steps back after each removal, so back-to-back duplicates go too.
                         for (var i = 0; i < SaveData.Instance.NewGetEquip.Count; i++)
                         {
                             if (SaveData.Instance.NewGetEquip[i] == newEquip)
                             {
-                                SaveData.Instance.NewGetEquip.RemoveAt(i);
+                                SaveData.Instance.NewGetEquip.RemoveAt(i--);
                             }
                         }
                     }
