@@ -67,6 +67,22 @@ public class StatusTests : GameTest
         Assert.True(Field<Button>(Status, "GotoMap").interactable);
     }
 
+    // Cody fills empty slot 4: his bench place goes too, so browsing the bench from Bella stays on her.
+    [Fact]
+    public void BenchAllyIntoEmptySlotLeavesNoEmptyBenchPlace()
+    {
+        OpenStatus(Bench);
+        Tap(Field<Image>(Status, "ChangePartyButton"));
+        Tap(Icon("Cody"));
+        Tap(Slot(4));
+        EngineHost.RunFrames(30);
+        Assert.Equal(1, Field<Transform>(Status, "BenchParent").childCount);
+        Tap(Field<Image>(Status, "ShowStatusButton"));
+        Detail(Icon("Bella"));
+        Press("DisplayStatus/Next");
+        Assert.Equal("Bella", Txt(Display, "Name"));
+    }
+
     // ---- 34 character detail ----
 
     [Fact]

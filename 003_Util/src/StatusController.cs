@@ -401,16 +401,23 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 						icon.DisplayName = this.DisplayNameToggle.isOn;
 
 						// When an empty party placeholder ends up on the bench, it is destroyed
-						// instead of being kept as a blank bench icon.
+						// instead of being kept as a blank bench icon, and so is the bench place
+						// the ally left (the ally is taken out of it first; Sort moves it on).
 						if (this.SelectIcon.Data == null && this.SelectIcon.PartyIndex < 0)
 						{
 								this.PartyIconParents[icon.PartyIndex].SetData(icon.Data);
+								this.BenchIconParent.Remove(icon.transform.parent);
+								Destroy(icon.transform.parent.gameObject);
+								icon.transform.SetParent(this.BenchParent);
 								this.StatusIcons.Remove(this.SelectIcon);
 								Destroy(this.SelectIcon.gameObject);
 						}
 						else if (icon.Data == null && icon.PartyIndex < 0)
 						{
 								this.PartyIconParents[this.SelectIcon.PartyIndex].SetData(this.SelectIcon.Data);
+								this.BenchIconParent.Remove(this.SelectIcon.transform.parent);
+								Destroy(this.SelectIcon.transform.parent.gameObject);
+								this.SelectIcon.transform.SetParent(this.BenchParent);
 								this.StatusIcons.Remove(icon);
 								Destroy(icon.gameObject);
 						}
