@@ -493,6 +493,9 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                                                 ally._Armor = null;
                                             }
                                         }
+                                        // The discarded item's new and seen markers go with it.
+                                        SaveData.Instance.NewGetEquip.Remove(new Vector2Int((int)Type, index));
+                                        SaveData.Instance.ShowedNewEquip.Remove(new Vector2Int((int)Type, index));
 
                                         // Screen elements mirror the shift: the removed one goes,
                                         // later ones drop their index by one.
@@ -548,6 +551,8 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                                                 }
                                             }
                                         }
+                                        SaveData.Instance.NewGetEquip.Remove(new Vector2Int((int)Type, index));
+                                        SaveData.Instance.ShowedNewEquip.Remove(new Vector2Int((int)Type, index));
 
                                         for (int i = ElementDatas.Count - 1; i >= 0; i--)
                                         {

@@ -405,6 +405,9 @@ public class WeaponElementController : EquipElementController<WeaponElement, Wea
                                     item._Weapon = null;
                                 }
                             }
+                            // The scrapped weapon's new and seen markers go with it.
+                            SaveData.Instance.NewGetEquip.Remove(new Vector2Int((int)Type, index));
+                            SaveData.Instance.ShowedNewEquip.Remove(new Vector2Int((int)Type, index));
                             for (int i = ElementDatas.Count - 1; i >= 0; i--)
                             {
                                 // List entries below the removed index keep their indexes, the
