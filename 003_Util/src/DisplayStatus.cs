@@ -205,9 +205,8 @@ public class DisplayStatus : Util.Singleton.SingletonMonoBehaviour<DisplayStatus
         {
             Accessorys[i].SetData(Data.AccessoryIndex[i], ConstValue.ItemType.Accessory);
         }
-        // Critical is passed without Abs, unlike Dodge and Hit.
         Critical.text = string.Format("{0}{1}%", (0 <= Data.Weapon.Critical) ? "+" : "-",
-            CustomText.RichBlankFill(Data.Weapon.Critical, 2));
+            CustomText.RichBlankFill(Mathf.Abs((int)Data.Weapon.Critical), 2));
         Hit.text = string.Format("{0}{1}%", (0 <= Data.Weapon.Hit) ? "+" : "-",
             CustomText.RichBlankFill(Mathf.Abs((int)Data.Weapon.Hit), 2));
         Weight.text = string.Format("{0}", CustomText.RichBlankFill(Data.Weight, 3));
@@ -282,17 +281,17 @@ public class DisplayStatus : Util.Singleton.SingletonMonoBehaviour<DisplayStatus
         if (copy.Weapon.Critical == Data.Weapon.Critical)
         {
             Critical.text = string.Format("{0}{1}%", (0 <= copy.Weapon.Critical) ? "+" : "-",
-                CustomText.RichBlankFill(copy.Weapon.Critical, 2));
+                CustomText.RichBlankFill(Mathf.Abs((int)copy.Weapon.Critical), 2));
         }
         else if (Data.Weapon.Critical < copy.Weapon.Critical)
         {
             Critical.text = ConstValue.StatusUp(string.Format("{0}{1}% ▲ {2}", (0 <= copy.Weapon.Critical) ? "+" : "-",
-                CustomText.RichBlankFill(copy.Weapon.Critical, 2), copy.Weapon.Critical - Data.Weapon.Critical));
+                CustomText.RichBlankFill(Mathf.Abs((int)copy.Weapon.Critical), 2), copy.Weapon.Critical - Data.Weapon.Critical));
         }
         else
         {
             Critical.text = ConstValue.StatusDown(string.Format("{0}{1}% ▼ {2}", (0 <= copy.Weapon.Critical) ? "+" : "-",
-                CustomText.RichBlankFill(copy.Weapon.Critical, 2), Data.Weapon.Critical - copy.Weapon.Critical));
+                CustomText.RichBlankFill(Mathf.Abs((int)copy.Weapon.Critical), 2), Data.Weapon.Critical - copy.Weapon.Critical));
         }
 
         if (copy.Weapon.Hit == Data.Weapon.Hit)
