@@ -117,7 +117,7 @@ public class AreaSelectWindow : ScrollElementsControllerBase<StageIndex, short>
 	public void Close()
 	{	// スクロール位置を戻す
 		// Hiding sets x scale to 0 and leaves the object active. CompleteLoad restores scale one.
-		this.ScrollRect.verticalNormalizedPosition = 0;
+		this.ScrollRect.verticalNormalizedPosition = 1; // 1 is the top
 		// エリア選択非表示
 		this.transform.localScale = new Vector3(0, 1, 1);
 	}
