@@ -264,6 +264,18 @@ public class TitleStoryTests : GameTest
         Assert.Equal(2, Output.Count(l => l == "[StoryController/Page]  1 / 2"));
     }
 
+    [Fact]
+    public void BackAfterTheLastPageIsIgnoredAsTheNextSceneOpens()
+    {
+        Saved(Consented);
+        Story(1, StoryController.StoryType.Before, Scene._Map);
+        for (int i = 0; i < 4; i++) Press("StoryController/NextButton");       // both pages typed out and turned: the fade begins
+        Debug.unityLogger.logEnabled = true;
+        Press("StoryController/BackButton");
+        Assert.DoesNotContain(Output, l => l.StartsWith("Exception"));
+        RunUntil(() => SceneLoaded(Scene._Map) && !SceneLoaded(Scene._Story));
+    }
+
     // ---- helpers ----
 
     void Title()

@@ -213,6 +213,8 @@ namespace Util.UI.Texts.TextController
 
         public string Back()
         {
+            if (TextDataList.Count == 0) { return null; }
+
             // Going back never leaves the current sentence set; on its first page nothing changes.
             if (0 < DisplayData.Index)
             {
