@@ -224,6 +224,7 @@ namespace Util.UI.Texts.TextController
 
                 // Going back turns auto-advance off for the rest of this controller's life.
                 AutoNextTime = null;
+                AutoNextTimer = null;
 
                 SetDisplayTimer();
             }
