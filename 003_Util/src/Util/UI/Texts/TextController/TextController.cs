@@ -312,7 +312,7 @@ namespace Util.UI.Texts.TextController
             if (8 < value.Length)
             {
                 //閉じタグで終了してたらそのまま。
-                if ("</color>".Equals(value.Substring(value.Length - 9)))
+                if ("</color>".Equals(value.Substring(value.Length - 8)))
                 {
                     return value;
                 }
