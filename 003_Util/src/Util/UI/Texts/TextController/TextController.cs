@@ -65,32 +65,31 @@ namespace Util.UI.Texts.TextController
             {
                 TextDataList = textDataList;
                 // The timer reads the front entry, so it must come after the list is assigned.
-                SetDisplayTimer();
+                if (IsDisplay) { SetDisplayTimer(); }
             }
         }
 
         public void AddTextData(TextSentencesData textSentencesData)
         {
-            if (TextDataList.Count == 0)
+            TextDataList.Add(textSentencesData);
+
+            if (TextDataList.Count == 1)
             {
                 // Only the first entry starts the typing timer; later ones wait until they reach
                 // the front.
                 SetDisplayTimer();
             }
-
-            TextDataList.Add(textSentencesData);
         }
 
         public void InsertTextData(TextSentencesData textSentencesData, int index)
         {
-            if (TextDataList.Count == 0)
+            TextDataList.Insert(index, textSentencesData);
+
+            if (TextDataList.Count == 1)
             {
-                // The timer is set before inserting, yet reads the front entry, so on an empty
-                // list this throws.
+                // The timer reads the front entry, so it is set after inserting.
                 SetDisplayTimer();
             }
-
-            TextDataList.Insert(index, textSentencesData);
         }
 
         private void SetDisplayTimer()
