@@ -381,6 +381,16 @@ public class OptionServiceTests : GameTest
         Assert.Matches(@"^cap_\d{8}_\d{6}\.png$", Path.GetFileName(Assert.Single(Directory.GetFiles(Application.persistentDataPath, "cap_*"))));
     }
 
+    [Fact]
+    public void CaptureLeavesNoRenderTargetActive()
+    {
+        var host = EngineHost.CreateSceneObject("Host", typeof(CYVINIXMonoBehaviour)).GetComponent<CYVINIXMonoBehaviour>();
+        bool done = false;
+        host.StartCoroutine(CoroutineUtil.WaitInOrder(() => done = true, ScreenShotUtil.CaptchaScreen(NewCamera("Main Camera"), false)));
+        RunUntil(() => done);
+        Assert.Null(RenderTexture.active);
+    }
+
     // ---- helpers: opening the options, and reading the save back ----
 
     // The option scene, faded to from the current screen as a SceneBehaviour button does.

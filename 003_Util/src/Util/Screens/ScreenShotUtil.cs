@@ -42,7 +42,7 @@ namespace Util.Screens {
             camera.targetTexture = rt;
             camera.Render();
             // The camera's own target is restored right away; ReadPixels reads from
-            // RenderTexture.active, which stays set to rt.
+            // RenderTexture.active, which stays set to rt until the pixels are read.
             camera.targetTexture = prev;
             RenderTexture.active = rt;
 
@@ -54,6 +54,8 @@ namespace Util.Screens {
             }
             screenShot.ReadPixels(_rect, 0, 0);
             screenShot.Apply();
+            RenderTexture.active = null;
+            UnityEngine.Object.Destroy(rt);
 
             yield return screenShot;
         }
