@@ -176,6 +176,23 @@ public class DebugSharedTests : GameTest
         Assert.Equal((450f, 5), (((RectTransform)go.transform).sizeDelta.x, go.GetComponent<HorizontalLayoutGroup>().padding.left));
     }
 
+    // The act list moved onto a horizontal page: its slots refill from the offset along x, the padding snapped to whole acts.
+    [Fact]
+    public void HorizontalPageRefillsTheListAlongX()
+    {
+        SampleController sample = Sample();
+        Press("SampleController/SelectData");
+        SampleActElement[] slots = Field<ScrollAutoPageBase>(sample, "PageManager").GetComponentsInChildren<SampleActElement>(true);
+        var go = new GameObject("Strip");
+        go.SetActive(false);
+        var layout = go.AddComponent<HorizontalLayoutGroup>();
+        GameScenes.Set(sample, "PageManager", go.AddComponent<ScrollAutoPageHorizontal>());
+        go.SetActive(true);
+        ((RectTransform)go.transform).anchoredPosition = new Vector2(250, 0);
+        EngineHost.RunFrames(2);
+        Assert.Equal((220, "Aimed Shot,Arrow Rain"), (layout.padding.left, string.Join(",", slots.Where(s => s.gameObject.activeSelf).Select(NameOf))));
+    }
+
     // One page: the page text and both buttons are off, and the slots past the list are hidden.
     [Fact]
     public void PageListHidesItsPageTextAndSpareSlotsOnOnePage()

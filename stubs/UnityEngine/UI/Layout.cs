@@ -26,6 +26,7 @@ namespace UnityEngine.UI
     {
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
         public RectOffset padding { get => m_Padding; set => m_Padding = value; }
+        public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
     }
 

@@ -16,7 +16,7 @@ namespace Util.Layout
         public int ContentsCount { get; set; }
         protected RectTransform Rect { get; private set; }
 
-        public int Offset => (int) ( Rect.anchoredPosition.y / ElementAndSpaceSize );
+        public virtual int Offset => (int) ( Rect.anchoredPosition.y / ElementAndSpaceSize );
 
         protected virtual void Awake()
         {

@@ -12,15 +12,17 @@ namespace Util.Layout
             LastPadding  = Layout.padding.right;
         }
 
+        public override int Offset => (int) ( Rect.anchoredPosition.x / ElementAndSpaceSize );
+
         protected override void Update()
         {
-            int   padLeft = (int)( (int)Rect.anchoredPosition.x / ElementAndSpaceSize * ElementAndSpaceSize  + FirstPadding );
+            int   padLeft = (int)( (int)( Rect.anchoredPosition.x / ElementAndSpaceSize ) * ElementAndSpaceSize  + FirstPadding );
             SizeDelta.x     = ContentsCount * ElementAndSpaceSize + FirstPadding + LastPadding;
             Rect.sizeDelta = SizeDelta;
             Layout.padding.left      = FirstPadding < padLeft ? padLeft : FirstPadding;
             if ( OldPos != Layout.padding.left )
             {
-                Layout.SetLayoutVertical();
+                Layout.SetLayoutHorizontal();
             }
 
             OldPos = Layout.padding.left;
