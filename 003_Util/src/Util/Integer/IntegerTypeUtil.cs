@@ -29,15 +29,12 @@ namespace Util.Integer {
         }
 
         public static int AddSafety(this int value, int add, int min = int.MinValue, int max = int.MaxValue) {
-            // The limit is checked only for a non-negative value, where max - value cannot
-            // overflow; for a negative value the add passes through unchecked.
-            if (0 <= value && max - value < add) {
+            // The limits are checked in long, so max - value and min - value cannot overflow.
+            if (max - (long)value < add) {
                 return max;
             }
 
-            // Likewise, the lower limit is checked only when value is at most zero, so min - value
-            // cannot overflow.
-            if (value <= 0 && add < min - value) {
+            if (add < min - (long)value) {
                 return min;
             }
 
