@@ -515,6 +515,7 @@ public class CoreTests : GameTest
         Assert.Equal((short)-100, ((short)-90).AddSafety((short)-20, (short)-100));
         Assert.Equal(int.MinValue, (-5).AddSafety(int.MinValue));
         Assert.Equal((10, 5), ((-5).AddSafety(20, 0, 10), 10.AddSafety(-20, 5)));
+        Assert.Equal((1L, 10L, 5L), (16777216L.AddSafety(1L) - 16777216L, (-5L).AddSafety(20L, 0L, 10L), 10L.AddSafety(-20L, 5L)));
         Assert.Equal(100f, 90f.AddSafety(20f, 0f, 100f));
 
         Assert.Equal((5, 2, 7), (new Vector2Int(3, -2).Abs(), new Vector3Int(5, 2, 7).Min(), new Vector3Int(7, 2, 5).Max()));

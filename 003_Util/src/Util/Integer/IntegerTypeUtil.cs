@@ -41,15 +41,12 @@ namespace Util.Integer {
             return value + add;
         }
 
-        /// <summary>
-        /// The clamped long result comes back as a float, which loses precision beyond 2^24.
-        /// </summary>
-        public static float AddSafety(this long value, long add, long min = long.MinValue, long max = long.MaxValue) {
-            if (0 <= value && max - value < add) {
+        public static long AddSafety(this long value, long add, long min = long.MinValue, long max = long.MaxValue) {
+            if ((decimal)max - value < add) {
                 return max;
             }
 
-            if (value <= 0 && add < min - value) {
+            if (add < (decimal)min - value) {
                 return min;
             }
 
