@@ -242,6 +242,35 @@ public class DebugSharedTests : GameTest
     }
 
     [Fact]
+    public void LineGuageCompletesOnceAndReportsZeroWithOrWithoutAnimation()
+    {
+        LineGuage guage = Guage();
+        var (completed, zeros) = (new List<float>(), new List<float>());
+        (guage.OnShadow, guage.OnComplete, guage.OnCompleteValueZero) = (true, completed.Add, zeros.Add);
+        guage.Init(200, 200);
+        guage.SetValue(0); // damage to zero: the value and heal shadow tweens both end after 1 s
+        EngineHost.RunFrames(32);
+        guage.ChangedAnimation = false;
+        guage.SetValue(100);
+        guage.SetValue(0);
+        Assert.Equal(new[] { 0f, 100f, 0f }, completed);
+        Assert.Equal(new[] { 0f, 0f }, zeros);
+    }
+
+    static LineGuage Guage()
+    {
+        var guage = EngineHost.CreateSceneObject("HPGuage", typeof(LineGuage)).GetComponent<LineGuage>();
+        guage.GuageImages = Enumerable.Range(0, 2).Select(i =>
+        {
+            var tier = EngineHost.CreateSceneObject("Tier" + i, typeof(GuageImage)).GetComponent<GuageImage>();
+            tier.transform.SetParent(guage.transform);
+            ((RectTransform)tier.transform).sizeDelta = new Vector2(100, 10);
+            return tier;
+        }).ToList();
+        return guage;
+    }
+
+    [Fact]
     public void UnityEventBehaviourCountsEveryDelayFromStart()
     {
         var calls = new List<(string, int)>();

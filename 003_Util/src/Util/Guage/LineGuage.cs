@@ -287,6 +287,7 @@ namespace Util.Guage
                         gageValueHash.Add( "onUpdate", "updateFillAmountActionGuageValue" );
                         shadowDamegeHash.Add( "onUpdate", "updateFillAmountActionDamegeShadow" );
                         shadowHealHash.Add( "onUpdate", "updateFillAmountActionHealShadow" );
+                        shadowHealHash.Remove( "oncomplete" );
                         iTween.ValueTo( this.gameObject, gageValueHash );
                         iTween.ValueTo( this.gameObject, shadowDamegeHash );
                         iTween.ValueTo( this.gameObject, shadowHealHash );
@@ -315,7 +316,7 @@ namespace Util.Guage
             else
             {
                 updateFillAmountActionGuageValue( amountValue );
-                OnComplete?.Invoke( Value );
+                onCompleteAction();
                 if ( OnShadow )
                 {
                     updateFillAmountActionDamegeShadow( amountValue );
@@ -383,6 +384,10 @@ namespace Util.Guage
         protected virtual void onCompleteAction()
         {
             OnComplete?.Invoke( Value );
+            if ( Value <= 0 )
+            {
+                OnCompleteValueZero?.Invoke( Value );
+            }
         }
 
         /// <summary>
