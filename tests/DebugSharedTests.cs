@@ -257,6 +257,18 @@ public class DebugSharedTests : GameTest
         Assert.Equal(new[] { 0f, 0f }, zeros);
     }
 
+    [Fact]
+    public void LineGuageColoursOnlyTheImagesItHas()
+    {
+        LineGuage guage = Guage();
+        guage.GuageImages[0].DamegeShadow = guage.GuageImages[0].HealShadow = guage.BGImage = null;
+        guage.Init(200, 200);
+        guage.DamegeShadowColor = Color.white;
+        guage.HealShadowColor = Color.yellow;
+        guage.BGColor = Color.red;
+        Assert.Equal((Color.white, Color.yellow), (guage.GuageImages[1].DamegeShadow.color, guage.GuageImages[1].HealShadow.color));
+    }
+
     static LineGuage Guage()
     {
         var guage = EngineHost.CreateSceneObject("HPGuage", typeof(LineGuage)).GetComponent<LineGuage>();

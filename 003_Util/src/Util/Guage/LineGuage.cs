@@ -67,7 +67,10 @@ namespace Util.Guage
                     damegeShadowColor = value;
                     foreach ( GuageImage guageImage in GuageImages )
                     {
-                        guageImage.DamegeShadow.color = value;
+                        if ( guageImage.DamegeShadow != null )
+                        {
+                            guageImage.DamegeShadow.color = value;
+                        }
                     }
                 }
             }
@@ -81,7 +84,10 @@ namespace Util.Guage
                     healShadowColor = value;
                     foreach ( GuageImage guageImage in GuageImages )
                     {
-                        guageImage.HealShadow.color = value;
+                        if ( guageImage.HealShadow != null )
+                        {
+                            guageImage.HealShadow.color = value;
+                        }
                     }
                 }
             }
@@ -93,7 +99,10 @@ namespace Util.Guage
                 if ( bgColor != value )
                 {
                     bgColor = value;
-                    BGImage.color = value;
+                    if ( BGImage != null )
+                    {
+                        BGImage.color = value;
+                    }
                 }
             }
         }
