@@ -200,7 +200,7 @@ namespace Util.UI.Buttons
         protected virtual void Update()
         {
             //ボタンが押された際に画像を変更したい場合。
-            if (ChangeImage != null && (bool)((bool)ChangeImage.sprite != isOn ? _OnSprite : _OffSprite))
+            if (ChangeImage != null && ChangeImage.sprite != (isOn ? _OnSprite : _OffSprite))
             {
                 ChangeImage.sprite = isOn ? _OnSprite : _OffSprite;
             }
