@@ -73,7 +73,7 @@ public class SelectArchiveWindow : ScrollElementsControllerBase<ArchiveIndex, Ar
 
     public void Close()
     {
-        ScrollRect.verticalNormalizedPosition = 0;
+        ScrollRect.verticalNormalizedPosition = 1; // 1 is the top
         // Hiding with zero X scale keeps the object active instead of disabling it.
         transform.localScale = new Vector3(0, 1, 1);
     }
