@@ -212,15 +212,8 @@ public class DebugSharedTests : GameTest
     [Fact]
     public void LineGuageFillsItsTiersAndTrailsTheShadows()
     {
-        var guage = EngineHost.CreateSceneObject("HPGuage", typeof(LineGuage)).GetComponent<LineGuage>();
-        guage.GuageImages = Enumerable.Range(0, 2).Select(i =>
-        {
-            var tier = EngineHost.CreateSceneObject("Tier" + i, typeof(GuageImage)).GetComponent<GuageImage>();
-            tier.transform.SetParent(guage.transform);
-            ((RectTransform)tier.transform).sizeDelta = new Vector2(100, 10);
-            tier.ValueImage.fillMethod = Image.FillMethod.Horizontal;
-            return tier;
-        }).ToList();
+        LineGuage guage = Guage();
+        guage.GuageImages.ForEach(tier => tier.ValueImage.fillMethod = Image.FillMethod.Horizontal);
         guage.OnShadow = true;
         guage.SetColorBoundaryList(new[] { new ColorBoundary(30, Color.red), new ColorBoundary(100, Color.green) });
         var completed = new List<float>();
