@@ -51,7 +51,7 @@ public class StoryController : MonoBehaviour
     private void Start()
     {
         var cancel = new System.Threading.CancellationTokenSource();
-        TaskController.Instance.TaskRun(11, cancel, async () =>
+        TaskController.Instance.TaskRun((int)ConstValue.TaskKey.Story, cancel, async () =>
         {
             _Text.text = "";
             var start = DateTime.Now;
@@ -83,7 +83,7 @@ public class StoryController : MonoBehaviour
             // Keys are the raw names from the CSV, so each distinct portrait is loaded only once.
             // Empty names mean no portrait and are skipped.
             var imagePaths = new Dictionary<string, string>();
-            var storyDataCsv = await Util.CSVUtil.LoadCSVAsync("CSV/StoryData", cancel);
+            var storyDataCsv = await Util.CSVUtil.LoadCSVAsync(StoryData.CSVPath, cancel);
             foreach (var row in Util.CSVUtil.SplitRow(storyDataCsv, true))
             {
                 var data = new StoryData(Util.CSVUtil.SplitColumn(row, true));
