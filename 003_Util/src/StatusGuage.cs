@@ -59,7 +59,7 @@ public class StatusGuage : GrowthStatus
         }
         // The bar width is proportional to maxParam against 99; for example a full width of 198
         // and maxParam 50 gives a width of 100.
-        GrowthMargin.sizeDelta = new Vector2(MaxSize * maxParam / 99f, GrowthMargin.sizeDelta.y);
+        GrowthMargin.sizeDelta = new Vector2(MaxSize * maxParam / UnitData.MaxParam, GrowthMargin.sizeDelta.y);
         // A maxParam of 0 divides by zero here.
         ParamGuage.fillAmount = param / (float)maxParam;
     }
