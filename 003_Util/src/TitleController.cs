@@ -57,10 +57,10 @@ public class TitleController : MonoBehaviour
         if (!SaveData.Instance.IsTermsOfService)
         {
             TermsOfServiceWindow.gameObject.SetActive(true);
-            TermsOfServiceWindow.OnPress = flag =>
+            TermsOfServiceWindow.OnPress = isAgreed =>
             {
                 //名前入力窓へ
-                if (flag)
+                if (isAgreed)
                 {
                     _InputUserNameWindowController.IsEnable = true;
                 }
