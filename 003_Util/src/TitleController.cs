@@ -69,7 +69,7 @@ public class TitleController : MonoBehaviour
                 {
                     //メッセージ窓を作成
                     WindowManager.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>().Message
-                        = $"{"おかずサーガ"}をプレイするには\n｢利用規約｣の同意が必要です";
+                        = $"{ConstValue.AppName}をプレイするには\n｢利用規約｣の同意が必要です";
                 }
             };
             // Input is released so the consent window can be operated.
