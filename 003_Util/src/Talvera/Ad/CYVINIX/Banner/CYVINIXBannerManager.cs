@@ -657,12 +657,12 @@ namespace Talvera.Ad.CYVINIX.Banner
             // Update.
             lock (ReceiveMsg)
             {
-                var r = MessageToLocationID(msg);
+                var locationId = MessageToLocationID(msg);
                 // An empty msg is dropped; a msg with no numeric ID is queued with a null ID and
                 // matches only slots whose LocationID is null.
                 if (!string.IsNullOrEmpty(msg))
                 {
-                    ReceiveMsg.Enqueue(new CallBackAndId(type, r));
+                    ReceiveMsg.Enqueue(new CallBackAndId(type, locationId));
                 }
             }
         }
@@ -722,29 +722,29 @@ namespace Talvera.Ad.CYVINIX.Banner
                 while (0 < ReceiveMsg.Count)
                 {
                     // 引っ張り出す
-                    var action = ReceiveMsg.Dequeue();
+                    var message = ReceiveMsg.Dequeue();
 
                     // 紐付いているかチェック
-                    if (TopBanner.LocationID == action.ID)
+                    if (TopBanner.LocationID == message.ID)
                     {
-                        TopBanner.CallBack[action.Type]?.Invoke();
+                        TopBanner.CallBack[message.Type]?.Invoke();
                     }
-                    if (BottomBanner.LocationID == action.ID)
+                    if (BottomBanner.LocationID == message.ID)
                     {
-                        BottomBanner.CallBack[action.Type]?.Invoke();
+                        BottomBanner.CallBack[message.Type]?.Invoke();
                     }
                     for (int i=0; i < RectangleBanner.Count;++i)
                     {
-                        if (RectangleBanner[i].LocationID == action.ID)
+                        if (RectangleBanner[i].LocationID == message.ID)
                         {
-                            RectangleBanner[i].CallBack[action.Type]?.Invoke();
+                            RectangleBanner[i].CallBack[message.Type]?.Invoke();
                         }
                     }
                     for (int i = 0; i < InterstitialBanner.Count; ++i)
                     {
-                        if (InterstitialBanner[i].LocationID == action.ID)
+                        if (InterstitialBanner[i].LocationID == message.ID)
                         {
-                            InterstitialBanner[i].CallBack[action.Type]?.Invoke();
+                            InterstitialBanner[i].CallBack[message.Type]?.Invoke();
                         }
                     }
                 }
