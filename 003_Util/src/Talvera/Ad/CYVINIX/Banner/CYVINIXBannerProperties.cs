@@ -54,9 +54,9 @@ namespace Talvera.Ad.CYVINIX.Banner
         /// </summary>
         public CYVINIXBannerProperties()
         {
-            foreach (BannerCallBack fin in Enum.GetValues(typeof(BannerCallBack)))
+            foreach (BannerCallBack type in Enum.GetValues(typeof(BannerCallBack)))
             {
-                CallBack.Add(fin, default);
+                CallBack.Add(type, default);
             }
         }
         /// <summary>

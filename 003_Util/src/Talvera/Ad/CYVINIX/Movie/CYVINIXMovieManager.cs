@@ -32,9 +32,9 @@ namespace Talvera.Ad.CYVINIX.Movie
         public CYVINIXMovieManager()
         {
             // コールバックをDictionaryで管理するための処理
-            foreach (MovieCallBack fin in Enum.GetValues(typeof(MovieCallBack)))
+            foreach (MovieCallBack type in Enum.GetValues(typeof(MovieCallBack)))
             {
-                CallBack.Add(fin, default);
+                CallBack.Add(type, default);
             }
             // 広告を閉じたときのコールバック
             CallBack[MovieCallBack.onClose] += () => SoundManager.Instance.ResumBGM();
