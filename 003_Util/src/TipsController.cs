@@ -17,11 +17,11 @@ public class TipsController : ScrollElementsControllerBase<TipsElement, TipsData
         // This source is never cancelled here; it is only handed to the task runner and the
         // loader.
         CancellationTokenSource cancel = new CancellationTokenSource();
-        SingletonBase<TaskController>.Instance.TaskRun((int)ConstValue.TaskKey.Tips, cancel, async () =>
+        TaskController.Instance.TaskRun((int)ConstValue.TaskKey.Tips, cancel, async () =>
         {
-            await SingletonMonoBehaviour<AppData>.Instance.LoadTipsDatas(cancel);
-            InitSetDatas(SingletonMonoBehaviour<AppData>.Instance.TipsDatas.Values.ToList());
-            SingletonMonoBehaviour<NowLoadingWindow>.Instance.FadeOut();
+            await AppData.Instance.LoadTipsDatas(cancel);
+            InitSetDatas(AppData.Instance.TipsDatas.Values.ToList());
+            NowLoadingWindow.Instance.FadeOut();
         });
     }
     protected override IEnumerator SetElementDatas()
