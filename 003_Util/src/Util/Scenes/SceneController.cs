@@ -63,8 +63,8 @@ namespace Util.Scenes
                 var close = SceneManager.UnloadSceneAsync((int)BeforeScene);
                 await UniTaskUtil.WaitUntil(() => close.isDone, CancelToken);
 
-                var load2 = SceneManager.LoadSceneAsync((int)next, LoadSceneMode.Additive);
-                await UniTaskUtil.WaitUntil(() => load2.isDone, CancelToken);
+                var loadNext = SceneManager.LoadSceneAsync((int)next, LoadSceneMode.Additive);
+                await UniTaskUtil.WaitUntil(() => loadNext.isDone, CancelToken);
                 // Stamina display state follows the scene just opened; the loading scene is not
                 // unloaded here.
                 SingletonMonoBehaviour<StaminaController>.Instance.IsShow(next);
@@ -167,8 +167,8 @@ namespace Util.Scenes
                             await UniTaskUtil.Delay(CancelToken, delay);
                         // When isNowLoadingClose is false, the loading scene stays open and the
                         // caller must close it.
-                        var noUnload = SceneManager.UnloadSceneAsync((int)nowLoading);
-                        await UniTaskUtil.WaitUntil(() => noUnload.isDone, CancelToken);
+                        var unload = SceneManager.UnloadSceneAsync((int)nowLoading);
+                        await UniTaskUtil.WaitUntil(() => unload.isDone, CancelToken);
                     }
                 }
                 else
