@@ -32,15 +32,15 @@ namespace Util.Scenes
         /// </summary>
         public void FadeChangeScene(Scene next, BGM? stopBGM = null, SE? stopSe = null)
         {
-            // All fade switches share key 10008, while ChangeSceneAsync, AddSceneAsync and
-            // CloseScene use TaskKey plus the scene index.
-            SingletonBase<TaskController>.Instance.TaskRun(10008, CancelToken, async () =>
+            // All fade switches share key TaskKey + _NowLoading (10008), while ChangeSceneAsync,
+            // AddSceneAsync and CloseScene use TaskKey plus the target scene's index.
+            SingletonBase<TaskController>.Instance.TaskRun(TaskKey + (int)Scene._NowLoading, CancelToken, async () =>
             {
                 ChangeSceneCommon();
                 // When the switch starts from _DelayInit, _Title is unloaded in its place.
                 if (BeforeScene == Scene._DelayInit)
                     BeforeScene = Scene._Title;
-                var load = SceneManager.LoadSceneAsync(8, LoadSceneMode.Additive);
+                var load = SceneManager.LoadSceneAsync((int)Scene._NowLoading, LoadSceneMode.Additive);
                 await UniTaskUtil.WaitUntil(() => load.isDone, CancelToken);
 
                 // Sound fade-outs wait for the SoundManager instance first, because it may not
@@ -73,7 +73,7 @@ namespace Util.Scenes
 
         public void GotoTitle()
         {
-            SingletonBase<TaskController>.Instance.TaskRun(10008, CancelToken, GotoTitleAsync);
+            SingletonBase<TaskController>.Instance.TaskRun(TaskKey + (int)Scene._NowLoading, CancelToken, GotoTitleAsync);
         }
 
         async UniTask GotoTitleAsync()
@@ -82,7 +82,7 @@ namespace Util.Scenes
             // Save data is disposed before anything loads, so the title screen starts without the
             // previous session's data.
             SaveData.Instance.Dispose();
-            var load = SceneManager.LoadSceneAsync(8, LoadSceneMode.Additive);
+            var load = SceneManager.LoadSceneAsync((int)Scene._NowLoading, LoadSceneMode.Additive);
             await UniTaskUtil.WaitUntil(() => load.isDone, CancelToken);
             await UniTaskUtil.Delay(CancelToken, 500);
 
@@ -103,9 +103,9 @@ namespace Util.Scenes
         /// </summary>
         public void FadeInOut(Action act, bool isAfterOff = true)
         {
-            SingletonBase<TaskController>.Instance.TaskRun(10008, CancelToken, async () =>
+            SingletonBase<TaskController>.Instance.TaskRun(TaskKey + (int)Scene._NowLoading, CancelToken, async () =>
             {
-                var load = SceneManager.LoadSceneAsync(8, LoadSceneMode.Additive);
+                var load = SceneManager.LoadSceneAsync((int)Scene._NowLoading, LoadSceneMode.Additive);
                 await UniTaskUtil.WaitUntil(() => load.isDone, CancelToken);
                 // The action runs only after a fixed 500 ms wait following the load of build index
                 // 8, so the screen switch happens while the loading screen covers it.
