@@ -186,22 +186,22 @@ namespace Util.UI.Buttons
         {
             // Clears the global flag just for this call so the click is not blocked, then restores
             // the previous value.
-            bool temp = SelectableController.IsPress;
+            bool isPress = SelectableController.IsPress;
             SelectableController.IsPress = false;
             OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-            SelectableController.IsPress = temp;
+            SelectableController.IsPress = isPress;
         }
 
         public void Click(bool isMuteSe)
         {
             if (isMuteSe)
             {
-                bool playSeTemp = IsPlaySe;
+                bool isPlaySe = IsPlaySe;
                 IsPlaySe = false;
 
                 Click();
 
-                IsPlaySe = playSeTemp;
+                IsPlaySe = isPlaySe;
             }
             else
             {
