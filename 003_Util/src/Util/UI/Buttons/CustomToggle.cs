@@ -116,9 +116,8 @@ namespace Util.UI.Buttons
 
             //CustomSelectable用の処理。
 
-            Selectable.Transition currentTransition = transition;
             // Extra graphics are only reset when the transition mode is a colour tint.
-            if (currentTransition != Transition.ColorTint) return;
+            if (transition != Transition.ColorTint) return;
 
             //変化ボタンのパーツの色を通常時に戻す。
             if (SubTargetGraphics != null && SubTargetGraphics.Length != 0)
@@ -135,8 +134,7 @@ namespace Util.UI.Buttons
 
             // Tweens are skipped on inactive objects, and the extra graphics follow only colour
             // tint transitions.
-            Selectable.Transition currentTransition = transition;
-            if (currentTransition != Transition.ColorTint) return;
+            if (transition != Transition.ColorTint) return;
 
             //変化ボタンのパーツたちの色の変化を制御する。
             if (SubTargetGraphics != null && SubTargetGraphics.Length != 0)
