@@ -202,9 +202,9 @@ namespace Util.Sounds
             }
         }
 
-        public void PauseBGM(BGM name)
+        public void PauseBGM(BGM bgm)
         {
-            if (IsPlayBGM(name))
+            if (IsPlayBGM(bgm))
             {
                 bgmSource.Pause();
                 isPause = true;
