@@ -11,7 +11,6 @@ namespace Util.Sounds
     /// AudioSource.
     /// </summary>
     [RequireComponent(typeof(AudioSource))]
-    [RequireComponent(typeof(AudioSource))]
     public class SoundManager : SingletonMonoBehaviour<SoundManager>
     {
         public float BGMVolume = 1f;
