@@ -134,9 +134,9 @@ public class WeaponElementController : EquipElementController<WeaponElement, Wea
         {
             // The weapon belongs to another member, so the swap waits for the player's answer and
             // nothing is saved if they decline.
-            var message = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
-            message.Message = $"{AppData.Instance.WeaponDatas[SaveData.Instance.HaveWeapon[NowSelectEquip.Index].x].Name}は\n{SaveData.Instance.HaveAllys[SaveData.Instance.HaveWeapon[NowSelectEquip.Index].y].Name}({SaveData.Instance.HaveAllys[SaveData.Instance.HaveWeapon[NowSelectEquip.Index].y].BattlePower})が装備しています\nよろしいですか？";
-            message.OnPress = flag =>
+            var window = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
+            window.Message = $"{AppData.Instance.WeaponDatas[SaveData.Instance.HaveWeapon[NowSelectEquip.Index].x].Name}は\n{SaveData.Instance.HaveAllys[SaveData.Instance.HaveWeapon[NowSelectEquip.Index].y].Name}({SaveData.Instance.HaveAllys[SaveData.Instance.HaveWeapon[NowSelectEquip.Index].y].BattlePower})が装備しています\nよろしいですか？";
+            window.OnPress = flag =>
             {
                 // Order matters: the current member's old weapon is freed, the other member is
                 // unequipped, and then ownership moves both on the member and in HaveWeapon,
@@ -367,7 +367,7 @@ public class WeaponElementController : EquipElementController<WeaponElement, Wea
             }
             else//close DustMode
             {
-                var message = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
+                var window = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
 
                 int heal = 0;
                 foreach (var index in DustIndex)
@@ -377,8 +377,8 @@ public class WeaponElementController : EquipElementController<WeaponElement, Wea
                     heal += Mathf.CeilToInt(AppData.Instance.WeaponDatas[SaveData.Instance.HaveWeapon[index].x].Rarity / 3f);
                 }
                 // The preview caps stamina at 200.
-                message.Message = $"{DustIndex.Count}個の装備を廃棄します\n(鮮度が{SaveData.Instance.Stamina}→{Mathf.Min(SaveData.Instance.Stamina + heal, 200)}に回復します)\nよろしいですか？";
-                message.OnPress = (flag) =>
+                window.Message = $"{DustIndex.Count}個の装備を廃棄します\n(鮮度が{SaveData.Instance.Stamina}→{Mathf.Min(SaveData.Instance.Stamina + heal, 200)}に回復します)\nよろしいですか？";
+                window.OnPress = (flag) =>
                 {
                     if (flag)
                     {
