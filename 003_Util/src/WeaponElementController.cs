@@ -136,12 +136,12 @@ public class WeaponElementController : EquipElementController<WeaponElement, Wea
             // nothing is saved if they decline.
             var window = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
             window.Message = $"{AppData.Instance.WeaponDatas[SaveData.Instance.HaveWeapon[NowSelectEquip.Index].x].Name}は\n{SaveData.Instance.HaveAllys[SaveData.Instance.HaveWeapon[NowSelectEquip.Index].y].Name}({SaveData.Instance.HaveAllys[SaveData.Instance.HaveWeapon[NowSelectEquip.Index].y].BattlePower})が装備しています\nよろしいですか？";
-            window.OnPress = flag =>
+            window.OnPress = isYes =>
             {
                 // Order matters: the current member's old weapon is freed, the other member is
                 // unequipped, and then ownership moves both on the member and in HaveWeapon,
                 // keeping the two links consistent.
-                if (flag)
+                if (isYes)
                 {
                     //変更前に装備していた武器が存在していた場合
                     if (SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].WeaponIndex >= 0)
@@ -378,9 +378,9 @@ public class WeaponElementController : EquipElementController<WeaponElement, Wea
                 }
                 // The preview caps stamina at 200.
                 window.Message = $"{DustIndex.Count}個の装備を廃棄します\n(鮮度が{SaveData.Instance.Stamina}→{Mathf.Min(SaveData.Instance.Stamina + heal, 200)}に回復します)\nよろしいですか？";
-                window.OnPress = (flag) =>
+                window.OnPress = (isYes) =>
                 {
-                    if (flag)
+                    if (isYes)
                     {
                         // Removing from the highest index down means each RemoveAt leaves the
                         // smaller indexes still waiting in DustIndex valid.
