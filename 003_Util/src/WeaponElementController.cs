@@ -377,7 +377,7 @@ public class WeaponElementController : EquipElementController<WeaponElement, Wea
                     heal += Mathf.CeilToInt(AppData.Instance.WeaponDatas[SaveData.Instance.HaveWeapon[index].x].Rarity / 3f);
                 }
                 // The preview caps stamina at 200.
-                window.Message = $"{DustIndex.Count}個の装備を廃棄します\n(鮮度が{SaveData.Instance.Stamina}→{Mathf.Min(SaveData.Instance.Stamina + heal, 200)}に回復します)\nよろしいですか？";
+                window.Message = $"{DustIndex.Count}個の装備を廃棄します\n(鮮度が{SaveData.Instance.Stamina}→{Mathf.Min(SaveData.Instance.Stamina + heal, StaminaController.OverMaxStamina)}に回復します)\nよろしいですか？";
                 window.OnPress = (isYes) =>
                 {
                     if (isYes)
@@ -445,7 +445,7 @@ public class WeaponElementController : EquipElementController<WeaponElement, Wea
 
                         // The heal value is clamped to 200 before the byte cast so it cannot wrap
                         // around.
-                        WindowManager.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>().Message = $"装備を廃棄して鮮度が{StaminaController.Instance.HealStamina((byte)Mathf.Min(200, heal))}回復しました";
+                        WindowManager.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>().Message = $"装備を廃棄して鮮度が{StaminaController.Instance.HealStamina((byte)Mathf.Min(StaminaController.OverMaxStamina, heal))}回復しました";
 
                         DustIndex.Clear();
                         DisplayStatus.Instance.SetData();
