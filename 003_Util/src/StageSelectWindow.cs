@@ -154,9 +154,9 @@ public class StageSelectWindow : QuestionWindow
             IsAllBoss = size <= 0;
         }
         IsClear.SetActive(!IsFirst && !IsAllBoss);
-        OnPress = (flag) =>
+        OnPress = (isYes) =>
         {
-            if (flag)
+            if (isYes)
             {
                 // Battle state is only written after stamina is successfully paid.
                 if (SingletonMonoBehaviour<StaminaController>.Instance.PaymentStamina(Stamina))

@@ -501,9 +501,9 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 						// The preview caps the result at 200, matching the cap applied to the byte
 						// passed to HealStamina below.
 						que.Message = $"{this.DustIndex.Count}人のキャラを廃棄処分します\n(鮮度が{SaveData.Instance.Stamina}→{Mathf.Min(SaveData.Instance.Stamina + heal, 200)}に回復します)\nよろしいですか？";
-						que.OnPress = flag =>
+						que.OnPress = isYes =>
 						{
-								if (flag)
+								if (isYes)
 								{
 										// Allies are removed in descending index order so each
 										// RemoveAt(index) leaves the lower indices still in

@@ -34,9 +34,9 @@ namespace Project
             window.Message = $"ツイートすると鮮度が{Heal}回復します\n※鮮度回復は1日1回までです";
             // The yes button stays pressed until CompleteShare clears IsPress.
             window.YesButton.AfterPressOff = false;
-            window.OnPress = (flag) =>
+            window.OnPress = (isYes) =>
             {
-                if (flag)
+                if (isYes)
                 {
                     // The screenshot is written to this name under persistentDataPath, and the
                     // same path is passed to PostMessage.
