@@ -27,19 +27,19 @@ public class StageIndex : ElementBase<short>
         {
             Index = 0;
 
-            var flug = true;
+            var isReleased = true;
 
             foreach ( var releaseId in SingletonMonoBehaviour<AppData>.Instance.StageDatas[StageId][Index].ReleaseCondition )
             {
                 if ( !SaveData.Instance.IsClearStage(releaseId) )
                 {
-                    flug = false;
+                    isReleased = false;
 
                     break;
                 }
             }
 
-            if ( flug )
+            if ( isReleased )
             {
                 StageName.text = SingletonMonoBehaviour<AppData>.Instance.StageDatas[StageId][Index].Name;
                 IsClear.enabled = SaveData.Instance.IsClearStage(StageId);
