@@ -130,27 +130,27 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 								{
 										SaveData.Instance.HaveAllys[i].Face = faces[(int)SaveData.Instance.HaveAllys[i].AllyId];
 								}
-								var real = (GameObject)null;
+								var iconParent = (GameObject)null;
                 // An ally in the party reuses that slot's fixed icon parent instead of getting a
                 // new bench object.
                 for (var party = 0; party < SaveData.Instance.PartyIndex.Length; party++)
                 {
                     if (SaveData.Instance.PartyIndex[party] == i)
                     {
-                        real = PartyIconParents[party].gameObject;
+                        iconParent = PartyIconParents[party].gameObject;
                         sumBattlePower += SaveData.Instance.PartyMember[party].BattlePower;
                         PartyIconParents[party].SetData(SaveData.Instance.PartyMember[party]);
                         break;
                     }
                 }
-								if (real == null)
+								if (iconParent == null)
 								{
-										real = Instantiate(FacePrefab, BenchParent);
-										this.BenchIconParent.Add(real.transform);
+										iconParent = Instantiate(FacePrefab, BenchParent);
+										this.BenchIconParent.Add(iconParent.transform);
 								}
-								this.StatusIcons.Add(real.GetComponentInChildren<StatusIcon>());
+								this.StatusIcons.Add(iconParent.GetComponentInChildren<StatusIcon>());
 								this.StatusIcons.Last().Initialize(SaveData.Instance.HaveAllys[i], i);
-								real = null;
+								iconParent = null;
 						}
 
 						// Empty party slots still get their icon added so they can be chosen as
@@ -182,8 +182,8 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 						// empty party the screen opens directly in party-change mode.
 						SetNowState(GotoMap.interactable ? NowState.ShowStatus : NowState.ChangeParty);
 
-						var act = await CSVUtil.LoadCSVAsync("CSV/ActData", cancel);
-						foreach (var rowData in CSVUtil.SplitRow(act, true))
+						var actCsv = await CSVUtil.LoadCSVAsync("CSV/ActData", cancel);
+						foreach (var rowData in CSVUtil.SplitRow(actCsv, true))
 						{
 								var skill = new ActData(CSVUtil.SplitColumn(rowData, true));
 								// Only acts with a mastery and a positive SortNo are kept; a
@@ -246,32 +246,32 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 		/// <param name="ascendingOrder">昇順フラグ</param>
 		private void Sort(bool ascendingOrder)
 		{
-				System.Func<StatusIcon, int> tagetStatus;
+				System.Func<StatusIcon, int> sortKey;
 				switch (NowSort)
 				{
 						case SortType.Acquisition:
-								tagetStatus = data => data.Acquisition;
+								sortKey = data => data.Acquisition;
 								break;
 						case SortType.BattlePower:
-								tagetStatus = data => data.Data.BattlePower;
+								sortKey = data => data.Data.BattlePower;
 								break;
 						case SortType.STR:
-								tagetStatus = data => data.Data.STR;
+								sortKey = data => data.Data.STR;
 								break;
 						case SortType.DEX:
-								tagetStatus = data => data.Data.DEX;
+								sortKey = data => data.Data.DEX;
 								break;
 						case SortType.AGI:
-								tagetStatus = data => data.Data.DisplayAGI;
+								sortKey = data => data.Data.DisplayAGI;
 								break;
 						case SortType.VIT:
-								tagetStatus = data => data.Data.VIT;
+								sortKey = data => data.Data.VIT;
 								break;
 						case SortType.WIL:
-								tagetStatus = data => data.Data.WIL;
+								sortKey = data => data.Data.WIL;
 								break;
 						case SortType.LUC:
-								tagetStatus = data => data.Data.LUC;
+								sortKey = data => data.Data.LUC;
 								break;
 						default:
 								return;
@@ -281,11 +281,11 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 						// Party members get int.MaxValue (ascending) or int.MinValue (descending)
 						// so they always sort to the end, and the bench icons take the first
 						// indices that line up with BenchIconParent.
-						StatusIcons = StatusIcons.OrderBy(data => 0 <= data.PartyIndex ? int.MaxValue : tagetStatus(data)).ToList();
+						StatusIcons = StatusIcons.OrderBy(data => 0 <= data.PartyIndex ? int.MaxValue : sortKey(data)).ToList();
 				}
 				else
 				{
-						StatusIcons = StatusIcons.OrderByDescending(data => 0 <= data.PartyIndex ? int.MinValue : tagetStatus(data)).ToList();
+						StatusIcons = StatusIcons.OrderByDescending(data => 0 <= data.PartyIndex ? int.MinValue : sortKey(data)).ToList();
 				}
 				// This index-to-parent pairing relies on bench icons occupying indices 0 to
 				// BenchIconParent.Count - 1 after the sort above.
@@ -331,16 +331,16 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 				this._NowState = nextState;
 				// The button of the current mode is drawn semi-transparent (alpha 0xA0) and the
 				// other fully opaque.
-				var client = new Color32(0xff, 0xff, 0xff, 0xA0);
+				var translucent = new Color32(0xff, 0xff, 0xff, 0xA0);
 				var full = new Color32(0xff, 0xff, 0xff, 0xff);
 				switch (this._NowState)
 				{
 						case NowState.ShowStatus:
 								ChangePartyButton.color = full;
-								ShowStatusButton.color = client;
+								ShowStatusButton.color = translucent;
 								break;
 						case NowState.ChangeParty:
-								ChangePartyButton.color = client;
+								ChangePartyButton.color = translucent;
 								ShowStatusButton.color = full;
 								break;
 						default:
@@ -497,11 +497,11 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 						// Each discarded ally heals BattlePower / 100 rounded down, at least 1;
 						// for example powers 250 and 40 give 2 + 1 = 3.
 						var heal = this.DustIndex.Select(e => Mathf.Max(1, Mathf.FloorToInt(SaveData.Instance.HaveAllys[e].BattlePower / 100.0f))).Sum();
-						var que = WindowManager.Instance.CreateWindow(WindowEnum.Question).GetComponent<QuestionWindow>();
+						var question = WindowManager.Instance.CreateWindow(WindowEnum.Question).GetComponent<QuestionWindow>();
 						// The preview caps the result at 200, matching the cap applied to the byte
 						// passed to HealStamina below.
-						que.Message = $"{this.DustIndex.Count}人のキャラを廃棄処分します\n(鮮度が{SaveData.Instance.Stamina}→{Mathf.Min(SaveData.Instance.Stamina + heal, 200)}に回復します)\nよろしいですか？";
-						que.OnPress = isYes =>
+						question.Message = $"{this.DustIndex.Count}人のキャラを廃棄処分します\n(鮮度が{SaveData.Instance.Stamina}→{Mathf.Min(SaveData.Instance.Stamina + heal, 200)}に回復します)\nよろしいですか？";
+						question.OnPress = isYes =>
 						{
 								if (isYes)
 								{
@@ -575,7 +575,7 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 														{
 																if (index == this.StatusIcons[i].Acquisition)
 																{
-																		var party = false;
+																		var isInParty = false;
 																		// PartyIndex entries above the removed index are
 																		// decremented, and the slot holding the removed ally
 																		// is cleared to -1, so PartyIndex keeps pointing at
@@ -591,7 +591,7 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 																						this.PartyIconParents[j].SetData(null);
 																						this.PartyIconParents[j]._StatusIcon.DataReset();
 																						SaveData.Instance.PartyIndex[j] = -1;
-																						party = true;
+																						isInParty = true;
 
 																						SaveData.Instance.SavedCommands.Clear();
 																				}
@@ -600,13 +600,13 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 																		// are only reset; bench icons own their parent
 																		// object, so only those are destroyed and dropped
 																		// from BenchIconParent and StatusIcons.
-																		if (!party)
+																		if (!isInParty)
 																		{
 																				this.BenchIconParent.Remove(this.StatusIcons[i].transform.parent);
 																				var g = this.StatusIcons[i].transform.parent.gameObject;
 																				Destroy(g);
 																		}
-																		if (!party) this.StatusIcons.RemoveAt(i);
+																		if (!isInParty) this.StatusIcons.RemoveAt(i);
 																}
 																else
 																{
