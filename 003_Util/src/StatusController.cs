@@ -603,8 +603,7 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 																		if (!isInParty)
 																		{
 																				this.BenchIconParent.Remove(this.StatusIcons[i].transform.parent);
-																				var g = this.StatusIcons[i].transform.parent.gameObject;
-																				Destroy(g);
+																				Destroy(this.StatusIcons[i].transform.parent.gameObject);
 																		}
 																		if (!isInParty) this.StatusIcons.RemoveAt(i);
 																}
