@@ -41,7 +41,7 @@ public class SkillController : MonoBehaviour
     {
         // Page count rounds up, so 7 skills on 3 buttons give 3 pages; an empty list gives 0
         // pages, no page label, and both arrows disabled.
-        int maxPage = Mathf.CeilToInt((float)Datas.Count / (float)SkillButtons.Length);
+        int maxPage = Mathf.CeilToInt((float)Datas.Count / SkillButtons.Length);
         SkillPage.gameObject.SetActive(1 < maxPage);
         // A step that would leave the range 1..maxPage is ignored, so the index stays where it was
         // instead of clamping.

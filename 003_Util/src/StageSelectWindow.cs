@@ -61,13 +61,13 @@ public class StageSelectWindow : QuestionWindow
                 switch (SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearItemType)
                 {
                     case ConstValue.ItemType.Weapon:
-                        equip = SingletonMonoBehaviour<AppData>.Instance.WeaponDatas[(int)SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearItemId];
+                        equip = SingletonMonoBehaviour<AppData>.Instance.WeaponDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearItemId];
                         break;
                     case ConstValue.ItemType.Armor:
-                        equip = SingletonMonoBehaviour<AppData>.Instance.ArmorDatas[(int)SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearItemId];
+                        equip = SingletonMonoBehaviour<AppData>.Instance.ArmorDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearItemId];
                         break;
                     case ConstValue.ItemType.Accessory:
-                        equip = SingletonMonoBehaviour<AppData>.Instance.AccessoryDatas[(int)SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearItemId];
+                        equip = SingletonMonoBehaviour<AppData>.Instance.AccessoryDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearItemId];
                         break;
                 }
                 // If the type isn't weapon, armor or accessory, equip stays null here and the call
@@ -90,13 +90,13 @@ public class StageSelectWindow : QuestionWindow
                 switch (SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].ItemType[n])
                 {
                     case ConstValue.ItemType.Weapon:
-                        equip = SingletonMonoBehaviour<AppData>.Instance.WeaponDatas[(int)SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].ItemId[n]];
+                        equip = SingletonMonoBehaviour<AppData>.Instance.WeaponDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].ItemId[n]];
                         break;
                     case ConstValue.ItemType.Armor:
-                        equip = SingletonMonoBehaviour<AppData>.Instance.ArmorDatas[(int)SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].ItemId[n]];
+                        equip = SingletonMonoBehaviour<AppData>.Instance.ArmorDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].ItemId[n]];
                         break;
                     case ConstValue.ItemType.Accessory:
-                        equip = SingletonMonoBehaviour<AppData>.Instance.AccessoryDatas[(int)SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].ItemId[n]];
+                        equip = SingletonMonoBehaviour<AppData>.Instance.AccessoryDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].ItemId[n]];
                         break;
                     default:
                         // Non-equipment drops are meal tickets, with the quantity stored in

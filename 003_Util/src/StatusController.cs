@@ -114,9 +114,9 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 						{
 								// Faces are loaded once per AllyId; duplicate allies share the
 								// loaded sprite.
-								if (ally.Face == null && !paths.ContainsKey((int)ally.AllyId))
+								if (ally.Face == null && !paths.ContainsKey(ally.AllyId))
 								{
-										paths.Add((int)ally.AllyId, ally.FacePath);
+										paths.Add(ally.AllyId, ally.FacePath);
 								}
 						}
 						var faces = await ResourcesUtil.LoadAsync<int, Sprite>(paths, cancel);
@@ -128,7 +128,7 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 						{
 								if (SaveData.Instance.HaveAllys[i].Face == null)
 								{
-										SaveData.Instance.HaveAllys[i].Face = faces[(int)SaveData.Instance.HaveAllys[i].AllyId];
+										SaveData.Instance.HaveAllys[i].Face = faces[SaveData.Instance.HaveAllys[i].AllyId];
 								}
 								var iconParent = (GameObject)null;
                 // An ally in the party reuses that slot's fixed icon parent instead of getting a
