@@ -54,7 +54,7 @@ public class ResultWindow : MessageWindow
         }
 
         // Stage 150 with IsCanChangeDifficulty false sets the ending flag here without saving.
-        if ( OpenStory == 150 && !SaveData.Instance.IsCanChangeDifficulty )
+        if ( OpenStory == StageData.EndingStage && !SaveData.Instance.IsCanChangeDifficulty )
         {
             SaveData.Instance.IsGotoEnding = true;
         }
@@ -101,7 +101,7 @@ public class ResultWindow : MessageWindow
             // the ending flag and goes to the ending scene, while other stages return to the map.
             if ( 0 <= OpenStory && 0 < SingletonMonoBehaviour<AppData>.Instance.StageDatas[OpenStory][SaveData.Instance.StageIndex].AfterScenario )
             {
-                if ( OpenStory == 150 )
+                if ( OpenStory == StageData.EndingStage )
                 {
                     SaveData.Instance.IsGotoEnding = true;
                     SaveData.Instance.Save();

@@ -161,7 +161,7 @@ public class StageSelectWindow : QuestionWindow
                 // Battle state is only written after stamina is successfully paid.
                 if (SingletonMonoBehaviour<StaminaController>.Instance.PaymentStamina(Stamina))
                 {
-                    if (stageId == 150)
+                    if (stageId == StageData.EndingStage)
                     {
                         // Stage 150 saves rollback data before the battle starts.
                         SaveData.Instance.SetRollBackData();
