@@ -173,7 +173,7 @@ public class StageSelectWindow : QuestionWindow
                     SaveData.Instance.Turn = 0;
                     // Fever applies if it started less than 180 seconds ago by network time.
                     SaveData.Instance.IsNowBattleFeaver =
-                        (SingletonMonoBehaviour<AppData>.Instance.NetworkTime - SaveData.Instance.StartFeaver).TotalSeconds < 180d;
+                        (SingletonMonoBehaviour<AppData>.Instance.NetworkTime - SaveData.Instance.StartFeaver).TotalSeconds < FeaverController.FeaverSeconds;
                     foreach (var newEquip in SaveData.Instance.ShowedNewEquip)
                     {
                         // Steps back after each removal, so back-to-back duplicates go too.
