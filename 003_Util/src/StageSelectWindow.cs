@@ -38,7 +38,7 @@ public class StageSelectWindow : QuestionWindow
         // 初回クリア食券
         if (0 < SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearTicket)
         {
-            stringBuild.AppendLine(string.Format("{0}×{1}枚　{2}", "食券", SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearTicket, IsFirst ? "(初回クリア時)" : "済"));
+            stringBuild.AppendLine(string.Format("{0}×{1}枚　{2}", ConstValue.TicketName, SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearTicket, IsFirst ? "(初回クリア時)" : "済"));
         }
         // 初回クリア時陣形
         if (0 < SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearFormation)
@@ -101,7 +101,7 @@ public class StageSelectWindow : QuestionWindow
                     default:
                         // Non-equipment drops are meal tickets, with the quantity stored in
                         // ItemId.
-                        stringBuild.AppendLine(string.Format("{0}×{1}枚", "食券", SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].ItemId[n]));
+                        stringBuild.AppendLine(string.Format("{0}×{1}枚", ConstValue.TicketName, SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].ItemId[n]));
                         continue;
                 }
                 stringBuild.AppendLine(equip.RarityAndName);
