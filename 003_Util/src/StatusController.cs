@@ -722,11 +722,11 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 						var next = nowIndex + add;
 						while (next < 0)
 						{
-								next += 6;
+								next += ConstValue.PartyMax;
 						}
-						while (6 <= next)
+						while (ConstValue.PartyMax <= next)
 						{
-								next -= 6;
+								next -= ConstValue.PartyMax;
 						}
 						if (SaveData.Instance.PartyIndex[next] < 0)
 						{
