@@ -500,7 +500,7 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 						var question = WindowManager.Instance.CreateWindow(WindowEnum.Question).GetComponent<QuestionWindow>();
 						// The preview caps the result at 200, matching the cap applied to the byte
 						// passed to HealStamina below.
-						question.Message = $"{this.DustIndex.Count}人のキャラを廃棄処分します\n(鮮度が{SaveData.Instance.Stamina}→{Mathf.Min(SaveData.Instance.Stamina + heal, 200)}に回復します)\nよろしいですか？";
+						question.Message = $"{this.DustIndex.Count}人のキャラを廃棄処分します\n(鮮度が{SaveData.Instance.Stamina}→{Mathf.Min(SaveData.Instance.Stamina + heal, StaminaController.OverMaxStamina)}に回復します)\nよろしいですか？";
 						question.OnPress = isYes =>
 						{
 								if (isYes)
@@ -617,7 +617,7 @@ public class StatusController : SingletonMonoBehaviour<StatusController>
 												SaveData.Instance.HaveAllys.RemoveAt(index);
 										}
 										var message = WindowManager.Instance.CreateWindow(WindowEnum.Message).GetComponent<MessageWindow>();
-										message.Message = $"キャラを廃棄して鮮度が{StaminaController.Instance.HealStamina((byte)Mathf.Min(200, heal))}回復しました";
+										message.Message = $"キャラを廃棄して鮮度が{StaminaController.Instance.HealStamina((byte)Mathf.Min(StaminaController.OverMaxStamina, heal))}回復しました";
 										this.DustIndex.Clear();
 										Sort(this.SortButtons[(int)NowSort].isOn);
 										DisplayAllyCount();
