@@ -376,7 +376,7 @@ public class SaveData : IDisposable, ISerializationCallbackReceiver
             BattleSpeed = 1,
 
             //鮮度
-            Stamina = 100,
+            Stamina = StaminaController.MaxStamina,
 
             //所持パーティ数
             HaveAllyMax = 100,

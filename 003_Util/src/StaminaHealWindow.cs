@@ -16,7 +16,7 @@ public class StaminaHealWindow : ChoiceWindow
     {
         // The ad is offered only when an ad is loaded and stamina is below 100, because the ad
         // heal would add nothing at 100.
-        Buttons[0].interactable = CYVINIXMovieManager.Instance.IsLoaded && SaveData.Instance.Stamina < 100;
+        Buttons[0].interactable = CYVINIXMovieManager.Instance.IsLoaded && SaveData.Instance.Stamina < StaminaController.MaxStamina;
         Buttons[1].interactable = Application.internetReachability != NetworkReachability.NotReachable;
     }
 
@@ -27,7 +27,7 @@ public class StaminaHealWindow : ChoiceWindow
         CYVINIXMovieManager.Instance.Show(()=>
         {
             var message = WindowManager.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
-            message.Message = $"鮮度が{StaminaController.Instance.HealStamina((byte)(100 - SaveData.Instance.Stamina))}回復しました";
+            message.Message = $"鮮度が{StaminaController.Instance.HealStamina((byte)(StaminaController.MaxStamina - SaveData.Instance.Stamina))}回復しました";
 
             // IsPress is reset on every way out, here, after a purchase and on a failed purchase.
             Util.UI.SelectableController.IsPress = false;
