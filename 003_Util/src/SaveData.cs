@@ -522,7 +522,7 @@ public class SaveData : IDisposable, ISerializationCallbackReceiver
         IsGotoEnding = false;
 
         //難易度をIGASにする
-        Difficulty = 1;
+        Difficulty = (byte)ConstValue.Difficulty.Hard;
 
         //難易度変更可
         IsCanChangeDifficulty = true;
