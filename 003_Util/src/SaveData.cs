@@ -295,19 +295,19 @@ public class SaveData : IDisposable, ISerializationCallbackReceiver
         OldArchiveValue = new List<byte>();
         // Keys and values are added in the same pass so index i in one list matches index i in the
         // other.
-        foreach (var k in OldArchive)
+        foreach (var pair in OldArchive)
         {
-            OldArchiveKey.Add(k.Key);
-            OldArchiveValue.Add(k.Value);
+            OldArchiveKey.Add(pair.Key);
+            OldArchiveValue.Add(pair.Value);
         }
 
         //解放済み戦場
         OpenStageKey = new List<short>();
         OpenStageValue = new List<byte>();
-        foreach (var k in OpenStage)
+        foreach (var pair in OpenStage)
         {
-            OpenStageKey.Add(k.Key);
-            OpenStageValue.Add(k.Value);
+            OpenStageKey.Add(pair.Key);
+            OpenStageValue.Add(pair.Value);
         }
     }
 
@@ -483,24 +483,24 @@ public class SaveData : IDisposable, ISerializationCallbackReceiver
 
 
         // Stages already in OldArchive keep their value, so the first recorded value wins.
-        foreach (var k in OpenStage)
+        foreach (var pair in OpenStage)
         {
-            if (!OldArchive.ContainsKey(k.Key))
+            if (!OldArchive.ContainsKey(pair.Key))
             {
-                OldArchive.Add(k.Key, k.Value);
+                OldArchive.Add(pair.Key, pair.Value);
             }
         }
         
         // Clear records are kept but marked not cleared. Stages cleared without an OpenStage entry
         // are archived with 0.
-        foreach (var k in ClearStage)
+        foreach (var clearStage in ClearStage)
         {
-            if (!OldArchive.ContainsKey(k.StageId))
+            if (!OldArchive.ContainsKey(clearStage.StageId))
             {
-                OldArchive.Add(k.StageId, 0);
+                OldArchive.Add(clearStage.StageId, 0);
             }
 
-            k.IsClear = false;
+            clearStage.IsClear = false;
         }
         
         NewStageInArea.Clear();
@@ -528,22 +528,22 @@ public class SaveData : IDisposable, ISerializationCallbackReceiver
         IsCanChangeDifficulty = true;
 
 
-        foreach (var k in OpenStage)
+        foreach (var pair in OpenStage)
         {
-            if (!OldArchive.ContainsKey(k.Key))
+            if (!OldArchive.ContainsKey(pair.Key))
             {
-                OldArchive.Add(k.Key, k.Value);
+                OldArchive.Add(pair.Key, pair.Value);
             }
         }
         
-        foreach (var k in ClearStage)
+        foreach (var clearStage in ClearStage)
         {
-            if (!OldArchive.ContainsKey(k.StageId))
+            if (!OldArchive.ContainsKey(clearStage.StageId))
             {
-                OldArchive.Add(k.StageId, 0);
+                OldArchive.Add(clearStage.StageId, 0);
             }
 
-            k.IsClear = false;
+            clearStage.IsClear = false;
         }
         
         NewStageInArea.Clear();
@@ -642,11 +642,11 @@ public class SaveData : IDisposable, ISerializationCallbackReceiver
     /// <summary>チケット獲得</summary>
     public int GetTicket(int add)
     {
-        var temp = Ticket;
+        var ticketBefore = Ticket;
         Ticket = IntegerTypeUtil.AddSafety(Ticket, add, Int32.MinValue, Int32.MaxValue);
         // Returns the amount actually added after clamping. For example, Ticket = Int32.MaxValue -
         // 5 with add = 10 gives a return of 5.
-        return Ticket - temp;
+        return Ticket - ticketBefore;
     }
 
     /// <summary>次の演出までのカウント</summary>
