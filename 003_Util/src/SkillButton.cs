@@ -48,9 +48,9 @@ public class SkillButton : MonoBehaviour
             {
                 // Owned only by another party member: shown greyed but still clickable, to read
                 // its details.
-                foreach (var item in SaveData.Instance.HaveAllys)
+                foreach (var ally in SaveData.Instance.HaveAllys)
                 {
-                    if (item.SkillList.Contains(Data.Id))
+                    if (ally.SkillList.Contains(Data.Id))
                     {
                         _Button.targetGraphic.color = _Button.colors.disabledColor;
                         _Button.interactable = true;
