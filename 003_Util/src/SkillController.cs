@@ -53,10 +53,10 @@ public class SkillController : MonoBehaviour
         for (int i = 0; i < SkillButtons.Length; i++)
         {
             // Pages are 1-based: with 3 buttons, page 2 shows entries 3, 4 and 5.
-            int num = (SkillPageIndex - 1) * SkillButtons.Length + i;
-            if (num < Datas.Count)
+            int dataIndex = (SkillPageIndex - 1) * SkillButtons.Length + i;
+            if (dataIndex < Datas.Count)
             {
-                SkillButtons[i].SetData(Datas[num]);
+                SkillButtons[i].SetData(Datas[dataIndex]);
             }
             else
             {
