@@ -109,7 +109,7 @@ public class StageSelectWindow : QuestionWindow
         }
         // Removes the trailing newline character; a stage with nothing to get shows an empty text.
         CanGetItem.text = stringBuild.ToString().Substring(0, Mathf.Max(0, stringBuild.ToString().Length - 1));
-        var size = SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].BattleCount;
+        var nonBossWaveCount = SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].BattleCount;
         // The wave CSV is read and parsed again on every call. Each boss wave for this stage
         // lowers the count of waves still to fight.
         var csvs = CSVUtil.SplitRow(CSVUtil.LoadCSV("CSV/WaveData"), true);
@@ -118,11 +118,11 @@ public class StageSelectWindow : QuestionWindow
             var data = new WaveData(CSVUtil.SplitColumn(csv, true));
             if (data.StageId == stageId && 0 < data.IsBoss)
             {
-                size--;
+                nonBossWaveCount--;
             }
         }
         // Fewer waves after subtraction means the stage has at least one boss.
-        IsAnyBoss = size < SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].BattleCount;
+        IsAnyBoss = nonBossWaveCount < SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].BattleCount;
         StaminaCount.text = Stamina.ToString();
         for (byte i = 0; i < Difficulty.Length; i++)
         {
@@ -148,10 +148,10 @@ public class StageSelectWindow : QuestionWindow
         }
         else
         {
-            WaveCount.text = size.ToString();
+            WaveCount.text = nonBossWaveCount.ToString();
             // Once cleared, the boss waves are skipped; if every wave was a boss, the stage can't
             // be entered again.
-            IsAllBoss = size <= 0;
+            IsAllBoss = nonBossWaveCount <= 0;
         }
         IsClear.SetActive(!IsFirst && !IsAllBoss);
         OnPress = (isYes) =>
