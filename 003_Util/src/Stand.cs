@@ -326,9 +326,9 @@ public class Stand : MonoBehaviour
         // drives during the jump.
         Anime.Play("Default");
         Anime.enabled = false;
-        Vector3 height = new Vector3(transform.position.x, Screen.height + 200);
+        Vector3 pos = new Vector3(transform.position.x, Screen.height + 200);
         iTween.MoveTo(gameObject,
-            iTween.Hash("position", height,
+            iTween.Hash("position", pos,
                         "time", 0.25f,
                         "delay", 0.5f,
                         "easeType", iTween.EaseType.linear,
@@ -344,9 +344,9 @@ public class Stand : MonoBehaviour
             iTween.Stop(gameObject);
         }
         // This lands at a quarter of the screen width, at the height of the effect layer.
-        Vector3 height = new Vector3(Screen.width / 4f, SingletonMonoBehaviour<BattleController>.Instance.EffectParent.position.y);
+        Vector3 pos = new Vector3(Screen.width / 4f, SingletonMonoBehaviour<BattleController>.Instance.EffectParent.position.y);
         iTween.MoveTo(gameObject,
-            iTween.Hash("position", height,
+            iTween.Hash("position", pos,
                         "time", 0.25f,
                         "delay", 0.5f,
                         "easeType", iTween.EaseType.linear,
