@@ -169,14 +169,14 @@ public class StaminaController : SingletonMonoBehaviour<StaminaController>
         else
         {
             //鮮度値を払う前の数値を保持
-            var nowStamina = SaveData.Instance.Stamina;
+            var staminaBefore = SaveData.Instance.Stamina;
 
             //鮮度値を払う
             SaveData.Instance.Stamina -= cost;
 
             // Restarts the regen clock only when spending drops stamina from full or above to
             // below max. Otherwise the time spent at full would be credited as regeneration.
-            if (MaxStamina <= nowStamina && SaveData.Instance.Stamina < MaxStamina)
+            if (MaxStamina <= staminaBefore && SaveData.Instance.Stamina < MaxStamina)
             {
                 //鮮度値コストを払った時に、鮮度値が最大値に満たない場合は
                 //回復時間をリセットする
