@@ -59,8 +59,8 @@ public class ResultWindow : MessageWindow
             SaveData.Instance.IsGotoEnding = true;
         }
 
-        var add = $"{SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].Name}をクリア！";
-        TwitterButton.onClick.AddListener(() => Twitter.Twitter(add));
+        var addMessage = $"{SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].Name}をクリア！";
+        TwitterButton.onClick.AddListener(() => Twitter.Twitter(addMessage));
     }
 
     /// <summary>
