@@ -387,9 +387,9 @@ public class SaveData : IDisposable, ISerializationCallbackReceiver
 
         //CSVから現パーティメンバーの情報取得して保存
         var allyCsvData = Util.CSVUtil.LoadCSVData("CSV/AllyBaseData", true, true);
-        foreach (var item in allyCsvData)
+        foreach (var row in allyCsvData)
         {
-            var newAllyData = new AllyData(item);
+            var newAllyData = new AllyData(row);
             // Only rows with these six Ids become starting allies, in CSV order. With all six
             // present, HaveAllys indexes 0 to 5 back the PartyIndex values above.
             switch (newAllyData.Id)
