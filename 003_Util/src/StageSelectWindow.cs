@@ -112,10 +112,10 @@ public class StageSelectWindow : QuestionWindow
         var nonBossWaveCount = SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].BattleCount;
         // The wave CSV is read and parsed again on every call. Each boss wave for this stage
         // lowers the count of waves still to fight.
-        var csvs = CSVUtil.SplitRow(CSVUtil.LoadCSV("CSV/WaveData"), true);
-        foreach (var csv in csvs)
+        var rows = CSVUtil.SplitRow(CSVUtil.LoadCSV("CSV/WaveData"), true);
+        foreach (var row in rows)
         {
-            var data = new WaveData(CSVUtil.SplitColumn(csv, true));
+            var data = new WaveData(CSVUtil.SplitColumn(row, true));
             if (data.StageId == stageId && 0 < data.IsBoss)
             {
                 nonBossWaveCount--;
