@@ -493,26 +493,26 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
         {
             Time.timeScale = speed;
         }
-        byte flag = 0;
+        byte speedIndex = 0;
         // 各倍速ボタン初期化
         switch (speed)
         {
             case 1:
-                flag = 0;
+                speedIndex = 0;
                 break;
             case 2:
-                flag = 1;
+                speedIndex = 1;
                 break;
             case 4:
-                flag = 2;
+                speedIndex = 2;
                 break;
             case 8:
-                flag = 3;
+                speedIndex = 3;
                 break;
         }
         for (int i = 0; i < BattleSpeedFrames.Length; i++)
         {
-            BattleSpeedFrames[i].enabled = (flag == i);
+            BattleSpeedFrames[i].enabled = (speedIndex == i);
         }
     }
 
