@@ -204,9 +204,9 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                              $"({SaveData.Instance.HaveAllys[HaveList[NowSelectEquip.Index].y].BattlePower})が装備しています\n" +
                              $"よろしいですか？";
             // Nothing changes until the player confirms taking the item from its current wearer.
-            window.OnPress = (flag) =>
+            window.OnPress = (isYes) =>
             {
-                if (flag)
+                if (isYes)
                 {
                     switch (Type)
                     {
@@ -464,9 +464,9 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                     window.Message = $"{DustIndex.Count}個の装備を廃棄します\n" +
                                      $"(鮮度が{SaveData.Instance.Stamina}→{Mathf.Min(SaveData.Instance.Stamina + heal, 200)}に回復します)\n" +
                                      $"よろしいですか？";
-                    window.OnPress = flag =>
+                    window.OnPress = isYes =>
                     {
-                        if (flag)
+                        if (isYes)
                         {
                             // Delete from the highest index down so each RemoveAt leaves the
                             // smaller indices still to process unchanged.

@@ -467,9 +467,9 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
         {
             var window = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
             window.Message = "4倍速・8倍速とオートBは\n広告表示をONにすることで使えます\nONにするとバトル後に\n時々バナーが表示されるようになります。\n広告表示をONにしますか？";
-            window.OnPress = (bool flag) =>
+            window.OnPress = (bool isYes) =>
             {
-                if (flag)
+                if (isYes)
                 {
                     SaveData.Instance.StageClearMovieCount = SaveData.NextMovieCount;
                     ChangeSpeedValue(speed);
@@ -607,9 +607,9 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
         {
             var window = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
             window.Message = "全員がオートで通常攻撃を行います";
-            window.OnPress = (bool flag) =>
+            window.OnPress = (bool isYes) =>
             {
-                if (flag)
+                if (isYes)
                 {
                     CommandController.Instance.AllNormalAttack();
                 }
@@ -629,9 +629,9 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
         {
             var window = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
             window.Message = string.Format("全員が前ターンと同じ行動をとります\nWPが足りない場合は通常攻撃を行います{0}", SaveData.Instance.StageClearMovieCount == byte.MaxValue ? "\n4倍速・8倍速とオートBは\n広告表示をONにすることで使えます\nONにするとバトル後に\n時々バナーが表示されるようになります\n広告表示をONにしますか？" : "");
-            window.OnPress = (bool flag) =>
+            window.OnPress = (bool isYes) =>
             {
-                if (flag)
+                if (isYes)
                 {
                     if (SaveData.Instance.StageClearMovieCount == byte.MaxValue)
                     {
