@@ -133,7 +133,7 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
             // CSVロード
             var allActData = new Dictionary<int, ActData>();
             // Creates one sub-table per mastery before the CSV is read, so the
-            // ActDatas[tmp.Mastery] lookup below does not throw for any non-Enemy (0) mastery.
+            // ActDatas[actData.Mastery] lookup below does not throw for any non-Enemy (0) mastery.
             foreach (ConstValue.MasteryType masteryType in System.Enum.GetValues(typeof(ConstValue.MasteryType)))
             {
                 if (masteryType != ConstValue.MasteryType.Enemy)
@@ -144,14 +144,14 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
             string allActData_csv = await CSVUtil.LoadCSVAsync("CSV/ActData", cancel);
             foreach (var line in CSVUtil.SplitRow(allActData_csv, true))
             {
-                var tmp = new ActData(CSVUtil.SplitColumn(line, true));
+                var actData = new ActData(CSVUtil.SplitColumn(line, true));
                 // Dictionary.Add throws on a duplicate Id or SortNo, so the CSVs must keep these
                 // unique.
-                allActData.Add(tmp.Id, tmp);
+                allActData.Add(actData.Id, actData);
                 // マスタリー別行動データ格納
-                if (tmp.Mastery != ConstValue.MasteryType.Enemy && 0 < tmp.SortNo)
+                if (actData.Mastery != ConstValue.MasteryType.Enemy && 0 < actData.SortNo)
                 {
-                    ActDatas[tmp.Mastery].Add(tmp.SortNo, tmp);
+                    ActDatas[actData.Mastery].Add(actData.SortNo, actData);
                 }
             }
             await AppData.Instance.LoadCombinationDatas(cancel);
@@ -159,8 +159,8 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
             string allEnemyData_csv = await CSVUtil.LoadCSVAsync("CSV/EnemyData", cancel);
             foreach (var line in CSVUtil.SplitRow(allEnemyData_csv, true))
             {
-                var tmp = new EnemyData(CSVUtil.SplitColumn(line, true));
-                allEnemyData.Add(tmp.Id, tmp);
+                var enemyData = new EnemyData(CSVUtil.SplitColumn(line, true));
+                allEnemyData.Add(enemyData.Id, enemyData);
             }
             // Must run after LoadFormationDatas; Params[i] below is read per party slot, so it
             // needs an entry for every used slot.
@@ -221,9 +221,9 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
 
             }
             // ウェーブクリアかどうか
-            var isClearWave = SaveData.Instance.IsClearStage(SaveData.Instance.StageId);
+            var isClearStage = SaveData.Instance.IsClearStage(SaveData.Instance.StageId);
             // [ウェーブ番号, 敵ポジション(0 ~ 2)]
-            var isGetItem = new List<Vector2Int>();
+            var waveEnemys = new List<Vector2Int>();
             // ウェーブCSV読込
             string waveData_csv = await CSVUtil.LoadCSVAsync("CSV/WaveData", cancel);
             foreach (var line in CSVUtil.SplitRow(waveData_csv, true))
@@ -233,11 +233,11 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
                 {
                     // Boss waves are dropped entirely once the stage is cleared, so they count
                     // toward neither SumWaveCount nor drops, and WaveId numbering can skip them.
-                    if (0 < wave.IsBoss && isClearWave) continue;
+                    if (0 < wave.IsBoss && isClearStage) continue;
                     // ウェーブ数加算
                     ++BattleValueController.Instance.SumWaveCount;
                     // Only the current wave builds enemies, but the loop keeps going so
-                    // SumWaveCount and isGetItem cover every wave of the stage.
+                    // SumWaveCount and waveEnemys cover every wave of the stage.
                     if (wave.WaveId == SaveData.Instance.NowWaveCount)
                     {
                         // The stand layout is picked by enemy count: 1, 2 and 3 use columns 0, 1
@@ -279,7 +279,7 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
                         // Records one (wave, position) pair for every enemy in every remaining
                         // wave of the stage. Drops are rolled from this list only on a fresh
                         // start.
-                        isGetItem.Add(new Vector2Int(wave.WaveId, i));
+                        waveEnemys.Add(new Vector2Int(wave.WaveId, i));
                     }
                 }
             }
@@ -287,7 +287,7 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
             if (SaveData.Instance.AllysBattleData.IsNullOrEmpty())
             {
                 SaveData.Instance.GetItem = new ItemResult();
-                SaveData.Instance.GetItem.GetItem(isGetItem);
+                SaveData.Instance.GetItem.GetItem(waveEnemys);
 
                 // 初期スキルページ
                 for (int i = 0; i < AppData.Instance.SkillPageIndex.Length; i++)
