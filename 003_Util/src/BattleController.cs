@@ -261,9 +261,8 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
                         {
                             if (allEnemyData[wave.Enemys[i]].Stand == null)
                             {
-                                var getSprite = await ResourcesUtil.LoadAsync<Sprite>($"{"Common/Sprites/Enemy/Enemy_"}{wave.Enemys[i]}", cancel);
-                                var enemyData = allEnemyData[wave.Enemys[i]];
-                                enemyData.Stand = getSprite;
+                                var getSprite = await ResourcesUtil.LoadAsync<Sprite>($"Common/Sprites/Enemy/Enemy_{wave.Enemys[i]}", cancel);
+                                allEnemyData[wave.Enemys[i]].Stand = getSprite;
                             }
                             // Passes a copy of the shared EnemyData, so two enemies with the same
                             // id keep their own stats. The shared entry keeps only the cached
