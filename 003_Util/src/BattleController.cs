@@ -59,7 +59,7 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
     /// Six fixed slots indexed like SaveData.PartyIndex, PartyMember, formation Params and
     /// AllysBattleData; an empty slot keeps Data null and is skipped by targeting.
     /// </summary>
-    public Ally[] Allys = new Ally[6];
+    public Ally[] Allys = new Ally[ConstValue.PartyMax];
     /// <summary>
     /// Filled only for the current wave. The index matches the wave's enemy list and the y of saved
     /// drop entries, so Enemys[e.y] depends on that order.
