@@ -22,7 +22,7 @@ public class ArchiveElement : ElementBase<ArchiveData>
     public override void SetData(ArchiveData data)
     {
         Data = data;
-        Title.text = Data.Interactable ? Data.Title : "？？？？？？？？";
+        Title.text = Data.Interactable ? Data.Title : Unknow;
         Btn.interactable = data.Interactable;
     }
 

@@ -85,7 +85,7 @@ public class ArchiveElementController : ScrollElementsControllerBase<ArchiveElem
                     // 攻略したか or 挑戦済みかを確認
                     stage = SaveData.Instance.OldArchive.ContainsKey(stageId) ?
                                 new ArchiveIndexData(stageId, SaveData.Instance.OldArchive[stageId], SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][0].Name, true) :
-                                new ArchiveIndexData(stageId, 0, "？？？？？？？？", false);
+                                new ArchiveIndexData(stageId, 0, ConstValue.Unknow, false);
 
                 }
 

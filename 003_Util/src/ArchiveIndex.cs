@@ -18,7 +18,7 @@ public class ArchiveIndex : ElementBase<ArchiveIndexData>
     public override void SetData(ArchiveIndexData data)
     {
         Data = data;
-        Title.text = data.Interactable ? data.Title : "？？？？？？？？";
+        Title.text = data.Interactable ? data.Title : Unknow;
         Btn.interactable = data.Interactable;
     }
 
