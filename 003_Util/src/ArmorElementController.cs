@@ -462,7 +462,7 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                     }
 
                     window.Message = $"{DustIndex.Count}個の装備を廃棄します\n" +
-                                     $"(鮮度が{SaveData.Instance.Stamina}→{Mathf.Min(SaveData.Instance.Stamina + heal, 200)}に回復します)\n" +
+                                     $"(鮮度が{SaveData.Instance.Stamina}→{Mathf.Min(SaveData.Instance.Stamina + heal, StaminaController.OverMaxStamina)}に回復します)\n" +
                                      $"よろしいですか？";
                     window.OnPress = isYes =>
                     {
@@ -596,7 +596,7 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                             }
                             
                             Util.Singleton.SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Message)
-                                .GetComponent<MessageWindow>().Message = $"装備を廃棄して鮮度が{Util.Singleton.SingletonMonoBehaviour<StaminaController>.Instance.HealStamina((byte)Mathf.Min(200, heal))}回復しました";
+                                .GetComponent<MessageWindow>().Message = $"装備を廃棄して鮮度が{Util.Singleton.SingletonMonoBehaviour<StaminaController>.Instance.HealStamina((byte)Mathf.Min(StaminaController.OverMaxStamina, heal))}回復しました";
                         
                             DustIndex.Clear();
                 
