@@ -71,10 +71,10 @@ public class AppData : SingletonMonoBehaviour<AppData>
         // Runs once per app lifetime; the tables are not reloaded while already filled.
         if (FormationDatas.Count == 0)
         {
-            string archiveCsv = await CSVUtil.LoadCSVAsync("CSV/FormationIndexData", cancel);
-            string archiveIndexCsv = await CSVUtil.LoadCSVAsync("CSV/FormationParameterData", cancel);
-            var archiveList = CSVUtil.SplitRow(archiveCsv, true);
-            foreach (string row in archiveList)
+            string indexCsv = await CSVUtil.LoadCSVAsync("CSV/FormationIndexData", cancel);
+            string parameterCsv = await CSVUtil.LoadCSVAsync("CSV/FormationParameterData", cancel);
+            var indexList = CSVUtil.SplitRow(indexCsv, true);
+            foreach (string row in indexList)
             {
                 FormationIndexData formation = new FormationIndexData(CSVUtil.SplitColumn(row, true));
                 // A duplicate Id in the CSV makes Dictionary.Add throw.
@@ -83,8 +83,8 @@ public class AppData : SingletonMonoBehaviour<AppData>
 
             // Parameter rows need the index rows loaded first; an unknown Id throws
             // KeyNotFoundException.
-            var archiveIndexList = CSVUtil.SplitRow(archiveIndexCsv, true);
-            foreach (string row in archiveIndexList)
+            var parameterList = CSVUtil.SplitRow(parameterCsv, true);
+            foreach (string row in parameterList)
             {
                 FormationParameterData formation = new FormationParameterData(CSVUtil.SplitColumn(row, true));
                 FormationDatas[formation.Id].Params[(int)formation.PartyIndex] = formation;
