@@ -87,7 +87,7 @@ public class AppData : SingletonMonoBehaviour<AppData>
             foreach (string row in parameterList)
             {
                 FormationParameterData formation = new FormationParameterData(CSVUtil.SplitColumn(row, true));
-                FormationDatas[formation.Id].Params[(int)formation.PartyIndex] = formation;
+                FormationDatas[formation.Id].Params[formation.PartyIndex] = formation;
             }
         }
     }
@@ -108,7 +108,7 @@ public class AppData : SingletonMonoBehaviour<AppData>
             {
                 WeaponData weapon = new WeaponData(CSVUtil.SplitColumn(row, true));
                 // A duplicate weapon Id in the CSV makes Dictionary.Add throw.
-                WeaponDatas.Add((int)weapon.Id, weapon);
+                WeaponDatas.Add(weapon.Id, weapon);
             }
         }
         if (ArmorDatas.Count == 0)
@@ -118,7 +118,7 @@ public class AppData : SingletonMonoBehaviour<AppData>
             foreach (string row in list)
             {
                 ArmorData armor = new ArmorData(CSVUtil.SplitColumn(row, true));
-                ArmorDatas.Add((int)armor.Id, armor);
+                ArmorDatas.Add(armor.Id, armor);
             }
         }
         if (AccessoryDatas.Count == 0)
@@ -128,7 +128,7 @@ public class AppData : SingletonMonoBehaviour<AppData>
             foreach (string row in list)
             {
                 ArmorData accessory = new ArmorData(CSVUtil.SplitColumn(row, true));
-                AccessoryDatas.Add((int)accessory.Id, accessory);
+                AccessoryDatas.Add(accessory.Id, accessory);
             }
         }
     }
