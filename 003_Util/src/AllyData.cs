@@ -399,14 +399,14 @@ public class AllyData : UnitData
 	{
 		get
 		{
-			float armorValue = 0;
-			foreach(var mas in MasteryLv) armorValue += mas;
-			float accValue =  Weapon.Attack + Weapon.Hit + Weapon.Critical + Armor.Diffence * 1.5f + Armor.Dodge * 0.5f;
+			float masteryLvSum = 0;
+			foreach(var mas in MasteryLv) masteryLvSum += mas;
+			float equipValue =  Weapon.Attack + Weapon.Hit + Weapon.Critical + Armor.Diffence * 1.5f + Armor.Dodge * 0.5f;
 
-			foreach(var acc in Accessorys) accValue += acc.Diffence * 1.5f + acc.Dodge * 0.5f;
+			foreach(var acc in Accessorys) equipValue += acc.Diffence * 1.5f + acc.Dodge * 0.5f;
 
 			// Capped at 999. Mastery levels count at one sixth of their sum.
-			return Mathf.Min(999, Mathf.FloorToInt((HP + WP) / 5f + STR + AGI + DEX + VIT + WIL + LUC + armorValue / 6f + accValue + Weight * 0.8f + Attack / 10f));
+			return Mathf.Min(999, Mathf.FloorToInt((HP + WP) / 5f + STR + AGI + DEX + VIT + WIL + LUC + masteryLvSum / 6f + equipValue + Weight * 0.8f + Attack / 10f));
 		}
 	}
 
