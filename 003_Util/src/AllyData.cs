@@ -414,8 +414,7 @@ public class AllyData : UnitData
 	{
 		get
 		{
-			var type = Weapon.WeaponType;
-			switch(type)
+			switch(Weapon.WeaponType)
 			{
 				case ConstValue.MasteryType.MartialArts:
 					// Integer division runs left to right. Example: STR 30, AGI 20 and mastery 10
