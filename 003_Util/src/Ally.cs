@@ -310,24 +310,24 @@ public class Ally : Unit
                 {
                     StringBuilder stringBuilder = new StringBuilder();
 
-                    var num = 0;
+                    var shownCount = 0;
                     // ConceiveBonus is a multiplier: 1.25 shows as +25.
-                    var generationPer = Mathf.RoundToInt(_NowAllyData.ConceiveBonus * 100 - 100);
-                    if (0 < generationPer)
+                    var conceivePer = Mathf.RoundToInt(_NowAllyData.ConceiveBonus * 100 - 100);
+                    if (0 < conceivePer)
                     {
                         // Layout rule shared by every entry: three per line, full-width space
                         // between entries on a line.
-                        if (0 < num && num % 3 == 0)
+                        if (0 < shownCount && shownCount % 3 == 0)
                         {
                             stringBuilder.AppendLine("");
                         }
-                        else if (0 < num)
+                        else if (0 < shownCount)
                         {
                             stringBuilder.Append("　");
                         }
-                        num++;
+                        shownCount++;
 
-                        stringBuilder.Append(BattleController.Instance.ParamText("閃きやすさ", generationPer));
+                        stringBuilder.Append(BattleController.Instance.ParamText("閃きやすさ", conceivePer));
 
                     }
 
@@ -383,91 +383,91 @@ public class Ally : Unit
 
                     if (0 != strPer)
                     {
-                        if (0 < num && num % 3 == 0)
+                        if (0 < shownCount && shownCount % 3 == 0)
                         {
                             stringBuilder.AppendLine("");
                         }
-                        else if (0 < num)
+                        else if (0 < shownCount)
                         {
                             stringBuilder.Append("　");
                         }
-                        num++;
+                        shownCount++;
 
                         stringBuilder.Append(BattleController.Instance.ParamText("ちから", Mathf.RoundToInt(strPer)));
                     }
                     if (0 != dexPer)
                     {
-                        if (0 < num && num % 3 == 0)
+                        if (0 < shownCount && shownCount % 3 == 0)
                         {
                             stringBuilder.AppendLine("");
                         }
-                        else if (0 < num)
+                        else if (0 < shownCount)
                         {
                             stringBuilder.Append("　");
                         }
-                        num++;
+                        shownCount++;
 
                         stringBuilder.Append(BattleController.Instance.ParamText("器用さ", Mathf.RoundToInt(dexPer)));
                     }
                     if (0 != agiPer)
                     {
-                        if (0 < num && num % 3 == 0)
+                        if (0 < shownCount && shownCount % 3 == 0)
                         {
                             stringBuilder.AppendLine("");
                         }
-                        else if (0 < num)
+                        else if (0 < shownCount)
                         {
                             stringBuilder.Append("　");
                         }
-                        num++;
+                        shownCount++;
 
                         stringBuilder.Append(BattleController.Instance.ParamText("素早さ", Mathf.RoundToInt(agiPer)));
                     }
                     if (0 != vitPer)
                     {
-                        if (0 < num && num % 3 == 0)
+                        if (0 < shownCount && shownCount % 3 == 0)
                         {
                             stringBuilder.AppendLine("");
                         }
-                        else if (0 < num)
+                        else if (0 < shownCount)
                         {
                             stringBuilder.Append("　");
                         }
-                        num++;
+                        shownCount++;
 
                         stringBuilder.Append(BattleController.Instance.ParamText("体力", Mathf.RoundToInt(vitPer)));
                     }
                     if (0 != wilPer)
                     {
-                        if (0 < num && num % 3 == 0)
+                        if (0 < shownCount && shownCount % 3 == 0)
                         {
                             stringBuilder.AppendLine("");
                         }
-                        else if (0 < num)
+                        else if (0 < shownCount)
                         {
                             stringBuilder.Append("　");
                         }
-                        num++;
+                        shownCount++;
 
                         stringBuilder.Append(BattleController.Instance.ParamText("精神力", Mathf.RoundToInt(wilPer)));
                     }
                     if (0 != lucPer)
                     {
-                        if (0 < num && num % 3 == 0)
+                        if (0 < shownCount && shownCount % 3 == 0)
                         {
                             stringBuilder.AppendLine("");
                         }
-                        else if (0 < num)
+                        else if (0 < shownCount)
                         {
                             stringBuilder.Append("　");
                         }
-                        num++;
+                        shownCount++;
 
                         stringBuilder.Append(BattleController.Instance.ParamText("うん", Mathf.RoundToInt(lucPer)));
                     }
 
                     // With every bonus at zero the panel text is left as it was.
-                    if (0 < num)
+                    if (0 < shownCount)
                     {
                         BattleController.Instance.SetChangeParamText = stringBuilder.ToString();
                     }
