@@ -499,7 +499,7 @@ public class Ally : Unit
             {
                 _equipAttack += item.Diffence * 1.5f + item.Dodge * 0.5f;
             }
-            var value = Mathf.FloorToInt(
+            return Mathf.FloorToInt(
            ((_AllyData.HP + _AllyData.WP) / 5f) +
                    NowData.STR +
                    NowData.AGI +
@@ -510,8 +510,6 @@ public class Ally : Unit
                    (_masteryLv / 6f) +
                    _equipAttack +
                    Attack / 10f);
-
-            return value;
         }
     }
 
