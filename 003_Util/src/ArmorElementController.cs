@@ -62,17 +62,17 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
         // 選択中の装備と入れ替え可能かを決定する
         if (Type == ConstValue.ItemType.Accessory && !DustTogge.isOn)
         {
-            ArmorData[] accessory = Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Data.Accessorys;
+            ArmorData[] accessories = Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Data.Accessorys;
             // Type of the accessory in the ally's other slot, used to stop two accessories of the
             // same type being worn together.
-            byte type = accessory[AccessoryIndex == 0 ? 1 : 0].Type;
+            byte otherType = accessories[AccessoryIndex == 0 ? 1 : 0].Type;
             
             return new ArmorElementData
             {
                 Type = Type,
                 Index = index,
                 IsSelect = false,
-                Interactable = type == 1 || type != Datas[HaveList[index].x].Type,
+                Interactable = otherType == 1 || otherType != Datas[HaveList[index].x].Type,
                 IsNew = SaveData.Instance.NewGetEquip.Where(e => e.x == (int)Type).Where(e => e.y == index).Any()
             };  
         }
