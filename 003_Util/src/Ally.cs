@@ -250,18 +250,18 @@ public class Ally : Unit
         if (Data != null)
         {
             // Sum of all mastery levels, counted at one sixth in the formula below.
-            float _masteryLv = 0;
+            float masteryLvSum = 0;
             foreach (var item in _AllyData.MasteryLv)
             {
-                _masteryLv += item;
+                masteryLvSum += item;
             }
 
             // Weapon stats count in full, defence at 1.5 and dodge at 0.5, for armor and each
             // accessory alike.
-            var _equipAttack = _AllyData.Weapon.Attack + _AllyData.Weapon.Hit + _AllyData.Weapon.Critical + _AllyData.Armor.Diffence * 1.5f + _AllyData.Armor.Dodge * 0.5f;
+            var equipValue = _AllyData.Weapon.Attack + _AllyData.Weapon.Hit + _AllyData.Weapon.Critical + _AllyData.Armor.Diffence * 1.5f + _AllyData.Armor.Dodge * 0.5f;
             foreach (var item in _AllyData.Accessorys)//パワーに加算
             {
-                _equipAttack += item.Diffence * 1.5f + item.Dodge * 0.5f;
+                equipValue += item.Diffence * 1.5f + item.Dodge * 0.5f;
             }
             // Example: HP 100 and WP 50 give 30, so six stats of 10 plus equip 20, mastery sum 60,
             // weight 10 and Attack 50 give 30+60+10+20+8+5 = 133.
@@ -273,8 +273,8 @@ public class Ally : Unit
                    NowData.VIT +
                    NowData.WIL +
                    NowData.LUC +
-                   (_masteryLv / 6f) +
-                   _equipAttack +
+                   (masteryLvSum / 6f) +
+                   equipValue +
                    _AllyData.Weight * 0.8f +
                    Attack / 10f);
 
@@ -488,16 +488,16 @@ public class Ally : Unit
     {
         get
         {
-            float _masteryLv = 0;
+            float masteryLvSum = 0;
             foreach (var item in _AllyData.MasteryLv)
             {
-                _masteryLv += item;
+                masteryLvSum += item;
             }
 
-            var _equipAttack = _AllyData.Weapon.Attack + _AllyData.Weapon.Hit + _AllyData.Weapon.Critical + _AllyData.Armor.Diffence * 1.5f + _AllyData.Armor.Dodge * 0.5f;
+            var equipValue = _AllyData.Weapon.Attack + _AllyData.Weapon.Hit + _AllyData.Weapon.Critical + _AllyData.Armor.Diffence * 1.5f + _AllyData.Armor.Dodge * 0.5f;
             foreach (var item in _AllyData.Accessorys)//パワーに加算
             {
-                _equipAttack += item.Diffence * 1.5f + item.Dodge * 0.5f;
+                equipValue += item.Diffence * 1.5f + item.Dodge * 0.5f;
             }
             return Mathf.FloorToInt(
            ((_AllyData.HP + _AllyData.WP) / 5f) +
@@ -507,8 +507,8 @@ public class Ally : Unit
                    NowData.VIT +
                    NowData.WIL +
                    NowData.LUC +
-                   (_masteryLv / 6f) +
-                   _equipAttack +
+                   (masteryLvSum / 6f) +
+                   equipValue +
                    Attack / 10f);
         }
     }
