@@ -242,7 +242,7 @@ public class AppData : SingletonMonoBehaviour<AppData>
     /// Clears the pressed flag on every scene change, so a press from the old scene does not block
     /// input in the new one.
     /// </summary>
-    public void ActiveSceneChanged(UnityEngine.SceneManagement.Scene a, UnityEngine.SceneManagement.Scene b) => IsPress = false;
+    public void ActiveSceneChanged(UnityEngine.SceneManagement.Scene replaced, UnityEngine.SceneManagement.Scene next) => IsPress = false;
 
     protected override void DestroyEvent()
     {
