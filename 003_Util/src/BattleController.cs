@@ -433,7 +433,7 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
                     break;
                 case 1:
                     OnCloseMovie();
-                    StaminaController.Instance.PaymentStamina(50);
+                    StaminaController.Instance.PaymentStamina(EscapeWindow.EscapeStamina);
                     break;
             }
             _EscapeWindow.gameObject.SetActive(false);
