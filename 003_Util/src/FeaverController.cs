@@ -52,16 +52,16 @@ public class FeaverController : MonoBehaviour
     {
         // Both limits count from StartFeaver, so the cooldown includes the 180 s fever and the
         // button comes back 780 s after the start.
-        var nowTime = SingletonMonoBehaviour<AppData>.Instance.NetworkTime - SaveData.Instance.StartFeaver;
-        if (nowTime.TotalSeconds < FeaverSeconds)
+        var elapsed = SingletonMonoBehaviour<AppData>.Instance.NetworkTime - SaveData.Instance.StartFeaver;
+        if (elapsed.TotalSeconds < FeaverSeconds)
         {
             // 30 s after the start this shows 02:30.
-            Timer.text = string.Format("フィーバー中\n残り {0}", (new TimeSpan(0, 0, FeaverSeconds) - nowTime).ToString("mm':'ss"));
+            Timer.text = string.Format("フィーバー中\n残り {0}", (new TimeSpan(0, 0, FeaverSeconds) - elapsed).ToString("mm':'ss"));
             _Button.interactable = false;
         }
-        else if (nowTime.TotalSeconds < FeaverCoolTime)
+        else if (elapsed.TotalSeconds < FeaverCoolTime)
         {
-            Timer.text = string.Format("フィーバー可能まで\n残り {0}", (new TimeSpan(0, 0, FeaverCoolTime) - nowTime).ToString("mm':'ss"));
+            Timer.text = string.Format("フィーバー可能まで\n残り {0}", (new TimeSpan(0, 0, FeaverCoolTime) - elapsed).ToString("mm':'ss"));
             _Button.interactable = false;
         }
         else
@@ -82,9 +82,9 @@ public class FeaverController : MonoBehaviour
         var question = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
         question.Message = "フィーバー(動画広告視聴)を行うと\n3分間だけ\n技の閃きやすさとドロップ率が2倍になります\n動画広告を視聴しますか？";
         question.YesButton.AfterPressOff = false;
-        question.OnPress = flag =>
+        question.OnPress = isYes =>
         {
-            if (flag)
+            if (isYes)
             {
                 // 広告再生
                 if (SingletonMonoBehaviour<CYVINIXMovieManager>.Instance.IsLoaded)
