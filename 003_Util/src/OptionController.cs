@@ -232,12 +232,12 @@ public class OptionController : MonoBehaviour {
         // Picking the current difficulty does nothing.
         if (difficulty != SaveData.Instance.Difficulty) {
 
-            ConstValue.Difficulty Difficulty = (ConstValue.Difficulty)(byte)difficulty;
+            ConstValue.Difficulty newDifficulty = (ConstValue.Difficulty)(byte)difficulty;
 
             if (SaveData.Instance.IsCanChangeDifficulty) {
                 // The icons switch before the player answers. After the answer they are redrawn
                 // from the saved value, so choosing No puts them back.
-                switch (Difficulty) {
+                switch (newDifficulty) {
                     case ConstValue.Difficulty.Normal:
                         Difficultys[0].enabled = true;
                         Difficultys[1].enabled = false;
@@ -252,10 +252,10 @@ public class OptionController : MonoBehaviour {
                 win.Message = string.Format("モードを{0}に変更します\n" +
                                             "モードが{1}の間\n敵のHPとドロップ率が2倍になります\n" +
                                             "※進捗状況は共有されます\nよろしいですか？",
-                                            ConstValue.ToDisplayString(Difficulty), ConstValue.ToDisplayString(ConstValue.Difficulty.Hard));
-                win.OnPress = flag => {
-                    if (flag) {
-                        SaveData.Instance.Difficulty = (byte)Difficulty;
+                                            ConstValue.ToDisplayString(newDifficulty), ConstValue.ToDisplayString(ConstValue.Difficulty.Hard));
+                win.OnPress = isYes => {
+                    if (isYes) {
+                        SaveData.Instance.Difficulty = (byte)newDifficulty;
 
                         // The pending delayed save is dropped because Save runs right away. With
                         // it null, OnDestroy will not save a second time.
@@ -265,7 +265,7 @@ public class OptionController : MonoBehaviour {
                         }
                         SaveData.Instance.Save();
 
-                        WindowManager.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>().Message = string.Format("モードを{0}に変更しました", ConstValue.ToDisplayString(Difficulty));
+                        WindowManager.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>().Message = string.Format("モードを{0}に変更しました", ConstValue.ToDisplayString(newDifficulty));
                     }
 
                     switch ((ConstValue.Difficulty)SaveData.Instance.Difficulty) {
@@ -315,12 +315,12 @@ public class OptionController : MonoBehaviour {
     public void DataReset() {
         var win = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
         win.Message = "セーブデータは復元できません！\n本当によろしいですか？";
-        win.OnPress = flag => {
-            if (flag) {
+        win.OnPress = isYes => {
+            if (isYes) {
                 var win2 = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
                 win2.Message = "本当に本当によろしいですか？";
-                win2.OnPress = flag2 => {
-                    if (flag2) {
+                win2.OnPress = isYesAgain => {
+                    if (isYesAgain) {
                         // Clear the pending save before Delete. Otherwise OnDestroy, on leaving
                         // for the title, would see it and save over the deleted data.
                         if (WaitSaveCoroutine != null) {
@@ -353,13 +353,13 @@ public class OptionController : MonoBehaviour {
                             "・Tips\n" +
                             "※1日1回しか行えません\n" +
                             "本当によろしいですか？";
-            win.OnPress = flag => {
-                if (flag) {
+            win.OnPress = isYes => {
+                if (isYes) {
                     var win2 = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
                     win2.Message = "本当に本当によろしいですか？";
                     win2.YesButton.AfterPressOff = false;
-                    win2.OnPress = flag2 => {
-                        if (flag2) {
+                    win2.OnPress = isYesAgain => {
+                        if (isYesAgain) {
                             // As in DataReset, the pending save is cleared so OnDestroy does not
                             // write old data after the carry-over.
                             if (WaitSaveCoroutine != null) {
@@ -424,8 +424,8 @@ public class OptionController : MonoBehaviour {
                             "バトル中に４倍速・８倍速、オートBの\n" +
                             "機能を使えるようになります\n" +
                             "広告表示をONにしますか？";
-            win.OnPress = flag => {
-                if (flag) {
+            win.OnPress = isYes => {
+                if (isYes) {
                     // Setting a count other than 0 or 255 marks ads as on.
                     SaveData.Instance.StageClearMovieCount = SaveData.NextMovieCount;
                     SaveData.Instance.Save();
@@ -436,8 +436,8 @@ public class OptionController : MonoBehaviour {
         } else {
             //ON
             win.Message = "広告表示をOFFに戻しますか？";
-            win.OnPress = flag => {
-                if (flag) {
+            win.OnPress = isYes => {
+                if (isYes) {
                     SaveData.Instance.StageClearMovieCount = 255;
                     // Per the message above, speeds above 2 come with ads on. Turning ads off
                     // brings a higher stored speed back down to 2.
@@ -504,9 +504,9 @@ public class OptionController : MonoBehaviour {
         win.Message = "総合戦力をランキングに送信します\n" +
                         "※最高値がランキングに表示されます\n" +
                         "認証できていない場合送信できません";
-        win.OnPress = flag => {
-            if (flag) {
-                var win2 = WindowManager.Instance.CreateWindow(WindowManager.Window.NowLoading);
+        win.OnPress = isYes => {
+            if (isYes) {
+                var loadingWindow = WindowManager.Instance.CreateWindow(WindowManager.Window.NowLoading);
                 // Empty party slots are skipped. The same sum is sent and shown in the result
                 // message.
                 var sumBattlePower = 0;
@@ -517,10 +517,10 @@ public class OptionController : MonoBehaviour {
                 }
                 SocialUtil.SendScore("LEADERBOARD_ID_PLACEHOLDER", sumBattlePower, complete => {
                     // The loading window is removed whether the send succeeded or failed.
-                    Destroy(win2);
-                    var win3 = WindowManager.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
-                    win3.Message = complete ? string.Format("{0}で送信に成功しました", sumBattlePower) : "送信に失敗しました";
-                    win3.DestroyEvent = () => {
+                    Destroy(loadingWindow);
+                    var resultWindow = WindowManager.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
+                    resultWindow.Message = complete ? string.Format("{0}で送信に成功しました", sumBattlePower) : "送信に失敗しました";
+                    resultWindow.DestroyEvent = () => {
                         // The leaderboard opens after the message closes, even after a failed
                         // send, but only when signed in and online.
                         if (AppData.Instance.Authentication == AppData.AuthenticationState.Success && Application.internetReachability != NetworkReachability.NotReachable) {
