@@ -56,7 +56,7 @@ public class GathaController : MonoBehaviour
             foreach (var pair in Allys)
             {
                 List<byte> normalTypes = new List<byte>();
-                List<byte> premiumsTypes = new List<byte>();
+                List<byte> premiumTypes = new List<byte>();
 
                 AllyData data = null;
 
@@ -68,11 +68,11 @@ public class GathaController : MonoBehaviour
                             normalTypes.Add(ally.TypeId);
                             break;
                         case AllyData.GathaType.Premium:
-                            premiumsTypes.Add(ally.TypeId);
+                            premiumTypes.Add(ally.TypeId);
                             break;
                         case AllyData.GathaType.Both:
                             normalTypes.Add(ally.TypeId);
-                            premiumsTypes.Add(ally.TypeId);
+                            premiumTypes.Add(ally.TypeId);
                             break;
                     }
 
@@ -106,7 +106,7 @@ public class GathaController : MonoBehaviour
                     normals.Add(elementData);
                 }
 
-                if (0 < premiumsTypes.Count)
+                if (0 < premiumTypes.Count)
                 {
                     GathaElementData elementData = new GathaElementData();
 
@@ -114,10 +114,10 @@ public class GathaController : MonoBehaviour
                     {
                         StringBuilder sb = new StringBuilder();
                         sb.Append($"{data.Name} (type:");
-                        for (int i = 0; i < premiumsTypes.Count; i++)
+                        for (int i = 0; i < premiumTypes.Count; i++)
                         {
                             if (0 < i) { sb.Append(","); }
-                            sb.Append((char)(64 + premiumsTypes[i]));
+                            sb.Append((char)(64 + premiumTypes[i]));
                         }
                         sb.Append(")");
                         elementData.Text = sb.ToString();
@@ -207,13 +207,13 @@ public class GathaController : MonoBehaviour
             SelectableController.IsPress = true;
 
             //時間計測スタート
-            System.DateTime dateTime = System.DateTime.Now;
+            System.DateTime start = System.DateTime.Now;
 
             SingletonBase<SceneController>.Instance.AddScene(Scene._NowLoading);
 
 
             //リストを生成
-            List<List<AllyData>> cs = new List<List<AllyData>>();
+            List<List<AllyData>> candidates = new List<List<AllyData>>();
             DisplayAllyIndex = SaveData.Instance.HaveAllys.Count;
 
             foreach (var pair in Allys)
@@ -237,7 +237,7 @@ public class GathaController : MonoBehaviour
                 }
                 if (0 < datas.Count)
                 {
-                    cs.Add(datas);
+                    candidates.Add(datas);
                 }
             }
 
@@ -261,11 +261,11 @@ public class GathaController : MonoBehaviour
                         rnd -= 33;
                     }
 
-                    data = cs.SelectMany(e => e).Where(e => e.TypeId == targetType).RandomValue();
+                    data = candidates.SelectMany(e => e).Where(e => e.TypeId == targetType).RandomValue();
                 }
                 else
                 {
-                    data = cs.RandomValue().RandomValue();
+                    data = candidates.RandomValue().RandomValue();
                 }
 
                 data = data.Copy();
@@ -282,7 +282,7 @@ public class GathaController : MonoBehaviour
             SaveData.Instance.Save();
 
 
-            await Util.Tasks.UniTaskUtil.Delay(cancel, 500 - (int)(System.DateTime.Now - dateTime).TotalMilliseconds);
+            await Util.Tasks.UniTaskUtil.Delay(cancel, 500 - (int)(System.DateTime.Now - start).TotalMilliseconds);
 
             SingletonMonoBehaviour<DisplayStatus>.Instance.SetData(DisplayAllyIndex);
 
@@ -352,9 +352,9 @@ public class GathaController : MonoBehaviour
     {
         Ticket.text = $"×{SaveData.Instance.Ticket}";
         HaveAllyCount.text = $"キャラ　{SaveData.Instance.HaveAllys.Count} / {SaveData.Instance.HaveAllyMax}";
-        int rnd = SaveData.Instance.Ticket == 0 ? 10 : Mathf.Min(10, SaveData.Instance.Ticket);
-        NormalGathaButtonText.text = $"無料{rnd}連ガチャ";
-        NormalGathaCount.text = $"×{rnd}";
+        int count = SaveData.Instance.Ticket == 0 ? 10 : Mathf.Min(10, SaveData.Instance.Ticket);
+        NormalGathaButtonText.text = $"無料{count}連ガチャ";
+        NormalGathaCount.text = $"×{count}";
 
         StartCoroutine(CoroutineUtil.WaitForEndOfFrame(1, () => LayoutRebuilder.MarkLayoutForRebuild((RectTransform)Ticket.transform.parent)));
     }
