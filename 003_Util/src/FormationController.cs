@@ -47,22 +47,22 @@ public class FormationController : Elements.ScrollElementsControllerBase<Formati
 			// selection flags.
 			if(ArrayUtil.IsNullOrEmpty(ElementDatas))
 			{
-				var FormationData = new Dictionary<int, FormationElementData>();
+				var formationDatas = new Dictionary<int, FormationElementData>();
 				foreach(var pair in AppData.Instance.FormationDatas)
 				{
 					if(SaveData.Instance.SelectFormation == pair.Key)
 					{
-						FormationData.Add(pair.Key, new FormationElementData { Data = pair.Value, IsSelect = true });
+						formationDatas.Add(pair.Key, new FormationElementData { Data = pair.Value, IsSelect = true });
 						// NowSelect is set here only when a key matches the saved SelectFormation.
-						NowSelect = FormationData[pair.Key];
+						NowSelect = formationDatas[pair.Key];
 					}
 					else
 					{
-						FormationData.Add(pair.Key, new FormationElementData { Data = pair.Value, IsSelect = false });
+						formationDatas.Add(pair.Key, new FormationElementData { Data = pair.Value, IsSelect = false });
 					}
 				}
 				// Sorting by Id fixes the list order regardless of dictionary enumeration order.
-				ElementDatas = FormationData.Values.OrderBy(e => e.Data.Id).ToList();
+				ElementDatas = formationDatas.Values.OrderBy(e => e.Data.Id).ToList();
 			}
 			Select(NowSelect);
 			// Pads the loading screen to at least 500 ms: if loading took 320 ms, it waits 180 ms
