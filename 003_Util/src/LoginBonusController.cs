@@ -88,16 +88,16 @@ public class LoginBonusController : MonoBehaviour
     public void OnComplete()
     {
         var data = Datas[SaveData.Instance.LoginBonusIndex].Data;
-        string s = "ログインボーナス\n";
+        string message = "ログインボーナス\n";
 
         switch (data.Type)
         {
             case LoginBonusData.LoginBonusType.Ticket:
-                s += $"食券を{data.Count}枚獲得しました";
+                message += $"食券を{data.Count}枚獲得しました";
                 SaveData.Instance.Ticket = SaveData.Instance.Ticket.AddSafety(data.Count);
                 break;
             case LoginBonusData.LoginBonusType.SP:
-                s += $"パーティー全員のSPが{data.Count}回復しました";
+                message += $"パーティー全員のSPが{data.Count}回復しました";
                 foreach (var ally in SaveData.Instance.PartyMember)
                 {
                     if (ally == null) { continue; }
@@ -107,7 +107,7 @@ public class LoginBonusController : MonoBehaviour
                 break;
         }
         SaveData.Instance.Save();
-        SingletonMonoBehaviour<MapController>.Instance.DisplayMessage(s);
+        SingletonMonoBehaviour<MapController>.Instance.DisplayMessage(message);
         _Button.interactable = true;
     }
 }
