@@ -31,13 +31,13 @@ public class NowAllyData : NowUnitData
     {
         get
         {
-            float ConceiveBonus = 1;
+            float bonus = 1;
             foreach (var combination in Combinations)
             {
-                ConceiveBonus *= (Util.Singleton.SingletonMonoBehaviour<AppData>.Instance.CombinationDatas[combination].Conceive + 100) / 100f;
+                bonus *= (Util.Singleton.SingletonMonoBehaviour<AppData>.Instance.CombinationDatas[combination].Conceive + 100) / 100f;
             }
 
-            return ConceiveBonus;
+            return bonus;
         }
     }
 
