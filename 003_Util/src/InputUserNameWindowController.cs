@@ -32,7 +32,7 @@ public class InputUserNameWindowController : ScrollElementsControllerBase<Select
 		this.InitLoad();
 
 	protected override IEnumerator SetElementDatas()
-	{	Dictionary<short, string> datas = new Dictionary<short, string>();
+	{	Dictionary<short, string> facePaths = new Dictionary<short, string>();
 
 		var csv = Util.CSVUtil.LoadCSVAsync("CSV/AllyBaseData");
 		yield return csv;
@@ -40,12 +40,12 @@ public class InputUserNameWindowController : ScrollElementsControllerBase<Select
 		{	AllyData data = new AllyData(CSVUtil.SplitColumn(row, true));
 			// Only the first row for each AllyId is kept. A face is offered only if its release
 			// stage is 0 or has been cleared.
-			if (!datas.ContainsKey(data.AllyId))
+			if (!facePaths.ContainsKey(data.AllyId))
 				if (data.ReleaseStage == 0 || SaveData.Instance.IsClearStage(data.ReleaseStage))
-					datas.Add(data.AllyId, data.FacePath);
+					facePaths.Add(data.AllyId, data.FacePath);
 		}
 
-		var sprites = ResourcesUtil.LoadAsync<short, Sprite>(datas);
+		var sprites = ResourcesUtil.LoadAsync<short, Sprite>(facePaths);
 		yield return sprites;
 		int i = 0;
 		// Faces are grouped four per row: sprites 0-3 go into the first list, 4-7 into the second,
