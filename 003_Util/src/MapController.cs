@@ -112,10 +112,10 @@ public class MapController : SingletonMonoBehaviour<MapController>
     {
         if (0 < LogStack.Count)
         {
-            var _LogMessageWindow = SingletonMonoBehaviour<WindowManager>.Instance
+            var messageWindow = SingletonMonoBehaviour<WindowManager>.Instance
                 .CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
-            _LogMessageWindow.Message = LogStack.Dequeue();
-            _LogMessageWindow.DestroyEvent += new System.Action(DisplayMessage);
+            messageWindow.Message = LogStack.Dequeue();
+            messageWindow.DestroyEvent += new System.Action(DisplayMessage);
         }
         else if (_LoginBonusController.Show())
         {
@@ -149,10 +149,10 @@ public class MapController : SingletonMonoBehaviour<MapController>
     /// </summary>
     public void DisplayMessage(string message)
     {
-        var _LogMessageWindow = SingletonMonoBehaviour<WindowManager>.Instance
+        var messageWindow = SingletonMonoBehaviour<WindowManager>.Instance
             .CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
-        _LogMessageWindow.Message = message;
-        _LogMessageWindow.DestroyEvent += new System.Action(DisplayMessage);
+        messageWindow.Message = message;
+        messageWindow.DestroyEvent += new System.Action(DisplayMessage);
     }
 
     /// <summary>
