@@ -46,6 +46,6 @@ public class FormationIndexData
 		this.Comment = row[(int)FormationIndexColumn.Comment];
 
 		// Always six slots, none of them filled by this constructor.
-		this.Params = new FormationParameterData[6];
+		this.Params = new FormationParameterData[ConstValue.PartyMax];
 	}
 }
