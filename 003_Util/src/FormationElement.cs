@@ -32,7 +32,7 @@ public class FormationElement : ElementBase<FormationElementData>
         }
         else
         {
-            Name.text = "？？？？？？？？";
+            Name.text = ConstValue.Unknow;
 
             _Button.interactable = false;
         }
