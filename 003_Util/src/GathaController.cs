@@ -202,7 +202,7 @@ public class GathaController : MonoBehaviour
     private void GetAlly(AllyData.GathaType target, int count)
     {
         CancellationTokenSource cancel = new CancellationTokenSource();
-        SingletonBase<TaskController>.Instance.TaskRun(10, cancel, async () =>
+        SingletonBase<TaskController>.Instance.TaskRun((int)ConstValue.TaskKey.Gatha, cancel, async () =>
         {
             SelectableController.IsPress = true;
 
@@ -325,7 +325,7 @@ public class GathaController : MonoBehaviour
                 else
                 {
                     CancellationTokenSource cancel = new CancellationTokenSource();
-                    SingletonBase<TaskController>.Instance.TaskRun(10, cancel, async () =>
+                    SingletonBase<TaskController>.Instance.TaskRun((int)ConstValue.TaskKey.Gatha, cancel, async () =>
                     {
                         await Util.Tasks.UniTaskUtil.Delay(cancel, 1000);
                         GetOK();
