@@ -47,7 +47,7 @@ public class MapController : SingletonMonoBehaviour<MapController>
         var cancel = new System.Threading.CancellationTokenSource();
         // The sound waits and data loads are awaited in order, so area setup and scaling only run
         // after stage, formation and equipment data are in AppData.
-        SingletonBase<TaskController>.Instance.TaskRun(0, cancel, async () =>
+        SingletonBase<TaskController>.Instance.TaskRun((int)ConstValue.TaskKey.MapInitialize, cancel, async () =>
         {
             // 全データ読み込みを待つ
             await UniTaskUtil.WaitUntil(() =>
