@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Util.Layout.Element;
 using Util.Singleton;
+using Util.UI.Texts;
 using static ConstValue;
 
 /// <summary>戦闘ログウィンドウ上のログを操作するクラス</summary>
@@ -60,7 +61,7 @@ public class LogController : SingletonMonoBehaviour<LogController>, IDisposable
         string text = string.Join("\n", LogStack);
         // Drops the oldest lines until the joined text is at most 16249 characters, keeping the
         // Text component within its length limit.
-        while (16249 < text.Length)
+        while (CustomText.MaxChara < text.Length)
         {
             LogStack.RemoveAt(0);
             text = string.Join("\n", LogStack);
@@ -131,7 +132,7 @@ public class LogController : SingletonMonoBehaviour<LogController>, IDisposable
                 // to avoid listing it twice.
                 List<string> stack = LogStack.Take(LogStack.Count - 1).Concat(LogAddStack).ToList();
                 string sumLog = string.Join("\n", stack);
-                while (16249 < sumLog.Length)
+                while (CustomText.MaxChara < sumLog.Length)
                 {
                     stack.RemoveAt(0);
                     sumLog = string.Join("\n", stack);
@@ -148,7 +149,7 @@ public class LogController : SingletonMonoBehaviour<LogController>, IDisposable
         if (string.IsNullOrEmpty(LogWindowText.text))
         {
             string log = string.Join("\n\n", AllLogStack);
-            if (16249 < log.Length)
+            if (CustomText.MaxChara < log.Length)
             {
                 // Trims by line across waves; joining back with single newlines keeps the blank
                 // separator lines as empty entries.
@@ -157,7 +158,7 @@ public class LogController : SingletonMonoBehaviour<LogController>, IDisposable
                 {
                     stack.RemoveAt(0);
                     log = string.Join("\n", stack);
-                } while (16249 < log.Length);
+                } while (CustomText.MaxChara < log.Length);
             }
             LogWindowText.text = log;
         }
