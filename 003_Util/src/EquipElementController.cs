@@ -237,7 +237,7 @@ public abstract class EquipElementController<Element, ElementData> : ScrollEleme
 		// weapons, 5 armors and 3 accessories show "18 / 999".
 		this.Count.text = string.Format("{0} / {1}",
 			SaveData.Instance.HaveWeapon.Count + SaveData.Instance.HaveArmor.Count
-			+ SaveData.Instance.HaveAccessory.Count, 999);
+			+ SaveData.Instance.HaveAccessory.Count, SaveData.HaveEquipMax);
 	}
 
 	void OnDisable()
