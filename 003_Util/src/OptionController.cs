@@ -187,7 +187,7 @@ public class OptionController : MonoBehaviour {
             UniLocalNotification.CancelAll();
         } else {
             //改めて通知設定
-            if(SaveData.Instance.Stamina < 100) {
+            if(SaveData.Instance.Stamina < StaminaController.MaxStamina) {
                 //スタミナが満杯ならクリック時に通知設定される
                 StaminaController.Instance.SetNotification();
             }
