@@ -39,8 +39,7 @@ public class FormationController : Elements.ScrollElementsControllerBase<Formati
 				// Only sprites not yet loaded are fetched; empty party slots are skipped.
 				if (null != party && null == party.Stand)
 				{
-					var stand = await ResourcesUtil.LoadAsync<Sprite>(party.StandPath, cancel);
-					party.Stand = stand;
+					party.Stand = await ResourcesUtil.LoadAsync<Sprite>(party.StandPath, cancel);
 				}
 			}
 			// Element data is built only on the first call; later calls reuse it with its
@@ -67,7 +66,7 @@ public class FormationController : Elements.ScrollElementsControllerBase<Formati
 			Select(NowSelect);
 			// Pads the loading screen to at least 500 ms: if loading took 320 ms, it waits 180 ms
 			// more.
-			await UniTaskUtil.Delay(cancel, 500 - (int)((TimeSpan)(DateTime.Now - start)).TotalMilliseconds);
+			await UniTaskUtil.Delay(cancel, 500 - (int)(DateTime.Now - start).TotalMilliseconds);
 			StatusController.Instance.AllyListParent.SetActive(false);
 			gameObject.SetActive(true);
 			StatusController.Instance.SetNowState(StatusController.NowState.ChangeFormation);
