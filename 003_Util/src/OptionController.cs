@@ -232,7 +232,7 @@ public class OptionController : MonoBehaviour {
         // Picking the current difficulty does nothing.
         if (difficulty != SaveData.Instance.Difficulty) {
 
-            ConstValue.Difficulty newDifficulty = (ConstValue.Difficulty)(byte)difficulty;
+            ConstValue.Difficulty newDifficulty = (ConstValue.Difficulty)difficulty;
 
             if (SaveData.Instance.IsCanChangeDifficulty) {
                 // The icons switch before the player answers. After the answer they are redrawn
