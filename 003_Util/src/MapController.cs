@@ -115,7 +115,7 @@ public class MapController : SingletonMonoBehaviour<MapController>
             var messageWindow = SingletonMonoBehaviour<WindowManager>.Instance
                 .CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
             messageWindow.Message = LogStack.Dequeue();
-            messageWindow.DestroyEvent += new System.Action(DisplayMessage);
+            messageWindow.DestroyEvent += DisplayMessage;
         }
         else if (_LoginBonusController.Show())
         {
@@ -135,11 +135,11 @@ public class MapController : SingletonMonoBehaviour<MapController>
             var message = SingletonMonoBehaviour<WindowManager>.Instance
                 .CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
             message.Message = "パーティーを編成してください(仮)";
-            message.DestroyEvent += new System.Action(() =>
+            message.DestroyEvent += () =>
             {
                 SelectableController.IsPress = true;
                 SingletonBase<SceneController>.Instance.FadeChangeScene(Scene._Status);
-            });
+            };
         }
     }
 
@@ -152,7 +152,7 @@ public class MapController : SingletonMonoBehaviour<MapController>
         var messageWindow = SingletonMonoBehaviour<WindowManager>.Instance
             .CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
         messageWindow.Message = message;
-        messageWindow.DestroyEvent += new System.Action(DisplayMessage);
+        messageWindow.DestroyEvent += DisplayMessage;
     }
 
     /// <summary>
