@@ -102,7 +102,7 @@ public class LoginBonusController : MonoBehaviour
                 {
                     if (ally == null) { continue; }
                     if (ally.SP >= ally.MaxSP) { continue; }
-                    ally.SP = ally.SP.AddSafety((byte)data.Count, 1, ally.MaxSP); ;
+                    ally.SP = ally.SP.AddSafety((byte)data.Count, 1, ally.MaxSP);
                 }
                 break;
         }
