@@ -33,7 +33,7 @@ public class InputUserNameWindow : MessageWindow
 		this.SubmitButton.interactable = true;
 		// The Inspector message plus a newline becomes the base text. Each check replaces any
 		// error line after it, so errors never pile up.
-		this.DefaultText = this.Message + $"\n";
+		this.DefaultText = this.Message + "\n";
 		this.Message = this.DefaultText;
 		Instance = this;
 	}
