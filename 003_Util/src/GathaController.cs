@@ -317,8 +317,7 @@ public class GathaController : MonoBehaviour
                 if (SaveData.Instance.IsConfirmGathas)
                 {
                     SelectableController.IsPress = false;
-                    MessageWindow window;
-                    window = SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
+                    MessageWindow window = SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
                     window.Message = $"{SaveData.Instance.HaveAllys[DisplayAllyIndex].Name}を入手しました";
                     window.DestroyEvent = () => GetOK();
                 }
