@@ -6,6 +6,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 
 using Util.Singleton;
+using Util.UI.Texts;
 
 
 
@@ -144,11 +145,11 @@ namespace Util.Debugs
             string text = $"{prefix}{log}";
 
             // もし表示文字数オーバーしていたら、末尾から収まる分だけ残す
-            if (16249 < text.Length)
+            if (CustomText.MaxChara < text.Length)
             {
                 // Keeps only the last 16249 characters so the newest lines stay visible. For
                 // example, a 16300-character text drops its first 51 characters.
-                text = text.Substring(text.Length - 16249, 16249);
+                text = text.Substring(text.Length - CustomText.MaxChara, CustomText.MaxChara);
             }
 
             LogText.text = text;
