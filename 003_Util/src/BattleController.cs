@@ -117,7 +117,7 @@ public class BattleController : SingletonMonoBehaviour<BattleController>
         base.Initialize();
         var cancel = new CancellationTokenSource();
         // ロード用の処理割り当て
-        TaskController.Instance.TaskRun(3, cancel, async () =>
+        TaskController.Instance.TaskRun((int)ConstValue.TaskKey.GameInitialize, cancel, async () =>
         {
             // 演出割込待ち
             await UniTaskUtil.WaitUntil(() => SoundManager.Instance.IsCompleteLoadStartBGM && SoundManager.Instance.IsCompleteLoadStartSE, cancel);
