@@ -104,13 +104,13 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 	/// <param name="cancel"></param>
 	/// <returns></returns>
 	public async UniTask Initialize(CancellationTokenSource cancel) {
-		foreach (string item in CSVUtil.SplitRow(await CSVUtil.LoadCSVAsync("CSV/ConceiveProbability", cancel))) {
-			ProbabilityData data = new ProbabilityData(CSVUtil.SplitColumn(item));
-			ConceiveProbabilitys.Add(data);
+		foreach (string row in CSVUtil.SplitRow(await CSVUtil.LoadCSVAsync("CSV/ConceiveProbability", cancel))) {
+			ProbabilityData probability = new ProbabilityData(CSVUtil.SplitColumn(row));
+			ConceiveProbabilitys.Add(probability);
 		}
-		foreach (string item2 in CSVUtil.SplitRow(await CSVUtil.LoadCSVAsync("CSV/ConceiveSkill", cancel))) {
-			ConceiveSkillData data2 = new ConceiveSkillData(CSVUtil.SplitColumn(item2));
-			ConceiveSkills.Add(data2);
+		foreach (string row in CSVUtil.SplitRow(await CSVUtil.LoadCSVAsync("CSV/ConceiveSkill", cancel))) {
+			ConceiveSkillData skill = new ConceiveSkillData(CSVUtil.SplitColumn(row));
+			ConceiveSkills.Add(skill);
 		}
 	}
 
@@ -157,33 +157,33 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 					continue;
 				}
 
-				int n;
+				int next;
 				if (1 < commands.Count) {
 					// The AGI ratio of the head to the runner-up picks the swap chance. At 1.1 or
 					// less it is 40%, then 30%, 20% and 10%, and above 1.4 it is 1%. For example,
 					// AGI 55 against 50 gives 1.1, so there is a 40% chance the slower actor goes
 					// first.
 					float value = (float)commands[0].CharaData.Value.NowData.AGI / (float)commands[1].CharaData.Value.NowData.AGI;
-					bool IsRandom;
+					bool isSwap;
 					if (value <= 1.1f) {
-						IsRandom = UnityEngine.Random.Range(0, 100) < 40;
+						isSwap = UnityEngine.Random.Range(0, 100) < 40;
 					} else if (value <= 1.2f) {
-						IsRandom = UnityEngine.Random.Range(0, 100) < 30;
+						isSwap = UnityEngine.Random.Range(0, 100) < 30;
 					} else if (value <= 1.3f) {
-						IsRandom = UnityEngine.Random.Range(0, 100) < 20;
+						isSwap = UnityEngine.Random.Range(0, 100) < 20;
 					} else if (value <= 1.4f) {
-						IsRandom = UnityEngine.Random.Range(0, 100) < 10;
+						isSwap = UnityEngine.Random.Range(0, 100) < 10;
 					} else {
-						IsRandom = UnityEngine.Random.Range(0, 100) < 1;
+						isSwap = UnityEngine.Random.Range(0, 100) < 1;
 					}
 					// Index 1 takes the runner-up ahead of the head. The head stays in the list
 					// and is compared again against the next actor.
-					n = IsRandom ? 1 : 0;
+					next = isSwap ? 1 : 0;
 				} else {
-					n = 0;
+					next = 0;
 				}
-				SingletonBase<CommandController>.Instance.Commands.Add(commands[n]);
-				commands.RemoveAt(n);
+				SingletonBase<CommandController>.Instance.Commands.Add(commands[next]);
+				commands.RemoveAt(next);
 			}
 			DebugLogPanel.AddLog("行動順");
 			for (int i = 0; i < SingletonBase<CommandController>.Instance.Commands.Count; i++) {
@@ -270,8 +270,8 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 										}
 									}
 								}
-								foreach (SerializeUnit item2 in cmd.Targets) {
-									CalculateDamage(cmd, item2.Value);
+								foreach (SerializeUnit target in cmd.Targets) {
+									CalculateDamage(cmd, target.Value);
 								}
 								break;
 
@@ -525,11 +525,11 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 			SaveData.Instance.SimulateCommands = null;
 			SingletonMonoBehaviour<BattleController>.Instance.SaveUnitNowData();
 			SaveData.Instance.Save();
-			foreach (Ally item3 in SingletonMonoBehaviour<BattleController>.Instance.Allys) {
-				item3.IsDiffence = false;
+			foreach (Ally ally in SingletonMonoBehaviour<BattleController>.Instance.Allys) {
+				ally.IsDiffence = false;
 			}
-			foreach (Enemy item4 in SingletonMonoBehaviour<BattleController>.Instance.Enemys) {
-				item4.IsDiffence = false;
+			foreach (Enemy enemy in SingletonMonoBehaviour<BattleController>.Instance.Enemys) {
+				enemy.IsDiffence = false;
 			}
 
 			SingletonBase<CommandController>.Instance.TurnInitialize();
@@ -638,11 +638,11 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 					break;
 			}
 
-			foreach (string item2 in CSVUtil.SplitRow(CSVUtil.LoadCSV("CSV/GrowthData"))) {
-				growthTable.Add(new ProbabilityData(CSVUtil.SplitColumn(item2)));
+			foreach (string row in CSVUtil.SplitRow(CSVUtil.LoadCSV("CSV/GrowthData"))) {
+				growthTable.Add(new ProbabilityData(CSVUtil.SplitColumn(row)));
 			}
-			foreach (string item2 in CSVUtil.SplitRow(CSVUtil.LoadCSV("CSV/GrowthMasteryData"))) {
-				growthMasteryTable.Add(new ProbabilityData(CSVUtil.SplitColumn(item2)));
+			foreach (string row in CSVUtil.SplitRow(CSVUtil.LoadCSV("CSV/GrowthMasteryData"))) {
+				growthMasteryTable.Add(new ProbabilityData(CSVUtil.SplitColumn(row)));
 			}
 
 			foreach (Ally item in SingletonMonoBehaviour<BattleController>.Instance.Allys) {
@@ -1233,9 +1233,9 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 					}
 					// A weighted pick over the skills this weapon can use. If the drawn skill is
 					// already known, the whole roll fails and nothing is learned.
-					float x = UnityEngine.Random.Range(0, total);
+					float roll = UnityEngine.Random.Range(0, total);
 					foreach (var item in Probability) {
-						if (x <= item.Value) {
+						if (roll <= item.Value) {
 							if (data.CharaData.Value.Data.SkillList.Contains(SingletonMonoBehaviour<BattleController>.Instance.ActDatas[weapon][item.Key].Id)) {
 								return false;
 							}
@@ -1270,7 +1270,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 							return true;
 						}
 
-						x -= item.Value;
+						roll -= item.Value;
 					}
 				}
 			}
