@@ -497,8 +497,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 				if (!SaveData.Instance.IsWaveWait) {
 					Button[] buttons = SingletonMonoBehaviour<BattleController>.Instance.ClearWaveWindow.GetComponentsInChildren<Button>();
 					for (int i = 0; i < buttons.Length; ++i) {
-						Button item = buttons[i];
-						item.gameObject.SetActive(false);
+						buttons[i].gameObject.SetActive(false);
 					}
 					await UniTaskUtil.Delay(cancel, 700);
 					if (!SelectableController.IsPress) {
