@@ -38,9 +38,9 @@ public class EndingController : OpeningController
             {
                 SelectableController.IsPress = false;
                 Window.gameObject.SetActive(true);
-                Window.OnPress = (bool flag1) =>
+                Window.OnPress = (bool isHardCore) =>
                 {
-                    if (flag1)
+                    if (isHardCore)
                     {
                         // Yes continues into hard-core mode on the map.
                         SaveData.Instance.GotoHardCore();
@@ -48,15 +48,15 @@ public class EndingController : OpeningController
                     }
                     else
                     {
-                        var message2 = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
-                        message2.Message = "ラスボス戦の直前に戻りますか？\n<size=24>※ラスボス戦で獲得したアイテムと閃いた技は無効になります</size>";
-                        message2.FontSize = 28;
+                        var rollBackWindow = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
+                        rollBackWindow.Message = "ラスボス戦の直前に戻りますか？\n<size=24>※ラスボス戦で獲得したアイテムと閃いた技は無効になります</size>";
+                        rollBackWindow.FontSize = 28;
                         // The Yes button stays active after a press, and declining leaves the
                         // player on this screen with no further action.
-                        message2.YesButton.AfterPressOff = false;
-                        message2.OnPress += (bool flag2) =>
+                        rollBackWindow.YesButton.AfterPressOff = false;
+                        rollBackWindow.OnPress += (bool isRollBack) =>
                         {
-                            if (flag2)
+                            if (isRollBack)
                             {
                                 // Rollback also destroys the ending window and clears the map log
                                 // before going back to the map.
