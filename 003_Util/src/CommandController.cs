@@ -256,11 +256,11 @@ public class CommandController : SingletonBase<CommandController>
                 int index;
                 for (index = 0; index < actPercentage.Count; index++)
                 {
-                    if (key < actPercentage[(int)index])
+                    if (key < actPercentage[index])
                     {
                         break;
                     }
-                    key -= actPercentage[(int)index];
+                    key -= actPercentage[index];
                 }
                 var act = SingletonMonoBehaviour<BattleController>.Instance.Enemys[i].SkillDatas[index];
                 var target = new List<SerializeUnit>();

@@ -175,7 +175,7 @@ public class DisplayStatus : Util.Singleton.SingletonMonoBehaviour<DisplayStatus
 
         BattlePower.SetData(Data.BattlePower, 999);
         HP.SetData(Data.HP, 999);
-        WP.SetData((int)Data.WP, 250);
+        WP.SetData(Data.WP, 250);
         SP.text = string.Format(" {0}/{1}", Data.SP, Data.MaxSP);
         Attack.SetData(Data.Attack, 999);
         Diffence.SetData(Data.Diffence, 999);
@@ -184,12 +184,12 @@ public class DisplayStatus : Util.Singleton.SingletonMonoBehaviour<DisplayStatus
         Dodge.text = string.Format("{0}{1}%", (0 <= Data.EquipDodge) ? "+" : "-",
             CustomText.RichBlankFill(Mathf.Abs(Data.EquipDodge), 2));
 
-        STR.SetData(Data.STR, (int)Data.MaxSTR, (int)Data.BaseSTR);
-        DEX.SetData(Data.DEX, (int)Data.MaxDEX, (int)Data.BaseDEX);
-        AGI.SetData(Data.DisplayAGI, (int)Data.MaxAGI, (int)Data.BaseAGI);
-        VIT.SetData(Data.VIT, (int)Data.MaxVIT, (int)Data.BaseVIT);
-        WIL.SetData(Data.WIL, (int)Data.MaxWIL, (int)Data.BaseWIL);
-        LUC.SetData(Data.LUC, (int)Data.MaxLUC, (int)Data.BaseLUC);
+        STR.SetData(Data.STR, Data.MaxSTR, Data.BaseSTR);
+        DEX.SetData(Data.DEX, Data.MaxDEX, Data.BaseDEX);
+        AGI.SetData(Data.DisplayAGI, Data.MaxAGI, Data.BaseAGI);
+        VIT.SetData(Data.VIT, Data.MaxVIT, Data.BaseVIT);
+        WIL.SetData(Data.WIL, Data.MaxWIL, Data.BaseWIL);
+        LUC.SetData(Data.LUC, Data.MaxLUC, Data.BaseLUC);
         STR.ShowGrowth(Data.GrowthSTR);
         DEX.ShowGrowth(Data.GrowthDEX);
         AGI.ShowGrowth(Data.GrowthAGI);
@@ -250,7 +250,7 @@ public class DisplayStatus : Util.Singleton.SingletonMonoBehaviour<DisplayStatus
     {
         BattlePower.SetData(copy.BattlePower, 999, Data.BattlePower);
         HP.SetData(copy.HP, 999, Data.HP);
-        WP.SetData((int)copy.WP, 250, (int)Data.WP);
+        WP.SetData(copy.WP, 250, Data.WP);
         Attack.SetData(copy.Attack, 999, Data.Attack);
         Diffence.SetData(copy.Diffence, 999, Data.Diffence);
 
@@ -271,12 +271,12 @@ public class DisplayStatus : Util.Singleton.SingletonMonoBehaviour<DisplayStatus
                 CustomText.RichBlankFill(Mathf.Abs(copy.EquipDodge), 2), Data.EquipDodge - copy.EquipDodge));
         }
 
-        STR.SetData(copy.STR, (int)Data.MaxSTR, (int)Data.BaseSTR);
-        DEX.SetData(copy.DEX, (int)Data.MaxDEX, (int)Data.BaseDEX);
-        AGI.SetData(copy.DisplayAGI, (int)Data.MaxAGI, (int)Data.BaseAGI);
-        VIT.SetData(copy.VIT, (int)Data.MaxVIT, (int)Data.BaseVIT);
-        WIL.SetData(copy.WIL, (int)Data.MaxWIL, (int)Data.BaseWIL);
-        LUC.SetData(copy.LUC, (int)Data.MaxLUC, (int)Data.BaseLUC);
+        STR.SetData(copy.STR, Data.MaxSTR, Data.BaseSTR);
+        DEX.SetData(copy.DEX, Data.MaxDEX, Data.BaseDEX);
+        AGI.SetData(copy.DisplayAGI, Data.MaxAGI, Data.BaseAGI);
+        VIT.SetData(copy.VIT, Data.MaxVIT, Data.BaseVIT);
+        WIL.SetData(copy.WIL, Data.MaxWIL, Data.BaseWIL);
+        LUC.SetData(copy.LUC, Data.MaxLUC, Data.BaseLUC);
 
         if (copy.Weapon.Critical == Data.Weapon.Critical)
         {

@@ -92,7 +92,7 @@ public class DropEffect : MonoBehaviour {
 		// destroy this drop.
 		if (_BattleController) {
 			// TreasureImage is indexed by Pattern value: 0 for Normal and 1 for Rare.
-			GameObject _GameObject = Instantiate(SingletonMonoBehaviour<BattleController>.Instance.DropEffectPrefab, SingletonMonoBehaviour<BattleController>.Instance.TreasureImage[(int)_Type]) as GameObject;
+			GameObject _GameObject = Instantiate(SingletonMonoBehaviour<BattleController>.Instance.DropEffectPrefab, SingletonMonoBehaviour<BattleController>.Instance.TreasureImage[(int)_Type]);
 			_GameObject.transform.position = SingletonMonoBehaviour<BattleController>.Instance.TreasureImage[(int)_Type].position;
 			if (_Type == Pattern.Normal) {
 				_BattleController.TreasureNormalCount += _Count;
