@@ -151,7 +151,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 			List<Act> commands = new List<Act>(SingletonBase<CommandController>.Instance.Commands).OrderByDescending(e => e.CharaData.Value.NowData.AGI).ToList();
 			SingletonBase<CommandController>.Instance.Commands.Clear();
 			while (0 < commands.Count) {
-				if (commands[0]._ActData.Id == -2) {
+				if (commands[0]._ActData.Id == ActData.DiffenceId) {
 					SingletonBase<CommandController>.Instance.Commands.Insert(0, commands[0]);
 					commands.RemoveAt(0);
 					continue;
@@ -199,8 +199,8 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 			bool isConceive = false;
 			do {
 				Act cmd = commands[0];
-				if (cmd._ActData.Id == -2) cmd.CharaData.Value.IsDiffence = true;
-				if (cmd.CharaData.Value.IsActionable && cmd._ActData.Id != -2) {
+				if (cmd._ActData.Id == ActData.DiffenceId) cmd.CharaData.Value.IsDiffence = true;
+				if (cmd.CharaData.Value.IsActionable && cmd._ActData.Id != ActData.DiffenceId) {
 					if (!isConceive && IsConceive(cmd)) {
 						isConceive = true;
 					}
@@ -339,7 +339,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 			// 行動可能で かつ コストが払えるなら 垂れ流したのちに実行
 			if (cmd.CharaData.Value.IsActionable) {
 				// Act id -2 only sets the defending flag. It plays no animation and costs nothing.
-				if (cmd._ActData.Id == -2) {
+				if (cmd._ActData.Id == ActData.DiffenceId) {
 					cmd.CharaData.Value.IsDiffence = true;
 				} else if (0 < cmd.ConceiveId || cmd.CharaData.Value.PaymentCost(cmd._ActData.Cost)) {
 					bool IsComplete = false;
@@ -1159,7 +1159,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 	/// <param name="data"></param>
 	/// <returns></returns>
 	public bool IsConceive(Act data) {
-		if (data.CharaData.Team == Unit.TeamType.Ally && data._ActData.Id != -2) {
+		if (data.CharaData.Team == Unit.TeamType.Ally && data._ActData.Id != ActData.DiffenceId) {
 			switch (data._ActData.Target) {
 				case ActData.TargetType.EnemyAll:
 					data.Targets.Clear();
@@ -1206,7 +1206,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 			// An actor with no skills has 8 times the chance. Act id -1 adds 10%, and the
 			// boosted-battle state doubles the result.
 			float probability = 0 < data.CharaData.Value.SkillDatas.Count ? ConceiveProbabilitys[probabilityIndex].Probability : ConceiveProbabilitys[probabilityIndex].Probability * 8;
-			if (data._ActData.Id == -1) {
+			if (data._ActData.Id == ActData.NormalAttackId) {
 				probability *= 1.1f;
 			}
 			if (SaveData.Instance.IsNowBattleFeaver) {

@@ -345,7 +345,7 @@ public class CommandController : SingletonBase<CommandController>
                 // normal attack replaces it. For example, an ally whose weapon changed falls back
                 // to attacking.
                 SelectCommand(SelectingIndex >= SaveData.Instance.SavedCommands.Count || SaveData.Instance.SavedCommands[SelectingIndex] == null
-                    || SaveData.Instance.SavedCommands[SelectingIndex].Id != -2
+                    || SaveData.Instance.SavedCommands[SelectingIndex].Id != ActData.DiffenceId
                     && (!NowSelect.IsPaymentCost(SaveData.Instance.SavedCommands[SelectingIndex].Cost)
                     || SaveData.Instance.SavedCommands[SelectingIndex].Mastery != NowSelect._AllyData.Weapon.WeaponType)
                     ? ActData.NormalAttack(NowSelect._AllyData.Weapon) : SaveData.Instance.SavedCommands[SelectingIndex]
