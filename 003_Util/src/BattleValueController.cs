@@ -979,7 +979,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 					// HP grows by ceil(GrownHP × 8 × BaseVIT / 50), capped at 999. For example, 1
 					// growth with BaseVIT 25 adds 4. WP works the same way with 1.5 × BaseWIL,
 					// capped at 250.
-					item.Data.HP = IntegerTypeUtil.AddSafety(item.Data.HP, (short)Mathf.Ceil(item._NowAllyData.GrownHP * 8 * item.Data.BaseVIT / 50f), 1, 999);
+					item.Data.HP = IntegerTypeUtil.AddSafety(item.Data.HP, (short)Mathf.Ceil(item._NowAllyData.GrownHP * 8 * item.Data.BaseVIT / 50f), 1, AllyData.MaxHP);
 					if (0 < item.Data.HP - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}のHPが{ConstValue.StatusUp($"{before}→{item.Data.HP}")}にアップ！");
 					}
@@ -987,7 +987,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 				if (0 < item._NowAllyData.GrownWP) {
 					short before = item._AllyData.WP;
-					item._AllyData.WP = IntegerTypeUtil.AddSafety(item._AllyData.WP, (short)Mathf.Ceil(item._NowAllyData.GrownWP * 1.5f * item.Data.BaseWIL / 50f), (short)1, (short)250);
+					item._AllyData.WP = IntegerTypeUtil.AddSafety(item._AllyData.WP, (short)Mathf.Ceil(item._NowAllyData.GrownWP * 1.5f * item.Data.BaseWIL / 50f), (short)1, AllyData.MaxWP);
 					if (0 < item._AllyData.WP - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}のWPが{ConstValue.StatusUp($"{before}→{item._AllyData.WP}")}にアップ！");
 					}
@@ -1045,7 +1045,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 					byte before = item._AllyData.WeaponMasteryLv;
 					// The weapon's mastery level is raised by GrownMastery, capped at 99. The
 					// before value is read from WeaponMasteryLv so the change can be logged.
-					item._AllyData.MasteryLv[(int)item._AllyData.Weapon.WeaponType] = IntegerTypeUtil.AddSafety(item._AllyData.WeaponMasteryLv, item._NowAllyData.GrownMastery, (byte)1, (byte)99);
+					item._AllyData.MasteryLv[(int)item._AllyData.Weapon.WeaponType] = IntegerTypeUtil.AddSafety(item._AllyData.WeaponMasteryLv, item._NowAllyData.GrownMastery, (byte)1, AllyData.MaxMasteryLv);
 					if (0 < item._AllyData.WeaponMasteryLv - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}の{ConstValue.ToDisplayString(item._AllyData.Weapon.WeaponType)}Lvが{ConstValue.StatusUp($"{before}→{item._AllyData.WeaponMasteryLv}")}にアップ！");
 					}

@@ -61,15 +61,15 @@ public class DebugStatusUp : MonoBehaviour
                 case ParamUp.Bow:
                     // Each button press raises every filled party slot by one step, clamped within
                     // the ranges given.
-                    member.MasteryLv[(int)Up] = IntegerTypeUtil.AddSafety(member.MasteryLv[(int)Up], (byte)1, (byte)1, (byte)99);
+                    member.MasteryLv[(int)Up] = IntegerTypeUtil.AddSafety(member.MasteryLv[(int)Up], (byte)1, (byte)1, AllyData.MaxMasteryLv);
                     break;
 
                 case ParamUp.HP:
-                    member.HP = IntegerTypeUtil.AddSafety(member.HP, 10, 1, 999);
+                    member.HP = IntegerTypeUtil.AddSafety(member.HP, 10, 1, AllyData.MaxHP);
                     break;
 
                 case ParamUp.WP:
-                    member.WP = IntegerTypeUtil.AddSafety(member.WP, (short)2, (short)1, (short)250);
+                    member.WP = IntegerTypeUtil.AddSafety(member.WP, (short)2, (short)1, AllyData.MaxWP);
                     break;
 
                 case ParamUp.STR:

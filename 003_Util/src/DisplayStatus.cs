@@ -174,8 +174,8 @@ public class DisplayStatus : Util.Singleton.SingletonMonoBehaviour<DisplayStatus
         Flaver.text = Data.Flaver;
 
         BattlePower.SetData(Data.BattlePower, 999);
-        HP.SetData(Data.HP, 999);
-        WP.SetData(Data.WP, 250);
+        HP.SetData(Data.HP, AllyData.MaxHP);
+        WP.SetData(Data.WP, AllyData.MaxWP);
         SP.text = string.Format(" {0}/{1}", Data.SP, Data.MaxSP);
         Attack.SetData(Data.Attack, 999);
         Diffence.SetData(Data.Diffence, 999);
@@ -249,8 +249,8 @@ public class DisplayStatus : Util.Singleton.SingletonMonoBehaviour<DisplayStatus
     private void ChangeEquip(AllyData copy)
     {
         BattlePower.SetData(copy.BattlePower, 999, Data.BattlePower);
-        HP.SetData(copy.HP, 999, Data.HP);
-        WP.SetData(copy.WP, 250, Data.WP);
+        HP.SetData(copy.HP, AllyData.MaxHP, Data.HP);
+        WP.SetData(copy.WP, AllyData.MaxWP, Data.WP);
         Attack.SetData(copy.Attack, 999, Data.Attack);
         Diffence.SetData(copy.Diffence, 999, Data.Diffence);
 
