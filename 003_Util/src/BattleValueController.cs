@@ -882,7 +882,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 			}
 			if (0 < SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearFormation && !SaveData.Instance.HaveFormation.Contains(SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearFormation)) {
 				SaveData.Instance.HaveFormation.Add(SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearFormation);
-				MapController.LogStack.Enqueue($"陣形：{SingletonMonoBehaviour<AppData>.Instance.FormationDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearFormation].Name}{"を入手しました"}");
+				MapController.LogStack.Enqueue($"陣形：{SingletonMonoBehaviour<AppData>.Instance.FormationDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearFormation].Name}{ConstValue.Get}");
 			}
 
 			string logStr = string.Join("\n", ReleaseAlly);
@@ -1067,7 +1067,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 		if (type == ConstValue.ItemType.Ticket) {
 			int value = SaveData.Instance.GetTicket(countOrId);
 			if (0 < value) {
-				logStack.Enqueue($"{"食券"}×{value}枚{"を入手しました"}{(isFirst ? "(初回獲得分)" : "")}");
+				logStack.Enqueue($"{ConstValue.TicketName}×{value}枚{ConstValue.Get}{(isFirst ? "(初回獲得分)" : "")}");
 			}
 		} else if (SaveData.Instance.HaveWeapon.Count + SaveData.Instance.HaveArmor.Count + SaveData.Instance.HaveAccessory.Count < 999) {
 			EquipData equip = null;
@@ -1092,7 +1092,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 					break;
 			}
 			SaveData.Instance.NewGetEquip.Add(new Vector2Int((int)type, index));
-			logStack.Enqueue($"{equip.RarityAndName}{"を入手しました"}");
+			logStack.Enqueue($"{equip.RarityAndName}{ConstValue.Get}");
 		} else {
 			EquipData equip = null;
 			switch (type) {
