@@ -467,7 +467,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 					case 1:
 						RetryBattle();
-						SingletonMonoBehaviour<StaminaController>.Instance.PaymentStamina(50);
+						SingletonMonoBehaviour<StaminaController>.Instance.PaymentStamina(ExtinctionAllyWindow.RetryStamina);
 						break;
 
 					case 2:
@@ -511,7 +511,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 				StageClear();
 				StageEnd();
 				// Stage 150 keeps its rollback data after a clear. Every other stage drops it.
-				if (stage != 150) {
+				if (stage != StageData.EndingStage) {
 					SaveData.Instance.ClearRollBackData();
 				}
 				SaveData.Instance.Save();
@@ -1069,7 +1069,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 			if (0 < value) {
 				logStack.Enqueue($"{ConstValue.TicketName}×{value}枚{ConstValue.Get}{(isFirst ? "(初回獲得分)" : "")}");
 			}
-		} else if (SaveData.Instance.HaveWeapon.Count + SaveData.Instance.HaveArmor.Count + SaveData.Instance.HaveAccessory.Count < 999) {
+		} else if (SaveData.Instance.HaveWeapon.Count + SaveData.Instance.HaveArmor.Count + SaveData.Instance.HaveAccessory.Count < SaveData.HaveEquipMax) {
 			EquipData equip = null;
 			int index = 0;
 			switch (type) {

@@ -27,7 +27,7 @@ public class CombinationElement : ElementBase<CombinationData>
     /// <summary>
     /// 説明表示前のフレームの表示状態を記録する
     /// </summary>
-    private readonly bool[] BeforeFrameStatus = new bool[6];
+    private readonly bool[] BeforeFrameStatus = new bool[ConstValue.PartyMax];
     /// <summary>
     /// 背景のイメージ
     /// </summary>

@@ -32,7 +32,7 @@ public class DictionaryData
         else
         {
             Face = noHave;
-            Name = "？？？？？？？？";
+            Name = ConstValue.Unknow;
             Flaver = "";
         }
     }

@@ -35,7 +35,7 @@ public class DisplayStatus : Util.Singleton.SingletonMonoBehaviour<DisplayStatus
     {
         CancellationTokenSource cancel = new CancellationTokenSource();
 
-        TaskController.Instance.TaskRun(8, cancel, async () =>
+        TaskController.Instance.TaskRun((int)ConstValue.TaskKey.DisplayStatus, cancel, async () =>
         {
             var data = SaveData.Instance.HaveAllys[index];
             // If the screen is already open, it refreshes in place without the loading overlay,
