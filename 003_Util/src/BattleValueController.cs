@@ -104,11 +104,11 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 	/// <param name="cancel"></param>
 	/// <returns></returns>
 	public async UniTask Initialize(CancellationTokenSource cancel) {
-		foreach (string row in CSVUtil.SplitRow(await CSVUtil.LoadCSVAsync("CSV/ConceiveProbability", cancel))) {
+		foreach (string row in CSVUtil.SplitRow(await CSVUtil.LoadCSVAsync(ProbabilityData.ConceiveProbabilityPath, cancel))) {
 			ProbabilityData probability = new ProbabilityData(CSVUtil.SplitColumn(row));
 			ConceiveProbabilitys.Add(probability);
 		}
-		foreach (string row in CSVUtil.SplitRow(await CSVUtil.LoadCSVAsync("CSV/ConceiveSkill", cancel))) {
+		foreach (string row in CSVUtil.SplitRow(await CSVUtil.LoadCSVAsync(ConceiveSkillData.CSVPath, cancel))) {
 			ConceiveSkillData skill = new ConceiveSkillData(CSVUtil.SplitColumn(row));
 			ConceiveSkills.Add(skill);
 		}
@@ -637,10 +637,10 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 					break;
 			}
 
-			foreach (string row in CSVUtil.SplitRow(CSVUtil.LoadCSV("CSV/GrowthData"))) {
+			foreach (string row in CSVUtil.SplitRow(CSVUtil.LoadCSV(ProbabilityData.GrowthDataPath))) {
 				growthTable.Add(new ProbabilityData(CSVUtil.SplitColumn(row)));
 			}
-			foreach (string row in CSVUtil.SplitRow(CSVUtil.LoadCSV("CSV/GrowthMasteryData"))) {
+			foreach (string row in CSVUtil.SplitRow(CSVUtil.LoadCSV(ProbabilityData.GrowthMasteryDataPath))) {
 				growthMasteryTable.Add(new ProbabilityData(CSVUtil.SplitColumn(row)));
 			}
 
@@ -833,7 +833,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 		// If every ally has been lost, the character with base data id 24 joins and is placed in
 		// party slot 0.
 		if (SaveData.Instance.HaveAllys.Count == 0) {// 全員が死亡
-			foreach (string item in CSVUtil.SplitRow(CSVUtil.LoadCSV("CSV/AllyBaseData"))) {
+			foreach (string item in CSVUtil.SplitRow(CSVUtil.LoadCSV(AllyData.AllyDataPath))) {
 				AllyData data = new AllyData(CSVUtil.SplitColumn(item));
 				if (data.Id == 24) {
 					logStack.Add($"キャラが全て廃棄処分になったため\n{data.Name}が加入しました");
@@ -1119,7 +1119,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 	private IEnumerable<string> ReleaseAlly {
 		get {
 			List<short> ids = new List<short>();
-			foreach (string item in CSVUtil.SplitRow(CSVUtil.LoadCSV("CSV/AllyBaseData"))) {
+			foreach (string item in CSVUtil.SplitRow(CSVUtil.LoadCSV(AllyData.AllyDataPath))) {
 				AllyData allyData = new AllyData(CSVUtil.SplitColumn(item));
 				// An ally id may appear in several rows, but it is announced only once.
 				if (allyData.ReleaseStage == SaveData.Instance.StageId && !ids.Contains(allyData.AllyId)) {

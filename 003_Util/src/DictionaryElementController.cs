@@ -42,7 +42,7 @@ public class DictionaryElementController : ScrollElementsControllerBase<Dictiona
 		{
 			var facePaths = new Dictionary<short, string>();
 			var standPaths = new Dictionary<short, string>();
-			foreach (var row in SplitRow((await LoadCSVAsync("CSV/AllyBaseData", cancel)), true))
+			foreach (var row in SplitRow((await LoadCSVAsync(AllyData.AllyDataPath, cancel)), true))
 			{
 				var columns = SplitColumn(row, true);
 				var allyId = short.Parse(columns[1]);
