@@ -21,13 +21,13 @@ public class DictionaryData
 
     public DictionaryData(List<string> data, Sprite noHave)
     {
-        AllyId = short.Parse(data[1]);
+        AllyId = short.Parse(data[(int)AllyData.AllyDataColumn.AllyId]);
         if (SaveData.Instance.OpenDictionary.Contains(AllyId))
         {
             // 発見済み
-            Name = data[2];
+            Name = data[(int)AllyData.AllyDataColumn.Name];
             // Fixed column indexes: 1 is the id, 2 the name, 39 the flavor text.
-            Flaver = data[39];
+            Flaver = data[(int)AllyData.AllyDataColumn.Flaver];
         }
         else
         {

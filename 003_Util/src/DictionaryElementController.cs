@@ -45,7 +45,7 @@ public class DictionaryElementController : ScrollElementsControllerBase<Dictiona
 			foreach (var row in SplitRow((await LoadCSVAsync(AllyData.AllyDataPath, cancel)), true))
 			{
 				var columns = SplitColumn(row, true);
-				var allyId = short.Parse(columns[1]);
+				var allyId = short.Parse(columns[(int)AllyData.AllyDataColumn.AllyId]);
 				// columns[1] is the ally id. Only the first row for each ally is kept, and later
 				// rows are skipped.
 				if (this.ElementDatas.Exists(e => e.AllyId == allyId)) continue;
