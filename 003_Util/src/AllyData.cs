@@ -264,7 +264,7 @@ public class AllyData : UnitData
 		{
 			if(_Weapon == null)
 			{
-				_Weapon = WeaponIndex < 0 ? WeaponData.BareHandsData : Util.Singleton.SingletonMonoBehaviour<AppData>.Instance.WeaponDatas[SaveData.Instance.HaveWeapon[WeaponIndex].x];
+				_Weapon = WeaponIndex < 0 ? WeaponData.BareHandsData : AppData.Instance.WeaponDatas[SaveData.Instance.HaveWeapon[WeaponIndex].x];
 			}
 			return _Weapon;
 		}
@@ -276,7 +276,7 @@ public class AllyData : UnitData
 		{
 			if(_Armor == null)
 			{
-				_Armor = ArmorIndex < 0 ? ArmorData.NakedData : Util.Singleton.SingletonMonoBehaviour<AppData>.Instance.ArmorDatas[SaveData.Instance.HaveArmor[ArmorIndex].x];
+				_Armor = ArmorIndex < 0 ? ArmorData.NakedData : AppData.Instance.ArmorDatas[SaveData.Instance.HaveArmor[ArmorIndex].x];
 			}
 			return _Armor;
 		}
@@ -291,7 +291,7 @@ public class AllyData : UnitData
 				_Accessorys = new ArmorData[AccessoryIndex.Length];
 				for(int i = 0; i < AccessoryIndex.Length; i++)
 				{
-					_Accessorys[i] = AccessoryIndex[i] < 0 ? ArmorData.NakedData : Util.Singleton.SingletonMonoBehaviour<AppData>.Instance.AccessoryDatas[SaveData.Instance.HaveAccessory[AccessoryIndex[i]].x];
+					_Accessorys[i] = AccessoryIndex[i] < 0 ? ArmorData.NakedData : AppData.Instance.AccessoryDatas[SaveData.Instance.HaveAccessory[AccessoryIndex[i]].x];
 				}
 			}
 			return _Accessorys;

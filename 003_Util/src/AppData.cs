@@ -224,7 +224,7 @@ public class AppData : SingletonMonoBehaviour<AppData>
 
         CancellationTokenSource cancel = new CancellationTokenSource();
         // ネットワーク上の時刻情報を取得して乖離を計算する
-        SingletonBase<TaskController>.Instance.TaskRun((int)ConstValue.TaskKey.GetNtp, cancel, async () =>
+        TaskController.Instance.TaskRun((int)ConstValue.TaskKey.GetNtp, cancel, async () =>
         {
             DateTime netTime = await NtpUtil.GetTimeAsync(cancel);
             // A result that is not later than MinValue counts as a failure; the offset is then
@@ -257,8 +257,8 @@ public class AppData : SingletonMonoBehaviour<AppData>
     {
         // Null-conditional calls, because these singletons may already be gone during shutdown.
         SaveData.Instance?.Dispose();
-        SingletonBase<TaskController>.Instance?.Dispose();
-        SingletonBase<SceneController>.Instance?.Dispose();
+        TaskController.Instance?.Dispose();
+        SceneController.Instance?.Dispose();
         MapController.Dispose();
         Area.Dispose();
     }

@@ -39,7 +39,7 @@ public class ArchiveElement : ElementBase<ArchiveData>
         else
         {
             OpeningController.GotoScene = Scene._Archive;
-            SingletonBase<SceneController>.Instance.FadeChangeScene(Scene._Opening);
+            SceneController.Instance.FadeChangeScene(Scene._Opening);
         }
     }
 }

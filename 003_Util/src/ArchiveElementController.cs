@@ -25,7 +25,7 @@ public class ArchiveElementController : ScrollElementsControllerBase<ArchiveElem
     #region 基本処理
     void Start()
     {
-        SingletonMonoBehaviour<SoundManager>.Instance.PlayBGM(BGM.Map1, false);
+        SoundManager.Instance.PlayBGM(BGM.Map1, false);
 
         InitLoad(() =>
         {
@@ -36,7 +36,7 @@ public class ArchiveElementController : ScrollElementsControllerBase<ArchiveElem
                 // スクロールを初期位置へ
                 Scroll.verticalNormalizedPosition = ScrollPos;
 
-                SingletonMonoBehaviour<NowLoadingWindow>.Instance.FadeOut();
+                NowLoadingWindow.Instance.FadeOut();
             }));
         });
     }
@@ -53,7 +53,7 @@ public class ArchiveElementController : ScrollElementsControllerBase<ArchiveElem
         var Areas = new Dictionary<byte, List<short>>();
         // Each stage's data list is keyed by its first entry's AreaId and StageId, so every list
         // needs at least one entry.
-        foreach (var group in SingletonMonoBehaviour<AppData>.Instance.StageDatas.Values)
+        foreach (var group in AppData.Instance.StageDatas.Values)
         {
             if (!Areas.ContainsKey(group[0].AreaId))
                 Areas.Add(group[0].AreaId, new List<short>());
@@ -71,12 +71,12 @@ public class ArchiveElementController : ScrollElementsControllerBase<ArchiveElem
                 {
                     // A cleared stage with only one data entry is always shown with 0; others need
                     // an OpenStage entry to be shown here.
-                    if (1 == SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId].Count)
+                    if (1 == AppData.Instance.StageDatas[stageId].Count)
                         // 構造的にAチャートの有無から表示ができない
-                        stage = new ArchiveIndexData(stageId, 0, SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][0].Name, true);
+                        stage = new ArchiveIndexData(stageId, 0, AppData.Instance.StageDatas[stageId][0].Name, true);
                     else if (SaveData.Instance.OpenStage.ContainsKey(stageId))
                         // 挑戦
-                        stage = new ArchiveIndexData(stageId, SaveData.Instance.OpenStage[stageId], SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][0].Name, true);
+                        stage = new ArchiveIndexData(stageId, SaveData.Instance.OpenStage[stageId], AppData.Instance.StageDatas[stageId][0].Name, true);
                 }
                 // Otherwise an OldArchive record is used, or else a locked "？" placeholder that
                 // cannot be pressed.
@@ -84,7 +84,7 @@ public class ArchiveElementController : ScrollElementsControllerBase<ArchiveElem
                 {
                     // 攻略したか or 挑戦済みかを確認
                     stage = SaveData.Instance.OldArchive.ContainsKey(stageId) ?
-                                new ArchiveIndexData(stageId, SaveData.Instance.OldArchive[stageId], SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][0].Name, true) :
+                                new ArchiveIndexData(stageId, SaveData.Instance.OldArchive[stageId], AppData.Instance.StageDatas[stageId][0].Name, true) :
                                 new ArchiveIndexData(stageId, 0, ConstValue.Unknow, false);
 
                 }

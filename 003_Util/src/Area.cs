@@ -31,7 +31,7 @@ public class Area : MonoBehaviour
     public void Initialize()
     {
         // エリア内にステージが1個でも解放されていればエリアを開放
-        foreach (var stages in Util.Singleton.SingletonMonoBehaviour<AppData>.Instance.StageDatas.Values)
+        foreach (var stages in AppData.Instance.StageDatas.Values)
         {
             // All stages in one group share the area of their first stage; an empty group would
             // fail here.
@@ -89,6 +89,6 @@ public class Area : MonoBehaviour
         }
 
         // エリア選択処理
-        Util.Singleton.SingletonMonoBehaviour<MapController>.Instance.AreaSelect(AreaId, Name);
+        MapController.Instance.AreaSelect(AreaId, Name);
     }
 }

@@ -66,7 +66,7 @@ public class AreaSelectWindow : ScrollElementsControllerBase<StageIndex, short>
 		yield return null;
 		{	// ステージを収集
 			// Only the first entry of each stage's list decides its area and supplies its id.
-			foreach (var data in SingletonMonoBehaviour<AppData>.Instance.StageDatas.Values)
+			foreach (var data in AppData.Instance.StageDatas.Values)
 				if (data[0].AreaId == this.AreaId)
 					this.ElementDatas.Add(data[0].StageId);
 		}

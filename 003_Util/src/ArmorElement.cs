@@ -99,11 +99,11 @@ public class ArmorElement : ElementBase<ArmorElementData>
     switch (this.ElementData.Type)
     {
       case ItemType.Armor:
-        SingletonMonoBehaviour<DisplayStatus>.Instance.SelectArmor.SelectEquip(this.ElementData.Type, this.ElementData);
+        DisplayStatus.Instance.SelectArmor.SelectEquip(this.ElementData.Type, this.ElementData);
         break;
 
       case ItemType.Accessory:
-        SingletonMonoBehaviour<DisplayStatus>.Instance.SelectAccessory.SelectEquip(this.ElementData.Type, this.ElementData);
+        DisplayStatus.Instance.SelectAccessory.SelectEquip(this.ElementData.Type, this.ElementData);
         break;
     }
   }
@@ -114,11 +114,11 @@ public class ArmorElement : ElementBase<ArmorElementData>
     switch (this.ElementData.Type)
     {
       case ItemType.Armor:
-        SingletonMonoBehaviour<DisplayStatus>.Instance.SelectArmor.DescriptionEquip(this.ElementData);
+        DisplayStatus.Instance.SelectArmor.DescriptionEquip(this.ElementData);
         break;
 
       case ItemType.Accessory:
-        SingletonMonoBehaviour<DisplayStatus>.Instance.SelectAccessory.DescriptionEquip(this.ElementData);
+        DisplayStatus.Instance.SelectAccessory.DescriptionEquip(this.ElementData);
         break;
     }
   }
@@ -130,11 +130,11 @@ public class ArmorElement : ElementBase<ArmorElementData>
     switch (this.ElementData.Type)
     {
       case ItemType.Armor:
-        SingletonMonoBehaviour<DisplayStatus>.Instance.SelectArmor.DescriptionEquip(this.ElementData, text);
+        DisplayStatus.Instance.SelectArmor.DescriptionEquip(this.ElementData, text);
         break;
 
       case ItemType.Accessory:
-        SingletonMonoBehaviour<DisplayStatus>.Instance.SelectAccessory.DescriptionEquip(this.ElementData, text);
+        DisplayStatus.Instance.SelectAccessory.DescriptionEquip(this.ElementData, text);
         break;
     }
   }

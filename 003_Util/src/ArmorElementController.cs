@@ -34,9 +34,9 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
             switch (Type)
             {
                 case ConstValue.ItemType.Armor: 
-                    return Util.Singleton.SingletonMonoBehaviour<AppData>.Instance.ArmorDatas;
+                    return AppData.Instance.ArmorDatas;
                 case ConstValue.ItemType.Accessory:
-                    return Util.Singleton.SingletonMonoBehaviour<AppData>.Instance.AccessoryDatas;
+                    return AppData.Instance.AccessoryDatas;
             }
 
             return null;
@@ -62,7 +62,7 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
         // 選択中の装備と入れ替え可能かを決定する
         if (Type == ConstValue.ItemType.Accessory && !DustTogge.isOn)
         {
-            ArmorData[] accessories = Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Data.Accessorys;
+            ArmorData[] accessories = DisplayStatus.Instance.Data.Accessorys;
             // Type of the accessory in the ally's other slot, used to stop two accessories of the
             // same type being worn together.
             byte otherType = accessories[AccessoryIndex == 0 ? 1 : 0].Type;
@@ -123,10 +123,10 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
             switch (type)
             {
                 case ConstValue.ItemType.Armor: 
-                    Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.WhenChangedArmor(nowSelect.Index);
+                    DisplayStatus.Instance.WhenChangedArmor(nowSelect.Index);
                     break;
                 case ConstValue.ItemType.Accessory:
-                    Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.WhenChangedAccessory(nowSelect.Index, AccessoryIndex);
+                    DisplayStatus.Instance.WhenChangedAccessory(nowSelect.Index, AccessoryIndex);
                     break;
             }
         }
@@ -190,7 +190,7 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
     {
         // HaveList[i].y holds the index of the ally wearing item i, or -1 when no one wears it; a
         // match with the shown ally means the item is already on this ally.
-        if (HaveList[NowSelectEquip.Index].y == Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index)
+        if (HaveList[NowSelectEquip.Index].y == DisplayStatus.Instance.Index)
         {
             // 装備解除装備が選択されている時
             BackButton.Click(true);
@@ -198,7 +198,7 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
         else if(0 <= HaveList[NowSelectEquip.Index].y)
         {
             // 既に装備されている装備が選択されている時
-            var window = Util.Singleton.SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
+            var window = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
             window.Message = $"{Datas[HaveList[NowSelectEquip.Index].x].Name}は\n" +
                              $"{SaveData.Instance.HaveAllys[HaveList[NowSelectEquip.Index].y].Name}" +
                              $"({SaveData.Instance.HaveAllys[HaveList[NowSelectEquip.Index].y].BattlePower})が装備しています\n" +
@@ -213,24 +213,24 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                         case ConstValue.ItemType.Armor: 
                             // Free the shown ally's current armor first so its HaveList entry no
                             // longer points at them.
-                            if (SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].ArmorIndex >= 0)
+                            if (SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].ArmorIndex >= 0)
                             {
-                                HaveList[SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].ArmorIndex] =
-                                    new Vector2Int(HaveList[SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].ArmorIndex].x, -1);
+                                HaveList[SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].ArmorIndex] =
+                                    new Vector2Int(HaveList[SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].ArmorIndex].x, -1);
                             }
 
                             // Strip the item from the ally who had it before giving it to the
                             // shown ally; both cached _Armor values are cleared.
                             SaveData.Instance.HaveAllys[HaveList[NowSelectEquip.Index].y].ArmorIndex = -1;
                             SaveData.Instance.HaveAllys[HaveList[NowSelectEquip.Index].y]._Armor = null;
-                            SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].ArmorIndex = NowSelectEquip.Index;
-                            SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index]._Armor = null;
+                            SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].ArmorIndex = NowSelectEquip.Index;
+                            SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index]._Armor = null;
                             break;
                         case ConstValue.ItemType.Accessory:
-                            if (SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].AccessoryIndex[AccessoryIndex] >= 0)
+                            if (SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].AccessoryIndex[AccessoryIndex] >= 0)
                             {
-                                HaveList[SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].AccessoryIndex[AccessoryIndex]] =
-                                    new Vector2Int(HaveList[SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].AccessoryIndex[AccessoryIndex]].x, -1);
+                                HaveList[SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].AccessoryIndex[AccessoryIndex]] =
+                                    new Vector2Int(HaveList[SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].AccessoryIndex[AccessoryIndex]].x, -1);
                             }
                             // Find which accessory slot of the previous wearer holds this item and
                             // empty only that slot.
@@ -243,8 +243,8 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                                     break;
                                 }
                             }
-                            SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].AccessoryIndex[AccessoryIndex] = NowSelectEquip.Index;
-                            SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index]._Accessorys = null;
+                            SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].AccessoryIndex[AccessoryIndex] = NowSelectEquip.Index;
+                            SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index]._Accessorys = null;
 
                             break;
                         default:
@@ -253,12 +253,12 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                     
                     // Record the new wearer on the item itself; this must follow the per-type
                     // updates, which read the old wearer from y.
-                    HaveList[NowSelectEquip.Index] = new Vector2Int(HaveList[NowSelectEquip.Index].x, Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index);
+                    HaveList[NowSelectEquip.Index] = new Vector2Int(HaveList[NowSelectEquip.Index].x, DisplayStatus.Instance.Index);
                     SaveData.Instance.Save();
                     
                     BackButton.Click(true);
                     
-                    Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Icon.ChangeBattlePower();
+                    DisplayStatus.Instance.Icon.ChangeBattlePower();
                 }
             };
         }
@@ -271,35 +271,35 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
             
                     // Same release of the currently worn piece as in the confirmed-swap path,
                     // without asking, since nobody else wears the item.
-                    if (SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].ArmorIndex >= 0)
+                    if (SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].ArmorIndex >= 0)
                     {
-                        HaveList[SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].ArmorIndex] =
-                            new Vector2Int(HaveList[SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].ArmorIndex].x, -1);
+                        HaveList[SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].ArmorIndex] =
+                            new Vector2Int(HaveList[SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].ArmorIndex].x, -1);
                     }
 
-                    SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].ArmorIndex = NowSelectEquip.Index;
-                    SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index]._Armor = null;
+                    SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].ArmorIndex = NowSelectEquip.Index;
+                    SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index]._Armor = null;
                     break;
                 case ConstValue.ItemType.Accessory:
                 
-                    if (SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].AccessoryIndex[AccessoryIndex] >= 0)
+                    if (SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].AccessoryIndex[AccessoryIndex] >= 0)
                     {
-                        HaveList[SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].AccessoryIndex[AccessoryIndex]] =
-                            new Vector2Int(HaveList[SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].AccessoryIndex[AccessoryIndex]].x, -1);
+                        HaveList[SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].AccessoryIndex[AccessoryIndex]] =
+                            new Vector2Int(HaveList[SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].AccessoryIndex[AccessoryIndex]].x, -1);
                     }
-                    SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].AccessoryIndex[AccessoryIndex] = NowSelectEquip.Index;
-                    SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].Accessorys[AccessoryIndex] = Datas[HaveList[NowSelectEquip.Index].x];
+                    SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].AccessoryIndex[AccessoryIndex] = NowSelectEquip.Index;
+                    SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].Accessorys[AccessoryIndex] = Datas[HaveList[NowSelectEquip.Index].x];
                     break;
                 default:
                     return;
             }
                     
-            HaveList[NowSelectEquip.Index] = new Vector2Int(HaveList[NowSelectEquip.Index].x, Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index);
+            HaveList[NowSelectEquip.Index] = new Vector2Int(HaveList[NowSelectEquip.Index].x, DisplayStatus.Instance.Index);
             SaveData.Instance.Save();
                     
             BackButton.Click(true);
             
-            Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Icon.ChangeBattlePower();
+            DisplayStatus.Instance.Icon.ChangeBattlePower();
         }
     }
 
@@ -310,24 +310,24 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
             case ConstValue.ItemType.Armor:
                 // Only a slot that held an item needs its HaveList entry reset; the index is set
                 // to -1 either way.
-                if (SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].ArmorIndex >= 0)
+                if (SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].ArmorIndex >= 0)
                 {
-                    HaveList[SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].ArmorIndex] =
-                        new Vector2Int(HaveList[SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].ArmorIndex].x, -1);
+                    HaveList[SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].ArmorIndex] =
+                        new Vector2Int(HaveList[SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].ArmorIndex].x, -1);
 
-                    SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index]._Armor = ArmorData.NakedData;
+                    SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index]._Armor = ArmorData.NakedData;
                 }
 
-                SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].ArmorIndex = -1;
+                SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].ArmorIndex = -1;
                 break;
             case ConstValue.ItemType.Accessory:
-                if (SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].AccessoryIndex[AccessoryIndex] >= 0)
+                if (SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].AccessoryIndex[AccessoryIndex] >= 0)
                 {
-                    HaveList[SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].AccessoryIndex[AccessoryIndex]] =
-                        new Vector2Int(HaveList[SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].AccessoryIndex[AccessoryIndex]].x, -1);
-                    SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].Accessorys[AccessoryIndex] = ArmorData.NakedData;
+                    HaveList[SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].AccessoryIndex[AccessoryIndex]] =
+                        new Vector2Int(HaveList[SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].AccessoryIndex[AccessoryIndex]].x, -1);
+                    SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].Accessorys[AccessoryIndex] = ArmorData.NakedData;
                 }
-                SaveData.Instance.HaveAllys[Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Index].AccessoryIndex[AccessoryIndex] = -1;
+                SaveData.Instance.HaveAllys[DisplayStatus.Instance.Index].AccessoryIndex[AccessoryIndex] = -1;
                 break;
             default:
                 return;
@@ -336,7 +336,7 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
             
         BackButton.Click(true);
             
-        Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.Icon.ChangeBattlePower();
+        DisplayStatus.Instance.Icon.ChangeBattlePower();
     }
 
     protected override void Refine()
@@ -363,7 +363,7 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
         }
         
         // ステータスウィンドウ更新
-        Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.SetData();
+        DisplayStatus.Instance.SetData();
         
         // 並び替え
         Sort(SortButtons[NowSort].isOn);
@@ -431,7 +431,7 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                 }
                 DustIndex.Clear();
                 // ステータスウィンドウ更新
-                Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.SetData();
+                DisplayStatus.Instance.SetData();
 
                 // ソート表記再設定
                 Sort(SortButtons[NowSort].isOn);
@@ -440,7 +440,7 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                 Description.text = "";
 
                 // 説明
-                Util.Singleton.SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>().Message = 
+                WindowManager.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>().Message = 
                     $"装備を廃棄すると\n鮮度がレア度に応じて回復します";
             }
             else
@@ -451,7 +451,7 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                 }
                 else
                 {
-                    var window = Util.Singleton.SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
+                    var window = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
 
                     int heal = 0;
                     foreach (var index in DustIndex)
@@ -595,13 +595,13 @@ public class ArmorElementController : EquipElementController<ArmorElement, Armor
                                     break;
                             }
                             
-                            Util.Singleton.SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Message)
-                                .GetComponent<MessageWindow>().Message = $"装備を廃棄して鮮度が{Util.Singleton.SingletonMonoBehaviour<StaminaController>.Instance.HealStamina((byte)Mathf.Min(StaminaController.OverMaxStamina, heal))}回復しました";
+                            WindowManager.Instance.CreateWindow(WindowManager.Window.Message)
+                                .GetComponent<MessageWindow>().Message = $"装備を廃棄して鮮度が{StaminaController.Instance.HealStamina((byte)Mathf.Min(StaminaController.OverMaxStamina, heal))}回復しました";
                         
                             DustIndex.Clear();
                 
                             // ステータスウィンドウ更新
-                            Util.Singleton.SingletonMonoBehaviour<DisplayStatus>.Instance.SetData();
+                            DisplayStatus.Instance.SetData();
 
                             // 並び替え
                             Sort(SortButtons[NowSort].isOn);

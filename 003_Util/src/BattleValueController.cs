@@ -37,7 +37,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 	/// </summary>
 	private bool IsExtinctionAlly {
 		get {
-			foreach (Ally item in SingletonMonoBehaviour<BattleController>.Instance.Allys) {
+			foreach (Ally item in BattleController.Instance.Allys) {
 				if (!item.IsDead) {
 					return false;
 				}
@@ -50,7 +50,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 	/// </summary>
 	private bool IsExtinctionEnemy {
 		get {
-			foreach (Enemy item in SingletonMonoBehaviour<BattleController>.Instance.Enemys) {
+			foreach (Enemy item in BattleController.Instance.Enemys) {
 				if (!item.IsDead) {
 					return false;
 				}
@@ -65,7 +65,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 	private List<Unit> AliveAllys {
 		get {
 			List<Unit> list = new List<Unit>();
-			foreach (Ally item in SingletonMonoBehaviour<BattleController>.Instance.Allys) {
+			foreach (Ally item in BattleController.Instance.Allys) {
 				if (!item.IsDead) {
 					list.Add(item);
 				}
@@ -80,7 +80,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 	private List<Unit> AliveEnemys {
 		get {
 			List<Unit> list = new List<Unit>();
-			foreach (Enemy item in SingletonMonoBehaviour<BattleController>.Instance.Enemys) {
+			foreach (Enemy item in BattleController.Instance.Enemys) {
 				if (!item.IsDead) {
 					list.Add(item);
 				}
@@ -119,13 +119,13 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 	/// </summary>
 	/// <param name="delay"></param>
 	public void TurnInitialize(int delay = 100) {
-		foreach (GameObject item in SingletonMonoBehaviour<BattleController>.Instance.CommandParent) {
+		foreach (GameObject item in BattleController.Instance.CommandParent) {
 			item.SetActive(false);
 		}
-		SingletonMonoBehaviour<CombinationController>.Instance.StopCutIn();
+		CombinationController.Instance.StopCutIn();
 		Time.timeScale = BattleSpeed;
 		CancellationTokenSource cancel = new CancellationTokenSource();
-		SingletonBase<TaskController>.Instance.TaskRun((int)ConstValue.TaskKey.TurnProgress, cancel, () => TurnProgress(cancel, delay));
+		TaskController.Instance.TaskRun((int)ConstValue.TaskKey.TurnProgress, cancel, () => TurnProgress(cancel, delay));
 	}
 
 	/// <summary>
@@ -136,7 +136,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 	/// <returns></returns>
 	public async UniTask TurnProgress(CancellationTokenSource cancel, int delay) {
 		await UniTaskUtil.Delay(cancel, delay);
-		foreach (Ally item in SingletonMonoBehaviour<BattleController>.Instance.Allys) {
+		foreach (Ally item in BattleController.Instance.Allys) {
 			if (!item.IsDead) {
 				item.StandStatus.ValuePhase();
 			}
@@ -148,11 +148,11 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 			// Turn order is a pass over the actors sorted by AGI, fastest first. Commands with act
 			// id -2 are pulled straight to the front. For the rest, the current head may swap
 			// places with the next actor, and the closer their speeds, the likelier the swap.
-			List<Act> commands = new List<Act>(SingletonBase<CommandController>.Instance.Commands).OrderByDescending(e => e.CharaData.Value.NowData.AGI).ToList();
-			SingletonBase<CommandController>.Instance.Commands.Clear();
+			List<Act> commands = new List<Act>(CommandController.Instance.Commands).OrderByDescending(e => e.CharaData.Value.NowData.AGI).ToList();
+			CommandController.Instance.Commands.Clear();
 			while (0 < commands.Count) {
 				if (commands[0]._ActData.Id == ActData.DiffenceId) {
-					SingletonBase<CommandController>.Instance.Commands.Insert(0, commands[0]);
+					CommandController.Instance.Commands.Insert(0, commands[0]);
 					commands.RemoveAt(0);
 					continue;
 				}
@@ -182,20 +182,20 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 				} else {
 					next = 0;
 				}
-				SingletonBase<CommandController>.Instance.Commands.Add(commands[next]);
+				CommandController.Instance.Commands.Add(commands[next]);
 				commands.RemoveAt(next);
 			}
 			DebugLogPanel.AddLog("行動順");
-			for (int i = 0; i < SingletonBase<CommandController>.Instance.Commands.Count; i++) {
-				DebugLogPanel.AddLog($"{i + 1} : {SingletonBase<CommandController>.Instance.Commands[i].CharaData.Value.Data.Name} : {SingletonBase<CommandController>.Instance.Commands[i].CharaData.Value.NowData.AGI} :");
+			for (int i = 0; i < CommandController.Instance.Commands.Count; i++) {
+				DebugLogPanel.AddLog($"{i + 1} : {CommandController.Instance.Commands[i].CharaData.Value.Data.Name} : {CommandController.Instance.Commands[i].CharaData.Value.NowData.AGI} :");
 			}
 
 			SelectableController.IsPress = true;
 			SaveData.Instance.SimulateCommands = new List<Act>();
-			commands = new List<Act>(SingletonBase<CommandController>.Instance.Commands);
+			commands = new List<Act>(CommandController.Instance.Commands);
 			// Live unit data is saved before the dry run because CalculateDamage changes HP
 			// through DamageSimulate. The snapshot is restored into NowData after the loop.
-			SingletonMonoBehaviour<BattleController>.Instance.SaveUnitNowData();
+			BattleController.Instance.SaveUnitNowData();
 			bool isConceive = false;
 			do {
 				Act cmd = commands[0];
@@ -226,14 +226,14 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 								// enemies pick a random target.
 								if (cmd.Targets[0].Value.IsDead) {
 									if (cmd.CharaData.Value.Team == Unit.TeamType.Ally) {
-										for (int i = 0; i < SingletonMonoBehaviour<BattleController>.Instance.Enemys.Count; i++) {
-											if (!SingletonMonoBehaviour<BattleController>.Instance.Enemys[i].IsDead) {
+										for (int i = 0; i < BattleController.Instance.Enemys.Count; i++) {
+											if (!BattleController.Instance.Enemys[i].IsDead) {
 												cmd.Targets[0] = new SerializeUnit(Unit.TeamType.Enemy, i);
 												break;
 											}
 										}
 									} else {
-										cmd.Targets[0] = SingletonMonoBehaviour<BattleController>.Instance.RandomTarget(Unit.TeamType.Enemy, false);
+										cmd.Targets[0] = BattleController.Instance.RandomTarget(Unit.TeamType.Enemy, false);
 									}
 								}
 								CalculateDamage(cmd, cmd.Targets[0].Value);
@@ -255,8 +255,8 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 								if (cmd.CharaData.Value.Team == Unit.TeamType.Ally) {
 									cmd.Targets.Clear();
 									cmd.Results.Clear();
-									for (int i = 0; i < SingletonMonoBehaviour<BattleController>.Instance.Enemys.Count; i++) {
-										if (!SingletonMonoBehaviour<BattleController>.Instance.Enemys[i].IsDead) {
+									for (int i = 0; i < BattleController.Instance.Enemys.Count; i++) {
+										if (!BattleController.Instance.Enemys[i].IsDead) {
 											cmd.Targets.Add(new SerializeUnit(Unit.TeamType.Enemy, i));
 										}
 									}
@@ -264,8 +264,8 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 									// When an enemy uses an all-target act, it hits every filled
 									// ally slot, dead or alive. CalculateDamage records a 1-damage
 									// hit for targets that already have 0 HP.
-									for (int i = 0; i < SingletonMonoBehaviour<BattleController>.Instance.Allys.Length; i++) {
-										if (SingletonMonoBehaviour<BattleController>.Instance.Allys[i].Data != null) {
+									for (int i = 0; i < BattleController.Instance.Allys.Length; i++) {
+										if (BattleController.Instance.Allys[i].Data != null) {
 											cmd.Targets.Add(new SerializeUnit(Unit.TeamType.Ally, i));
 										}
 									}
@@ -285,7 +285,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 										break;
 									}
 
-									cmd.Targets.Add(SingletonMonoBehaviour<BattleController>.Instance.RandomTarget(cmd.CharaData.Value.Team, cmd.CharaData.Value.Team == Unit.TeamType.Enemy));
+									cmd.Targets.Add(BattleController.Instance.RandomTarget(cmd.CharaData.Value.Team, cmd.CharaData.Value.Team == Unit.TeamType.Enemy));
 									CalculateDamage(cmd, cmd.Targets[i].Value);
 								}
 								break;
@@ -315,11 +315,11 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 			// The pre-rolled damage is thrown away here by restoring the snapshot taken before
 			// simulation. The real HP changes happen as Damage runs during playback.
-			for (int i = 0; i < SingletonMonoBehaviour<BattleController>.Instance.Allys.Length; i++) {
-				SingletonMonoBehaviour<BattleController>.Instance.Allys[i].NowData = SaveData.Instance.AllysBattleData[i];
+			for (int i = 0; i < BattleController.Instance.Allys.Length; i++) {
+				BattleController.Instance.Allys[i].NowData = SaveData.Instance.AllysBattleData[i];
 			}
-			for (int i = 0; i < SingletonMonoBehaviour<BattleController>.Instance.Enemys.Count; i++) {
-				SingletonMonoBehaviour<BattleController>.Instance.Enemys[i].NowData = SaveData.Instance.EnemysBattleData[i];
+			for (int i = 0; i < BattleController.Instance.Enemys.Count; i++) {
+				BattleController.Instance.Enemys[i].NowData = SaveData.Instance.EnemysBattleData[i];
 			}
 
 			// The save is written with IsBattling set and the simulated commands stored, so a
@@ -331,10 +331,10 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 		}
 		// Playback works on a copy so the saved simulation stays intact while commands are
 		// removed.
-		SingletonBase<CommandController>.Instance.Commands = new List<Act>(SaveData.Instance.SimulateCommands);
+		CommandController.Instance.Commands = new List<Act>(SaveData.Instance.SimulateCommands);
 
 		while (true) {
-			Act cmd = SingletonBase<CommandController>.Instance.Commands[0];
+			Act cmd = CommandController.Instance.Commands[0];
 
 			// 行動可能で かつ コストが払えるなら 垂れ流したのちに実行
 			if (cmd.CharaData.Value.IsActionable) {
@@ -350,7 +350,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 					if (0 < cmd.ConceiveId) {
 						bool isEndConceive = false;
 						cmd.CharaData.Value.StandAnime.Conceive(() => isEndConceive = true);
-						SingletonMonoBehaviour<LogController>.Instance.Add($"{cmd.CharaData.Value.Data.Name}は{cmd._ActData.Name}を閃いた！");
+						LogController.Instance.Add($"{cmd.CharaData.Value.Data.Name}は{cmd._ActData.Name}を閃いた！");
 						await UniTaskUtil.WaitUntil(() => isEndConceive, cancel);
 					}
 
@@ -381,7 +381,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 									}
 								});
 							};
-							SingletonMonoBehaviour<LogController>.Instance.Add($"{cmd.CharaData.Value.Data.Name}の{cmd._ActData.Name}! 対象 : {cmd.Targets[0].Value.Data.Name}");
+							LogController.Instance.Add($"{cmd.CharaData.Value.Data.Name}の{cmd._ActData.Name}! 対象 : {cmd.Targets[0].Value.Data.Name}");
 							break;
 
 						case ActData.TargetType.EnemyAll:
@@ -395,7 +395,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 									cmd.Targets[k].Value.Damage(cmd.Results[k], () => IsComplete = ++done == cmd.Targets.Count);
 								}
 							};
-							SingletonMonoBehaviour<LogController>.Instance.Add($"{cmd.CharaData.Value.Data.Name}の{cmd._ActData.Name}!");
+							LogController.Instance.Add($"{cmd.CharaData.Value.Data.Name}の{cmd._ActData.Name}!");
 							break;
 
 						case ActData.TargetType.EnemyRandom:
@@ -412,7 +412,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 									}
 								});
 							};
-							SingletonMonoBehaviour<LogController>.Instance.Add($"{cmd.CharaData.Value.Data.Name}の{cmd._ActData.Name}!");
+							LogController.Instance.Add($"{cmd.CharaData.Value.Data.Name}の{cmd._ActData.Name}!");
 							break;
 
 						case ActData.TargetType.Self:
@@ -421,7 +421,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 							onComplete = () => {
 								cmd.Targets[0].Value.Damage(cmd.Results[0], () => IsComplete = true);
 							};
-							SingletonMonoBehaviour<LogController>.Instance.Add($"{cmd.CharaData.Value.Data.Name}の{cmd._ActData.Name}! 対象 : {cmd.Targets[0].Value.Data.Name}");
+							LogController.Instance.Add($"{cmd.CharaData.Value.Data.Name}の{cmd._ActData.Name}! 対象 : {cmd.Targets[0].Value.Data.Name}");
 							break;
 
 						default:
@@ -436,30 +436,30 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 					await UniTaskUtil.WaitUntil(() => IsComplete, cancel);
 					cmd.CharaData.Value.StandAnime.ReturnFocus();
 				} else {
-					SingletonMonoBehaviour<LogController>.Instance.Add(cmd.CharaData.Value.Data.Name + "は" + cmd._ActData.Name + "のコストが払えなかった...");
+					LogController.Instance.Add(cmd.CharaData.Value.Data.Name + "は" + cmd._ActData.Name + "のコストが払えなかった...");
 				}
 			}
 
-			SingletonBase<CommandController>.Instance.Commands.RemoveAt(0);
+			CommandController.Instance.Commands.RemoveAt(0);
 
 			// Playback ends early once either side is wiped out. Commands left in the list are
 			// skipped.
-			if (SingletonBase<CommandController>.Instance.Commands.Count <= 0 || IsExtinctionAlly || IsExtinctionEnemy) {
+			if (CommandController.Instance.Commands.Count <= 0 || IsExtinctionAlly || IsExtinctionEnemy) {
 				break;
 			}
 		}
 
 		if (IsExtinctionAlly) {
 			Time.timeScale = 1;
-			SingletonMonoBehaviour<BattleController>.Instance.ExtinctionWindow.gameObject.SetActive(true);
+			BattleController.Instance.ExtinctionWindow.gameObject.SetActive(true);
 			// Defeat choices: 0 retries after an ad if one is loaded, or right away if not. 1
 			// retries and spends 50 stamina. 2 gives up the stage, forgetting inspired skills and
 			// clearing the log. Every choice clears the rollback data and saves.
-			SingletonMonoBehaviour<BattleController>.Instance.ExtinctionWindow.OnPress += (int answer) => {
+			BattleController.Instance.ExtinctionWindow.OnPress += (int answer) => {
 				switch (answer) {
 					case 0:
-						if (SingletonMonoBehaviour<CYVINIXMovieManager>.Instance.IsLoaded) {
-							SingletonMonoBehaviour<CYVINIXMovieManager>.Instance.Show(RetryBattle);
+						if (CYVINIXMovieManager.Instance.IsLoaded) {
+							CYVINIXMovieManager.Instance.Show(RetryBattle);
 						} else {
 							RetryBattle();
 						}
@@ -467,42 +467,42 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 					case 1:
 						RetryBattle();
-						SingletonMonoBehaviour<StaminaController>.Instance.PaymentStamina(ExtinctionAllyWindow.RetryStamina);
+						StaminaController.Instance.PaymentStamina(ExtinctionAllyWindow.RetryStamina);
 						break;
 
 					case 2:
 						StageEnd(true, true);
-						SingletonBase<SceneController>.Instance.FadeChangeScene(Scene._Map, null, SE._6_Extinction);
+						SceneController.Instance.FadeChangeScene(Scene._Map, null, SE._6_Extinction);
 						break;
 				}
 				SaveData.Instance.ClearRollBackData();
 				SaveData.Instance.Save();
 			};
-			SingletonMonoBehaviour<LogController>.Instance.WaveEnd();
-			SingletonMonoBehaviour<SoundManager>.Instance.StopBGM(false);
-			SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SE._6_Extinction, false);
+			LogController.Instance.WaveEnd();
+			SoundManager.Instance.StopBGM(false);
+			SoundManager.Instance.PlaySE(SE._6_Extinction, false);
 		} else if (IsExtinctionEnemy) {
 			Time.timeScale = 1;
 			// If this was not the last wave, growth is rolled, the save moves to the next wave,
 			// and closing the window reloads the battle scene.
 			if (SaveData.Instance.NowWaveCount < SumWaveCount) {
-				SingletonMonoBehaviour<BattleController>.Instance.ClearWaveWindow.gameObject.SetActive(true);
-				SingletonMonoBehaviour<BattleController>.Instance.ClearWaveWindow.Message = $"勝利しました {SaveData.Instance.NowWaveCount} / {SumWaveCount}";
-				SingletonMonoBehaviour<BattleController>.Instance.ClearWaveWindow.DestroyEvent += () => SingletonBase<SceneController>.Instance.FadeChangeScene(Scene._Battle);
+				BattleController.Instance.ClearWaveWindow.gameObject.SetActive(true);
+				BattleController.Instance.ClearWaveWindow.Message = $"勝利しました {SaveData.Instance.NowWaveCount} / {SumWaveCount}";
+				BattleController.Instance.ClearWaveWindow.DestroyEvent += () => SceneController.Instance.FadeChangeScene(Scene._Battle);
 				WaveEnd();
 				NextWave();
 				SaveData.Instance.Save();
 				// When waiting between waves is off, the window's buttons are hidden and the
 				// window closes itself after 700 ms, unless some input was already pressed.
 				if (!SaveData.Instance.IsWaveWait) {
-					Button[] buttons = SingletonMonoBehaviour<BattleController>.Instance.ClearWaveWindow.GetComponentsInChildren<Button>();
+					Button[] buttons = BattleController.Instance.ClearWaveWindow.GetComponentsInChildren<Button>();
 					for (int i = 0; i < buttons.Length; ++i) {
 						buttons[i].gameObject.SetActive(false);
 					}
 					await UniTaskUtil.Delay(cancel, 700);
 					if (!SelectableController.IsPress) {
 						SelectableController.IsPress = true;
-						UnityEngine.Object.Destroy(SingletonMonoBehaviour<BattleController>.Instance.ClearWaveWindow.gameObject);
+						UnityEngine.Object.Destroy(BattleController.Instance.ClearWaveWindow.gameObject);
 					}
 				}
 			} else {
@@ -515,23 +515,23 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 					SaveData.Instance.ClearRollBackData();
 				}
 				SaveData.Instance.Save();
-				SingletonMonoBehaviour<SoundManager>.Instance.StopBGM(false);
-				SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SE._4_Win, false);
+				SoundManager.Instance.StopBGM(false);
+				SoundManager.Instance.PlaySE(SE._4_Win, false);
 			}
 		} else {
 			// If neither side is wiped out, the simulation is cleared so the next turn is rolled
 			// fresh. Unit data and defend flags are saved and reset before the next command phase.
 			SaveData.Instance.SimulateCommands = null;
-			SingletonMonoBehaviour<BattleController>.Instance.SaveUnitNowData();
+			BattleController.Instance.SaveUnitNowData();
 			SaveData.Instance.Save();
-			foreach (Ally ally in SingletonMonoBehaviour<BattleController>.Instance.Allys) {
+			foreach (Ally ally in BattleController.Instance.Allys) {
 				ally.IsDiffence = false;
 			}
-			foreach (Enemy enemy in SingletonMonoBehaviour<BattleController>.Instance.Enemys) {
+			foreach (Enemy enemy in BattleController.Instance.Enemys) {
 				enemy.IsDiffence = false;
 			}
 
-			SingletonBase<CommandController>.Instance.TurnInitialize();
+			CommandController.Instance.TurnInitialize();
 		}
 	}
 
@@ -544,14 +544,14 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 		SaveData.Instance.SimulateCommands = null;
 		// The boosted-battle flag is set again on retry and stays true while fewer than 180
 		// seconds of network time have passed since StartFeaver.
-		SaveData.Instance.IsNowBattleFeaver = ((SingletonMonoBehaviour<AppData>.Instance.NetworkTime - SaveData.Instance.StartFeaver).TotalSeconds < 180);
+		SaveData.Instance.IsNowBattleFeaver = ((AppData.Instance.NetworkTime - SaveData.Instance.StartFeaver).TotalSeconds < 180);
 
 		for (int i = 0; i < SaveData.Instance.AllysBattleData.Count; i++) {
-			if (SingletonMonoBehaviour<BattleController>.Instance.Allys[i].Data != null) {
+			if (BattleController.Instance.Allys[i].Data != null) {
 				// Each ally's battle data is rebuilt from base data, but skills it gained through
 				// inspiration are carried over. Clearing EnemysBattleData makes the enemies spawn
 				// again.
-				NowAllyData allyBattleData = new NowAllyData(SingletonMonoBehaviour<BattleController>.Instance.Allys[i]._AllyData);
+				NowAllyData allyBattleData = new NowAllyData(BattleController.Instance.Allys[i]._AllyData);
 				allyBattleData.ConceivedList = new List<int>(SaveData.Instance.AllysBattleData[i].ConceivedList);
 				SaveData.Instance.AllysBattleData[i] = allyBattleData;
 			}
@@ -559,8 +559,8 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 		SaveData.Instance.EnemysBattleData = null;
 
 		SaveData.Instance.Save();
-		SingletonBase<SceneController>.Instance.FadeChangeScene(Scene._Battle, null, SE._6_Extinction);
-		SingletonMonoBehaviour<LogController>.Instance.Dispose();
+		SceneController.Instance.FadeChangeScene(Scene._Battle, null, SE._6_Extinction);
+		LogController.Instance.Dispose();
 	}
 
 	/// <summary>
@@ -619,15 +619,15 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 		{
 			float battlePower = 0, expPoint = 0;
-			foreach (Enemy item in SingletonMonoBehaviour<BattleController>.Instance.Enemys) {
+			foreach (Enemy item in BattleController.Instance.Enemys) {
 				battlePower += item.BattlePower;
 				expPoint += ((EnemyData)item.Data).ExpPoint;
 			}
 			// Enemy power and experience are averaged over every enemy in the wave. Waves of one
 			// or two enemies have their experience scaled down to 75% or 90%.
-			battlePower /= SingletonMonoBehaviour<BattleController>.Instance.Enemys.Count;
-			expPoint /= SingletonMonoBehaviour<BattleController>.Instance.Enemys.Count;
-			switch (SingletonMonoBehaviour<BattleController>.Instance.Enemys.Count) {
+			battlePower /= BattleController.Instance.Enemys.Count;
+			expPoint /= BattleController.Instance.Enemys.Count;
+			switch (BattleController.Instance.Enemys.Count) {
 				case 1:
 					expPoint *= .75f;
 					break;
@@ -644,7 +644,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 				growthMasteryTable.Add(new ProbabilityData(CSVUtil.SplitColumn(row)));
 			}
 
-			foreach (Ally item in SingletonMonoBehaviour<BattleController>.Instance.Allys) {
+			foreach (Ally item in BattleController.Instance.Allys) {
 				// Allies that are dead or have no SP left gain no growth.
 				if (!item.IsDead && 0 < item._NowAllyData.SP) {
 					// The growth index is average enemy power × average experience ÷ the ally's
@@ -719,7 +719,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 			}
 		}
 
-		SingletonMonoBehaviour<LogController>.Instance.WaveEnd();
+		LogController.Instance.WaveEnd();
 	}
 
 	/// <summary>
@@ -733,7 +733,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 		// Ally battle data is rebuilt for the next wave with a null kept for each empty slot, so
 		// indexes still line up with the Allys array.
 		SaveData.Instance.AllysBattleData.Clear();
-		foreach (Ally item in SingletonMonoBehaviour<BattleController>.Instance.Allys) {
+		foreach (Ally item in BattleController.Instance.Allys) {
 			if (item.NowData == null) {
 				SaveData.Instance.AllysBattleData.Add(null);
 			} else {
@@ -760,8 +760,8 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 		List<string> logStack = new List<string>();
 		// The loop runs backwards through the slots, which keeps logStack in party order while
 		// Insert(0) adds lines at the front.
-		for (int i = SingletonMonoBehaviour<BattleController>.Instance.Allys.Length - 1; 0 <= i; --i) {
-			Ally item = SingletonMonoBehaviour<BattleController>.Instance.Allys[i];
+		for (int i = BattleController.Instance.Allys.Length - 1; 0 <= i; --i) {
+			Ally item = BattleController.Instance.Allys[i];
 			if (item.Data != null) {
 				item._AllyData.SP = item._NowAllyData.SP;
 				// An ally with no SP left is removed for good. Its equipment is taken off, and
@@ -850,10 +850,10 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 		// Both battle tasks are cancelled, including the turn task that may be running this
 		// method.
-		SingletonBase<TaskController>.Instance.CancelTask((int)ConstValue.TaskKey.TurnProgress);
-		SingletonBase<TaskController>.Instance.CancelTask((int)ConstValue.TaskKey.CombinationCutIn);
+		TaskController.Instance.CancelTask((int)ConstValue.TaskKey.TurnProgress);
+		TaskController.Instance.CancelTask((int)ConstValue.TaskKey.CombinationCutIn);
 		if (isLogClear) {
-			SingletonMonoBehaviour<LogController>.Instance.Dispose();
+			LogController.Instance.Dispose();
 		}
 	}
 
@@ -869,7 +869,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 		if (IsFirstClear) {
 			bool isAdd;
 			if (clearStageData == null) {
-				clearStageData = new ClearStageData(SaveData.Instance.StageId, SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].ItemType.Count);
+				clearStageData = new ClearStageData(SaveData.Instance.StageId, AppData.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].ItemType.Count);
 				isAdd = true;
 			} else {
 				clearStageData.IsClear = true;
@@ -877,12 +877,12 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 			}
 
 			// 報酬
-			if (0 < SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearTicket) {
-				GetItem(ConstValue.ItemType.Ticket, SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearTicket, ResultWindow.Instance.LogStack, true);
+			if (0 < AppData.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearTicket) {
+				GetItem(ConstValue.ItemType.Ticket, AppData.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearTicket, ResultWindow.Instance.LogStack, true);
 			}
-			if (0 < SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearFormation && !SaveData.Instance.HaveFormation.Contains(SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearFormation)) {
-				SaveData.Instance.HaveFormation.Add(SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearFormation);
-				MapController.LogStack.Enqueue($"陣形：{SingletonMonoBehaviour<AppData>.Instance.FormationDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearFormation].Name}{ConstValue.Get}");
+			if (0 < AppData.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearFormation && !SaveData.Instance.HaveFormation.Contains(AppData.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearFormation)) {
+				SaveData.Instance.HaveFormation.Add(AppData.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearFormation);
+				MapController.LogStack.Enqueue($"陣形：{AppData.Instance.FormationDatas[AppData.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearFormation].Name}{ConstValue.Get}");
 			}
 
 			string logStr = string.Join("\n", ReleaseAlly);
@@ -892,12 +892,12 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 			// Item types 0 and 1 are skipped as first-clear rewards. Tickets are paid out on their
 			// own above.
-			if (1 < (int)SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearItemType) {
-				GetItem(SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearItemType, SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearItemId, MapController.LogStack, true);
+			if (1 < (int)AppData.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearItemType) {
+				GetItem(AppData.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearItemType, AppData.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].FirstClearItemId, MapController.LogStack, true);
 			}
 
 			// エリア解放などなど
-			foreach (List<StageData> stageList in SingletonMonoBehaviour<AppData>.Instance.StageDatas.Values) {
+			foreach (List<StageData> stageList in AppData.Instance.StageDatas.Values) {
 				// byte.MaxValue means no stage in this area was unlocked. Areas whose first stage
 				// is already cleared are skipped.
 				byte index = byte.MaxValue;
@@ -961,18 +961,18 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 
 		// ステージアイテム
-		for (int i = 0; i < SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].ItemType.Count; i++) {
+		for (int i = 0; i < AppData.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].ItemType.Count; i++) {
 			// A stage item is counted as obtained when a rare or normal drop in this battle has z
 			// equal to the item's slot.
 			if (SaveData.Instance.GetItem.GetRare.Where(e => e.z == i).Any() || SaveData.Instance.GetItem.GetNormal.Where(e => e.z == i).Any()) {
 				clearStageData.IsGet[i] = true;
-				GetItem(SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].ItemType[i], SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].ItemId[i], ResultWindow.Instance.LogStack, false);
+				GetItem(AppData.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].ItemType[i], AppData.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].ItemId[i], ResultWindow.Instance.LogStack, false);
 			}
 		}
 
 
 		// 能力上昇
-		foreach (Ally item in SingletonMonoBehaviour<BattleController>.Instance.Allys) {
+		foreach (Ally item in BattleController.Instance.Allys) {
 			if (!item.IsDead && 0 < item._NowAllyData.SP) {
 				if (0 < item._NowAllyData.GrownHP) {
 					int before = item.Data.HP;
@@ -1074,19 +1074,19 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 			int index = 0;
 			switch (type) {
 				case ConstValue.ItemType.Weapon:
-					equip = SingletonMonoBehaviour<AppData>.Instance.WeaponDatas[countOrId];
+					equip = AppData.Instance.WeaponDatas[countOrId];
 					index = SaveData.Instance.HaveWeapon.Count;
 					SaveData.Instance.HaveWeapon.Add(new Vector2Int((int)equip.Id, -1));
 					break;
 
 				case ConstValue.ItemType.Armor:
-					equip = SingletonMonoBehaviour<AppData>.Instance.ArmorDatas[countOrId];
+					equip = AppData.Instance.ArmorDatas[countOrId];
 					index = SaveData.Instance.HaveArmor.Count;
 					SaveData.Instance.HaveArmor.Add(new Vector2Int((int)equip.Id, -1));
 					break;
 
 				case ConstValue.ItemType.Accessory:
-					equip = SingletonMonoBehaviour<AppData>.Instance.AccessoryDatas[countOrId];
+					equip = AppData.Instance.AccessoryDatas[countOrId];
 					index = SaveData.Instance.HaveAccessory.Count;
 					SaveData.Instance.HaveAccessory.Add(new Vector2Int((int)equip.Id, -1));
 					break;
@@ -1097,15 +1097,15 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 			EquipData equip = null;
 			switch (type) {
 				case ConstValue.ItemType.Weapon:
-					equip = SingletonMonoBehaviour<AppData>.Instance.WeaponDatas[countOrId];
+					equip = AppData.Instance.WeaponDatas[countOrId];
 					break;
 
 				case ConstValue.ItemType.Armor:
-					equip = SingletonMonoBehaviour<AppData>.Instance.ArmorDatas[countOrId];
+					equip = AppData.Instance.ArmorDatas[countOrId];
 					break;
 
 				case ConstValue.ItemType.Accessory:
-					equip = SingletonMonoBehaviour<AppData>.Instance.AccessoryDatas[countOrId];
+					equip = AppData.Instance.AccessoryDatas[countOrId];
 					break;
 			}
 			logStack.Enqueue($"{equip.RarityAndName}を入手しましたが{(isFirst ? "" : "､")}\nこれ以上持てないため{(isFirst ? "\n" : "")}その辺に捨てました");
@@ -1138,7 +1138,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 		// and "追加されました" is added only after at least one tip.
 		get {
 			bool isAdd = false;
-			foreach (TipsData item in SingletonMonoBehaviour<AppData>.Instance.TipsDatas.Values) {
+			foreach (TipsData item in AppData.Instance.TipsDatas.Values) {
 				// 解放
 				if (item.OpenStage == SaveData.Instance.StageId && !SaveData.Instance.OpenTips.Contains(item.Id)) {
 					SaveData.Instance.OpenTips.Add(item.Id);
@@ -1163,8 +1163,8 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 			switch (data._ActData.Target) {
 				case ActData.TargetType.EnemyAll:
 					data.Targets.Clear();
-					for (int i = 0; i < SingletonMonoBehaviour<BattleController>.Instance.Enemys.Count; i++) {
-						if (!SingletonMonoBehaviour<BattleController>.Instance.Enemys[i].IsDead) {
+					for (int i = 0; i < BattleController.Instance.Enemys.Count; i++) {
+						if (!BattleController.Instance.Enemys[i].IsDead) {
 							data.Targets.Add(new SerializeUnit(Unit.TeamType.Enemy, i));
 						}
 					}
@@ -1175,8 +1175,8 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 					// Random targets are drawn with repeats allowed until TargetCount is reached.
 					// Indexes of dead enemies are ignored.
 					do {
-						int index = UnityEngine.Random.Range(0, SingletonMonoBehaviour<BattleController>.Instance.Enemys.Count);
-						if (!SingletonMonoBehaviour<BattleController>.Instance.Enemys[index].IsDead) {
+						int index = UnityEngine.Random.Range(0, BattleController.Instance.Enemys.Count);
+						if (!BattleController.Instance.Enemys[index].IsDead) {
 							data.Targets.Add(new SerializeUnit(Unit.TeamType.Enemy, index));
 						}
 					} while (data.Targets.Count < data._ActData.TargetCount);
@@ -1225,7 +1225,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 				skillIndex--;
 				float total = 0;
 				ConstValue.MasteryType weapon = ((AllyData)data.CharaData.Value.Data).Weapon.WeaponType;
-				Dictionary<int, float> Probability = ConceiveSkills[skillIndex].Probability.Where(pair => SingletonMonoBehaviour<BattleController>.Instance.ActDatas[weapon].ContainsKey(pair.Key)).ToDictionary(pair => pair.Key, pair => pair.Value);
+				Dictionary<int, float> Probability = ConceiveSkills[skillIndex].Probability.Where(pair => BattleController.Instance.ActDatas[weapon].ContainsKey(pair.Key)).ToDictionary(pair => pair.Key, pair => pair.Value);
 				if (0 < Probability.Count) {
 					foreach (var item in Probability.Values) {
 						total += item;
@@ -1235,11 +1235,11 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 					float roll = UnityEngine.Random.Range(0, total);
 					foreach (var item in Probability) {
 						if (roll <= item.Value) {
-							if (data.CharaData.Value.Data.SkillList.Contains(SingletonMonoBehaviour<BattleController>.Instance.ActDatas[weapon][item.Key].Id)) {
+							if (data.CharaData.Value.Data.SkillList.Contains(BattleController.Instance.ActDatas[weapon][item.Key].Id)) {
 								return false;
 							}
 
-							ActData add = SingletonMonoBehaviour<BattleController>.Instance.ActDatas[weapon][item.Key];
+							ActData add = BattleController.Instance.ActDatas[weapon][item.Key];
 							data.ConceiveId = add.Id;
 							data.CharaData.Value.Data.SkillList.Add(add.Id);
 							((Ally)data.CharaData.Value)._NowAllyData.ConceivedList.Add(add.Id);
@@ -1255,8 +1255,8 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 							if (add.Target== ActData.TargetType.EnemySingle && 1 != data.Targets.Count) {
 								data.Targets.Clear();
 
-								for (int i = 0; i < SingletonMonoBehaviour<BattleController>.Instance.Enemys.Count; i++) {
-									if (!SingletonMonoBehaviour<BattleController>.Instance.Enemys[i].IsDead) {
+								for (int i = 0; i < BattleController.Instance.Enemys.Count; i++) {
+									if (!BattleController.Instance.Enemys[i].IsDead) {
 										data.Targets.Add(new SerializeUnit(Unit.TeamType.Enemy, i));
 										break;
 									}

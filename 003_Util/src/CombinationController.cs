@@ -55,7 +55,7 @@ public class CombinationController : SingletonMonoBehaviour<CombinationControlle
     /// </summary>
     public void StopCutIn()
     {
-        SingletonBase<TaskController>.Instance.CancelTask((int)ConstValue.TaskKey.CombinationCutIn);
+        TaskController.Instance.CancelTask((int)ConstValue.TaskKey.CombinationCutIn);
         Datas.Clear();
         DescriptionAnime.SetBool("State", false);
         DescriptionAnime.Play("Wait");
@@ -234,7 +234,7 @@ public class CombinationController : SingletonMonoBehaviour<CombinationControlle
             // This token source goes to TaskController under the CutIn index, so StopCutIn can
             // cancel it through CancelTask.
             var cancel = new System.Threading.CancellationTokenSource();
-            SingletonBase<TaskController>.Instance.TaskRun((int)ConstValue.TaskKey.CombinationCutIn, cancel, async () =>
+            TaskController.Instance.TaskRun((int)ConstValue.TaskKey.CombinationCutIn, cancel, async () =>
             {
                 await CutIn(cancel);
             });

@@ -18,7 +18,7 @@ public class CommandController : SingletonBase<CommandController>
     /// <summary>
     /// 現在選択中の味方
     /// </summary>
-    public Ally NowSelect => SingletonMonoBehaviour<BattleController>.Instance.Allys[SelectingIndex];
+    public Ally NowSelect => BattleController.Instance.Allys[SelectingIndex];
     /// <summary>
     /// 現在選択中の配列番号
     /// </summary>
@@ -44,20 +44,20 @@ public class CommandController : SingletonBase<CommandController>
     /// </summary>
     public void TurnInitialize()
     {
-        SingletonMonoBehaviour<BattleController>.Instance.BackButton.interactable = false;
-        foreach (var item in SingletonMonoBehaviour<BattleController>.Instance.CommandParent)
+        BattleController.Instance.BackButton.interactable = false;
+        foreach (var item in BattleController.Instance.CommandParent)
         {
             item.SetActive(true);
         }
         // Repeat is offered only when an earlier turn has saved picks.
-        SingletonMonoBehaviour<BattleController>.Instance.RepeatCommandButton.interactable = 0 < SaveData.Instance.SavedCommands.Count;
+        BattleController.Instance.RepeatCommandButton.interactable = 0 < SaveData.Instance.SavedCommands.Count;
         Commands.Clear();
         Time.timeScale = 1;
         // The turn count goes up before it is logged, so the first logged turn is 1 if Turn starts
         // at 0.
         SaveData.Instance.Turn = SaveData.Instance.Turn.AddSafety(1);
-        SingletonMonoBehaviour<LogController>.Instance.Add($"第{SaveData.Instance.Turn}ターン");
-        foreach (var item in SingletonMonoBehaviour<BattleController>.Instance.Allys)
+        LogController.Instance.Add($"第{SaveData.Instance.Turn}ターン");
+        foreach (var item in BattleController.Instance.Allys)
         {
             if (item.Data != null)
             {
@@ -71,21 +71,21 @@ public class CommandController : SingletonBase<CommandController>
                 }
             }
         }
-        foreach (var item in SingletonMonoBehaviour<BattleController>.Instance.Enemys)
+        foreach (var item in BattleController.Instance.Enemys)
         {
             if (!item.IsDead)
             {
                 item.EnemyName.transform.parent.gameObject.SetActive(true);
             }
         }
-        SingletonMonoBehaviour<CombinationController>.Instance.SetCombination();
-        for (int i = 0; i < SingletonMonoBehaviour<BattleController>.Instance.Allys.Length; i++)
+        CombinationController.Instance.SetCombination();
+        for (int i = 0; i < BattleController.Instance.Allys.Length; i++)
         {
-            SingletonMonoBehaviour<BattleController>.Instance.Allys[i].DisplayBattlePower();
+            BattleController.Instance.Allys[i].DisplayBattlePower();
         }
         // The loop leaves SelectingIndex on the first actionable ally. FirstIndex records it as
         // the lower limit for Back.
-        for (SelectingIndex = 0; SelectingIndex < SingletonMonoBehaviour<BattleController>.Instance.Allys.Length; SelectingIndex++)
+        for (SelectingIndex = 0; SelectingIndex < BattleController.Instance.Allys.Length; SelectingIndex++)
         {
             if (NowSelect.IsActionable)
             {
@@ -105,19 +105,19 @@ public class CommandController : SingletonBase<CommandController>
         {
             return;
         }
-        SingletonMonoBehaviour<BattleController>.Instance.BackButton.interactable = true;
-        SingletonMonoBehaviour<BattleController>.Instance.SkillWindow.gameObject.SetActive(false);
+        BattleController.Instance.BackButton.interactable = true;
+        BattleController.Instance.SkillWindow.gameObject.SetActive(false);
         var target = new List<SerializeUnit>();
         StringBuilder log = new StringBuilder();
         log.Append($"{NowSelect.Data.Name}＞{data.Name}＞");
         switch (data.Target)
         {
             case ActData.TargetType.EnemySingle:
-                log.Append(SingletonMonoBehaviour<BattleController>.Instance.Enemys[TargetIndex].Data.Name);
+                log.Append(BattleController.Instance.Enemys[TargetIndex].Data.Name);
                 target.Add(new SerializeUnit(Unit.TeamType.Enemy, TargetIndex));
                 break;
             case ActData.TargetType.Self:
-                log.Append(SingletonMonoBehaviour<BattleController>.Instance.Allys[SelectingIndex].Data.Name);
+                log.Append(BattleController.Instance.Allys[SelectingIndex].Data.Name);
                 target.Add(new SerializeUnit(Unit.TeamType.Ally, SelectingIndex));
                 break;
             case ActData.TargetType.EnemyAll:
@@ -131,7 +131,7 @@ public class CommandController : SingletonBase<CommandController>
                 break;
         }
         Commands.Add(new Act(Unit.TeamType.Ally, SelectingIndex, target, data));
-        SingletonMonoBehaviour<LogController>.Instance.Add(log.ToString());
+        LogController.Instance.Add(log.ToString());
         if (isAnime)
         {
             NowSelect.SelectionComplete();
@@ -139,8 +139,8 @@ public class CommandController : SingletonBase<CommandController>
         SelectingIndex++;
         // The enemy cursor is hidden before moving on. TargetIndex keeps its value for the next
         // ally.
-        SingletonMonoBehaviour<BattleController>.Instance.Enemys[TargetIndex].DisplayCursol(false, MasteryType.Enemy);
-        for (; SelectingIndex < SingletonMonoBehaviour<BattleController>.Instance.Allys.Length; SelectingIndex++)
+        BattleController.Instance.Enemys[TargetIndex].DisplayCursol(false, MasteryType.Enemy);
+        for (; SelectingIndex < BattleController.Instance.Allys.Length; SelectingIndex++)
         {
             if (NowSelect.IsActionable)
             {
@@ -168,7 +168,7 @@ public class CommandController : SingletonBase<CommandController>
     public void TargetReset(MasteryType mastery)
     {
         CheckTarget();
-        SingletonMonoBehaviour<BattleController>.Instance.Enemys[TargetIndex].DisplayCursol(true, mastery);
+        BattleController.Instance.Enemys[TargetIndex].DisplayCursol(true, mastery);
     }
 
     /// <summary>
@@ -178,12 +178,12 @@ public class CommandController : SingletonBase<CommandController>
     {
         // Recurses until a living enemy is found, wrapping to 0 when past the end. It needs at
         // least one living enemy, or the recursion never ends.
-        if (SingletonMonoBehaviour<BattleController>.Instance.Enemys.Count <= TargetIndex)
+        if (BattleController.Instance.Enemys.Count <= TargetIndex)
         {
             TargetIndex = 0;
             CheckTarget();
         }
-        else if (SingletonMonoBehaviour<BattleController>.Instance.Enemys[TargetIndex].IsDead)
+        else if (BattleController.Instance.Enemys[TargetIndex].IsDead)
         {
             TargetIndex++;
             CheckTarget();
@@ -195,11 +195,11 @@ public class CommandController : SingletonBase<CommandController>
     /// </summary>
     public void ChangeTarget(int index)
     {
-        if (!SingletonMonoBehaviour<BattleController>.Instance.Enemys[index].IsDead)
+        if (!BattleController.Instance.Enemys[index].IsDead)
         {
-            SingletonMonoBehaviour<BattleController>.Instance.Enemys[TargetIndex].DisplayCursol(false, MasteryType.Enemy);
+            BattleController.Instance.Enemys[TargetIndex].DisplayCursol(false, MasteryType.Enemy);
             TargetIndex = index;
-            SingletonMonoBehaviour<BattleController>.Instance.Enemys[TargetIndex].DisplayCursol(true, NowSelect._AllyData.Weapon.WeaponType);
+            BattleController.Instance.Enemys[TargetIndex].DisplayCursol(true, NowSelect._AllyData.Weapon.WeaponType);
         }
     }
 
@@ -215,7 +215,7 @@ public class CommandController : SingletonBase<CommandController>
         {
             NowSelect.SelectionComplete();
         }
-        SingletonMonoBehaviour<LogController>.Instance.RemoveLast();
+        LogController.Instance.RemoveLast();
         SelectingIndex--;
         for (; 0 <= SelectingIndex; SelectingIndex--)
         {
@@ -227,7 +227,7 @@ public class CommandController : SingletonBase<CommandController>
                 }
                 // Undo is allowed only while the ally being selected comes after the first
                 // actionable one.
-                SingletonMonoBehaviour<BattleController>.Instance.BackButton.interactable = FirstIndex < SelectingIndex;
+                BattleController.Instance.BackButton.interactable = FirstIndex < SelectingIndex;
                 return;
             }
         }
@@ -238,12 +238,12 @@ public class CommandController : SingletonBase<CommandController>
     /// </summary>
     public void EnemyCommand()
     {
-        for (int i = 0; i < SingletonMonoBehaviour<BattleController>.Instance.Enemys.Count; i++)
+        for (int i = 0; i < BattleController.Instance.Enemys.Count; i++)
         {
-            SingletonMonoBehaviour<BattleController>.Instance.Enemys[i].EnemyName.transform.parent.gameObject.SetActive(false);
-            if (SingletonMonoBehaviour<BattleController>.Instance.Enemys[i].IsActionable)
+            BattleController.Instance.Enemys[i].EnemyName.transform.parent.gameObject.SetActive(false);
+            if (BattleController.Instance.Enemys[i].IsActionable)
             {
-                var actPercentage = ((EnemyData)SingletonMonoBehaviour<BattleController>.Instance.Enemys[i].Data).ActPercentage;
+                var actPercentage = ((EnemyData)BattleController.Instance.Enemys[i].Data).ActPercentage;
                 int sum = 0;
                 foreach (var item in actPercentage)
                 {
@@ -262,14 +262,14 @@ public class CommandController : SingletonBase<CommandController>
                     }
                     key -= actPercentage[index];
                 }
-                var act = SingletonMonoBehaviour<BattleController>.Instance.Enemys[i].SkillDatas[index];
+                var act = BattleController.Instance.Enemys[i].SkillDatas[index];
                 var target = new List<SerializeUnit>();
                 switch (act.Target)
                 {
                     case ActData.TargetType.EnemySingle:
                         // Enemy single-target acts pick a random ally here. Acts with other target
                         // types keep an empty target list.
-                        target.Add(SingletonMonoBehaviour<BattleController>.Instance.RandomTarget(Unit.TeamType.Enemy, false));
+                        target.Add(BattleController.Instance.RandomTarget(Unit.TeamType.Enemy, false));
                         break;
                     case ActData.TargetType.Self:
                         target.Add(new SerializeUnit(Unit.TeamType.Enemy, i));
@@ -278,7 +278,7 @@ public class CommandController : SingletonBase<CommandController>
                 Commands.Add(new Act(Unit.TeamType.Enemy, i, target, act));
             }
         }
-        SingletonBase<BattleValueController>.Instance.TurnInitialize(100);
+        BattleValueController.Instance.TurnInitialize(100);
     }
 
     /// <summary>
@@ -289,12 +289,12 @@ public class CommandController : SingletonBase<CommandController>
         NowSelect.SelectionComplete();
         // The back button is enabled only after the first actionable ally, so this unwinds every
         // pick and Commands returns to empty before the picks are refilled.
-        while (SingletonMonoBehaviour<BattleController>.Instance.BackButton.interactable)
+        while (BattleController.Instance.BackButton.interactable)
         {
             Back(false);
         }
         SelectingIndex = FirstIndex;
-        while (SelectingIndex < SingletonMonoBehaviour<BattleController>.Instance.Allys.Length)
+        while (SelectingIndex < BattleController.Instance.Allys.Length)
         {
             // SelectCommand advances SelectingIndex itself, so the index is moved here only for
             // allies that cannot act. If the cost cannot be paid, SelectCommand returns without
@@ -331,12 +331,12 @@ public class CommandController : SingletonBase<CommandController>
     public void RepeatCommand()
     {
         NowSelect.SelectionComplete();
-        while (SingletonMonoBehaviour<BattleController>.Instance.BackButton.interactable)
+        while (BattleController.Instance.BackButton.interactable)
         {
             Back(false);
         }
         SelectingIndex = FirstIndex;
-        while (SelectingIndex < SingletonMonoBehaviour<BattleController>.Instance.Allys.Length)
+        while (SelectingIndex < BattleController.Instance.Allys.Length)
         {
             if (NowSelect?.IsActionable ?? false)
             {

@@ -38,7 +38,7 @@ public class DictionaryElementController : ScrollElementsControllerBase<Dictiona
 	protected override IEnumerator SetElementDatas()
 	{
 		var cancel = new System.Threading.CancellationTokenSource();
-		SingletonBase<TaskController>.Instance.TaskRun((int)ConstValue.TaskKey.LoadDictionary, cancel, async () =>
+		TaskController.Instance.TaskRun((int)ConstValue.TaskKey.LoadDictionary, cancel, async () =>
 		{
 			var facePaths = new Dictionary<short, string>();
 			var standPaths = new Dictionary<short, string>();
@@ -74,10 +74,10 @@ public class DictionaryElementController : ScrollElementsControllerBase<Dictiona
 				if (stands.ContainsKey(data.AllyId))
 					data.Stand = stands[data.AllyId];
 			}
-			SingletonMonoBehaviour<NowLoadingWindow>.Instance.FadeOut();
+			NowLoadingWindow.Instance.FadeOut();
 		});
 		// The coroutine ends only when no task is registered under TaskKey.LoadDictionary any more.
-		while (SingletonBase<TaskController>.Instance.TaskDict.ContainsKey((int)ConstValue.TaskKey.LoadDictionary))
+		while (TaskController.Instance.TaskDict.ContainsKey((int)ConstValue.TaskKey.LoadDictionary))
 		{
 			yield return null;
 		}

@@ -81,7 +81,7 @@ public class DisplayStatus : Util.Singleton.SingletonMonoBehaviour<DisplayStatus
 
                 StatusController.Instance.AllyListParent.SetActive(false);
                 SetData(index);
-                Util.Singleton.SingletonMonoBehaviour<NowLoadingWindow>.Instance.FadeOut();
+                NowLoadingWindow.Instance.FadeOut();
                 SelectableController.IsPress = false;
             }
 
@@ -411,7 +411,7 @@ public class DisplayStatus : Util.Singleton.SingletonMonoBehaviour<DisplayStatus
 
     public void Help()
     {
-        var message = SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Message);
+        var message = WindowManager.Instance.CreateWindow(WindowManager.Window.Message);
         var messageWindow = message.GetComponent<MessageWindow>();
         messageWindow.Alignment = TextAnchor.MiddleLeft;
         messageWindow.FontSize = 24;

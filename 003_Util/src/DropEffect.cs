@@ -19,20 +19,20 @@ public class DropEffect : MonoBehaviour {
 	public void Initialize(Pattern type, int count, Vector3 position) {
 		_Type = type;
 		_Count = count;
-		_BattleController = SingletonMonoBehaviour<BattleController>.Instance;
+		_BattleController = BattleController.Instance;
 		Timer = Stopwatch.StartNew();
 		StartPosition = position;
 		// First hop goes horizontally toward EffectParent and vertically 30% of the way to the
 		// counter, each jittered by ±15% so drops spread apart.
-		TargetPosition = new Vector3((SingletonMonoBehaviour<BattleController>.Instance.EffectParent.position.x - position.x) * Random.Range(0.85f, 1.15f) + position.x, 
-		                             (SingletonMonoBehaviour<BattleController>.Instance.TreasureImage[(int)_Type].position.y - position.y) * 0.3f * Random.Range(0.85f, 1.15f) + position.y, 
+		TargetPosition = new Vector3((BattleController.Instance.EffectParent.position.x - position.x) * Random.Range(0.85f, 1.15f) + position.x, 
+		                             (BattleController.Instance.TreasureImage[(int)_Type].position.y - position.y) * 0.3f * Random.Range(0.85f, 1.15f) + position.y, 
 		                             position.z);
 		// Phase one takes 0.6 s; phase two gets the rest, 1 - 0.6 = 0.4 s, so the flight lasts 1
 		// s.
 		TargetTime = 0.6f;
 		GetComponent<Animator>().enabled = true;
 		// Reparent next to the treasure counters so the drop moves in their space.
-		transform.SetParent(SingletonMonoBehaviour<BattleController>.Instance.TreasureImage[0].parent);
+		transform.SetParent(BattleController.Instance.TreasureImage[0].parent);
 		transform.position = position;
 		transform.localScale = new Vector3(0.3f, 0.3f, 1);
 		transform.eulerAngles = new Vector3(0.0f, 0.0f, Random.Range(0.0f, 360.0f));
@@ -69,7 +69,7 @@ public class DropEffect : MonoBehaviour {
 	private void OnCompleteBefore() {
 		// Phase two starts from wherever phase one actually stopped.
 		StartPosition = transform.position;
-		TargetPosition = SingletonMonoBehaviour<BattleController>.Instance.TreasureImage[(int)_Type].position;
+		TargetPosition = BattleController.Instance.TreasureImage[(int)_Type].position;
 		TargetTime = 1.0f - TargetTime;
 		Timer.Restart();
 		iTween.ValueTo(gameObject, iTween.Hash(
@@ -92,8 +92,8 @@ public class DropEffect : MonoBehaviour {
 		// destroy this drop.
 		if (_BattleController) {
 			// TreasureImage is indexed by Pattern value: 0 for Normal and 1 for Rare.
-			GameObject _GameObject = Instantiate(SingletonMonoBehaviour<BattleController>.Instance.DropEffectPrefab, SingletonMonoBehaviour<BattleController>.Instance.TreasureImage[(int)_Type]);
-			_GameObject.transform.position = SingletonMonoBehaviour<BattleController>.Instance.TreasureImage[(int)_Type].position;
+			GameObject _GameObject = Instantiate(BattleController.Instance.DropEffectPrefab, BattleController.Instance.TreasureImage[(int)_Type]);
+			_GameObject.transform.position = BattleController.Instance.TreasureImage[(int)_Type].position;
 			if (_Type == Pattern.Normal) {
 				_BattleController.TreasureNormalCount += _Count;
 			} else {

@@ -42,7 +42,7 @@ public class Enemy : Unit
 				this._HPGuage.gameObject.SetActive(false);
 			}
 
-			StartCoroutine(CoroutineUtil.WaitForEndOfFrame(2,() => this.StatusParent.transform.SetParent(SingletonMonoBehaviour<BattleController>.Instance.StatusParent)));
+			StartCoroutine(CoroutineUtil.WaitForEndOfFrame(2,() => this.StatusParent.transform.SetParent(BattleController.Instance.StatusParent)));
 			return true;
 		}
 		return false;
@@ -92,9 +92,9 @@ public class Enemy : Unit
 	public void SetTarget(int index)
 	{
     // Target changes only while the first command panel is open.
-    if(SingletonMonoBehaviour<BattleController>.Instance.CommandParent[0].gameObject.activeSelf)
+    if(BattleController.Instance.CommandParent[0].gameObject.activeSelf)
     {
-      SingletonBase<CommandController>.Instance.ChangeTarget(index);
+      CommandController.Instance.ChangeTarget(index);
     }
 	}
 
@@ -167,9 +167,9 @@ public class Enemy : Unit
 		// Each drop effect is created only for a positive amount, so an enemy can spawn zero, one
 		// or two effects.
 		if (0 < DropNormal)
-			Instantiate(SingletonMonoBehaviour<BattleController>.Instance.DropEffectPrefab).GetComponent<DropEffect>().Initialize(DropEffect.Pattern.Normal, this.DropNormal, this.transform.position);
+			Instantiate(BattleController.Instance.DropEffectPrefab).GetComponent<DropEffect>().Initialize(DropEffect.Pattern.Normal, this.DropNormal, this.transform.position);
 
 		if (0 < DropRare)
-			Instantiate(SingletonMonoBehaviour<BattleController>.Instance.DropEffectPrefab).GetComponent<DropEffect>().Initialize(DropEffect.Pattern.Rare, this.DropRare, this.transform.position);
+			Instantiate(BattleController.Instance.DropEffectPrefab).GetComponent<DropEffect>().Initialize(DropEffect.Pattern.Rare, this.DropRare, this.transform.position);
 	}
 }

@@ -108,9 +108,9 @@ public abstract class EquipElementController<Element, ElementData> : ScrollEleme
   protected EquipData _EquipData(int key) =>
     this.Type switch
     {
-      ItemType.Weapon => SingletonMonoBehaviour<AppData>.Instance.WeaponDatas[key],
-      ItemType.Armor => SingletonMonoBehaviour<AppData>.Instance.ArmorDatas[key],
-      ItemType.Accessory => SingletonMonoBehaviour<AppData>.Instance.AccessoryDatas[key],
+      ItemType.Weapon => AppData.Instance.WeaponDatas[key],
+      ItemType.Armor => AppData.Instance.ArmorDatas[key],
+      ItemType.Accessory => AppData.Instance.AccessoryDatas[key],
       _ => null
     };
 

@@ -91,7 +91,7 @@ public class ExpansionAllysFrame : ChoiceWindow
                 short cost = Cost;
                 if (SaveData.Instance.Ticket < cost)
                 {
-                    SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Message)
+                    WindowManager.Instance.CreateWindow(WindowManager.Window.Message)
                         .GetComponent<MessageWindow>().Message = string.Format("<color=#ff0000>{0}が不足しています</color>", "食券");
                     return;
                 }
@@ -103,7 +103,7 @@ public class ExpansionAllysFrame : ChoiceWindow
                     SaveData.Instance.HaveAllyMax += TicketPlusCount;
 
                     gameObject.SetActive(false);
-                    SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Message)
+                    WindowManager.Instance.CreateWindow(WindowManager.Window.Message)
                             .GetComponent<MessageWindow>().Message
                         = string.Format("{0}を{1}枚消費して\nキャラ所持枠を{2}拡張しました", "食券", cost, TicketPlusCount);
                     OnTicketComplete.Invoke();
@@ -144,7 +144,7 @@ public class ExpansionAllysFrame : ChoiceWindow
 
     private void OnPurchaseComplete()
     {
-        SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Message)
+        WindowManager.Instance.CreateWindow(WindowManager.Window.Message)
             .GetComponent<MessageWindow>().Message
             = string.Format("キャラ所持枠を{0}拡張しました", MaxHaveCount - BeforeMaxCount);
         gameObject.SetActive(false);

@@ -34,7 +34,7 @@ public class FeaverController : MonoBehaviour
     {
         // Without network time no period can be measured, so the timer is blank and the button is
         // disabled.
-        if (SingletonMonoBehaviour<AppData>.Instance.IsCompleteNtp)
+        if (AppData.Instance.IsCompleteNtp)
         {
             CheckState();
         }
@@ -52,7 +52,7 @@ public class FeaverController : MonoBehaviour
     {
         // Both limits count from StartFeaver, so the cooldown includes the 180 s fever and the
         // button comes back 780 s after the start.
-        var elapsed = SingletonMonoBehaviour<AppData>.Instance.NetworkTime - SaveData.Instance.StartFeaver;
+        var elapsed = AppData.Instance.NetworkTime - SaveData.Instance.StartFeaver;
         if (elapsed.TotalSeconds < FeaverSeconds)
         {
             // 30 s after the start this shows 02:30.
@@ -68,7 +68,7 @@ public class FeaverController : MonoBehaviour
         {
             Timer.text = "";
             // Checked every frame, so the button becomes active once an ad finishes loading.
-            _Button.interactable = SingletonMonoBehaviour<CYVINIXMovieManager>.Instance.IsLoaded;
+            _Button.interactable = CYVINIXMovieManager.Instance.IsLoaded;
         }
     }
 
@@ -87,8 +87,8 @@ public class FeaverController : MonoBehaviour
             if (isYes)
             {
                 // 広告再生
-                if (SingletonMonoBehaviour<CYVINIXMovieManager>.Instance.IsLoaded)
-                    SingletonMonoBehaviour<CYVINIXMovieManager>.Instance.Show(OnCloseMovie);
+                if (CYVINIXMovieManager.Instance.IsLoaded)
+                    CYVINIXMovieManager.Instance.Show(OnCloseMovie);
             }
         };
     }
@@ -106,7 +106,7 @@ public class FeaverController : MonoBehaviour
 
         message.DestroyEvent = () =>
         {
-            SaveData.Instance.StartFeaver = SingletonMonoBehaviour<AppData>.Instance.NetworkTime;
+            SaveData.Instance.StartFeaver = AppData.Instance.NetworkTime;
             SaveData.Instance.Save();
 
             // Update is called directly so the timer shows at once without waiting a frame.
@@ -117,7 +117,7 @@ public class FeaverController : MonoBehaviour
 
         // Recorded as soon as the ad closes; DestroyEvent records it again later, so the period
         // finally runs from when the message is closed.
-        SaveData.Instance.StartFeaver = SingletonMonoBehaviour<AppData>.Instance.NetworkTime;
+        SaveData.Instance.StartFeaver = AppData.Instance.NetworkTime;
         SaveData.Instance.Save();
     }
 }

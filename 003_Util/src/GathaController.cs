@@ -36,7 +36,7 @@ public class GathaController : MonoBehaviour
     private void Start()
     {
         CancellationTokenSource cancel = new CancellationTokenSource();
-        SingletonBase<TaskController>.Instance.TaskRun(0, cancel, async () =>
+        TaskController.Instance.TaskRun(0, cancel, async () =>
         {
             // AllyDataを生成
             foreach (var row in Util.CSVUtil.SplitRow(await Util.CSVUtil.LoadCSVAsync("CSV/AllyBaseData", cancel)))
@@ -138,7 +138,7 @@ public class GathaController : MonoBehaviour
 
             DisplayTicket();
 
-            SingletonMonoBehaviour<NowLoadingWindow>.Instance.FadeOut();
+            NowLoadingWindow.Instance.FadeOut();
         });
     }
 
@@ -152,7 +152,7 @@ public class GathaController : MonoBehaviour
 
         if (SaveData.Instance.Ticket < cost)
         {
-            SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>().Message = "<color=#ff0000>食券が不足しています</color>";
+            WindowManager.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>().Message = "<color=#ff0000>食券が不足しています</color>";
             return;
         }
 
@@ -162,7 +162,7 @@ public class GathaController : MonoBehaviour
             return;
         }
 
-        QuestionWindow window = SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
+        QuestionWindow window = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
         window.Message = $"食券×{cost}枚消費して\n{count}人のキャラを獲得します\n{SaveData.Instance.Ticket}枚 → {SaveData.Instance.Ticket - cost}枚\nよろしいですか？";
         window.YesButton.AfterPressOff = false;
         window.OnPress = isOk =>
@@ -186,7 +186,7 @@ public class GathaController : MonoBehaviour
             return;
         }
 
-        QuestionWindow window = SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
+        QuestionWindow window = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
         window.Message = $"{(count<5?120:600)}円の課金で\n{count}人のキャラを獲得します\n課金ガチャをしますか？";
         window.YesButton.AfterPressOff = false;
         window.OnPress = isOk =>
@@ -202,14 +202,14 @@ public class GathaController : MonoBehaviour
     private void GetAlly(AllyData.GathaType target, int count)
     {
         CancellationTokenSource cancel = new CancellationTokenSource();
-        SingletonBase<TaskController>.Instance.TaskRun((int)ConstValue.TaskKey.Gatha, cancel, async () =>
+        TaskController.Instance.TaskRun((int)ConstValue.TaskKey.Gatha, cancel, async () =>
         {
             SelectableController.IsPress = true;
 
             //時間計測スタート
             System.DateTime start = System.DateTime.Now;
 
-            SingletonBase<SceneController>.Instance.AddScene(Scene._NowLoading);
+            SceneController.Instance.AddScene(Scene._NowLoading);
 
 
             //リストを生成
@@ -284,22 +284,22 @@ public class GathaController : MonoBehaviour
 
             await Util.Tasks.UniTaskUtil.Delay(cancel, 500 - (int)(System.DateTime.Now - start).TotalMilliseconds);
 
-            SingletonMonoBehaviour<DisplayStatus>.Instance.SetData(DisplayAllyIndex);
+            DisplayStatus.Instance.SetData(DisplayAllyIndex);
 
             DisplayTicket();
 
             if (SaveData.Instance.IsConfirmGathas || count <= 1)
             {
-                MessageWindow window = SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
+                MessageWindow window = WindowManager.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
                 window.Message = $"{SaveData.Instance.HaveAllys[DisplayAllyIndex].Name}を入手しました";
                 window.DestroyEvent = () => GetOK();
 
-                SingletonMonoBehaviour<NowLoadingWindow>.Instance.FadeOut();
+                NowLoadingWindow.Instance.FadeOut();
                 SelectableController.IsPress = false;
             }
             else
             {
-                SingletonMonoBehaviour<NowLoadingWindow>.Instance.FadeOut();
+                NowLoadingWindow.Instance.FadeOut();
                 await Util.Tasks.UniTaskUtil.Delay(cancel, 1000);
                 GetOK();
             }
@@ -310,21 +310,21 @@ public class GathaController : MonoBehaviour
     {
         if (DisplayAllyIndex + 1 < SaveData.Instance.HaveAllys.Count)
         {
-            SingletonBase<SceneController>.Instance.FadeInOut(() =>
+            SceneController.Instance.FadeInOut(() =>
             {
                 DisplayAllyIndex++;
-                SingletonMonoBehaviour<DisplayStatus>.Instance.SetData(DisplayAllyIndex);
+                DisplayStatus.Instance.SetData(DisplayAllyIndex);
                 if (SaveData.Instance.IsConfirmGathas)
                 {
                     SelectableController.IsPress = false;
-                    MessageWindow window = SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
+                    MessageWindow window = WindowManager.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
                     window.Message = $"{SaveData.Instance.HaveAllys[DisplayAllyIndex].Name}を入手しました";
                     window.DestroyEvent = () => GetOK();
                 }
                 else
                 {
                     CancellationTokenSource cancel = new CancellationTokenSource();
-                    SingletonBase<TaskController>.Instance.TaskRun((int)ConstValue.TaskKey.Gatha, cancel, async () =>
+                    TaskController.Instance.TaskRun((int)ConstValue.TaskKey.Gatha, cancel, async () =>
                     {
                         await Util.Tasks.UniTaskUtil.Delay(cancel, 1000);
                         GetOK();
@@ -344,7 +344,7 @@ public class GathaController : MonoBehaviour
     /// </summary>
     public void Close()
     {
-        SingletonMonoBehaviour<DisplayStatus>.Instance.FadeBack();
+        DisplayStatus.Instance.FadeBack();
     }
 
     public void DisplayTicket()

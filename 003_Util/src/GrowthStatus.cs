@@ -9,6 +9,6 @@ public class GrowthStatus : ComparisonStatus {
 	/// The rank sprite for a growth value comes from DisplayStatus.
 	/// </summary>
 	public void ShowGrowth(int growth) {
-		Rank.sprite = SingletonMonoBehaviour<DisplayStatus>.Instance.GetRankSprite(growth);
+		Rank.sprite = DisplayStatus.Instance.GetRankSprite(growth);
 	}
 }

@@ -21,7 +21,7 @@ public class LoginBonusController : MonoBehaviour
 
     public bool Show()
     {
-        if (SingletonMonoBehaviour<AppData>.Instance.IsCompleteNtp)
+        if (AppData.Instance.IsCompleteNtp)
         {
             if (SaveData.Instance.LastLoginDay == System.DateTime.MinValue)
             {
@@ -69,7 +69,7 @@ public class LoginBonusController : MonoBehaviour
                 Cursol.position = Datas[SaveData.Instance.LoginBonusIndex].transform.position;
 
                 //最終ログイン時間更新
-                SaveData.Instance.LastLoginDay = SingletonMonoBehaviour<AppData>.Instance.NetworkTime.Date;
+                SaveData.Instance.LastLoginDay = AppData.Instance.NetworkTime.Date;
 
                 SaveData.Instance.Save();
                 return true;
@@ -107,7 +107,7 @@ public class LoginBonusController : MonoBehaviour
                 break;
         }
         SaveData.Instance.Save();
-        SingletonMonoBehaviour<MapController>.Instance.DisplayMessage(message);
+        MapController.Instance.DisplayMessage(message);
         _Button.interactable = true;
     }
 }

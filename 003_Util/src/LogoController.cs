@@ -18,7 +18,7 @@ public class LogoController : MonoBehaviour
         Application.targetFrameRate = 30;
         yield return null;
         Change.interactable = true;
-        SingletonBase<SceneController>.Instance.AddSceneAsync(Scene._DelayInit);
+        SceneController.Instance.AddSceneAsync(Scene._DelayInit);
         // Logging is turned off after the logo's first frame, for the rest of the app.
         Debug.unityLogger.logEnabled = false;
     }
@@ -30,7 +30,7 @@ public class LogoController : MonoBehaviour
         if (Change.interactable)
         {
             Change.interactable = false;
-            SingletonBase<SceneController>.Instance.AddSceneAsync(Scene._Title, default, false, 400);
+            SceneController.Instance.AddSceneAsync(Scene._Title, default, false, 400);
         }
     }
 }

@@ -47,16 +47,16 @@ public class MapController : SingletonMonoBehaviour<MapController>
         var cancel = new System.Threading.CancellationTokenSource();
         // The sound waits and data loads are awaited in order, so area setup and scaling only run
         // after stage, formation and equipment data are in AppData.
-        SingletonBase<TaskController>.Instance.TaskRun((int)ConstValue.TaskKey.MapInitialize, cancel, async () =>
+        TaskController.Instance.TaskRun((int)ConstValue.TaskKey.MapInitialize, cancel, async () =>
         {
             // 全データ読み込みを待つ
             await UniTaskUtil.WaitUntil(() =>
-                    SingletonMonoBehaviour<SoundManager>.Instance.IsCompleteLoadStartBGM &&
-                    SingletonMonoBehaviour<SoundManager>.Instance.IsCompleteLoadStartSE,
+                    SoundManager.Instance.IsCompleteLoadStartBGM &&
+                    SoundManager.Instance.IsCompleteLoadStartSE,
                 cancel);
-            await SingletonMonoBehaviour<AppData>.Instance.LoadStageDatas(cancel);
-            await SingletonMonoBehaviour<AppData>.Instance.LoadFormationDatas(cancel);
-            await SingletonMonoBehaviour<AppData>.Instance.LoadEquipDatas(cancel);
+            await AppData.Instance.LoadStageDatas(cancel);
+            await AppData.Instance.LoadFormationDatas(cancel);
+            await AppData.Instance.LoadEquipDatas(cancel);
             // Scale is applied before the scroll position is restored, because normalized position
             // depends on content size.
             ChangeMapScale(MapScaleState);
@@ -70,7 +70,7 @@ public class MapController : SingletonMonoBehaviour<MapController>
             RandomLink.GetChild(Random.Range(0, RandomLink.childCount)).gameObject.SetActive(true);
             // A null NewTips list makes the comparison false, so the tips button stays hidden.
             GotoTips.SetActive(0 < SaveData.Instance.NewTips?.Count);
-            if (SingletonBase<SceneController>.Instance.BeforeScene == Scene._Opening)
+            if (SceneController.Instance.BeforeScene == Scene._Opening)
             {
                 TutorialWindow.SetActive(true);
             }
@@ -85,8 +85,8 @@ public class MapController : SingletonMonoBehaviour<MapController>
             System.GC.Collect();
             System.GC.WaitForPendingFinalizers();
             System.GC.Collect();
-            SingletonMonoBehaviour<NowLoadingWindow>.Instance.FadeOut();
-            SingletonMonoBehaviour<SoundManager>.Instance.PlayBGM(BGM.Map1, false);
+            NowLoadingWindow.Instance.FadeOut();
+            SoundManager.Instance.PlayBGM(BGM.Map1, false);
         });
     }
 
@@ -112,7 +112,7 @@ public class MapController : SingletonMonoBehaviour<MapController>
     {
         if (0 < LogStack.Count)
         {
-            var messageWindow = SingletonMonoBehaviour<WindowManager>.Instance
+            var messageWindow = WindowManager.Instance
                 .CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
             messageWindow.Message = LogStack.Dequeue();
             messageWindow.DestroyEvent += DisplayMessage;
@@ -132,13 +132,13 @@ public class MapController : SingletonMonoBehaviour<MapController>
                     return;
                 }
             }
-            var message = SingletonMonoBehaviour<WindowManager>.Instance
+            var message = WindowManager.Instance
                 .CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
             message.Message = "パーティーを編成してください(仮)";
             message.DestroyEvent += () =>
             {
                 SelectableController.IsPress = true;
-                SingletonBase<SceneController>.Instance.FadeChangeScene(Scene._Status);
+                SceneController.Instance.FadeChangeScene(Scene._Status);
             };
         }
     }
@@ -149,7 +149,7 @@ public class MapController : SingletonMonoBehaviour<MapController>
     /// </summary>
     public void DisplayMessage(string message)
     {
-        var messageWindow = SingletonMonoBehaviour<WindowManager>.Instance
+        var messageWindow = WindowManager.Instance
             .CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>();
         messageWindow.Message = message;
         messageWindow.DestroyEvent += DisplayMessage;

@@ -34,7 +34,7 @@ public class NowAllyData : NowUnitData
             float bonus = 1;
             foreach (var combination in Combinations)
             {
-                bonus *= (Util.Singleton.SingletonMonoBehaviour<AppData>.Instance.CombinationDatas[combination].Conceive + 100) / 100f;
+                bonus *= (AppData.Instance.CombinationDatas[combination].Conceive + 100) / 100f;
             }
 
             return bonus;

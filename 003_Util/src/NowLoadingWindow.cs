@@ -19,7 +19,7 @@ public class NowLoadingWindow : SingletonMonoBehaviour<NowLoadingWindow>
     /// </summary>
     public void FadeOut() => Anime.SetTrigger("FadeOut");
 
-    public void Destroy() => SingletonBase<SceneController>.Instance.CloseScene(Scene._NowLoading);
+    public void Destroy() => SceneController.Instance.CloseScene(Scene._NowLoading);
 
     protected override void DestroyEvent()
     {

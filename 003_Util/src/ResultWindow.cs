@@ -43,7 +43,7 @@ public class ResultWindow : MessageWindow
 
         gameObject.SetActive(true);
         // The title uses the saved stage id and index, not the stageId argument.
-        Title.text = $"{SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].Name} クリア！";
+        Title.text = $"{AppData.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].Name} クリア！";
         if ( 0 < LogStack.Count )
         {
             SetMessage();
@@ -59,7 +59,7 @@ public class ResultWindow : MessageWindow
             SaveData.Instance.IsGotoEnding = true;
         }
 
-        var addMessage = $"{SingletonMonoBehaviour<AppData>.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].Name}をクリア！";
+        var addMessage = $"{AppData.Instance.StageDatas[SaveData.Instance.StageId][SaveData.Instance.StageIndex].Name}をクリア！";
         TwitterButton.onClick.AddListener(() => Twitter.Twitter(addMessage));
     }
 
@@ -76,7 +76,7 @@ public class ResultWindow : MessageWindow
         }
         else
         {
-            SingletonMonoBehaviour<LogController>.Instance.Dispose();
+            LogController.Instance.Dispose();
 
             Destroy(gameObject);
 
@@ -99,7 +99,7 @@ public class ResultWindow : MessageWindow
 
             // AfterScenario is looked up with OpenStory but the saved entry index. Stage 150 saves
             // the ending flag and goes to the ending scene, while other stages return to the map.
-            if ( 0 <= OpenStory && 0 < SingletonMonoBehaviour<AppData>.Instance.StageDatas[OpenStory][SaveData.Instance.StageIndex].AfterScenario )
+            if ( 0 <= OpenStory && 0 < AppData.Instance.StageDatas[OpenStory][SaveData.Instance.StageIndex].AfterScenario )
             {
                 if ( OpenStory == StageData.EndingStage )
                 {
@@ -117,7 +117,7 @@ public class ResultWindow : MessageWindow
             {
                 // With no after story, the screen fades straight back to the map with the win
                 // sound.
-                SingletonBase<SceneController>.Instance.FadeChangeScene(Scene._Map, null, SE._4_Win);
+                SceneController.Instance.FadeChangeScene(Scene._Map, null, SE._4_Win);
             }
         }
     }

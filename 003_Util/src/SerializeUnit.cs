@@ -28,11 +28,11 @@ public class SerializeUnit
         {
             if (Team == Unit.TeamType.Ally)
             {
-                return SingletonMonoBehaviour<BattleController>.Instance.Allys[Index];
+                return BattleController.Instance.Allys[Index];
             }
             else
             {
-                return SingletonMonoBehaviour<BattleController>.Instance.Enemys[Index];
+                return BattleController.Instance.Enemys[Index];
             }
         }
     }

@@ -23,13 +23,13 @@ public class StageIndex : ElementBase<short>
 
         // A stage id with a single entry unlocks only when every stage in its release condition is
         // cleared. An empty condition list leaves it unlocked.
-        if ( 1 == SingletonMonoBehaviour<AppData>.Instance.StageDatas[StageId].Count )
+        if ( 1 == AppData.Instance.StageDatas[StageId].Count )
         {
             Index = 0;
 
             var isReleased = true;
 
-            foreach ( var releaseId in SingletonMonoBehaviour<AppData>.Instance.StageDatas[StageId][Index].ReleaseCondition )
+            foreach ( var releaseId in AppData.Instance.StageDatas[StageId][Index].ReleaseCondition )
             {
                 if ( !SaveData.Instance.IsClearStage(releaseId) )
                 {
@@ -41,7 +41,7 @@ public class StageIndex : ElementBase<short>
 
             if ( isReleased )
             {
-                StageName.text = SingletonMonoBehaviour<AppData>.Instance.StageDatas[StageId][Index].Name;
+                StageName.text = AppData.Instance.StageDatas[StageId][Index].Name;
                 IsClear.enabled = SaveData.Instance.IsClearStage(StageId);
                 IsNew.enabled = SaveData.Instance.NewStageInStage.Contains(StageId);
 
@@ -67,9 +67,9 @@ public class StageIndex : ElementBase<short>
                 // An entry with an empty name shows entry 0's name as a disabled button. Any
                 // pending new marker is removed and saved, so it does not survive for a stage that
                 // cannot be chosen.
-                if ( string.IsNullOrEmpty(SingletonMonoBehaviour<AppData>.Instance.StageDatas[StageId][Index].Name) )
+                if ( string.IsNullOrEmpty(AppData.Instance.StageDatas[StageId][Index].Name) )
                 {
-                    StageName.text = SingletonMonoBehaviour<AppData>.Instance.StageDatas[StageId][0].Name;
+                    StageName.text = AppData.Instance.StageDatas[StageId][0].Name;
                     IsClear.enabled = false;
                     IsNew.enabled = false;
 
@@ -83,7 +83,7 @@ public class StageIndex : ElementBase<short>
                 }
                 else
                 {
-                    StageName.text = SingletonMonoBehaviour<AppData>.Instance.StageDatas[StageId][Index].Name;
+                    StageName.text = AppData.Instance.StageDatas[StageId][Index].Name;
                     IsClear.enabled = SaveData.Instance.IsClearStage(StageId);
                     IsNew.enabled = SaveData.Instance.NewStageInStage.Contains(StageId);
 
@@ -115,6 +115,6 @@ public class StageIndex : ElementBase<short>
         }
 
         // Index is the entry chosen in SetData, so SetData must run before this.
-        SingletonMonoBehaviour<MapController>.Instance._StageSelectWindow.Initialize(StageId, Index);
+        MapController.Instance._StageSelectWindow.Initialize(StageId, Index);
     }
 }

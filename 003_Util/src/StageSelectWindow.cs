@@ -22,7 +22,7 @@ public class StageSelectWindow : QuestionWindow
     /// to byte wraps if the result goes above 255.
     /// </summary>
     private byte Stamina =>
-        IsAnyBoss && IsFirst ? (byte)Mathf.FloorToInt(SingletonMonoBehaviour<AppData>.Instance.StageDatas[StageId][Index].Stamina * 1.2f) : SingletonMonoBehaviour<AppData>.Instance.StageDatas[StageId][Index].Stamina;
+        IsAnyBoss && IsFirst ? (byte)Mathf.FloorToInt(AppData.Instance.StageDatas[StageId][Index].Stamina * 1.2f) : AppData.Instance.StageDatas[StageId][Index].Stamina;
 
     public void Initialize(short stageId, int index)
     {
@@ -30,26 +30,26 @@ public class StageSelectWindow : QuestionWindow
         enabled = true;
         StageId = stageId;
         Index = index;
-        EpisodeName.text = SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].Name;
+        EpisodeName.text = AppData.Instance.StageDatas[stageId][index].Name;
         var stringBuild = new StringBuilder();
         var clearStage = SaveData.Instance.GetClearStage(stageId);
         // A stage with no clear record counts as a first attempt.
         IsFirst = clearStage != null ? !clearStage.IsClear : true;
         // 初回クリア食券
-        if (0 < SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearTicket)
+        if (0 < AppData.Instance.StageDatas[stageId][index].FirstClearTicket)
         {
-            stringBuild.AppendLine(string.Format("{0}×{1}枚　{2}", ConstValue.TicketName, SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearTicket, IsFirst ? "(初回クリア時)" : "済"));
+            stringBuild.AppendLine(string.Format("{0}×{1}枚　{2}", ConstValue.TicketName, AppData.Instance.StageDatas[stageId][index].FirstClearTicket, IsFirst ? "(初回クリア時)" : "済"));
         }
         // 初回クリア時陣形
-        if (0 < SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearFormation)
+        if (0 < AppData.Instance.StageDatas[stageId][index].FirstClearFormation)
         {
             // The formation is hidden only on a first attempt when it isn't owned yet; otherwise
             // it is listed as already obtained.
-            stringBuild.AppendLine(IsFirst && !SaveData.Instance.HaveFormation.Contains(SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearFormation) ? "？？？？？？？？" : string.Format("陣形：{0}　済",
-                SingletonMonoBehaviour<AppData>.Instance.FormationDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearFormation].Name));
+            stringBuild.AppendLine(IsFirst && !SaveData.Instance.HaveFormation.Contains(AppData.Instance.StageDatas[stageId][index].FirstClearFormation) ? "？？？？？？？？" : string.Format("陣形：{0}　済",
+                AppData.Instance.FormationDatas[AppData.Instance.StageDatas[stageId][index].FirstClearFormation].Name));
         }
         // 初回クリア時装備
-        if (1 < (int)SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearItemType)
+        if (1 < (int)AppData.Instance.StageDatas[stageId][index].FirstClearItemType)
         {
             if (IsFirst)
             {
@@ -58,16 +58,16 @@ public class StageSelectWindow : QuestionWindow
             else
             {
                 EquipData equip = null;
-                switch (SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearItemType)
+                switch (AppData.Instance.StageDatas[stageId][index].FirstClearItemType)
                 {
                     case ConstValue.ItemType.Weapon:
-                        equip = SingletonMonoBehaviour<AppData>.Instance.WeaponDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearItemId];
+                        equip = AppData.Instance.WeaponDatas[AppData.Instance.StageDatas[stageId][index].FirstClearItemId];
                         break;
                     case ConstValue.ItemType.Armor:
-                        equip = SingletonMonoBehaviour<AppData>.Instance.ArmorDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearItemId];
+                        equip = AppData.Instance.ArmorDatas[AppData.Instance.StageDatas[stageId][index].FirstClearItemId];
                         break;
                     case ConstValue.ItemType.Accessory:
-                        equip = SingletonMonoBehaviour<AppData>.Instance.AccessoryDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].FirstClearItemId];
+                        equip = AppData.Instance.AccessoryDatas[AppData.Instance.StageDatas[stageId][index].FirstClearItemId];
                         break;
                 }
                 // If the type isn't weapon, armor or accessory, equip stays null here and the call
@@ -76,7 +76,7 @@ public class StageSelectWindow : QuestionWindow
             }
         }
         // 敵ドロップアイテム
-        for (int n = 0; n < SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].ItemType.Count; n++)
+        for (int n = 0; n < AppData.Instance.StageDatas[stageId][index].ItemType.Count; n++)
         {
             // Drop n shows as unknown until the clear record marks it obtained; IsGet must be at
             // least as long as ItemType.
@@ -87,21 +87,21 @@ public class StageSelectWindow : QuestionWindow
             else
             {
                 EquipData equip = null;
-                switch (SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].ItemType[n])
+                switch (AppData.Instance.StageDatas[stageId][index].ItemType[n])
                 {
                     case ConstValue.ItemType.Weapon:
-                        equip = SingletonMonoBehaviour<AppData>.Instance.WeaponDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].ItemId[n]];
+                        equip = AppData.Instance.WeaponDatas[AppData.Instance.StageDatas[stageId][index].ItemId[n]];
                         break;
                     case ConstValue.ItemType.Armor:
-                        equip = SingletonMonoBehaviour<AppData>.Instance.ArmorDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].ItemId[n]];
+                        equip = AppData.Instance.ArmorDatas[AppData.Instance.StageDatas[stageId][index].ItemId[n]];
                         break;
                     case ConstValue.ItemType.Accessory:
-                        equip = SingletonMonoBehaviour<AppData>.Instance.AccessoryDatas[SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].ItemId[n]];
+                        equip = AppData.Instance.AccessoryDatas[AppData.Instance.StageDatas[stageId][index].ItemId[n]];
                         break;
                     default:
                         // Non-equipment drops are meal tickets, with the quantity stored in
                         // ItemId.
-                        stringBuild.AppendLine(string.Format("{0}×{1}枚", ConstValue.TicketName, SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].ItemId[n]));
+                        stringBuild.AppendLine(string.Format("{0}×{1}枚", ConstValue.TicketName, AppData.Instance.StageDatas[stageId][index].ItemId[n]));
                         continue;
                 }
                 stringBuild.AppendLine(equip.RarityAndName);
@@ -109,7 +109,7 @@ public class StageSelectWindow : QuestionWindow
         }
         // Removes the trailing newline character; a stage with nothing to get shows an empty text.
         CanGetItem.text = stringBuild.ToString().Substring(0, Mathf.Max(0, stringBuild.ToString().Length - 1));
-        var nonBossWaveCount = SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].BattleCount;
+        var nonBossWaveCount = AppData.Instance.StageDatas[stageId][index].BattleCount;
         // The wave CSV is read and parsed again on every call. Each boss wave for this stage
         // lowers the count of waves still to fight.
         var rows = CSVUtil.SplitRow(CSVUtil.LoadCSV("CSV/WaveData"), true);
@@ -122,16 +122,16 @@ public class StageSelectWindow : QuestionWindow
             }
         }
         // Fewer waves after subtraction means the stage has at least one boss.
-        IsAnyBoss = nonBossWaveCount < SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].BattleCount;
+        IsAnyBoss = nonBossWaveCount < AppData.Instance.StageDatas[stageId][index].BattleCount;
         StaminaCount.text = Stamina.ToString();
         for (byte i = 0; i < Difficulty.Length; i++)
         {
-            if (i < SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].Difficulty)
+            if (i < AppData.Instance.StageDatas[stageId][index].Difficulty)
             {
                 Difficulty[i].enabled = true;
                 Difficulty[i].sprite = Difficulty[0].sprite;
             }
-            else if (i == SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].Difficulty && IsAnyBoss && IsFirst)
+            else if (i == AppData.Instance.StageDatas[stageId][index].Difficulty && IsAnyBoss && IsFirst)
             {
                 Difficulty[i].enabled = true;
                 Difficulty[i].sprite = Difficulty[Difficulty.Length - 1].sprite;
@@ -143,7 +143,7 @@ public class StageSelectWindow : QuestionWindow
         }
         if (IsFirst)
         {
-            WaveCount.text = SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].BattleCount.ToString();
+            WaveCount.text = AppData.Instance.StageDatas[stageId][index].BattleCount.ToString();
             IsAllBoss = false;
         }
         else
@@ -159,7 +159,7 @@ public class StageSelectWindow : QuestionWindow
             if (isYes)
             {
                 // Battle state is only written after stamina is successfully paid.
-                if (SingletonMonoBehaviour<StaminaController>.Instance.PaymentStamina(Stamina))
+                if (StaminaController.Instance.PaymentStamina(Stamina))
                 {
                     if (stageId == StageData.EndingStage)
                     {
@@ -173,7 +173,7 @@ public class StageSelectWindow : QuestionWindow
                     SaveData.Instance.Turn = 0;
                     // Fever applies if it started less than 180 seconds ago by network time.
                     SaveData.Instance.IsNowBattleFeaver =
-                        (SingletonMonoBehaviour<AppData>.Instance.NetworkTime - SaveData.Instance.StartFeaver).TotalSeconds < FeaverController.FeaverSeconds;
+                        (AppData.Instance.NetworkTime - SaveData.Instance.StartFeaver).TotalSeconds < FeaverController.FeaverSeconds;
                     foreach (var newEquip in SaveData.Instance.ShowedNewEquip)
                     {
                         // Steps back after each removal, so back-to-back duplicates go too.
@@ -190,13 +190,13 @@ public class StageSelectWindow : QuestionWindow
                     // closing.
                     SaveData.Instance.Save();
                     //戦闘前シナリオがあれば
-                    if (IsFirst && 0 < SingletonMonoBehaviour<AppData>.Instance.StageDatas[stageId][index].BeforeScenario)
+                    if (IsFirst && 0 < AppData.Instance.StageDatas[stageId][index].BeforeScenario)
                     {
                         StoryController.OpenStory(stageId, StoryController.StoryType.Before, Scene._Battle);
                     }
                     else
                     {
-                        SingletonBase<SceneController>.Instance.FadeChangeScene(Scene._Battle);
+                        SceneController.Instance.FadeChangeScene(Scene._Battle);
                     }
                 }
             }
@@ -205,7 +205,7 @@ public class StageSelectWindow : QuestionWindow
         // When stamina is short and the stage is enterable, the refill prompt opens straight away.
         if (!IsAllBoss && SaveData.Instance.Stamina < Stamina)
         {
-            SingletonMonoBehaviour<StaminaController>.Instance.FullHeal("<color=#ff0000>鮮度が足りません</color>");
+            StaminaController.Instance.FullHeal("<color=#ff0000>鮮度が足りません</color>");
         }
         Update();
     }

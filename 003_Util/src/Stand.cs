@@ -51,7 +51,7 @@ public class Stand : MonoBehaviour
     }
     public void ChangeActAnime()
     {
-        transform.parent.SetParent(SingletonMonoBehaviour<BattleController>.Instance.ActUnitParent);
+        transform.parent.SetParent(BattleController.Instance.ActUnitParent);
         SetImage();
         Anime.speed = Act.AnimeSpeed;
         switch (Act.AnimeId)
@@ -169,10 +169,10 @@ public class Stand : MonoBehaviour
 
         for (int i = 0; i < Targets.Length; i++)
         {
-            GameObject effect = Instantiate(SingletonMonoBehaviour<BattleController>.Instance.EffectPrefab[(int)type],
+            GameObject effect = Instantiate(BattleController.Instance.EffectPrefab[(int)type],
                 EffectCreatePos.position,
-                SingletonMonoBehaviour<BattleController>.Instance.EffectPrefab[(int)type].transform.rotation,
-                SingletonMonoBehaviour<BattleController>.Instance.EffectParent);
+                BattleController.Instance.EffectPrefab[(int)type].transform.rotation,
+                BattleController.Instance.EffectParent);
             switch (type)
             {
                 case ActData.EffectType.Shot_Ice:
@@ -207,9 +207,9 @@ public class Stand : MonoBehaviour
     }
     void AuraWeapon(ActData.EffectType type, bool addEffect)
     {
-        GameObject effect = Instantiate(SingletonMonoBehaviour<BattleController>.Instance.EffectPrefab[(int)type],
+        GameObject effect = Instantiate(BattleController.Instance.EffectPrefab[(int)type],
             EffectCreatePos.position,
-            SingletonMonoBehaviour<BattleController>.Instance.EffectPrefab[(int)type].transform.rotation,
+            BattleController.Instance.EffectPrefab[(int)type].transform.rotation,
             EffectCreatePos);
         Vector3 s = effect.transform.localScale;
         s.x = 0 <= transform.lossyScale.x ? 1 : -1;
@@ -240,10 +240,10 @@ public class Stand : MonoBehaviour
         for (int i = 0; i < count; i++)
         {
             // Prefab index 1 is used directly, whatever the act's effect is.
-            GameObject effect = Instantiate(SingletonMonoBehaviour<BattleController>.Instance.EffectPrefab[1],
+            GameObject effect = Instantiate(BattleController.Instance.EffectPrefab[1],
                 EffectCreatePos.position,
                 Quaternion.Euler(0f, 0f, 0f),
-                SingletonMonoBehaviour<BattleController>.Instance.EffectParent);
+                BattleController.Instance.EffectParent);
             var hash = (Hashtable)baseHash.Clone();
             // The position is in screen units: horizontally centered ±50, and 200 above the top
             // edge, so the arrows leave the view.
@@ -298,10 +298,10 @@ public class Stand : MonoBehaviour
         Vector3 createPos = new Vector3(target.transform.position.x, Screen.height + 200);
         for (int i = 0; i < count; i++)
         {
-            GameObject effect = Instantiate(SingletonMonoBehaviour<BattleController>.Instance.EffectPrefab[(int)effectType],
+            GameObject effect = Instantiate(BattleController.Instance.EffectPrefab[(int)effectType],
                 createPos,
                 Quaternion.Euler(0f, 0f, 180f),
-                SingletonMonoBehaviour<BattleController>.Instance.EffectParent);
+                BattleController.Instance.EffectParent);
             var hash = (Hashtable)baseHash.Clone();
             Vector3 pos = new Vector3(target.transform.position.x + UnityEngine.Random.Range(-50f, 50f), target.transform.position.y);
             effect.transform.eulerAngles = new Vector3(0f, 0f, VectorUtil.Angle(createPos, pos));
@@ -344,7 +344,7 @@ public class Stand : MonoBehaviour
             iTween.Stop(gameObject);
         }
         // This lands at a quarter of the screen width, at the height of the effect layer.
-        Vector3 pos = new Vector3(Screen.width / 4f, SingletonMonoBehaviour<BattleController>.Instance.EffectParent.position.y);
+        Vector3 pos = new Vector3(Screen.width / 4f, BattleController.Instance.EffectParent.position.y);
         iTween.MoveTo(gameObject,
             iTween.Hash("position", pos,
                         "time", 0.25f,
@@ -421,9 +421,9 @@ public class Stand : MonoBehaviour
     }
     void TargetEffect(Stand target, ActData.EffectType effectId, bool addEffect)
     {
-        GameObject effect = Instantiate(SingletonMonoBehaviour<BattleController>.Instance.EffectPrefab[(int)effectId],
+        GameObject effect = Instantiate(BattleController.Instance.EffectPrefab[(int)effectId],
             target.transform.position,
-            SingletonMonoBehaviour<BattleController>.Instance.EffectPrefab[(int)effectId].transform.rotation,
+            BattleController.Instance.EffectPrefab[(int)effectId].transform.rotation,
             target.HitEffectParent);
         Vector3 s = effect.transform.localScale;
         s.x = 0 <= target.transform.lossyScale.x ? 1 : -1;
@@ -448,18 +448,18 @@ public class Stand : MonoBehaviour
             // full-size slash, rotated to 135 degrees.
             case ConstValue.MasteryType.Enemy:
             case ConstValue.MasteryType.MartialArts:
-                effectPrefab = SingletonMonoBehaviour<BattleController>.Instance.WeaponHitEffectPrefab[0];
+                effectPrefab = BattleController.Instance.WeaponHitEffectPrefab[0];
                 scale = Vector3.zero;
                 break;
             case ConstValue.MasteryType.Sword:
             case ConstValue.MasteryType.Ax:
-                effectPrefab = SingletonMonoBehaviour<BattleController>.Instance.WeaponHitEffectPrefab[1];
+                effectPrefab = BattleController.Instance.WeaponHitEffectPrefab[1];
                 scale = Vector3.one;
                 rot = 135;
                 break;
             case ConstValue.MasteryType.Spear:
             case ConstValue.MasteryType.Dagger:
-                effectPrefab = SingletonMonoBehaviour<BattleController>.Instance.WeaponHitEffectPrefab[2];
+                effectPrefab = BattleController.Instance.WeaponHitEffectPrefab[2];
                 scale = Vector3.zero;
                 break;
             default:
@@ -513,7 +513,7 @@ public class Stand : MonoBehaviour
     {
         OnComplete = onComplete;
         Anime.SetTrigger("Conceive");
-        SingletonMonoBehaviour<SoundManager>.Instance.PlaySE(SE._5_Conceive, false, 0f, false);
+        SoundManager.Instance.PlaySE(SE._5_Conceive, false, 0f, false);
     }
     public void InvokeComplete()
     {
@@ -546,7 +546,7 @@ public class Stand : MonoBehaviour
         {
             case ActData.ImageType.Kick:
                 // EffectSprites is indexed by the ImageType value itself.
-                Weapon.sprite = SingletonMonoBehaviour<BattleController>.Instance.EffectSprites[(int)Act.ImageId];
+                Weapon.sprite = BattleController.Instance.EffectSprites[(int)Act.ImageId];
                 break;
             case ActData.ImageType.Weapon:
                 if (Act.Mastery == ConstValue.MasteryType.Enemy)
@@ -557,7 +557,7 @@ public class Stand : MonoBehaviour
                 {
                     // WeaponSprites is offset by one from the mastery value. That lines up because
                     // Enemy is handled separately above.
-                    Weapon.sprite = SingletonMonoBehaviour<BattleController>.Instance.WeaponSprites[(int)Act.Mastery - 1];
+                    Weapon.sprite = BattleController.Instance.WeaponSprites[(int)Act.Mastery - 1];
                 }
                 break;
         }

@@ -18,7 +18,7 @@ public class WaveCount : MonoBehaviour
     {
         Count.text = string.Format("{0} / {1}",
                                             SaveData.Instance.NowWaveCount,
-                                            SingletonBase<BattleValueController>.Instance.SumWaveCount);
+                                            BattleValueController.Instance.SumWaveCount);
         IsBoss.SetActive(isBoss);
 
         // After one end-of-frame wait the layout is rebuilt to fit the new text, then only this

@@ -5,6 +5,6 @@ public class WeaponElementData : EquipElementData
         // A negative Index stands for bare hands; otherwise the owned-weapon entry's x component
         // picks the weapon data.
         get => Index < 0 ? WeaponData.BareHandsData :
-            Util.Singleton.SingletonMonoBehaviour<AppData>.Instance.WeaponDatas[SaveData.Instance.HaveWeapon[Index].x];
+            AppData.Instance.WeaponDatas[SaveData.Instance.HaveWeapon[Index].x];
     }
 }

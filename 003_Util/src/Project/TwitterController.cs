@@ -30,7 +30,7 @@ namespace Project
         {
             string message = $"{(string.IsNullOrEmpty(addMessage) ? "" : $"{addMessage}\n")}ごはんのおかずで戦うRPG！おかずサーガ" + "\nhttp://www.studio.example/products/games/ros/\n#おかずサーガ";
 
-            QuestionWindow window = SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
+            QuestionWindow window = WindowManager.Instance.CreateWindow(WindowManager.Window.Question).GetComponent<QuestionWindow>();
             window.Message = $"ツイートすると鮮度が{Heal}回復します\n※鮮度回復は1日1回までです";
             // The yes button stays pressed until CompleteShare clears IsPress.
             window.YesButton.AfterPressOff = false;
@@ -84,12 +84,12 @@ namespace Project
         {
             // Healing happens at most once per network-time calendar day: TweetDate must come
             // before today's date.
-            if (result && SaveData.Instance.TweetDate < SingletonMonoBehaviour<AppData>.Instance.NetworkTime.Date)
+            if (result && SaveData.Instance.TweetDate < AppData.Instance.NetworkTime.Date)
             {
                 // 共有した日時更新
-                SaveData.Instance.TweetDate = SingletonMonoBehaviour<AppData>.Instance.NetworkTime;
+                SaveData.Instance.TweetDate = AppData.Instance.NetworkTime;
 
-                SingletonMonoBehaviour<WindowManager>.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>().Message = $"鮮度が{SingletonMonoBehaviour<StaminaController>.Instance.HealStamina(Heal)}回復しました";
+                WindowManager.Instance.CreateWindow(WindowManager.Window.Message).GetComponent<MessageWindow>().Message = $"鮮度が{StaminaController.Instance.HealStamina(Heal)}回復しました";
             }
             // Cleared on every path, so a failed share does not repeat on the next resume.
             ShareResult = null;

@@ -34,7 +34,7 @@ namespace Util.Scenes
         {
             // All fade switches share key TaskKey + _NowLoading (10008), while ChangeSceneAsync,
             // AddSceneAsync and CloseScene use TaskKey plus the target scene's index.
-            SingletonBase<TaskController>.Instance.TaskRun(TaskKey + (int)Scene._NowLoading, CancelToken, async () =>
+            TaskController.Instance.TaskRun(TaskKey + (int)Scene._NowLoading, CancelToken, async () =>
             {
                 ChangeSceneCommon();
                 // When the switch starts from _DelayInit, _Title is unloaded in its place.
@@ -47,11 +47,11 @@ namespace Util.Scenes
                 // exist yet when the loading scene has just opened.
                 if (stopBGM != null || stopSe != null)
                 {
-                    await UniTaskUtil.WaitUntil(() => SingletonMonoBehaviour<SoundManager>.Instance != null, CancelToken);
-                    if (stopBGM != null && SingletonMonoBehaviour<SoundManager>.Instance.IsPlayBGM(stopBGM.Value))
-                        SingletonMonoBehaviour<SoundManager>.Instance.FadeOutBGM(0.5f, stopBGM.Value);
-                    if (stopSe != null && SingletonMonoBehaviour<SoundManager>.Instance.IsPlaySE(stopSe.Value))
-                        SingletonMonoBehaviour<SoundManager>.Instance.FadeOutSE(0.5f, stopSe.Value);
+                    await UniTaskUtil.WaitUntil(() => SoundManager.Instance != null, CancelToken);
+                    if (stopBGM != null && SoundManager.Instance.IsPlayBGM(stopBGM.Value))
+                        SoundManager.Instance.FadeOutBGM(0.5f, stopBGM.Value);
+                    if (stopSe != null && SoundManager.Instance.IsPlaySE(stopSe.Value))
+                        SoundManager.Instance.FadeOutSE(0.5f, stopSe.Value);
                 }
 
                 // The fixed 500 ms wait matches the 0.5 s fade-outs above, so they finish before
@@ -67,13 +67,13 @@ namespace Util.Scenes
                 await UniTaskUtil.WaitUntil(() => loadNext.isDone, CancelToken);
                 // Stamina display state follows the scene just opened; the loading scene is not
                 // unloaded here.
-                SingletonMonoBehaviour<StaminaController>.Instance.IsShow(next);
+                StaminaController.Instance.IsShow(next);
             });
         }
 
         public void GotoTitle()
         {
-            SingletonBase<TaskController>.Instance.TaskRun(TaskKey + (int)Scene._NowLoading, CancelToken, GotoTitleAsync);
+            TaskController.Instance.TaskRun(TaskKey + (int)Scene._NowLoading, CancelToken, GotoTitleAsync);
         }
 
         async UniTask GotoTitleAsync()
@@ -88,13 +88,13 @@ namespace Util.Scenes
 
             var close = SceneManager.UnloadSceneAsync((int)BeforeScene);
             await UniTaskUtil.WaitUntil(() => close.isDone, CancelToken);
-            SingletonMonoBehaviour<StaminaController>.Instance.IsShow(Scene._Title);
+            StaminaController.Instance.IsShow(Scene._Title);
             // The title is stacked on the loading scene with no nowLoading of its own, and the
             // loading scene is closed by the FadeOut call below.
             await AddSceneAsyncTask(Scene._Title, null);
             // BGM is stopped only after the title scene has finished loading.
-            SingletonMonoBehaviour<SoundManager>.Instance.StopBGM(true);
-            SingletonMonoBehaviour<NowLoadingWindow>.Instance.FadeOut();
+            SoundManager.Instance.StopBGM(true);
+            NowLoadingWindow.Instance.FadeOut();
         }
 
 
@@ -103,7 +103,7 @@ namespace Util.Scenes
         /// </summary>
         public void FadeInOut(Action act, bool isAfterOff = true)
         {
-            SingletonBase<TaskController>.Instance.TaskRun(TaskKey + (int)Scene._NowLoading, CancelToken, async () =>
+            TaskController.Instance.TaskRun(TaskKey + (int)Scene._NowLoading, CancelToken, async () =>
             {
                 var load = SceneManager.LoadSceneAsync((int)Scene._NowLoading, LoadSceneMode.Additive);
                 await UniTaskUtil.WaitUntil(() => load.isDone, CancelToken);
@@ -111,7 +111,7 @@ namespace Util.Scenes
                 // 8, so the screen switch happens while the loading screen covers it.
                 await UniTaskUtil.Delay(CancelToken, 500);
                 act?.Invoke();
-                SingletonMonoBehaviour<NowLoadingWindow>.Instance.FadeOut();
+                NowLoadingWindow.Instance.FadeOut();
                 // With isAfterOff left true, input lock is released after the action; pass false
                 // when the action itself keeps input locked.
                 if (isAfterOff) SelectableController.IsPress = false;
@@ -139,7 +139,7 @@ namespace Util.Scenes
         {
             // Key is TaskKey plus the scene's build index; for example, index 3 gives 10003, so
             // different target scenes get separate task keys.
-            SingletonBase<TaskController>.Instance.TaskRun(TaskKey + (int)nextScene, CancelToken, async () =>
+            TaskController.Instance.TaskRun(TaskKey + (int)nextScene, CancelToken, async () =>
             {
                 ChangeSceneCommon();
                 if (nowLoading != null)
@@ -151,11 +151,11 @@ namespace Util.Scenes
 
                     if (bgm.HasValue)
                     {
-                        SingletonMonoBehaviour<SoundManager>.Instance.LoadBGMAsync(bgm.Value);
+                        SoundManager.Instance.LoadBGMAsync(bgm.Value);
                         // Playback waits until the clip is registered, because LoadBGMAsync
                         // returns before the load completes.
-                        await UniTaskUtil.WaitUntil(() => SingletonMonoBehaviour<SoundManager>.Instance.IsContainsBGM(bgm.Value), CancelToken);
-                        SingletonMonoBehaviour<SoundManager>.Instance.PlayBGM(bgm.Value);
+                        await UniTaskUtil.WaitUntil(() => SoundManager.Instance.IsContainsBGM(bgm.Value), CancelToken);
+                        SoundManager.Instance.PlayBGM(bgm.Value);
                     }
 
                     await AddSceneAsyncTask(nextScene);
@@ -178,9 +178,9 @@ namespace Util.Scenes
 
                     if (bgm.HasValue)
                     {
-                        SingletonMonoBehaviour<SoundManager>.Instance.LoadBGMAsync(bgm.Value);
-                        await UniTaskUtil.WaitUntil(() => SingletonMonoBehaviour<SoundManager>.Instance.IsContainsBGM(bgm.Value), CancelToken);
-                        SingletonMonoBehaviour<SoundManager>.Instance.PlayBGM(bgm.Value);
+                        SoundManager.Instance.LoadBGMAsync(bgm.Value);
+                        await UniTaskUtil.WaitUntil(() => SoundManager.Instance.IsContainsBGM(bgm.Value), CancelToken);
+                        SoundManager.Instance.PlayBGM(bgm.Value);
                     }
 
                     // Without a loading scene, Single mode drops the current scenes directly once
@@ -218,7 +218,7 @@ namespace Util.Scenes
         /// <param name="afterDelay">データロード後の待機時間</param>
         public void AddSceneAsync(Scene addScene, Scene? nowLoading = null, bool isNowLoadingClose = true, int beforeDelay = 0, int afterDelay = 0)
         {
-            SingletonBase<TaskController>.Instance.TaskRun(TaskKey + (int)addScene, CancelToken, async () =>
+            TaskController.Instance.TaskRun(TaskKey + (int)addScene, CancelToken, async () =>
             {
                 await AddSceneAsyncTask(addScene, nowLoading, isNowLoadingClose, beforeDelay, afterDelay);
             });
@@ -270,7 +270,7 @@ namespace Util.Scenes
                 return;
             }
 
-            SingletonBase<TaskController>.Instance.TaskRun(TaskKey + (int)closeScene, CancelToken, async () =>
+            TaskController.Instance.TaskRun(TaskKey + (int)closeScene, CancelToken, async () =>
             {
                 var close = SceneManager.UnloadSceneAsync((int)closeScene);
                 await UniTaskUtil.WaitUntil(() => close.isDone, CancelToken);

@@ -116,7 +116,7 @@ namespace Util.UI.Buttons
             {
                 // Registers while enabled only, so the back key clicks only buttons that are
                 // visible and active.
-                SingletonMonoBehaviour<AndroidEscapeController>.Instance.Add(KeyUpEscape);
+                AndroidEscapeController.Instance.Add(KeyUpEscape);
             }
         }
         protected override void OnDisable()
@@ -124,7 +124,7 @@ namespace Util.UI.Buttons
             base.OnDisable();
             if (IsSetEscape)
             {
-                SingletonMonoBehaviour<AndroidEscapeController>.Instance.Remove(KeyUpEscape);
+                AndroidEscapeController.Instance.Remove(KeyUpEscape);
             }
         }
 
