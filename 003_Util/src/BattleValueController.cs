@@ -544,7 +544,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 		SaveData.Instance.SimulateCommands = null;
 		// The boosted-battle flag is set again on retry and stays true while fewer than 180
 		// seconds of network time have passed since StartFeaver.
-		SaveData.Instance.IsNowBattleFeaver = ((AppData.Instance.NetworkTime - SaveData.Instance.StartFeaver).TotalSeconds < 180);
+		SaveData.Instance.IsNowBattleFeaver = ((AppData.Instance.NetworkTime - SaveData.Instance.StartFeaver).TotalSeconds < FeaverController.FeaverSeconds);
 
 		for (int i = 0; i < SaveData.Instance.AllysBattleData.Count; i++) {
 			if (BattleController.Instance.Allys[i].Data != null) {
