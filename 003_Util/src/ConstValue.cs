@@ -139,7 +139,7 @@ public static class ConstValue
     public const string AppName = "おかずサーガ";
     public const string TicketName = "食券";
     /// <summary>
-    /// Placeholder shown for locked stages. FormationElement writes the same text as a literal.
+    /// Placeholder shown for locked stages, unowned formations and allies not yet met.
     /// </summary>
     public const string Unknow = "？？？？？？？？";
     public const string Get = "を入手しました";
