@@ -185,7 +185,7 @@ public class CombinationData
         VIT = short.Parse(row[(int)CombinationColumn.VIT]);
         WIL = short.Parse(row[(int)CombinationColumn.WIL]);
         LUC = short.Parse(row[(int)CombinationColumn.LUC]);
-        Comment = "TODO";
+        Comment = row[(int)CombinationColumn.Comment];
         // Starts empty; both checks only count allies whose ids are listed here.
         TargetMembers = new List<short>();
     }
