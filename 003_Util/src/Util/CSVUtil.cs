@@ -82,28 +82,28 @@ namespace Util
 
             if (isCheckLineFeed)
             {
-                string temp = "";
+                string row = "";
                 for (int i = 0; i < rows.Length; ++i)
                 {
-                    temp += rows[i];
+                    row += rows[i];
                     // An odd quote count means a quoted field spans a line break, so the next line
                     // is appended after "\n", whatever break the file used.
-                    if (StringUtil.CountChar(temp, '"') % 2 == 0)
+                    if (StringUtil.CountChar(row, '"') % 2 == 0)
                     {
-                        ret.Add(temp);
-                        temp = "";
+                        ret.Add(row);
+                        row = "";
                     }
                     else
                     {
-                        temp += "\n";
+                        row += "\n";
                     }
                 }
 
                 // Text still holding unbalanced quotes at the end becomes the last row instead of
                 // being dropped.
-                if (!string.IsNullOrEmpty(temp))
+                if (!string.IsNullOrEmpty(row))
                 {
-                    ret.Add(temp);
+                    ret.Add(row);
                 }
             }
             else
@@ -124,42 +124,42 @@ namespace Util
             List<string> ret = new List<string>();
 
             // An empty row still yields one empty field.
-            string[] rows = row.Split(',');
+            string[] pieces = row.Split(',');
 
             if (isCheckData)
             {
-                string temp = "";
-                for (int i = 0; i < rows.Length; ++i)
+                string field = "";
+                for (int i = 0; i < pieces.Length; ++i)
                 {
-                    temp += rows[i];
+                    field += pieces[i];
                     // Pieces are rejoined with "," until quotes balance, so a quoted comma stays
                     // inside its field: a,"b,c",d gives a | b,c | d.
-                    if (StringUtil.CountChar(temp, '"') % 2 == 0)
+                    if (StringUtil.CountChar(field, '"') % 2 == 0)
                     {
                         // Outer quotes are stripped only when both ends are quotes, then doubled
                         // quotes become one: "x""y" gives x"y.
-                        if (temp.StartsWith("\"") && temp.EndsWith("\""))
+                        if (field.StartsWith("\"") && field.EndsWith("\""))
                         {
-                            temp = temp.Substring(1, temp.Length - 2);
+                            field = field.Substring(1, field.Length - 2);
                         }
-                        ret.Add(temp.Replace("\"\"", "\""));
-                        temp = "";
+                        ret.Add(field.Replace("\"\"", "\""));
+                        field = "";
                     }
                     else
                     {
-                        temp += ",";
+                        field += ",";
                     }
                 }
                 // An unbalanced tail is added raw, keeping its quotes and ending with the appended
                 // comma.
-                if (!string.IsNullOrEmpty(temp))
+                if (!string.IsNullOrEmpty(field))
                 {
-                    ret.Add(temp);
+                    ret.Add(field);
                 }
             }
             else
             {
-                ret = rows.ToList();
+                ret = pieces.ToList();
             }
 
             return ret;
