@@ -934,14 +934,14 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 							SaveData.Instance.OpenStage[stageList[0].StageId] = index;
 						} else {
 							SaveData.Instance.OpenStage.Add(stageList[0].StageId, index);
-							if (!SaveData.Instance.NewStageInArea.Contains((short)stageList[0].AreaId)) {
-								SaveData.Instance.NewStageInArea.Add((short)stageList[0].AreaId);
+							if (!SaveData.Instance.NewStageInArea.Contains(stageList[0].AreaId)) {
+								SaveData.Instance.NewStageInArea.Add(stageList[0].AreaId);
 							}
 							SaveData.Instance.NewStageInStage.Add(stageList[0].StageId);
 						}
 					} else {
-						if (!SaveData.Instance.NewStageInArea.Contains((short)stageList[0].AreaId)) {
-							SaveData.Instance.NewStageInArea.Add((short)stageList[0].AreaId);
+						if (!SaveData.Instance.NewStageInArea.Contains(stageList[0].AreaId)) {
+							SaveData.Instance.NewStageInArea.Add(stageList[0].AreaId);
 						}
 						SaveData.Instance.NewStageInStage.Add(stageList[0].StageId);
 					}
@@ -995,7 +995,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 				if (0 < item._NowAllyData.GrownSTR) {
 					short before = item.Data.BaseSTR;
-					item.Data.BaseSTR = IntegerTypeUtil.AddSafety(item.Data.BaseSTR, (short)item._NowAllyData.GrownSTR, (short)1, (short)item._AllyData.MaxSTR);
+					item.Data.BaseSTR = IntegerTypeUtil.AddSafety(item.Data.BaseSTR, item._NowAllyData.GrownSTR, (short)1, item._AllyData.MaxSTR);
 					if (0 < item.Data.BaseSTR - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}のちからが{ConstValue.StatusUp($"{before}→{item.Data.BaseSTR}")}にアップ！");
 					}
@@ -1003,7 +1003,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 				if (0 < item._NowAllyData.GrownDEX) {
 					short before = item.Data.BaseDEX;
-					item.Data.BaseDEX = IntegerTypeUtil.AddSafety(item.Data.BaseDEX, (short)item._NowAllyData.GrownDEX, (short)1, (short)item._AllyData.MaxDEX);
+					item.Data.BaseDEX = IntegerTypeUtil.AddSafety(item.Data.BaseDEX, item._NowAllyData.GrownDEX, (short)1, item._AllyData.MaxDEX);
 					if (0 < item.Data.BaseDEX - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}の器用さが{ConstValue.StatusUp($"{before}→{item.Data.BaseDEX}")}にアップ！");
 					}
@@ -1011,7 +1011,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 				if (0 < item._NowAllyData.GrownAGI) {
 					short before = item.Data.BaseAGI;
-					item.Data.BaseAGI = IntegerTypeUtil.AddSafety(item.Data.BaseAGI, (short)item._NowAllyData.GrownAGI, (short)1, (short)item._AllyData.MaxAGI);
+					item.Data.BaseAGI = IntegerTypeUtil.AddSafety(item.Data.BaseAGI, item._NowAllyData.GrownAGI, (short)1, item._AllyData.MaxAGI);
 					if (0 < item.Data.BaseAGI - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}の素早さが{ConstValue.StatusUp($"{before}→{item.Data.BaseAGI}")}にアップ！");
 					}
@@ -1019,7 +1019,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 				if (0 < item._NowAllyData.GrownVIT) {
 					short before = item.Data.BaseVIT;
-					item.Data.BaseVIT = IntegerTypeUtil.AddSafety(item.Data.BaseVIT, (short)item._NowAllyData.GrownVIT, (short)1, (short)item._AllyData.MaxVIT);
+					item.Data.BaseVIT = IntegerTypeUtil.AddSafety(item.Data.BaseVIT, item._NowAllyData.GrownVIT, (short)1, item._AllyData.MaxVIT);
 					if (0 < item.Data.BaseVIT - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}の体力が{ConstValue.StatusUp($"{before}→{item.Data.BaseVIT}")}にアップ！");
 					}
@@ -1027,7 +1027,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 				if (0 < item._NowAllyData.GrownWIL) {
 					short before = item.Data.BaseWIL;
-					item.Data.BaseWIL = IntegerTypeUtil.AddSafety(item.Data.BaseWIL, (short)item._NowAllyData.GrownWIL, (short)1, (short)item._AllyData.MaxWIL);
+					item.Data.BaseWIL = IntegerTypeUtil.AddSafety(item.Data.BaseWIL, item._NowAllyData.GrownWIL, (short)1, item._AllyData.MaxWIL);
 					if (0 < item.Data.BaseWIL - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}の精神力が{ConstValue.StatusUp($"{before}→{item.Data.BaseWIL}")}にアップ！");
 					}
@@ -1035,7 +1035,7 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 
 				if (0 < item._NowAllyData.GrownLUC) {
 					short before = item.Data.BaseLUC;
-					item.Data.BaseLUC = IntegerTypeUtil.AddSafety(item.Data.BaseLUC, (short)item._NowAllyData.GrownLUC, (short)1, (short)item._AllyData.MaxLUC);
+					item.Data.BaseLUC = IntegerTypeUtil.AddSafety(item.Data.BaseLUC, item._NowAllyData.GrownLUC, (short)1, item._AllyData.MaxLUC);
 					if (0 < item.Data.BaseLUC - before) {
 						ResultWindow.Instance.LogStack.Enqueue($"{item.Data.Name}のうんが{ConstValue.StatusUp($"{before}→{item.Data.BaseLUC}")}にアップ！");
 					}
@@ -1076,19 +1076,19 @@ public class BattleValueController : Util.Singleton.SingletonBase<BattleValueCon
 				case ConstValue.ItemType.Weapon:
 					equip = AppData.Instance.WeaponDatas[countOrId];
 					index = SaveData.Instance.HaveWeapon.Count;
-					SaveData.Instance.HaveWeapon.Add(new Vector2Int((int)equip.Id, -1));
+					SaveData.Instance.HaveWeapon.Add(new Vector2Int(equip.Id, -1));
 					break;
 
 				case ConstValue.ItemType.Armor:
 					equip = AppData.Instance.ArmorDatas[countOrId];
 					index = SaveData.Instance.HaveArmor.Count;
-					SaveData.Instance.HaveArmor.Add(new Vector2Int((int)equip.Id, -1));
+					SaveData.Instance.HaveArmor.Add(new Vector2Int(equip.Id, -1));
 					break;
 
 				case ConstValue.ItemType.Accessory:
 					equip = AppData.Instance.AccessoryDatas[countOrId];
 					index = SaveData.Instance.HaveAccessory.Count;
-					SaveData.Instance.HaveAccessory.Add(new Vector2Int((int)equip.Id, -1));
+					SaveData.Instance.HaveAccessory.Add(new Vector2Int(equip.Id, -1));
 					break;
 			}
 			SaveData.Instance.NewGetEquip.Add(new Vector2Int((int)type, index));

@@ -73,27 +73,27 @@ public class DebugStatusUp : MonoBehaviour
                     break;
 
                 case ParamUp.STR:
-                    member.BaseSTR = IntegerTypeUtil.AddSafety(member.BaseSTR, (short)1, (short)1, (short)member.MaxSTR);
+                    member.BaseSTR = IntegerTypeUtil.AddSafety(member.BaseSTR, (short)1, (short)1, member.MaxSTR);
                     break;
 
                 case ParamUp.DEX:
-                    member.BaseDEX = IntegerTypeUtil.AddSafety(member.BaseDEX, (short)1, (short)1, (short)member.MaxDEX);
+                    member.BaseDEX = IntegerTypeUtil.AddSafety(member.BaseDEX, (short)1, (short)1, member.MaxDEX);
                     break;
 
                 case ParamUp.AGI:
-                    member.BaseAGI = IntegerTypeUtil.AddSafety(member.BaseAGI, (short)1, (short)1, (short)member.MaxAGI);
+                    member.BaseAGI = IntegerTypeUtil.AddSafety(member.BaseAGI, (short)1, (short)1, member.MaxAGI);
                     break;
 
                 case ParamUp.VIT:
-                    member.BaseVIT = IntegerTypeUtil.AddSafety(member.BaseVIT, (short)1, (short)1, (short)member.MaxVIT);
+                    member.BaseVIT = IntegerTypeUtil.AddSafety(member.BaseVIT, (short)1, (short)1, member.MaxVIT);
                     break;
 
                 case ParamUp.WIL:
-                    member.BaseWIL = IntegerTypeUtil.AddSafety(member.BaseWIL, (short)1, (short)1, (short)member.MaxWIL);
+                    member.BaseWIL = IntegerTypeUtil.AddSafety(member.BaseWIL, (short)1, (short)1, member.MaxWIL);
                     break;
 
                 case ParamUp.LUC:
-                    member.BaseLUC = IntegerTypeUtil.AddSafety(member.BaseLUC, (short)1, (short)1, (short)member.MaxLUC);
+                    member.BaseLUC = IntegerTypeUtil.AddSafety(member.BaseLUC, (short)1, (short)1, member.MaxLUC);
                     break;
             }
         }

@@ -206,9 +206,9 @@ public class DisplayStatus : Util.Singleton.SingletonMonoBehaviour<DisplayStatus
             Accessorys[i].SetData(Data.AccessoryIndex[i], ConstValue.ItemType.Accessory);
         }
         Critical.text = string.Format("{0}{1}%", (0 <= Data.Weapon.Critical) ? "+" : "-",
-            CustomText.RichBlankFill(Mathf.Abs((int)Data.Weapon.Critical), 2));
+            CustomText.RichBlankFill(Mathf.Abs(Data.Weapon.Critical), 2));
         Hit.text = string.Format("{0}{1}%", (0 <= Data.Weapon.Hit) ? "+" : "-",
-            CustomText.RichBlankFill(Mathf.Abs((int)Data.Weapon.Hit), 2));
+            CustomText.RichBlankFill(Mathf.Abs(Data.Weapon.Hit), 2));
         Weight.text = string.Format("{0}", CustomText.RichBlankFill(Data.Weight, 3));
 
         // Mastery entry 0 is skipped, so UI slot i shows mastery 1+i.
@@ -281,33 +281,33 @@ public class DisplayStatus : Util.Singleton.SingletonMonoBehaviour<DisplayStatus
         if (copy.Weapon.Critical == Data.Weapon.Critical)
         {
             Critical.text = string.Format("{0}{1}%", (0 <= copy.Weapon.Critical) ? "+" : "-",
-                CustomText.RichBlankFill(Mathf.Abs((int)copy.Weapon.Critical), 2));
+                CustomText.RichBlankFill(Mathf.Abs(copy.Weapon.Critical), 2));
         }
         else if (Data.Weapon.Critical < copy.Weapon.Critical)
         {
             Critical.text = ConstValue.StatusUp(string.Format("{0}{1}% ▲ {2}", (0 <= copy.Weapon.Critical) ? "+" : "-",
-                CustomText.RichBlankFill(Mathf.Abs((int)copy.Weapon.Critical), 2), copy.Weapon.Critical - Data.Weapon.Critical));
+                CustomText.RichBlankFill(Mathf.Abs(copy.Weapon.Critical), 2), copy.Weapon.Critical - Data.Weapon.Critical));
         }
         else
         {
             Critical.text = ConstValue.StatusDown(string.Format("{0}{1}% ▼ {2}", (0 <= copy.Weapon.Critical) ? "+" : "-",
-                CustomText.RichBlankFill(Mathf.Abs((int)copy.Weapon.Critical), 2), Data.Weapon.Critical - copy.Weapon.Critical));
+                CustomText.RichBlankFill(Mathf.Abs(copy.Weapon.Critical), 2), Data.Weapon.Critical - copy.Weapon.Critical));
         }
 
         if (copy.Weapon.Hit == Data.Weapon.Hit)
         {
             Hit.text = string.Format("{0}{1}%", (0 <= copy.Weapon.Hit) ? "+" : "-",
-                CustomText.RichBlankFill(Mathf.Abs((int)copy.Weapon.Hit), 2));
+                CustomText.RichBlankFill(Mathf.Abs(copy.Weapon.Hit), 2));
         }
         else if (Data.Weapon.Hit < copy.Weapon.Hit)
         {
             Hit.text = ConstValue.StatusUp(string.Format("{0}{1}% ▲ {2}", (0 <= copy.Weapon.Hit) ? "+" : "-",
-                CustomText.RichBlankFill(Mathf.Abs((int)copy.Weapon.Hit), 2), copy.Weapon.Hit - Data.Weapon.Hit));
+                CustomText.RichBlankFill(Mathf.Abs(copy.Weapon.Hit), 2), copy.Weapon.Hit - Data.Weapon.Hit));
         }
         else
         {
             Hit.text = ConstValue.StatusDown(string.Format("{0}{1}% ▼ {2}", (0 <= copy.Weapon.Hit) ? "+" : "-",
-                CustomText.RichBlankFill(Mathf.Abs((int)copy.Weapon.Hit), 2), Data.Weapon.Hit - copy.Weapon.Hit));
+                CustomText.RichBlankFill(Mathf.Abs(copy.Weapon.Hit), 2), Data.Weapon.Hit - copy.Weapon.Hit));
         }
 
         // Weight is reversed: a heavier result is styled as a drop and a lighter one as a gain.

@@ -63,7 +63,7 @@ public class DropEffect : MonoBehaviour {
 		// X follows the eased tween value, but Y follows real elapsed stopwatch time, which gives
 		// a curved path; the stopwatch ignores Time.timeScale.
 		transform.position = new Vector3((TargetPosition.x - StartPosition.x) * value + StartPosition.x, 
-		                                 (TargetPosition.y - StartPosition.y) * (float)Timer.ElapsedMilliseconds / TargetTime / 1000.0f + StartPosition.y, 
+		                                 (TargetPosition.y - StartPosition.y) * Timer.ElapsedMilliseconds / TargetTime / 1000.0f + StartPosition.y, 
 		                                 transform.position.z);
 	}
 	private void OnCompleteBefore() {
@@ -84,7 +84,7 @@ public class DropEffect : MonoBehaviour {
 	}
 	private void OnUpdateAfter(float value) {
 		transform.position = new Vector3((TargetPosition.x - StartPosition.x) * value + StartPosition.x, 
-		                                 (TargetPosition.y - StartPosition.y) * (float)Timer.ElapsedMilliseconds / TargetTime / 1000.0f + StartPosition.y, 
+		                                 (TargetPosition.y - StartPosition.y) * Timer.ElapsedMilliseconds / TargetTime / 1000.0f + StartPosition.y, 
 		                                 transform.position.z);       
 	}
 	private void OnComplete() {
