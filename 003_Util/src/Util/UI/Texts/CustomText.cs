@@ -31,7 +31,7 @@ namespace Util.UI.Texts
             if (digit <= 0 || value < 0) { return value.ToString(); }
 
             //今の数字の桁数をとって、出力したい桁数との差を0の数として出す。
-            int nowDigit = value == 0 ? 1 : value.ToString().Length;
+            int nowDigit = value.ToString().Length;
             if (digit <= nowDigit) { return value.ToString(); }
             // Padding zeros are drawn fully transparent, so width matches; value 7 with digit 3
             // gives two hidden zeros then 7.
